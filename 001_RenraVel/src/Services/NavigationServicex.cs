@@ -1,0 +1,11 @@
+using Zalrator.Application.Services;
+
+namespace RenraVel.Services;
+public class NavigationServicex : INavigationService
+{
+    public async Task GoToLessonPageAsync(string lessonUid)
+    {
+        // Ensure we are at the root of the TabBar, then go to LessonPage
+        await Microsoft.Maui.Controls.Shell.Current.GoToAsync($"//{nameof(RenraVel.Pages.LessonPage)}?lessonUid={lessonUid}");
+    }
+}

@@ -1,0 +1,29 @@
+namespace RenraVel.Views;
+
+using RenraVel.ViewModels;
+using CommunityToolkit.Maui.Extensions;
+
+public partial class AudioManagerPage : ContentPage
+{
+    public AudioManagerPage(AudioManagerViewModel vm)
+    {
+        InitializeComponent();
+
+        BindingContext = vm;
+
+        // Each popup gets the same view model as the page, so edits made in the popup appear on
+        // the page.
+        vm.RequestShowPlaylistPopup += async (_, __) =>
+        {
+            await this.ShowPopupAsync(new PlaylistPopup(vm));
+        };
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        // The playlists reload every time the page appears.
+        if (BindingContext is AudioManagerViewModel vm)
+        await vm.LoadPlaylists();
+    }
+}

@@ -1,0 +1,5 @@
+namespace RenraVel.Views;
+
+public partial class ImportLessonPage : ContentPage, IQueryAttributable
+{
+}

@@ -1,0 +1,8 @@
+using RenraVel.ViewModels;
+using Microsoft.Maui.Controls;
+
+namespace RenraVel.Views;
+
+public partial class LessonItemPage : ContentPage
+{
+}

@@ -1,0 +1,12 @@
+namespace RenraVel.Views;
+
+/// <summary>
+/// Content modes the tablet layout can show in its right pane.
+/// </summary>
+public enum RightPaneMode
+{
+    LessonItems,
+    Reading,
+    Flashcard,
+    Video
+}

@@ -1,0 +1,11 @@
+/// <summary>好友狀態</summary>
+public enum FriendStatus
+{
+    /// <summary>
+    /// Pending is 0, so a new request defaults to Pending.
+    /// </summary>
+    Pending = 0,
+    Accepted = 1,
+    Rejected = 2,
+    Blocked = 3,
+}
