@@ -4,6 +4,9 @@
 /// </summary>
 public enum PaymentMethod
 {
+    /// <summary>No method chosen yet (a new order).</summary>
+    None = 0,
+
     /// <summary>
     /// [1] 信用卡 (Credit Card)
     /// 例如：Visa、MasterCard、JCB、American Express (AmEx) 等。

@@ -161,17 +161,17 @@ namespace Zalrator.Application.Extensions
             // Target / NativeChunks / Native(레거시) 3건을 DTO로 표준화
             var targetDto = OverrideFactories.CreateTargetChunks(userId, lessonUid, lessonItemUid, targetChunks);
             // The legacy Native entry carries langNative like the chunk entry, while the target
-            // entry always has a null LangNative.
+            // entry always has a null Lang.
             var nativeDto = OverrideFactories.CreateNative(userId, lessonUid, lessonItemUid, langNative, native);
             var chunksDto = OverrideFactories.CreateNativeChunks(userId, lessonUid, lessonItemUid, langNative, nativeChunks);
 
             return new OverridesDto(
-                Exists: exists,
+                IsOverride: exists,
                 UserId: userId,
                 LessonUid: lessonUid,
-                LessonItemUid: lessonItemUid,
+                ItemUid: lessonItemUid,
                 langNative,
-                Target: targetDto,
+                TargetChunks: targetDto,
                 Native: nativeDto,
                 NativeChunks: chunksDto
             );
@@ -227,7 +227,7 @@ namespace Zalrator.Application.Extensions
                 // A Type outside the three cases falls through and is added unchanged.
                 switch (dto.Type)
                 {
-                    case OverrideKind.Target:
+                    case OverrideKind.TargetChunks:
                         if (targetDict.TryGetValue(dto.ItemUid, out var t1))
                             item = dto with { Text = t1.TargetChunks, UpdatedAt = t1.UpdatedAt };
                         break;
@@ -262,12 +262,12 @@ namespace Zalrator.Application.Extensions
 
             public static OverrideDto CreateTargetChunks(string userId, string lessonUid, string itemUid, string? text, bool isDeleted = false)
                 => new(
-                    Type: OverrideKind.Target,
+                    Type: OverrideKind.TargetChunks,
                     UserId: userId,
                     LessonUid: lessonUid,
                     ItemUid: itemUid,
                     Text: text ?? string.Empty,
-                    LangNative: null,
+                    Lang: null,
                     IsDeleted: isDeleted,
                     UpdatedAt: Now());
 
@@ -278,7 +278,7 @@ namespace Zalrator.Application.Extensions
                     LessonUid: lessonUid,
                     ItemUid: itemUid,
                     Text: text ?? string.Empty,
-                    LangNative: langNative,
+                    Lang: langNative,
                     IsDeleted: isDeleted,
                     UpdatedAt: Now());
 
@@ -289,7 +289,7 @@ namespace Zalrator.Application.Extensions
                     LessonUid: lessonUid,
                     ItemUid: itemUid,
                     Text: text ?? string.Empty,
-                    LangNative: langNative,
+                    Lang: langNative,
                     IsDeleted: isDeleted,
                     UpdatedAt: Now());
         }

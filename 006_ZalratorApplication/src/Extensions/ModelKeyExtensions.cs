@@ -1,4 +1,3 @@
-using Zalrator.Contracts.Shared.Enums;
 
 namespace Zalrator.Application.Extensions;
 
@@ -8,7 +7,7 @@ public static class ModelKeyExtensions
     {
         AiProvider.Azure  => "azure",
         AiProvider.Google => "google",
-        AiProvider.Open_AI => "openai",
+        AiProvider.OpenAI => "openai",
         _ => throw new ArgumentOutOfRangeException(nameof(provider), provider, null)
     };
 
@@ -19,15 +18,15 @@ public static class ModelKeyExtensions
     public static string ToModelKey(this AiModel model)
         => model switch
         {
-            AiModel.GPT_5_NANO => "gpt5-nano",
-            AiModel.GPT_4o_MINI => "gpt-4o-mini",
+            AiModel.Gpt5Nano => "gpt5-nano",
+            AiModel.Gpt4oMini => "gpt-4o-mini",
             // TTS persistent style id 從 2000 起跳（見 AiModel enum 註解）
-            AiModel.TTS_Neural => "neural",
-            AiModel.TTS_WaveNet => "wavenet",
+            AiModel.AzureNeural => "neural",
+            AiModel.GoogleWaveNet => "wavenet",
             _ => model.ToString().ToLowerInvariant(),
         };
     /// <summary>
-    /// Builds a pricing lookup key as feature.provider.model, e.g. Azure with GPT_4o_MINI and the
+    /// Builds a pricing lookup key as feature.provider.model, e.g. Azure with Gpt4oMini and the
     /// default feature gives "llm.azure.gpt-4o-mini". Unknown providers throw; unmapped models fall
     /// back to their lowercased enum name.
     /// </summary>

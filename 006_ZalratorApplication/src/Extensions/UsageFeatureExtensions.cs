@@ -1,4 +1,3 @@
-using Zalrator.Contracts.Shared.Enums;
 
 namespace Zalrator.Application.Extensions;
 
@@ -10,7 +9,7 @@ public static class UsageFeatureExtensions
     /// </summary>
     public static string ToKey(this UsageFeature f) => f switch
     {
-        UsageFeature.TTS        => "tts",
+        UsageFeature.Tts        => "tts",
         UsageFeature.Translator => "translator",
         _                       => "llm",
     };
@@ -21,8 +20,8 @@ public static class UsageFeatureExtensions
     /// </summary>
     public static UsageFeature Parse(string s) => (s ?? "").ToLowerInvariant() switch
     {
-        "tts"        => UsageFeature.TTS,
+        "tts"        => UsageFeature.Tts,
         "translator" => UsageFeature.Translator,
-        _            => UsageFeature.LLM
+        _            => UsageFeature.Llm
     };
 }

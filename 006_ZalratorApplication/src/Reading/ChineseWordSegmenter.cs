@@ -44,10 +44,10 @@ namespace Zalrator.Application.Reading
 				searchFrom = end;
 
 				// Only tokens with a CJK Unified Ideograph (U+4E00–U+9FFF) count as words; digits,
-				// Latin and punctuation become symbols.
+				// Latin and punctuation become Other tokens.
 				var kind = IsChineseWord(word)
 					? SegmentTokenKind.Word
-					: SegmentTokenKind.Symbol;
+					: SegmentTokenKind.Other;
 
 				string? ttsReading = null;
 				try
@@ -67,11 +67,9 @@ namespace Zalrator.Application.Reading
 					End: end,
 					Kind: kind,
 					Lemma: word,
-					ReadingValue: word,
-					TtsReading: ttsReading,
-					LangCode: null,
-					PartOfSpeech: null,
-					InflectionInfo: null,
+					DictionaryForm: word,
+					Reading: ttsReading,
+					Pos: null,
 					LexemeKey: lexemeKey));
 			}
 
@@ -90,17 +88,17 @@ namespace Zalrator.Application.Reading
 			if (token is null)
 			{
 				return new SegmentSelection(
-					SelectedText: "",
+					Text: "",
 					Start: caretIndex,
 					End: caretIndex,
-					TokensInSelection: Array.Empty<SegmentToken>());
+					TokensInside: Array.Empty<SegmentToken>());
 			}
 
 			return new SegmentSelection(
-				SelectedText: text.Substring(token.Start, token.End - token.Start),
+				Text: text.Substring(token.Start, token.End - token.Start),
 				Start: token.Start,
 				End: token.End,
-				TokensInSelection: new[] { token });
+				TokensInside: new[] { token });
 		}
 
 		public SegmentSelection ResolveRange(
@@ -125,10 +123,10 @@ namespace Zalrator.Application.Reading
 			if (tokens.Count == 0)
 			{
 				return new SegmentSelection(
-					SelectedText: text.Substring(start, end - start),
+					Text: text.Substring(start, end - start),
 					Start: start,
 					End: end,
-					TokensInSelection: Array.Empty<SegmentToken>());
+					TokensInside: Array.Empty<SegmentToken>());
 			}
 
 			// The selection widens to whole tokens touched by the range.
@@ -136,10 +134,10 @@ namespace Zalrator.Application.Reading
 			var resolvedEnd = tokens.Max(x => x.End);
 
 			return new SegmentSelection(
-				SelectedText: text.Substring(resolvedStart, resolvedEnd - resolvedStart),
+				Text: text.Substring(resolvedStart, resolvedEnd - resolvedStart),
 				Start: resolvedStart,
 				End: resolvedEnd,
-				TokensInSelection: tokens);
+				TokensInside: tokens);
 		}
 
 		private static bool IsChineseWord(string text)

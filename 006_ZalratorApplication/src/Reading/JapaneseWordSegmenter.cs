@@ -64,11 +64,11 @@ public sealed class JapaneseWordSegmenter : IWordSegmenter
 			var isPunctuation = SegmentTextHelper.IsIgnorablePunctuation(surface);
 			var kind = IsJapaneseContentWord(partOfSpeech) && !isPunctuation
 				? SegmentTokenKind.Word
-				: SegmentTokenKind.Symbol;
+				: SegmentTokenKind.Other;
 
 			var lemma = string.IsNullOrWhiteSpace(baseForm) ? surface : baseForm;
 			var lexemeKey = kind == Contracts.Shared.SegmentTokenKind.Word
-				? LexemeHelper.MakeLexemeKey(langTarget, surface, lemma: null, readingValue: lemma)
+				? LexemeHelper.MakeLexemeKey(langTarget, surface, lemma: null, dictionaryForm: lemma)
 				: null;
 
 			result.Add(new SegmentToken(
@@ -77,11 +77,9 @@ public sealed class JapaneseWordSegmenter : IWordSegmenter
 				End: end,
 				Kind: kind,
 				Lemma: lemma,
-				ReadingValue: lemma,
-				TtsReading: ttsReading,
-				LangCode: null,
-				PartOfSpeech: partOfSpeech,
-				InflectionInfo: null,
+				DictionaryForm: lemma,
+				Reading: ttsReading,
+				Pos: partOfSpeech,
 				LexemeKey: lexemeKey));
 		}
 
@@ -101,15 +99,15 @@ public sealed class JapaneseWordSegmenter : IWordSegmenter
 
 		return token is null
 			? new SegmentSelection(
-				SelectedText: "",
+				Text: "",
 				Start: caretIndex,
 				End: caretIndex,
-				TokensInSelection: Array.Empty<SegmentToken>())
+				TokensInside: Array.Empty<SegmentToken>())
 			: new SegmentSelection(
-				SelectedText: text.Substring(token.Start, token.End - token.Start),
+				Text: text.Substring(token.Start, token.End - token.Start),
 				Start: token.Start,
 				End: token.End,
-				TokensInSelection: [token]);
+				TokensInside: [token]);
 	}
 
 	/// <summary>
@@ -133,10 +131,10 @@ public sealed class JapaneseWordSegmenter : IWordSegmenter
 		var resolvedEnd = tokens.Max(x => x.End);
 
 		return new SegmentSelection(
-			SelectedText: text.Substring(resolvedStart, resolvedEnd - resolvedStart),
+			Text: text.Substring(resolvedStart, resolvedEnd - resolvedStart),
 			Start: resolvedStart,
 			End: resolvedEnd,
-			TokensInSelection: tokens);
+			TokensInside: tokens);
 	}
 
 	private static bool IsJapaneseContentWord(string? pos)

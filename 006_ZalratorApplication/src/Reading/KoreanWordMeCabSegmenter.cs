@@ -82,11 +82,9 @@ public sealed class KoreanWordMeCabSegmenter : IWordSegmenter
 				End: end,
 				Kind: SegmentTokenKind.Word,
 				Lemma: lemma,
-				ReadingValue: lemma,
-				TtsReading: ttsReading,
-				LangCode: null,
-				PartOfSpeech: pos,
-				InflectionInfo: null,
+				DictionaryForm: lemma,
+				Reading: ttsReading,
+				Pos: pos,
 				LexemeKey: lexemeKey));
 
 			searchFrom = end;

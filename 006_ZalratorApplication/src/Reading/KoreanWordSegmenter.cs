@@ -62,7 +62,7 @@ public sealed class KoreanWordSegmenter : IWordSegmenter
         if (hit == null)
             return new SegmentSelection(
                 Text: "", Start: caretIndex, End: caretIndex,
-                Tokens: Array.Empty<SegmentToken>());
+                TokensInside: Array.Empty<SegmentToken>());
 
         return new SegmentSelection(hit.Text, hit.Start, hit.End, new[] { hit });
     }
@@ -82,7 +82,7 @@ public sealed class KoreanWordSegmenter : IWordSegmenter
                 Text: text.Substring(start, end - start),
                 Start: start,
                 End: end,
-                Tokens: Array.Empty<SegmentToken>());
+                TokensInside: Array.Empty<SegmentToken>());
 
         var span0 = picked.Min(t => t.Start);
         var span1 = picked.Max(t => t.End);
@@ -90,7 +90,7 @@ public sealed class KoreanWordSegmenter : IWordSegmenter
             Text: text.Substring(span0, span1 - span0),
             Start: span0,
             End: span1,
-            Tokens: picked);
+            TokensInside: picked);
     }
 
     // 超保守正規化：不碰文法化，只處理「少數高頻、不易誤傷」的結尾

@@ -96,7 +96,7 @@ public sealed class WordSegmenter : IWordSegmenter
                 Text: text.Substring(hit.Start, hit.End - hit.Start),
                 Start: hit.Start,
                 End: hit.End,
-                Tokens: new[] { hit });
+                TokensInside: new[] { hit });
 
         // nearest search
         for (int d = 1; d <= options.NearestSearchRadius; d++)
@@ -112,7 +112,7 @@ public sealed class WordSegmenter : IWordSegmenter
                         Text: text.Substring(hit.Start, hit.End - hit.Start),
                         Start: hit.Start,
                         End: hit.End,
-                        Tokens: new[] { hit });
+                        TokensInside: new[] { hit });
             }
 
             if (right < text.Length)
@@ -123,7 +123,7 @@ public sealed class WordSegmenter : IWordSegmenter
                         Text: text.Substring(hit.Start, hit.End - hit.Start),
                         Start: hit.Start,
                         End: hit.End,
-                        Tokens: new[] { hit });
+                        TokensInside: new[] { hit });
             }
         }
 
@@ -157,7 +157,7 @@ public sealed class WordSegmenter : IWordSegmenter
             Text: text.Substring(spanStart, spanEnd - spanStart),
             Start: spanStart,
             End: spanEnd,
-            Tokens: picked);
+            TokensInside: picked);
     }
 
     private static SegmentTokenKind MapKind(string luceneType)

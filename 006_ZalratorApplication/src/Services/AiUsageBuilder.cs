@@ -122,7 +122,7 @@ public sealed class AiUsageBuilder
             PlanCode = planCode,
             CorrelationId = correlationId,
 
-            CharCount = (feature == UsageFeature.TTS || feature == UsageFeature.TranslateText) ? usage.CharCount : 0,
+            CharCount = (feature == UsageFeature.Tts || feature == UsageFeature.Translator) ? usage.CharCount : 0,
             InputTokens = usage.InputTokens,
             OutputTokens = usage.OutputTokens,
             TotalTokens = totalTokens,

@@ -74,7 +74,7 @@ public class UsagePricer
 
 		// LLM and openai refs point at the input-direction price, so a fallback lookup prices all
 		// tokens at the ".in" rate.
-		if (feature.ToLower() == UsageFeature.LLM.ToString().ToLower() || providerKey.ToLower() == "openai")
+		if (feature.ToLower() == UsageFeature.Llm.ToString().ToLower() || providerKey.ToLower() == "openai")
 			return $"{feature}.{providerKey}.{modelKey}.in";
 
 		return $"{feature}.{providerKey}.{modelKey}";

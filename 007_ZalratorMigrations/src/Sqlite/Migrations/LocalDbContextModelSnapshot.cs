@@ -13,6 +13,27 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             // This annotation records the framework version that produced the model. It is
             // compared when the next migration is added.
             modelBuilder.HasAnnotation("ProductVersion", "10.0.1");
+            modelBuilder.Entity("Zalrator.Domain.Entities.AiDirectUsageLog", b => {
+                b.Property<string>("Uid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                // decimal has no SQLite type of its own: it is stored as TEXT.
+                b.Property<decimal>("AuCharged").HasColumnType("TEXT");
+                b.Property<decimal>("AuComputed").HasColumnType("TEXT");
+                b.Property<string>("Channel").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<bool>("ChargeApplied").HasColumnType("INTEGER");
+                b.Property<decimal>("CostUsd").HasColumnType("TEXT");
+                b.Property<System.DateTimeOffset>("CreatedAt").HasColumnType("TEXT");
+                b.Property<string>("Feature").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LessonUid").HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("MetaJson").HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Model").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Provider").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<int>("TokensIn").HasColumnType("INTEGER");
+                b.Property<int>("TokensOut").HasColumnType("INTEGER");
+                b.Property<string>("UserId").HasColumnType("TEXT").UseCollation("NOCASE");
+                b.HasKey("Uid");
+                b.ToTable("ai_direct_usage_log");
+            });
+
             modelBuilder.Entity("Zalrator.Domain.Entities.AudioFileItem", b => {
                 // An INTEGER primary key in SQLite aliases the rowid and is filled on insert when
                 // left at its default.
@@ -209,12 +230,12 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<bool>("IsArchived").HasColumnType("INTEGER");
                 b.Property<bool>("IsDeleted").HasColumnType("INTEGER");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
-                b.Property<string>("LangTarget").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LangTarget").HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
-                b.Property<string>("Title").IsRequired().HasMaxLength(50).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Title").HasMaxLength(50).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.Property<string>("UpdatedBy").HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("UserId").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("UserId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("Visibility").HasColumnType("INTEGER");
                 b.HasKey("LBUid");
                 b.ToTable("learning_book");
@@ -246,15 +267,15 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<bool>("HasQuiz").HasColumnType("INTEGER");
                 b.Property<bool>("IsArchived").HasColumnType("INTEGER");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
-                b.Property<string>("LBUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("SourceId").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("SourceTable").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LBUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("SourceId").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("SourceTable").HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("SourceType").HasColumnType("INTEGER");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
-                b.Property<string>("TargetLang").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("TargetLang").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.Property<string>("UpdatedBy").HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("UserId").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("UserId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.HasKey("LearningItemUid");
                 // Besides the unique composite, these indexes cover lookups by book alone, and by
                 // user and language either by book or by source, each in left-prefix order.
@@ -271,27 +292,27 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.Lesson", b => {
                 b.Property<string>("LessonUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Auditor").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("CategoryID").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("CategoryID").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("CourseUid").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("CoverImg").HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("CreatedAt").HasColumnType("TEXT");
                 b.Property<string>("CreatedBy").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Duration").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("Hashtags").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Hashtags").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<string>("LangTarget").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int?>("Length").HasMaxLength(10).HasColumnType("INTEGER");
-                b.Property<string>("LessonCode").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LessonCode").HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("LessonNo").HasColumnType("INTEGER");
                 b.Property<string>("LessonTitle").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("LessonType").HasColumnType("INTEGER");
                 b.Property<string>("Level").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("LikeCount").HasColumnType("INTEGER");
-                b.Property<string>("Memo").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Memo").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("OwnerId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("PublisherId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("RoleID").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("SourceUrl").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("RoleID").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("SourceUrl").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.Property<string>("UpdatedBy").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -354,7 +375,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<int>("ItemType").HasColumnType("INTEGER");
                 b.Property<string>("Lemma").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("LessonUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LessonUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Level").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("OrderNo").HasColumnType("INTEGER");
                 b.Property<string>("OwnerId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -383,8 +404,8 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<int?>("End").HasColumnType("INTEGER");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<string>("LessonItemUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("LessonUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("LexemeKey").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LessonUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LexemeKey").HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int?>("Start").HasColumnType("INTEGER");
                 b.Property<string>("Surface").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
@@ -421,13 +442,13 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<int>("Grade").HasColumnType("INTEGER");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<int?>("Lapses").HasColumnType("INTEGER");
-                b.Property<string>("LexemeKey").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LexemeKey").HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int?>("Reps").HasColumnType("INTEGER");
                 b.Property<string>("SourceHint").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.Property<System.DateTime?>("UploadedAt").HasColumnType("TEXT");
-                b.Property<string>("UserId").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("UserId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.HasKey("Uid");
                 // One grade exists per user per lexeme. Updating a grade must target the existing
                 // row rather than insert.
@@ -480,7 +501,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<int>("ElapsedMs").HasColumnType("INTEGER");
                 b.Property<int>("Grade").HasColumnType("INTEGER");
                 b.Property<bool>("IsCorrect").HasColumnType("INTEGER");
-                b.Property<string>("QuestionUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("QuestionUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("SelectedIndex").HasColumnType("INTEGER");
                 b.HasKey("AttemptUid");
                 b.HasIndex("QuestionUid");
@@ -490,11 +511,11 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.QuizOption", b => {
                 b.Property<string>("OptionUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("AudioPath").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("ContentHtml").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("ContentHtml").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("ImagePath").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("Index").HasColumnType("INTEGER");
                 b.Property<bool>("IsCorrect").HasColumnType("INTEGER");
-                b.Property<string>("QuestionUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("QuestionUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.HasKey("OptionUid");
                 // Option positions are unique within a question, so two options cannot share an
                 // Index. Reordering options has to avoid a transient duplicate, for example by
@@ -509,15 +530,15 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<System.DateTime>("CreatedAt").HasColumnType("TEXT");
                 b.Property<string>("Difficulty").HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("ExplanationHtml").HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("Origin").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("OriginId").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Origin").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("OriginId").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SentenceItemUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SessionUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SourceId").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SourceTable").HasMaxLength(30).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("StemHtml").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("StemHtml").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("TagsJson").HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("Type").IsRequired().HasMaxLength(30).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Type").HasMaxLength(30).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.HasKey("QuestionUid");
                 b.HasIndex("SessionUid");
@@ -534,7 +555,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<string>("SourceType").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Title").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
-                b.Property<string>("UserId").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("UserId").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.HasKey("SessionUid");
                 b.ToTable("quiz_session");
             });
@@ -542,9 +563,9 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.Role", b => {
                 b.Property<int>("Id").ValueGeneratedOnAdd().HasColumnType("INTEGER");
                 b.Property<System.DateTime>("CreatedAt").HasColumnType("TEXT");
-                b.Property<string>("Lang").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Lang").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("OrderNo").HasColumnType("INTEGER");
-                b.Property<string>("RoleID").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("RoleID").HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("RoleName").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.HasKey("Id");
@@ -564,7 +585,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<string>("Meaning").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("PartOfSpeech").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("SenseIndex").HasColumnType("INTEGER");
-                b.Property<string>("SenseJson").HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("SenseJson").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SenseKey").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SentenceLessonItemUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Surface").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -605,7 +626,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<double>("Difficulty").HasColumnType("REAL");
                 b.Property<System.DateTime?>("DueAt").HasColumnType("TEXT");
                 b.Property<string>("FsrsJson").HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("FsrsState").HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("FsrsState").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("Interval").HasColumnType("INTEGER");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<int>("Lapses").HasColumnType("INTEGER");
@@ -615,7 +636,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<int>("PromptMask").HasColumnType("INTEGER");
                 b.Property<int>("Reps").HasColumnType("INTEGER");
                 b.Property<string>("SourceId").IsRequired().HasMaxLength(128).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("SourceRootId").IsRequired().HasMaxLength(128).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("SourceRootId").HasMaxLength(128).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SourceTable").IsRequired().HasMaxLength(30).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<double>("Stability").HasColumnType("REAL");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
@@ -735,10 +756,10 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.UserLessonFolder", b => {
                 b.Property<string>("FolderUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("CreatedAt").HasColumnType("TEXT");
-                b.Property<string>("FolderTitle").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("FolderTitle").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("ParentFolderUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("SortOrder").HasColumnType("INTEGER");
-                b.Property<string>("UserId").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("UserId").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.HasKey("FolderUid");
                 b.ToTable("user_lesson_folder");
             });
@@ -822,7 +843,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<string>("HtmlSanitized").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<string>("LangNative").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("LessonUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LessonUid").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SourceTable").IsRequired().HasMaxLength(64).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SourceUid").IsRequired().HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
@@ -877,10 +898,10 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<string>("ImagePath").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
                 b.Property<bool>("IsVerified").HasColumnType("INTEGER");
-                b.Property<string>("LangNative").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LangNative").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("LangTarget").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("Lemma").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("Level").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Lemma").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Level").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("LexemeId").IsRequired().HasMaxLength(64).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("LookupJson").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("NativeMeaning").HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -902,18 +923,18 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.WordForm", b => {
                 b.Property<string>("FormId").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("CreatedAt").HasColumnType("TEXT");
-                b.Property<string>("CreatedBy").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("CreatedBy").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("FormText").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("FormTextNorm").IsRequired().HasMaxLength(100).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
-                b.Property<string>("LangTarget").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LangTarget").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("LexemeId").IsRequired().HasMaxLength(64).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Note").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int?>("Source").HasMaxLength(10).HasColumnType("INTEGER");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
                 b.Property<string>("Tense").IsRequired().HasMaxLength(20).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
-                b.Property<string>("UpdatedBy").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("UpdatedBy").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.HasKey("FormId");
                 b.HasIndex("LexemeId");
                 // LangTarget is nullable and NULLs are distinct in SQLite unique indexes. Two
@@ -949,7 +970,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<bool>("IsVerified").HasColumnType("INTEGER");
                 b.Property<string>("Language").IsRequired().HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Level").HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("Memo").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Memo").HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("PhraseText").IsRequired().HasMaxLength(200).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("PhraseType").HasColumnType("INTEGER");
                 b.Property<string>("SourceId").HasMaxLength(36).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -968,8 +989,8 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<System.DateTime>("CreatedAt").HasColumnType("TEXT");
                 b.Property<string>("CreatedBy").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<bool>("IsToDelete").HasColumnType("INTEGER");
-                b.Property<string>("LangNative").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
-                b.Property<string>("LangTarget").IsRequired().HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LangNative").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("LangTarget").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("Level").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<int>("SenseIndex").HasColumnType("INTEGER");
                 b.Property<string>("Sentence").IsRequired().HasMaxLength(300).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -977,7 +998,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.Property<string>("SourceId").HasMaxLength(64).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("SourceTable").HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime?>("SyncedAt").HasColumnType("TEXT");
-                b.Property<string>("Translation").IsRequired().HasMaxLength(300).HasColumnType("TEXT").UseCollation("NOCASE");
+                b.Property<string>("Translation").HasMaxLength(300).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<System.DateTime>("UpdatedAt").HasColumnType("TEXT");
                 b.Property<string>("UpdatedBy").HasMaxLength(10).HasColumnType("TEXT").UseCollation("NOCASE");
                 b.Property<string>("WordId").IsRequired().HasMaxLength(64).HasColumnType("TEXT").UseCollation("NOCASE");
@@ -1055,7 +1076,9 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.LearningItem", b => {
                 b.HasOne("Zalrator.Domain.Entities.LearningBook", "Book")
                     .WithMany()
-                    .HasForeignKey("LBUid");
+                    .HasForeignKey("LBUid")
+                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade)
+                    .IsRequired();
                 b.Navigation("Book");
             });
 
@@ -1083,8 +1106,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.HasOne("Zalrator.Domain.Entities.Lesson", "Lesson")
                     .WithMany("Items")
                     .HasForeignKey("LessonUid")
-                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade)
-                    .IsRequired();
+                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
                 b.HasOne("Zalrator.Domain.Entities.LessonItem", "Sentence")
                     .WithMany()
                     .HasForeignKey("SentenceItemUid")
@@ -1128,8 +1150,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.HasOne("Zalrator.Domain.Entities.QuizQuestion", "Question")
                     .WithMany("Attempts")
                     .HasForeignKey("QuestionUid")
-                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade)
-                    .IsRequired();
+                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
                 b.Navigation("Question");
             });
 
@@ -1137,8 +1158,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
                 b.HasOne("Zalrator.Domain.Entities.QuizQuestion", "Question")
                     .WithMany("Options")
                     .HasForeignKey("QuestionUid")
-                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade)
-                    .IsRequired();
+                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
                 b.Navigation("Question");
             });
 
@@ -1169,9 +1189,7 @@ namespace Zalrator.Migrations.Sqlite.Migrations {
             modelBuilder.Entity("Zalrator.Domain.Entities.UserNote", b => {
                 b.HasOne("Zalrator.Domain.Entities.Lesson", "Lesson")
                     .WithMany()
-                    .HasForeignKey("LessonUid")
-                    .OnDelete(Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade)
-                    .IsRequired();
+                    .HasForeignKey("LessonUid");
                 b.Navigation("Lesson");
             });
 

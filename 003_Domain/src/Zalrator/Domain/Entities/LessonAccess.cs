@@ -38,7 +38,7 @@ namespace Zalrator.Domain.Entities
         /// <summary>
         /// 访问权限类型
         /// </summary>
-        public LessonAccessType AccessType { get; set; } = LessonAccessType.ReadOnly;
+        public LessonAccessType AccessType { get; set; } = LessonAccessType.Use;
 
         /// <summary>
         /// 授权人（谁给的权限）

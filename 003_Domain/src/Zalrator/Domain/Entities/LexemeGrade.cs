@@ -26,7 +26,7 @@ public sealed class LexemeGrade
     /// <summary>
     /// New rows start at Unknown until they are graded.
     /// </summary>
-    public FsrsGrade Grade { get; set; } = FsrsGrade.Unknown;
+    public FsrsGrade Grade { get; set; } = FsrsGrade.None;
 
     /// <summary>
     /// Reps, Lapses and DueAt are all nullable, so an ungraded row has none of them.

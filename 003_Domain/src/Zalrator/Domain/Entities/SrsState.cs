@@ -43,8 +43,8 @@ namespace Zalrator.Domain.Entities
         /// The prompt and answer masks each choose which flashcard elements appear on that side of
         /// the card.
         /// </summary>
-        public Lexicon.Flashcard.FlashcardElement PromptMask { get; set; }
-        public Lexicon.Flashcard.FlashcardElement AnswerMask { get; set; }
+        public FlashcardElement PromptMask { get; set; }
+        public FlashcardElement AnswerMask { get; set; }
 
         // ---- FSRS 狀態欄位（FsrsState 序列化存於 FsrsJson）----
         public double Stability { get; set; }
@@ -65,7 +65,7 @@ namespace Zalrator.Domain.Entities
         /// <summary>
         /// Null until the card has received its first grade.
         /// </summary>
-        public Lexicon.Rxos.Fsrs.FsrsGrade? LastGrade { get; set; }
+        public FsrsGrade? LastGrade { get; set; }
 
         /// <summary>FSRS 內部狀態枚舉（(FsrsStateKind)X).ToString()）</summary>
         [StringLength(20)]

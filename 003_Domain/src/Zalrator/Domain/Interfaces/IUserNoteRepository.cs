@@ -1,7 +1,6 @@
 using Zalrator.Domain.Entities;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static Zalrator.Domain.Extensions.ValidationExtensions;
 
 namespace Zalrator.Domain.Interfaces;
 

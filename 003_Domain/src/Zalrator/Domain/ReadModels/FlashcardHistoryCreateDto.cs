@@ -1,5 +1,4 @@
 using Zalrator.Domain.Entities;
-using Zalrator.Domain.Constants;
 
 namespace Zalrator.Domain.ReadModels;
 

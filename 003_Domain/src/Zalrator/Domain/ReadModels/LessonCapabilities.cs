@@ -16,11 +16,11 @@ public record LessonCapabilities(
 public static class LessonCapabilityExtensions
 {
 	/// <summary>
-	/// A lesson with null OwnerId is Portal scope and never editable; sharing is always allowed.
+	/// A lesson with null OwnerId is Official (portal) scope and never editable; sharing is always allowed.
 	/// </summary>
 	public static LessonCapabilities EvalCaps(this Lesson l, string userId)
 		=> new LessonCapabilities(
-			(l.OwnerId is null ? LessonScope.Portal : LessonScope.User),
+			(l.OwnerId is null ? LessonScope.Official : LessonScope.Authored),
 			(l.OwnerId == userId),
 			true,
 			(l.OwnerId == userId),

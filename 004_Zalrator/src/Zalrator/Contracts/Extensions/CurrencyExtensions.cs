@@ -7,14 +7,14 @@ public static class CurrencyExtensions
     /// </summary>
     public static string GetSymbol(this Currency c) => c switch
     {
-        Currency.TWD => "NT$",
+        Currency.NTD => "NT$",
         Currency.USD => "US$",
         _ => "$"
     };
 
     public static string GetCode(this Currency c) => c switch
     {
-        Currency.TWD => "TWD",
+        Currency.NTD => "TWD",
         Currency.USD => "USD",
         _ => "USD"
     };

@@ -71,10 +71,10 @@ public static class LessonExtension
 
     public static UserLessonLink ToClass(this UserLessonLinkDto dto) =>
         new(
-            LinkUid: dto.LinkUid,
-            UserId: dto.UserId,
-            LessonUid: dto.LessonUid,
-            IsDelete: dto.IsDelete
+            linkUid: dto.LinkUid,
+            userId: dto.UserId,
+            lessonUid: dto.LessonUid,
+            isToDelete: dto.IsDelete
         );
 
     public static WordDto ToDto(this Word w) => new WordDto(

@@ -1,4 +1,3 @@
-using Zalrator.Domain.Shared;
 
 namespace Zalrator.Contracts.Shared;
 

@@ -1,4 +1,3 @@
-using Zalrator.Domain.Entities.CoursesAndLessons;
 
 namespace Zalrator.Contracts.Shared;
 

@@ -7,7 +7,7 @@ namespace Zalrator.Contracts.Shared
 	{
 		public string LessonItemUid { get; init; } = string.Empty;
 		public string LessonUid { get; init; } = string.Empty;
-		public LessonItemType ItemType { get; init; } = LessonItemType.Other;
+		public LessonItemType ItemType { get; init; } = LessonItemType.None;
 		public int OrderNo { get; init; }
 		public string Target
 		{

@@ -1,4 +1,3 @@
-using Zalrator.Contracts.Payments;
 
 namespace Zalrator.Contracts.Shared;
 

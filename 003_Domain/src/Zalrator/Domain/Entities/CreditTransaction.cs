@@ -1,0 +1,20 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Zalrator.Domain.Entities
+{
+    /// <summary>One movement of a user's credits; a ReferenceUid is recorded at most once.</summary>
+    [Table("credit_transaction")]
+    public class CreditTransaction
+    {
+        [Key, StringLength(36)]
+        public string TxnUid { get; set; } = null!;
+
+        [Required]
+        public string UserId { get; set; } = null!;
+
+        public string? Reason { get; set; }
+        public string? Note { get; set; }
+        public string? ReferenceUid { get; set; }
+    }
+}

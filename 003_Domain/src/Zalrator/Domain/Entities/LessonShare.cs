@@ -1,0 +1,34 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Zalrator.Domain.Entities
+{
+    /// <summary>A lesson that its owner shares with one friend.</summary>
+    [Table("lesson_share")]
+    public class LessonShare
+    {
+        [Key, StringLength(36)]
+        public string ShareUid { get; set; } = null!;
+
+        [Required, StringLength(36)]
+        public string LessonUid { get; set; } = null!;
+
+        [Required, StringLength(10)]
+        public string OwnerUserId { get; set; } = null!;
+
+        [Required, StringLength(10)]
+        public string TargetUserId { get; set; } = null!;
+
+        public bool IsToDelete { get; set; }
+        public DateTime? SyncedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
+        public DateTime UpdatedAt { get; set; } = DateTime.UtcNow;
+
+        [ForeignKey(nameof(LessonUid))]
+        public Lesson Lesson { get; set; } = null!;
+
+        [ForeignKey(nameof(TargetUserId))]
+        public Friend TargetUser { get; set; } = null!;
+    }
+}
