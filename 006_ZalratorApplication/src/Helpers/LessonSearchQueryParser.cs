@@ -15,9 +15,9 @@ public static class LessonSearchQueryParser
         List<string> tags = HashtagHelper.Extract(query);
 
         string remain = query;
-        // 2️⃣ 移除 hashtags
-        foreach (var tag in tags)
-            remain = remain.Replace(tag, "");
+        // 2️⃣ 移除 hashtags（長的先移除，免得 #jp 切掉 #jpop 的開頭）
+        foreach (var tag in tags.OrderByDescending(t => t.Length))
+            remain = remain.Replace(tag, "", StringComparison.OrdinalIgnoreCase);
 
         // 3️⃣ 剩下的當一般關鍵字
         var keywords = remain.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
