@@ -5,7 +5,9 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+#if WINDOWS
 using Windows.System;
+#endif
 namespace RenraVel.Services.Remote
 {
     /// <summary>

@@ -24,7 +24,7 @@ public interface IAdminMembersApi
     // 체크박스 단건 토글용 API
     Task<ServiceResult<bool>> ToggleUserRoleAsync(string userId, string role, bool assign, CancellationToken ct);
     // Adming Member Detail(통합)
-    Task<ServiceResult<MemberDetailDto>> GetAdminDetailAsync(string userId, int page, int pageSize = 10, GroupByDate groupBy = GroupByDate.Day, CreditSource source = CreditSource.All, CancellationToken ct = default);
+    Task<ServiceResult<MemberDetailDto>> GetAdminDetailAsync(string userId, int page, int pageSize = 10, GroupByDate groupBy = GroupByDate.ByDay, CreditSource source = CreditSource.None, CancellationToken ct = default);
 
     // MemberDetail DTO (서버에서 한 번에 마련)
     Task<ServiceResult<MemberDetailDto>> GetDetailAsync(string userId, int page, int pageSize = 10, CancellationToken ct = default);

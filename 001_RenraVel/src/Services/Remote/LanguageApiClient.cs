@@ -1,5 +1,4 @@
 using RenraVel.Services.Api;
-using RenraVel.Services.Progress;
 using Zalrator.Application.Models;
 using Zalrator.Contracts.Shared;
 using System.Net.Http;

@@ -1,5 +1,4 @@
 using RenraVel.Services.Api;
-using RenraVel.Services.Progress;
 using Zalrator.Contracts.Shared;
 using Zalrator.Domain.Entities;
 

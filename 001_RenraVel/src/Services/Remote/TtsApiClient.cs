@@ -1,6 +1,5 @@
 using RenraVel.Handler;
 using RenraVel.Helpers;
-using RenraVel.Interface;
 using RenraVel.Models;
 using RenraVel.Services.Api;
 using Microsoft.Maui.Storage;

@@ -1,6 +1,5 @@
 using RenraVel.Helpers;
 using RenraVel.Models;
-using RenraVel.Services.Orchestrator;
 using RenraVel.Services.Remote;
 using Zalrator.Contracts.Shared;
 using Zalrator.Domain.Entities;

@@ -1,7 +1,6 @@
 using Zalrator.Contracts.Shared;
 using Zalrator.Domain.Entities;
 using RenraVel.Services.Api;
-using RenraVel.Services.Interfaces;
 using RenraVel.Services.LocalRepositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;

@@ -1,5 +1,4 @@
 using Zalrator.Domain.Interfaces;
-using RenraVel.Features.Quiz.ViewModels;
 using RenraVel.Helpers;
 using RenraVel.Services.Translators;
 using System;
@@ -7,8 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Zalrator.Contracts.Responses;
-using Zalrator.Contracts.Requests;
 using Zalrator.Contracts.Shared;
 
 

@@ -9,9 +9,9 @@ public interface IAITranslatorService
 {
     Task<IDictionary<TranslationRequest, string>> GetOrTranslateBatchAsync(string lessonUid, IEnumerable<TranslationRequest> reqs, CancellationToken ct = default);
     /// <summary>
-    /// Results are keyed by lesson, item, scope and both languages.
+    /// Results are keyed by source table, source uid, source field, target language and source key.
     /// </summary>
-    Task<Dictionary<(string lessonUid, string itemUid, string scope, string sourceLang, string transLang), string>> GetOrTranslateBatchByKeyAsync(string lessonUid, IEnumerable<TranslationRequest> reqs, CancellationToken ct = default);
+    Task<Dictionary<(string sourceTable, string sourceUid, string sourceField, string transLang, string? sourceKey), string>> GetOrTranslateBatchByKeyAsync(string lessonUid, IEnumerable<TranslationRequest> reqs, CancellationToken ct = default);
     /// <summary>
     /// Returns null when no translation is available for the request.
     /// </summary>
