@@ -24,7 +24,7 @@ namespace RenraVel.Services.Remote
         Task<bool> UnblockAsync(string linkUid, CancellationToken ct = default);
 
         // 서버에서 Friend 요약을 가져오기: AA(목록 싱크용), AB(친구 요약 도우미)
-        Task<FriendDto?> GetFriendSummaryAsync(string targetUserId, CancellationToken ct);
+        Task<FriendDto?> GetFriendSummaryAsync(string targetUserId, CancellationToken ct = default);
         // 조회
         Task<List<FriendLink>?> GetChangedListAsync(DateTime? since, CancellationToken ct = default);
     }

@@ -225,7 +225,7 @@ namespace RenraVel.Services.Sync
             // While offline the action goes straight into the queue with no remote attempt.
             if (!NetworkService.IsWebOnline)
             {
-                return _queueRepo.EnqueueAsync(entityType: EntityName, action: action, key: key, payload: payload, ct: ct);
+                return _queueRepo.EnqueueAsync(entityType: EntityName, actionType: action, entityKey: key, payload: payload, ct: ct);
             }
             return TryRemoteOrEnqueueAsync(
                 remoteCall: async () => {

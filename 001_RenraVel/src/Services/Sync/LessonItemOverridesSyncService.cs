@@ -107,16 +107,16 @@ namespace RenraVel.Services.Sync
             {
                 switch (item.Type)
                 {
-                    case OverrideKind.Target:
+                    case OverrideKind.TargetChunks:
                         await _targetRepo.UpsertAsync(userId, item.LessonUid, item.ItemUid, item.Text, ct);
                         applied++;
                         break;
-                    case OverrideKind.NativeLine:
+                    case OverrideKind.Native:
                         // Native rows need a language. Lang is assumed non-null for these kinds.
                         await _nativeRepo.UpsertAsync(userId, item.LessonUid, item.ItemUid, item.Lang!, item.Text, ct);
                         applied++;
                         break;
-                    case OverrideKind.NativeChunk:
+                    case OverrideKind.NativeChunks:
                         await _nchunksRepo.UpsertAsync(userId, item.LessonUid, item.ItemUid, item.Lang!, item.Text, ct);
                         applied++;
                         break;
@@ -156,7 +156,7 @@ namespace RenraVel.Services.Sync
         {
             if (!NetworkService.IsWebOnline)
             {
-                return _queueRepo.EnqueueAsync(entityType: EntityName, action: action, key: key, payload: payload, ct: ct);
+                return _queueRepo.EnqueueAsync(entityType: EntityName, actionType: action, entityKey: key, payload: payload, ct: ct);
             }
             return TryRemoteOrEnqueueAsync(
                 remoteCall: async () => {

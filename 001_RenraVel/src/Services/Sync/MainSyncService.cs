@@ -63,7 +63,7 @@ public class MainSyncService : ISyncService
                     nameof(Zalrator.Domain.Entities.Lesson) => await scope.ServiceProvider.GetRequiredService<ILessonSyncService>().ProcessActionAsync(action, ct),
                     nameof(Zalrator.Domain.Entities.LessonShare) => await scope.ServiceProvider.GetRequiredService<ILessonShareSyncService>().ProcessActionAsync(action, ct),
                     nameof(Zalrator.Domain.Entities.LessonItem) => await scope.ServiceProvider.GetRequiredService<ILessonItemSyncService>().ProcessActionAsync(action, ct),
-                    nameof(Zalrator.Domain.Entities.LessonItemOverride) => await scope.ServiceProvider.GetRequiredService<ILessonItemOverridesSyncService>().ProcessActionAsync(action, ct),
+                    "LessonItemOverride" => await scope.ServiceProvider.GetRequiredService<ILessonItemOverridesSyncService>().ProcessActionAsync(action, ct),
                     nameof(Zalrator.Domain.Entities.UserLessonLink) => await scope.ServiceProvider.GetRequiredService<IUserLessonLinkSyncService>().ProcessActionAsync(action, ct),
                     nameof(Zalrator.Domain.Entities.Translation) => await scope.ServiceProvider.GetRequiredService<ITranslationSyncService>().ProcessActionAsync(action, ct),
                     nameof(Zalrator.Domain.Entities.UserNote) => await scope.ServiceProvider.GetRequiredService<IUserNoteSyncService>().ProcessActionAsync(action, ct),

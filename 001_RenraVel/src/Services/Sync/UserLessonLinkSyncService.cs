@@ -179,7 +179,7 @@ public sealed class UserLessonLinkSyncService : IUserLessonLinkSyncService
         {
             await _queue.EnqueueAsync(
                 entityType: EntityName,
-                action: action,
+                actionType: action,
                 entityKey: $"{dto.UserId}|{dto.LessonUid}",
                 payload: dto,
                 ct: ct);
@@ -199,7 +199,7 @@ public sealed class UserLessonLinkSyncService : IUserLessonLinkSyncService
             {
                 await _queue.EnqueueAsync(
                     entityType: EntityName,
-                    action: action,
+                    actionType: action,
                     entityKey: $"{dto.UserId}|{dto.LessonUid}",
                     payload: dto,
                     ct: ct);
@@ -209,7 +209,7 @@ public sealed class UserLessonLinkSyncService : IUserLessonLinkSyncService
         {
             await _queue.EnqueueAsync(
                 entityType: EntityName,
-                action: action,
+                actionType: action,
                 entityKey: $"{dto.UserId}|{dto.LessonUid}",
                 payload: dto,
                 ct: ct);

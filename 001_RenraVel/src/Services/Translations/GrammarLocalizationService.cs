@@ -51,7 +51,7 @@ namespace RenraVel.Services.Translations
             CancellationToken ct = default)
         {
             // 1) 讀來源資料（Title/Summary/HtmlBody）
-            var rows = await _repo.GetGroupsByIdsAsync(groupIds, sourceLang, ct);
+            List<(string Id, string Title, string Summary, string Md)> rows = await _repo.GetGroupsByIdsAsync(groupIds, sourceLang, ct);
 
             // 2) 組成批次翻譯請求
             var reqs = new List<TranslationRequest>();
@@ -59,11 +59,11 @@ namespace RenraVel.Services.Translations
             // request has text.
             foreach (var r in rows)
             {
-                reqs.Add(new TranslationRequest("GrammarGroup", r.Id, "Title", sourceLang, transLang, r.Title ?? ""));
-                reqs.Add(new TranslationRequest("GrammarGroup", r.Id, "Summary", sourceLang, transLang, r.Summary ?? ""));
+                reqs.Add(new TranslationRequest("GrammarGroup", r.Id, "Title", sourceLang, transLang, r.Title ?? "", false));
+                reqs.Add(new TranslationRequest("GrammarGroup", r.Id, "Summary", sourceLang, transLang, r.Summary ?? "", false));
                 // The body is sent from the Md column and flagged as HTML so markup is kept
                 // through translation.
-                reqs.Add(new TranslationRequest("GrammarGroup", r.Id, "HtmlBody", sourceLang, transLang, r.Md ?? "", isHtml: true));
+                reqs.Add(new TranslationRequest("GrammarGroup", r.Id, "HtmlBody", sourceLang, transLang, r.Md ?? "", IsHtml: true));
             }
 
             // 3) 批次翻譯（命中快取直接回）
@@ -94,13 +94,13 @@ namespace RenraVel.Services.Translations
                                       CancellationToken ct = default)
         {
             // Note that the examples are loaded without the source language, unlike groups.
-            var rows = await _repo.GetExamplesByIdsAsync(exampleIds, ct);
+            List<(string ExampleId, string Snippet, string Note)> rows = await _repo.GetExamplesByIdsAsync(exampleIds, ct);
 
             var reqs = new List<TranslationRequest>();
             foreach (var e in rows)
             {
-                reqs.Add(new TranslationRequest("GrammarExample", e.ExampleId, "Snippet", sourceLang, transLang, e.Snippet ?? "", isHtml: true));
-                reqs.Add(new TranslationRequest("GrammarExample", e.ExampleId, "Note", sourceLang, transLang, e.Note ?? ""));
+                reqs.Add(new TranslationRequest("GrammarExample", e.ExampleId, "Snippet", sourceLang, transLang, e.Snippet ?? "", IsHtml: true));
+                reqs.Add(new TranslationRequest("GrammarExample", e.ExampleId, "Note", sourceLang, transLang, e.Note ?? "", false));
             }
 
             var map = await _ts.GetOrTranslateBatchAsync(null, reqs, ct);
@@ -127,12 +127,13 @@ namespace RenraVel.Services.Translations
             // 2) Build requests: only TopicTitle needs translation
             var reqs = topicIds.Select(t =>
                 new TranslationRequest(
-                    SourceKind: "GrammarTopic",
+                    SourceTable: "GrammarTopic",
                     SourceUid: t.TopicId,
                     SourceField: "TopicTitle",
                     SourceLang: sourceLang,
-                    TargetLang: transLang,
-                    SourceText: t.TopicTitle ?? ""
+                    TransLang: transLang,
+                    SourceValue: t.TopicTitle ?? "",
+                    IsHtml: false
                 )
             ).ToList();
 
@@ -165,12 +166,13 @@ namespace RenraVel.Services.Translations
             //// 2) 組翻譯請求（只翻譯 UnitTitle）
             var reqs = unitIds.Select(u =>
                 new TranslationRequest(
-                    SourceKind: "GrammarUnit",
+                    SourceTable: "GrammarUnit",
                     SourceUid: u.UnitID,
                     SourceField: "UnitTitle",
                     SourceLang: sourceLang,
-                    TargetLang: transLang,
-                    SourceText: u.UnitTitle ?? ""
+                    TransLang: transLang,
+                    SourceValue: u.UnitTitle ?? "",
+                    IsHtml: false
                 )
             ).ToList();
 

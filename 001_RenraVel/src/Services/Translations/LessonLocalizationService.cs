@@ -42,7 +42,7 @@ namespace RenraVel.Services.Translations
             string transLang,
             CancellationToken ct = default)
         {
-            var rows = await _lessonRepo.GetListByUidsAsync(lessonUids, ct);
+            List<(string LessonUid, string Title)> rows = await _lessonRepo.GetListByUidsAsync(lessonUids, ct);
 
             var reqs = rows
                 .Select(x => new TranslationRequest(
@@ -67,7 +67,7 @@ namespace RenraVel.Services.Translations
                 .Select(x =>
                 {
                     var req = reqIndex[x.LessonUid];
-                    // A missing translation falls back to the original title, so LocalTitle is
+                    // A missing translation falls back to the original title, so TitleNative is
                     // never null. An empty title gives an empty string on both sides.
                     var translated = map.TryGetValue(req, out var v)
                         ? v
@@ -76,7 +76,7 @@ namespace RenraVel.Services.Translations
                     return new LocalizedLessonDto(
                         LessonUid: x.LessonUid,
                         Title: x.Title ?? "",
-                        LocalTitle: translated
+                        TitleNative: translated
                     );
                 })
                 .ToList();
@@ -100,7 +100,7 @@ namespace RenraVel.Services.Translations
             var sentenceReqs = new List<TranslationRequest>(rows.Count);
             var chunkReqs = new List<TranslationRequest>();
 
-            // Each row produces exactly one sentence request. Only Chunks-type rows also produce
+            // Each row produces exactly one sentence request. Only Sentence-type (chunked) rows also produce
             // one request per chunk, so an item without chunk requests has no entry in
             // chunkIndexByItem.
             foreach (var (ItemUid, TargetChunks, ItemType) in rows)
@@ -119,13 +119,13 @@ namespace RenraVel.Services.Translations
                 ));
 
                 // מקטעים (Chunks) — אם זה Chunks
-                if (ItemType == LessonItemType.Chunks)
+                if (ItemType == LessonItemType.Sentence)
                 {
                     var chunks = ChunkingHelper.SplitChunks(TargetChunks);
                     for (int i = 0; i < chunks.Length; i++)
                     {
-                        // The chunk's position is stored as a string in Context so it can be
-                        // sorted back later. For a row with three chunks, Context takes the values
+                        // The chunk's position is stored as a string in SourceKey so it can be
+                        // sorted back later. For a row with three chunks, SourceKey takes the values
                         // "0", "1" and "2".
                         chunkReqs.Add(new TranslationRequest(
                             "LessonItem",
@@ -168,9 +168,9 @@ namespace RenraVel.Services.Translations
                 var translatedChunks = new List<string>();
                 if (chunkIndexByItem.TryGetValue(ItemUid, out var chunkReqsForItem))
                 {
-                    // כל מקטע יזוהה לפי index מתוך ה-Context כדי לשמור על סדר מקורי
+                    // כל מקטע יזוהה לפי index מתוך ה-SourceKey כדי לשמור על סדר מקורי
                     var orderedChunks = chunkReqsForItem
-                        .OrderBy(r => int.Parse(r.Context ?? "0"))
+                        .OrderBy(r => int.Parse(r.SourceKey ?? "0"))
                         .ToList();
 
                     foreach (var cr in orderedChunks)

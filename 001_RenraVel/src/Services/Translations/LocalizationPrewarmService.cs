@@ -54,9 +54,9 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
             var words = await _wordRepo.GetListByIdsAsync(s.WordIds, ct);
             foreach (var w in words)
             {
-                reqs.Add(new("Word", w.WordId, "Lemma", s.SourceLang, s.TransLang, w.Lemma ?? ""));
-                reqs.Add(new("Word", w.WordId, "Definition", s.SourceLang, s.TransLang, w.Definition ?? ""));
-                reqs.Add(new("Word", w.WordId, "Example", s.SourceLang, s.TransLang, w.Example ?? ""));
+                reqs.Add(new("Word", w.WordId, "Lemma", s.SourceLang, s.TransLang, w.Lemma ?? "", IsHtml: false));
+                reqs.Add(new("Word", w.WordId, "Definition", s.SourceLang, s.TransLang, w.Definition ?? "", IsHtml: false));
+                reqs.Add(new("Word", w.WordId, "Example", s.SourceLang, s.TransLang, w.Example ?? "", IsHtml: false));
             }
         }
 
@@ -65,7 +65,7 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
         {
             var phrases = await _phraseRepo.GetListByIdsAsync(s.PhraseIds, ct);
             foreach (var p in phrases)
-                reqs.Add(new("WordPhrase", p.PhraseId, "PhraseText", s.SourceLang, s.TransLang, p.PhraseText ?? ""));
+                reqs.Add(new("WordPhrase", p.PhraseId, "PhraseText", s.SourceLang, s.TransLang, p.PhraseText ?? "", IsHtml: false));
         }
 
         // Sentences
@@ -73,7 +73,7 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
         {
             var sents = await _sentRepo.GetListByUidsAsync(s.SentenceIds, ct);
             foreach (var s0 in sents)
-                reqs.Add(new("WordSentence", s0.SentenceUid, "Sentence", s.SourceLang, s.TransLang, s0.Sentence ?? ""));
+                reqs.Add(new("WordSentence", s0.SentenceUid, "Sentence", s.SourceLang, s.TransLang, s0.Sentence ?? "", IsHtml: false));
         }
 
         //Lesson Titles
@@ -81,7 +81,7 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
         {
             var rows = await _lessonRepo.GetListByUidsAsync(s.LessonUids, ct);
             foreach (var (uid, title) in rows)
-                reqs.Add(new("Lesson", uid, "LessonTitle", s.SourceLang, s.TransLang, title ?? ""));
+                reqs.Add(new("Lesson", uid, "LessonTitle", s.SourceLang, s.TransLang, title ?? "", IsHtml: false));
         }
 
         // Lesson Item Titles
@@ -109,7 +109,7 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
         {
             var topics = await _topicService.GetListAsync(s.SourceLang, ct);
             foreach(var x in topics)
-                reqs.Add(new("GrammarTopic", x.TopicId, "TopicTitle", s.SourceLang, s.TransLang, x.TopicTitle ?? ""));
+                reqs.Add(new("GrammarTopic", x.TopicId, "TopicTitle", s.SourceLang, s.TransLang, x.TopicTitle ?? "", IsHtml: false));
         }
         
         // Unit Titles/Explanation
@@ -118,7 +118,7 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
             var units = await _unitService.GetListAsync(s.SourceLang,"", ct);
             foreach(var u in units)
             {
-                reqs.Add(new("GrammarUnit",u.UnitID,"UnitTitle",s.SourceLang,s.TransLang, u.UnitTitle ?? "") );
+                reqs.Add(new("GrammarUnit",u.UnitID,"UnitTitle",s.SourceLang,s.TransLang, u.UnitTitle ?? "", IsHtml: false) );
                 reqs.Add(new("GrammarUnit",u.UnitID,"Grammar",s.SourceLang,s.TransLang, u.UnitTitle ?? "", IsHtml: true));
             }
         }
@@ -128,13 +128,13 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
         {
             var roles = await _master.GetRolesByLangAsync("en", ct);
             foreach (var r in roles)
-                reqs.Add(new("Role", r.RoleID, "RoleName", s.SourceLang, s.TransLang, r.RoleName ?? ""));
+                reqs.Add(new("Role", r.RoleID, "RoleName", s.SourceLang, s.TransLang, r.RoleName ?? "", IsHtml: false));
         }
         if (s.IncludeCategories)
         {
             var cats = await _master.GetCategoriesByLangAsync("en", ct);
             foreach (var c in cats)
-                reqs.Add(new("Category", c.CategoryID, "CategoryName", s.SourceLang, s.TransLang, c.CategoryName ?? ""));
+                reqs.Add(new("Category", c.CategoryID, "CategoryName", s.SourceLang, s.TransLang, c.CategoryName ?? "", IsHtml: false));
         }
 
         // Deduplicate
@@ -166,7 +166,7 @@ public sealed class QuizLocalizationService
     public async Task<IReadOnlyList<(string QuestionUid, string StemHtml, string ExplanationHtml, string Difficulty)>> GetQuestionsLocalizedAsync(
         IEnumerable<string> questionUids, string sourceLang, string transLang, CancellationToken ct = default)
     {
-        var qs = await _repo.GetQuestionsAsync(questionUids, ct);
+        List<(string QuestionUid, string StemHtml, string ExplanationHtml, string Difficulty, string Direction)> qs = await _repo.GetQuestionsAsync(questionUids, ct);
         var reqs = new List<TranslationRequest>();
         foreach (var (qUid, stem, exp, difficulty, _) in qs)
         {
@@ -198,7 +198,7 @@ public sealed class QuizLocalizationService
     IEnumerable<string> optionUids, string sourceLang, string transLang,
     IDictionary<string, string>? questionDirection = null, CancellationToken ct = default)
     {
-        var ops = await _repo.GetOptionsAsync(optionUids, ct);
+        List<(string OptionUid, string QuestionUid, string ContentHtml)> ops = await _repo.GetOptionsAsync(optionUids, ct);
         var toTranslate = new List<TranslationRequest>();
 
         foreach (var (oUid, qUid, content) in ops)

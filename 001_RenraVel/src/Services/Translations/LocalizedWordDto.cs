@@ -3,6 +3,7 @@ using Zalrator.Domain.Interfaces;
 namespace RenraVel.Services.Translations;
 
 /// <summary>
-/// The definition is carried in both the target language and the native language.
+/// A word with its definition and example in the requested language (the source text where no
+/// translation is available).
 /// </summary>
-public record LocalizedWordDto(string WordId, string Lemma, string definitionTarget, string definitionNative);
+public record LocalizedWordDto(string WordId, string Lemma, string Definition, string Example);

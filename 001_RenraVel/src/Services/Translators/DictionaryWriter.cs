@@ -97,7 +97,7 @@ public sealed class DictionaryWriter
                     ExampleTranslated = sense.Examples?.FirstOrDefault()?.Translation ?? "",
 
                     Provider = "Azure",
-                    Source = SenseSourceType.Azure,
+                    Source = SenseSourceType.Lookup,
 
                     UpdatedBy = userId,
                     UpdatedAt = DateTime.UtcNow,
@@ -125,7 +125,7 @@ public sealed class DictionaryWriter
                 FormText = surface,
                 FormTextNorm = NormalizeForm(surface),
 
-                Source = SenseSourceType.Azure,
+                Source = SenseSourceType.Lookup,
 
                 UpdatedBy = userId,
                 UpdatedAt = DateTime.UtcNow,

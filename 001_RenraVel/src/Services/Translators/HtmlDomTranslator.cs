@@ -4,6 +4,7 @@ using AngleSharp.Io;
 using AngleSharp.Text;
 using System.Text;
 using System.Text.RegularExpressions;
+using IText = AngleSharp.Dom.IText; // Microsoft.Maui.IText is in scope too
 
 namespace RenraVel.Services.Translators;
 
