@@ -23,11 +23,11 @@ namespace RenraVel.Services.Sync
         /// <summary>
         /// 엔티티별 pull Sync 메서드
         /// </summary>
-        Task<int> SyncFromRemoteAndNotifyAsync(string? scope = null, Action? onRemoteUpdated = null, CancellationToken ct = default);
+        Task<int> SyncFromRemoteAndNotifyAsync(string? scopeKey = null, Action? onRemoteUpdated = null, CancellationToken ct = default);
         /// <summary>
         /// Returns the number of rows pulled and does not notify the UI.
         /// </summary>
-        Task<int> SyncFromRemoteAsync(string? scope = null, CancellationToken ct = default);
+        Task<int> SyncFromRemoteAsync(string? scopeKey = null, CancellationToken ct = default);
     }
 
     // 업로드 진입점 계약 (PUSH)
