@@ -1,3 +1,4 @@
+using Zalrator.Contracts.Extensions;
 using Zalrator.Contracts.Shared;
 using Zalrator.Data;
 using Zalrator.Domain.Entities;
@@ -149,6 +150,43 @@ namespace Zalrator.Application.Extensions
                 Model = dto.Model,
             };
         }
+
+        /// <summary>
+        /// Packs a lesson with its items, translations and link into one upload. A null list
+        /// becomes an empty one; a null link stays null.
+        /// </summary>
+        public static LessonAddItemsDto ToImportDto(Lesson lesson, List<LessonItem>? items, List<Translation>? translations, UserLessonLink? link)
+            => new LessonAddItemsDto
+            {
+                Lesson = lesson.ToDto(),
+                Link = link?.ToDto(),
+                Items = items?.Select(i => i.ToDto()).ToList() ?? [],
+                Translations = translations?.Select(t => t.ToDto()).ToList() ?? []
+            };
+
+        /// <summary>
+        /// Upload for items added to an existing lesson, with the words and word forms they
+        /// brought; the lesson is named only by its uid.
+        /// </summary>
+        public static LessonAddItemsDto ToImportDto(string lessonUid, List<LessonItem>? items, List<Translation>? translations, List<Word>? newWords, List<WordForm>? newWordForms)
+            => new LessonAddItemsDto
+            {
+                Lesson = new LessonDto { LessonUid = lessonUid },
+                Items = items?.Select(i => i.ToDto()).ToList() ?? [],
+                Translations = translations?.Select(t => t.ToDto()).ToList() ?? [],
+                Words = newWords?.Select(w => w.ToDto()).ToList() ?? [],
+                WordForms = newWordForms?.Select(f => f.ToDto()).ToList() ?? []
+            };
+
+        /// <summary>
+        /// Upload of translations alone for a lesson named only by its uid.
+        /// </summary>
+        public static LessonAddItemsDto ToUploadTransDto(string lessonUid, List<Translation>? translations)
+            => new LessonAddItemsDto
+            {
+                Lesson = new LessonDto { LessonUid = lessonUid },
+                Translations = translations?.Select(t => t.ToDto()).ToList() ?? []
+            };
 
         /// <summary>
         /// Builds all three override kinds from one tuple; each gets its own Now() stamp, so the

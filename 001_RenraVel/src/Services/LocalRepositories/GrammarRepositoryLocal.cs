@@ -273,7 +273,7 @@ function onSelected() {{
         /// <summary>
         /// Null text columns become empty strings, so callers never see null in the tuples.
         /// </summary>
-        public async Task<List<(string id, string title, string summary, string html)>> GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default)
+        public async Task<List<(string Id, string Title, string Summary, string Md)>> GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default)
         {
             var rows = await (
                 from g in _db.GrammarGroups.AsNoTracking()
@@ -302,7 +302,7 @@ function onSelected() {{
             ).ToListAsync(ct);
         }
 
-        public async Task<List<(string id, string snippet, string note)>> GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default)
+        public async Task<List<(string ExampleId, string Snippet, string Note)>> GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default)
         {
             var rows = await (
                 from e in _db.GrammarExamples.AsNoTracking()
@@ -321,7 +321,7 @@ function onSelected() {{
             )).ToList();
         }
 
-        public async Task<List<(string id, string title, string summary, string html)>> GetGroupsByLangAsync(
+        public async Task<List<(string Id, string Title, string Summary, string Md)>> GetGroupsByLangAsync(
     string sourceLang, int skip, int take, CancellationToken ct = default)
         {
             var rows = await (
@@ -341,7 +341,7 @@ function onSelected() {{
         /// Input ids are trimmed, blank ones dropped and duplicates removed once here, before they
         /// go into the query.
         /// </summary>
-        public async Task<List<(string id, string title, string summary, string html)>>
+        public async Task<List<(string Id, string Title, string Summary, string Md)>>
             GetGroupsByIdsAsync(IEnumerable<string> groupIds, string? sourceLang = null, CancellationToken ct = default)
         {
             // ✅ 唯一一次材化
@@ -379,7 +379,7 @@ function onSelected() {{
             )).ToList();
         }
 
-        public async Task<List<(string id, string snippet, string note)>>
+        public async Task<List<(string ExampleId, string Snippet, string Note)>>
             GetExamplesByIdsAsync(IEnumerable<string> exampleIds, CancellationToken ct)
         {
             // A null sequence is treated as empty.
@@ -394,7 +394,7 @@ function onSelected() {{
 
             if (ids.Count == 0) return new();
 
-            var result = new List<(string id, string snippet, string note)>(ids.Count);
+            var result = new List<(string ExampleId, string Snippet, string Note)>(ids.Count);
 
             const int batchSize = 400; // 依 DB 參數上限，小於 1000
 

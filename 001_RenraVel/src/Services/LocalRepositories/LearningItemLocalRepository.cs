@@ -1,4 +1,3 @@
-using APES.Models;
 using Zalrator.Data;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;

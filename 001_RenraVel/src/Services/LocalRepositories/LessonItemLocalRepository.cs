@@ -1,4 +1,3 @@
-using Zalrator.Application.Users;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Enums;
 using Zalrator.Domain.Interfaces;
@@ -408,7 +407,7 @@ public class LessonItemLocalRepository: ILessonItemRepository
                 .ToListAsync(ct);
         }
 
-        public async Task<IReadOnlyList<(string uid, string TargetChunks, LessonItemType itemType)>> GetListByUidsAsync(
+        public async Task<IReadOnlyList<(string ItemUid, string TargetChunks, LessonItemType ItemType)>> GetListByUidsAsync(
             IEnumerable<string> itemUids, CancellationToken ct = default)
         {
             await using var db = await _factory.CreateDbContextAsync(ct);

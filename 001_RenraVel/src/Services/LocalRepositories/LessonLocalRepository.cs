@@ -323,7 +323,7 @@ public sealed class LessonLocalRepository : ILessonRepository
             return summaries.OrderByDescending(x => x.LessonNo).ThenByDescending(x => x.UpdatedAt).ToList();
     }
 
-    public async Task<List<(string LessonUid, string LessonTitle)>> GetListByUidsAsync(
+    public async Task<List<(string LessonUid, string Title)>> GetListByUidsAsync(
         IEnumerable<string> lessonUids, CancellationToken ct = default)
     {
         await using var db = await _factory.CreateDbContextAsync(ct);

@@ -1,4 +1,3 @@
-using Zalrator.Contracts.Services;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using Zalrator.Data;

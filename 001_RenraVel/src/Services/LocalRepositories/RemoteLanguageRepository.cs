@@ -1,5 +1,4 @@
 using Zalrator.Application.Models;
-using RenraVel.Services.Local;
 using RenraVel.Services.Remote;
 
 namespace RenraVel.Services.LocalRepositories

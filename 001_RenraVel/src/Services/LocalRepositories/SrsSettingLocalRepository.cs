@@ -18,7 +18,7 @@ namespace RenraVel.Services.LocalRepositories
         /// The second value is true when a stored row was found and false when defaults were built,
         /// despite its name. Defaults are never saved here.
         /// </summary>
-        public async Task<(SrsSetting setting, bool isDefault)> GetNoTrackAsync(string userId, CancellationToken ct = default)
+        public async Task<(SrsSetting setting, bool notTrack)> GetNoTrackAsync(string userId, CancellationToken ct = default)
         {
             var setting = await _db.SrsSettings
                 .AsNoTracking()
@@ -31,7 +31,7 @@ namespace RenraVel.Services.LocalRepositories
             return (setting!, exist);
         }
 
-        public async Task<(SrsSetting setting, bool isDefault)> GetAsync(string userId, CancellationToken ct = default)
+        public async Task<(SrsSetting setting, bool notTrack)> GetAsync(string userId, CancellationToken ct = default)
         {
             // Unlike GetNoTrackAsync, a found row is tracked, so edits to it are saved by the next
             // SaveChangesAsync.

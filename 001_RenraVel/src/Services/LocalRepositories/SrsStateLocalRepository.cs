@@ -1,10 +1,7 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using Zalrator.Data;
-using Zalrator.Domain.Dtos;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using Zalrator.Domain.ReadModels;
-using Zalrator.Domain.Time;
 using Microsoft.EntityFrameworkCore;
 
 namespace RenraVel.Services.LocalRepositories;

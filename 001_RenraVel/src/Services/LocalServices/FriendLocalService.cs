@@ -6,7 +6,7 @@ using RenraVel.Models;
 using RenraVel.Services.Remote;
 using RenraVel.Services.Sync;
 using Microsoft.Extensions.Logging;
-using Constants = global::Constants;
+using Constants = RenraVel.Helpers.Constants;
 
 namespace RenraVel.Services.LocalServices
 {

@@ -3,12 +3,10 @@ using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using RenraVel.Models;
 using RenraVel.Services.Api;
-using RenraVel.Services.Cache;
-using RenraVel.Services.Local;
 using RenraVel.Services.Remote;
 using RenraVel.Services.Sync;
 using Microsoft.Extensions.Logging;
-using Constants = global::Constants;
+using Constants = RenraVel.Helpers.Constants;
 
 namespace RenraVel.Services.LocalServices
 {

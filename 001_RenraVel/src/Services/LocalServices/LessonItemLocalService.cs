@@ -7,7 +7,6 @@ using Zalrator.Application.Services;
 using Zalrator.Domain.Entities;
 
 using RenraVel.Models;
-using RenraVel.Services.LocalServices.Interfaces;
 using RenraVel.Services.Sync;
 using RenraVel.Services.Translators;
 using Zalrator.Domain.Interfaces;
@@ -164,7 +163,7 @@ namespace RenraVel.Services.LocalServices
                 await _transService.AddItemsAsync(translations, ct);
             }
 
-            var transDto = Zalrator.Application.Extensions.LessonExtension.ToUploadTransDto(lessonUid, translations);
+            var transDto = LessonItemExtension.ToUploadTransDto(lessonUid, translations);
             await _lessonSync.EnqueueOrUploadAsync(lessonUid, transDto, ct);
         }
 
@@ -567,7 +566,7 @@ namespace RenraVel.Services.LocalServices
             return results.ToList();
         }
 
-        public async Task<List<(string Uid, string Table, LessonItemType Type)>> GetListByUidsAsync(IEnumerable<string> itemUids, CancellationToken ct = default)
+        public async Task<List<(string itemUid, string? joinUid, LessonItemType lessonItemType)>> GetListByUidsAsync(IEnumerable<string> itemUids, CancellationToken ct = default)
         {
             var results = await this._localRepo.GetListByUidsAsync(itemUids, ct);
             return results.ToList();

@@ -6,9 +6,7 @@ using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using RenraVel.Helpers;
 using RenraVel.Models;
-using RenraVel.Services.Interface;
 using RenraVel.Services.Remote;
-using RenraVel.Services.Shared;
 using RenraVel.Services.Sync;
 using RenraVel.Services.Translators;
 using RenraVel.ViewModels;
@@ -16,7 +14,6 @@ using Microsoft.Maui.ApplicationModel;  // MainThread
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LessonExtension = Zalrator.Application.Extensions.LessonExtension;
 
 namespace RenraVel.Services.LocalServices
 {
@@ -257,7 +254,7 @@ namespace RenraVel.Services.LocalServices
 
                 // --------- 3. 呼叫 API：把 Lesson + Items + Translations 上傳到雲端 ---------
                 // 把原本的 lessonItems + translations 包成上傳用的 DTO。
-                var dto = LessonExtension.ToImportDto(lesson, items, translations, link);
+                var dto = LessonItemExtension.ToImportDto(lesson, items, translations, link);
 
                 // Goes last, so the local copy exists even when the upload is only queued.
                 await _lessonSync.EnqueueOrUploadAsync(lesson.LessonUid, dto, ct);
@@ -275,7 +272,7 @@ namespace RenraVel.Services.LocalServices
         public async Task AddLessonWordsAsync(bool sync, string lessonUid, List<LessonItem> items, List<Translation> translations, List<Word> newWords, List<WordForm> newWordForms, CancellationToken ct = default)
         {
             // --------- 1. 用衍生來的新items,翻譯 ----------
-            var dto = LessonExtension.ToImportDto(lessonUid, items, translations, newWords, newWordForms);
+            var dto = LessonItemExtension.ToImportDto(lessonUid, items, translations, newWords, newWordForms);
 
             // --------- 2. 把 Items、翻譯存到本機（給離線課用）---------
 
@@ -379,7 +376,7 @@ namespace RenraVel.Services.LocalServices
             await _localRepo.UpdateAsync(lesson, ct);
 
             // Only the lesson row is uploaded; items, translations and link are passed as null.
-            var dto = LessonExtension.ToImportDto(lesson, null, null, null);
+            var dto = LessonItemExtension.ToImportDto(lesson, null, null, null);
             await _lessonSync.EnqueueOrUploadAsync(lesson.LessonUid, dto, ct);
         }
 

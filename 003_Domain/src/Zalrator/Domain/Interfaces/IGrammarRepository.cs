@@ -27,13 +27,13 @@ public interface IGrammarRepository
     Task<string> GetHTMLByGroupIdsAsync(string grammarGroupIds, CancellationToken ct = default);
     Task<string> GetHTMLByGroupIdsAsync(IEnumerable<string> groupIds, CancellationToken ct = default);
     Task<List<string>> GetGroupIdsByLessonsAsync(IEnumerable<string> lessonUids, CancellationToken ct = default);
-    Task<List<(string GroupId, string Surface, string? Reading, string? EnglishLabel)>> GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default);
+    Task<List<(string Id, string Title, string Summary, string Md)>> GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default);
     Task<List<string>> GetGroupIdsByLangAsync(string sourceLang, CancellationToken ct = default);
-    Task<List<(string ExampleId, string L1Text, string ReviewText)>> GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default);
+    Task<List<(string ExampleId, string Snippet, string Note)>> GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default);
     /// <summary>
     /// Paged variant: skips skip groups and returns at most take.
     /// </summary>
-    Task<List<(string GroupId, string Surface, string? Reading, string? EnglishLabel)>> GetGroupsByLangAsync(string sourceLang, int skip, int take, CancellationToken ct = default);
-    Task<List<(string ExampleId, string L1Text, string ReviewText)>> GetExamplesByIdsAsync(IEnumerable<string> exampleIds, CancellationToken ct);
-    Task<List<(string GroupId, string Surface, string? Reading, string? EnglishLabel)>> GetGroupsByIdsAsync(IEnumerable<string> groupIds, string sourceLang, CancellationToken ct = default);
+    Task<List<(string Id, string Title, string Summary, string Md)>> GetGroupsByLangAsync(string sourceLang, int skip, int take, CancellationToken ct = default);
+    Task<List<(string ExampleId, string Snippet, string Note)>> GetExamplesByIdsAsync(IEnumerable<string> exampleIds, CancellationToken ct);
+    Task<List<(string Id, string Title, string Summary, string Md)>> GetGroupsByIdsAsync(IEnumerable<string> groupIds, string sourceLang, CancellationToken ct = default);
 }

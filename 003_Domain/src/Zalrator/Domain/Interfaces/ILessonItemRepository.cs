@@ -49,7 +49,7 @@ public interface ILessonItemRepository
     /// <summary>
     /// Returns only uid, source table and item type for each item, not full entities.
     /// </summary>
-    Task<IReadOnlyList<(string ItemUid, string SourceTable, LessonItemType ItemType)>> GetListByUidsAsync(IEnumerable<string> itemUids, CancellationToken ct = default);
+    Task<IReadOnlyList<(string ItemUid, string TargetChunks, LessonItemType ItemType)>> GetListByUidsAsync(IEnumerable<string> itemUids, CancellationToken ct = default);
     Task<LessonItem> GetRWDtoByUidAsync(string itemUid, CancellationToken ct = default);
     Task<IReadOnlyList<LessonItem>> ListByLessonAsync(string lessonUid, CancellationToken ct = default);
     /// <summary>

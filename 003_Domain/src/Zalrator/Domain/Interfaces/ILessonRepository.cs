@@ -36,7 +36,7 @@ public interface ILessonRepository
     Task<List<Lesson>> GetListAsync(string userId, LessonScope scope, string level, string courseUid, string keyword, string langTarget, CancellationToken ct = default);
     Task<List<Lesson>> GetMyCourseListAsync(string userId, string langTarget, CancellationToken ct = default);
     Task<List<string>> GetUidsByLangAsync(string sourceLang, CancellationToken ct = default);
-    Task<List<(string Uid, string Title)>> GetListByUidsAsync(IEnumerable<string> lessonUids, CancellationToken ct = default);
+    Task<List<(string LessonUid, string Title)>> GetListByUidsAsync(IEnumerable<string> lessonUids, CancellationToken ct = default);
     Task<List<Lesson>> GetListByCourseUidAsync(string courseUid, CancellationToken ct = default);
     /// <summary>
     /// Summarizes only the given lessons, further filtered by query.

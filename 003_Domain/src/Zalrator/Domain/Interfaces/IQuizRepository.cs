@@ -64,13 +64,13 @@ public interface IQuizRepository
             CancellationToken ct = default);
 
     // ✅ 신규: question_item = question_uid(varchar 36) / option_item = option_uid(CHAR36)
-    Task<List<(string question_uid, string prompt, string answer, string pattern, string intervals)>>
+    Task<List<(string QuestionUid, string StemHtml, string ExplanationHtml, string Difficulty, string Direction)>>
         GetQuestionsAsync(IEnumerable<string> questionUids, CancellationToken ct);
 
     /// <summary>
     /// Options are looked up by option uid, separately from questions, so callers join the two sets
     /// themselves.
     /// </summary>
-    Task<List<(string option_uid, string label, string value)>>
+    Task<List<(string OptionUid, string QuestionUid, string ContentHtml)>>
         GetOptionsAsync(IEnumerable<string> optionUids, CancellationToken ct);
 }
