@@ -363,6 +363,39 @@ namespace RenraVel.Services.LocalRepositories
             return streak;
         }
 
+        /// <summary>
+        /// Copies an incoming copy of a stored history row onto the tracked row. The key and
+        /// CreatedAt stay; a null in the incoming row keeps the stored value.
+        /// </summary>
+        private static void MergeSafe(FlashcardHistory existing, FlashcardHistory incoming)
+        {
+            existing.UserId = incoming.UserId ?? existing.UserId;
+            existing.SourceTable = incoming.SourceTable ?? existing.SourceTable;
+            existing.SourceRootId = incoming.SourceRootId ?? existing.SourceRootId;
+            existing.SourceId = incoming.SourceId ?? existing.SourceId;
+            existing.SessionType = incoming.SessionType ?? existing.SessionType;
+
+            existing.Grade = incoming.Grade;
+            existing.PromptMask = incoming.PromptMask;
+            existing.AnswerMask = incoming.AnswerMask;
+
+            existing.PromptMs = incoming.PromptMs ?? existing.PromptMs;
+            existing.AnswerMs = incoming.AnswerMs ?? existing.AnswerMs;
+            existing.DurationMs = incoming.DurationMs ?? existing.DurationMs;
+            existing.Score = incoming.Score ?? existing.Score;
+
+            existing.Algorithm = incoming.Algorithm ?? existing.Algorithm;
+            existing.AlgoVersion = incoming.AlgoVersion ?? existing.AlgoVersion;
+            existing.StateBeforeJson = incoming.StateBeforeJson ?? existing.StateBeforeJson;
+            existing.StateAfterJson = incoming.StateAfterJson ?? existing.StateAfterJson;
+
+            existing.IsToDelete = incoming.IsToDelete;
+            existing.SyncedAt = incoming.SyncedAt ?? existing.SyncedAt;
+            existing.CreatedBy = incoming.CreatedBy ?? existing.CreatedBy;
+            existing.UpdatedBy = incoming.UpdatedBy ?? existing.UpdatedBy;
+            existing.UpdatedAt = incoming.UpdatedAt;
+        }
+
         public async Task<List<FlashcardHistory>> GetChangedListAsync(string userId, DateTime? since, CancellationToken ct = default)
         {
             return await Task.FromResult(new List<FlashcardHistory>());

@@ -39,9 +39,8 @@ namespace RenraVel.Services.LocalRepositories
 
 				RenraVel.Services.EntityCloner.ApplyChanges(e, ex);
 
-				// These values come from sync, so the stored row is marked as no longer pending
-				// upload and stamped with the merge time.
-				ex.IsToSync = false;
+				// These values come from sync, so the stored row is stamped with the merge time,
+				// which marks it as no longer pending upload.
 				ex.SyncedAt = DateTime.UtcNow;
 			}
 

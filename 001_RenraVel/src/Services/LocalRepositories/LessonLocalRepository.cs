@@ -126,7 +126,7 @@ public sealed class LessonLocalRepository : ILessonRepository
     {
         await using var db = await _factory.CreateDbContextAsync(ct);
         var entity = await db.Lessons.FirstOrDefaultAsync(x => x.LessonUid == lessonUid, ct);
-        if (entity != null && entity.CreatedBy == userId && entity.LessonType != LessonType.MyCourse)
+        if (entity != null && entity.CreatedBy == userId && entity.LessonType != LessonType.Course)
         {
             var itemUids = await db.LessonItems
                 .Where(x => x.LessonUid == lessonUid)
@@ -234,10 +234,10 @@ public sealed class LessonLocalRepository : ILessonRepository
 
         switch (scope)
         {
-            case LessonScope.Mine:
+            case LessonScope.Authored:
                 if (!string.IsNullOrWhiteSpace(courseUid))
                 {
-                    // With a course filter, Mine lists lessons linked to the user through
+                    // With a course filter, Authored lists lessons linked to the user through
                     // UserLessonLinks instead of by ownership. Both the link and the lesson must
                     // not be flagged for deletion. The course itself is matched further down.
                     query = (from link in db.UserLessonLinks.AsNoTracking()
@@ -247,31 +247,31 @@ public sealed class LessonLocalRepository : ILessonRepository
                 }
                 else
                 {
-                    // Without a course filter, Mine covers private lessons the user owns, public
+                    // Without a course filter, Authored covers private lessons the user owns, public
                     // lessons shared to the user, and any lesson the user both owns and created.
                     query = query.Where(x =>
-                        ((x.OwnerId == userId && x.Visibility == LessonVisibility.Private) ||
-                         (x.Visibility == LessonVisibility.Public && db.LessonShares.Any(s =>
+                        ((x.OwnerId == userId && x.Visibility == VisibilityLevel.Private) ||
+                         (x.Visibility == VisibilityLevel.Public && db.LessonShares.Any(s =>
                              s.LessonUid == x.LessonUid && s.TargetUserId == userId))) ||
                         x.OwnerId == userId && x.CreatedBy == userId);
                 }
                 break;
 
-            case LessonScope.Shared:
-                // Shared means public lessons that have no owner.
-                query = query.Where(x => x.OwnerId == null && (int)x.Visibility == (int)LessonVisibility.Public);
+            case LessonScope.Official:
+                // Official means public lessons that have no owner.
+                query = query.Where(x => x.OwnerId == null && (int)x.Visibility == (int)VisibilityLevel.Public);
                 break;
 
-            case LessonScope.Others:
+            case LessonScope.Published:
                 var lessonsTa = query.Where(x => x.OwnerId != null);
                 query = lessonsTa.Where(x =>
-                    ((x.OwnerId != null && x.Visibility == LessonVisibility.Private) ||
-                     (x.Visibility == LessonVisibility.Public && db.LessonShares.Any(s =>
+                    ((x.OwnerId != null && x.Visibility == VisibilityLevel.Private) ||
+                     (x.Visibility == VisibilityLevel.Public && db.LessonShares.Any(s =>
                          s.LessonUid == x.LessonUid && s.TargetUserId == userId))) ||
                     x.OwnerId != null && x.CreatedBy != userId);
                 break;
 
-            case LessonScope.All:
+            case LessonScope.Mixed:
                 query = query.Where(x => x.OwnerId == userId || x.CreatedBy == userId);
                 break;
         }
@@ -285,12 +285,12 @@ public sealed class LessonLocalRepository : ILessonRepository
             query = query.Where(x => x.Level.Contains(level));
 
         // With a course given, only the lessons in that course are kept, and the course row itself
-        // is left out. Outside Mine, the list holds only courses and standalone lessons, so
+        // is left out. Outside Authored, the list holds only courses and standalone lessons, so
         // lessons that belong to a course do not repeat at the top level.
         if (!string.IsNullOrWhiteSpace(courseUid))
-            query = query.Where(x => x.LessonType != LessonType.MyCourse && x.CourseUid == courseUid);
-        else if (scope != LessonScope.Mine)
-            query = query.Where(x => x.LessonType == LessonType.MyCourse || x.CourseUid == null);
+            query = query.Where(x => x.LessonType != LessonType.Course && x.CourseUid == courseUid);
+        else if (scope != LessonScope.Authored)
+            query = query.Where(x => x.LessonType == LessonType.Course || x.CourseUid == null);
 
         // The pattern wraps the keyword in % wildcards. For example, "verb" becomes "%verb%",
         // which matches the keyword anywhere in the title, level or memo.
@@ -315,9 +315,9 @@ public sealed class LessonLocalRepository : ILessonRepository
         }
         var summaries = entities.Select(x => x.Lesson);
 
-        // Mine is sorted by type and then by lesson number ascending. The other scopes show the
+        // Authored is sorted by type and then by lesson number ascending. The other scopes show the
         // highest lesson number first, with ties broken by the most recently updated.
-        if (scope == LessonScope.Mine)
+        if (scope == LessonScope.Authored)
             return summaries.OrderBy(x => x.LessonType).ThenBy(x => x.LessonNo).ToList();
         else
             return summaries.OrderByDescending(x => x.LessonNo).ThenByDescending(x => x.UpdatedAt).ToList();
@@ -353,7 +353,7 @@ public sealed class LessonLocalRepository : ILessonRepository
     {
         await using var db = await _factory.CreateDbContextAsync(ct);
         return await db.Lessons
-                       .Where(l => l.LangTarget == langTarget && l.LessonType == LessonType.MyCourse && l.CreatedBy == userId)
+                       .Where(l => l.LangTarget == langTarget && l.LessonType == LessonType.Course && l.CreatedBy == userId)
                        .OrderBy(l => l.LessonNo)
                        .ToListAsync(ct);
     }

@@ -158,14 +158,13 @@ namespace RenraVel.Services.LocalRepositories
                         SourceTable: table,
                         SourceUid: id,
                         SourceField: fieldName,
-                        SrcLang: "en",
+                        SourceLang: "en",
                         TransLang: transLang,
-                        TransUid: baseDict[id],
-                        IsTermUid: false,
-                        FinalPromt: null));
+                        SourceValue: baseDict[id],
+                        IsHtml: false));
 
                 // absent in cache -> translate immediately (but only missing)
-                var recieved = await _transferService.GetOrTranslateBatchAsync(finalPrompt: null, requests: requests, ct: ct);
+                var recieved = await _transferService.GetOrTranslateBatchAsync(lessonUid: null, reqs: requests, ct: ct);
                 // The cast assumes the service returns a concrete Dictionary; any other dictionary
                 // type makes this null, and the lookup further down then throws.
                 resultMap = (recieved as Dictionary<TranslationRequest, string>)!;
@@ -240,9 +239,9 @@ namespace RenraVel.Services.LocalRepositories
 
                 result.Add(new LocalizedOption(
                     Id: id,
-                    Name: visibleName,
-                    TransLang: transLang,
-                    AutoTranslated: autoTranslated,
+                    DisplayName: visibleName,
+                    Lang: transLang,
+                    IsMachineTranslated: autoTranslated,
                     IsApproved: isApproved));
             }
 

@@ -337,18 +337,18 @@ public class QuizRepositoryLocal : IQuizRepository
                     q.StemHtml,
                     q.ExplanationHtml,
                     q.Difficulty,
-                    q.Direction
+                    q.OriginId
                 })
                 .ToListAsync(ct);
 
-            // Null text columns are returned as empty strings. Direction is passed through
-            // unchanged.
+            // Null text columns are returned as empty strings. Direction is read from the
+            // "|dir:" suffix of OriginId and is null when there is none.
             result.AddRange(rows.Select(r => (
                 r.QuestionUid,
                 r.StemHtml ?? "",
                 r.ExplanationHtml ?? "",
                 r.Difficulty ?? "",
-                r.Direction
+                DirectionOf(r.OriginId)
             )));
         }
 
@@ -374,5 +374,16 @@ public class QuizRepositoryLocal : IQuizRepository
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// The direction ("T2N" or "N2T") that generated questions carry at the end of OriginId, as in
+    /// "{learningItemUid}|dir:T2N".
+    /// </summary>
+    private static string? DirectionOf(string? originId)
+    {
+        const string tag = "|dir:";
+        var i = originId?.LastIndexOf(tag, StringComparison.Ordinal) ?? -1;
+        return i < 0 ? null : originId!.Substring(i + tag.Length);
     }
 }

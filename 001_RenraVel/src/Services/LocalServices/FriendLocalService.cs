@@ -278,7 +278,7 @@ namespace RenraVel.Services.LocalServices
         /// Maps the remote summary into a Friend entity; null means the server has no such user.
         /// </summary>
         private async Task<Friend?> GetFriendRemoteAsync(string targetUserId) {
-            var data = await _remoteApi.GetFriendSummaryAsync(targetUserId);
+            var data = await _remoteApi.GetFriendSummaryAsync(targetUserId, default);
             if (data == null) {
                 return null;
             }

@@ -81,62 +81,62 @@ namespace RenraVel.Services.LocalServices
             var lessonUid = await _localRepo.UpdateSourceAsync(
                 itemUid: itemUid,
                 sourceTable: "Word",
-                sourceId: word.WordId);
+                sourceID: word.WordId);
 
             var trans = new List<Translation>();
             // These records carry the provider, model and user for upload. The local rows are
             // written separately below through AddOrUpdateAsync.
             trans.Add(_transService.CreateTranslation(
-                langTarget: word.LangTarget,
-                langNative: word.LangNative,
+                sourceLang: word.LangTarget,
+                transLang: word.LangNative,
                 lessonUid: lessonUid,
-                sourceTable: "LessonItem",
-                sourceField: "Target",
-                sourceUid: itemUid,
-                translationText: word.NativeMeaning,
-                native_voice: "",
+                table: "LessonItem",
+                field: "Target",
+                uid: itemUid,
+                text: word.NativeMeaning,
+                nativeVoice: "",
                 provider: AppSettings.TranslatorProvider,
                 model: AppSettings.AIModel,
-                user_id: UserSession.Instance.UserId
+                userId: UserSession.Instance.UserId
             ));
 
             // TargetChunks gets the same meaning text as Target, so both lookups in translate find
             // a value for this item.
             trans.Add(_transService.CreateTranslation(
-               langTarget: word.LangTarget,
-               langNative: word.LangNative,
+               sourceLang: word.LangTarget,
+               transLang: word.LangNative,
                lessonUid: lessonUid,
-               sourceTable: "LessonItem",
-               sourceField: "TargetChunks",
-               sourceUid: itemUid,
-               translationText: word.NativeMeaning,
-               native_voice: "",
+               table: "LessonItem",
+               field: "TargetChunks",
+               uid: itemUid,
+               text: word.NativeMeaning,
+               nativeVoice: "",
                provider: AppSettings.TranslatorProvider,
                model: AppSettings.AIModel,
-               user_id: UserSession.Instance.UserId
+               userId: UserSession.Instance.UserId
            ));
 
             await _transService.AddOrUpdateAsync
             (
-                langTarget: word.LangTarget,
-                langNative: word.LangNative,
+                sourceLang: word.LangTarget,
+                translang: word.LangNative,
                 lessonUid: lessonUid,
-                sourceTable: "LessonItem",
-                sourceField: "Target",
-                sourceUid: itemUid,
-                translationText: word.NativeMeaning,
-                native_voice: ""
+                table: "LessonItem",
+                field: "Target",
+                uid: itemUid,
+                text: word.NativeMeaning,
+                nativeVoice: ""
             );
             await _transService.AddOrUpdateAsync
             (
-                langTarget: word.LangTarget,
-                langNative: word.LangNative,
+                sourceLang: word.LangTarget,
+                translang: word.LangNative,
                 lessonUid: lessonUid,
-                sourceTable: "LessonItem",
-                sourceField: "TargetChunks",
-                sourceUid: itemUid,
-                translationText: word.NativeMeaning,
-                native_voice: ""
+                table: "LessonItem",
+                field: "TargetChunks",
+                uid: itemUid,
+                text: word.NativeMeaning,
+                nativeVoice: ""
             );
 
             var wdto = word.ToDto();
@@ -319,7 +319,7 @@ namespace RenraVel.Services.LocalServices
             return await _localRepo.UpdateSourceAsync(
                 itemUid: itemUid,
                 sourceTable: sourceTable,
-                sourceId: sourceId,
+                sourceID: sourceId,
                 ct: ct);
         }
 

@@ -298,17 +298,17 @@ namespace RenraVel.Services.LocalServices
             // The link uid is new on every call; the local upsert and the server are left to match
             // the link by user and lesson.
             string uid = Guid.NewGuid().ToString();
-            var dto = new UserLessonLinkDto(uid, userId, lessonUid);
+            var dto = new UserLessonLinkDto(uid, userId, lessonUid, IsDelete: false);
             await _userLessonLinkService.UpsertAsync(dto.ToClass(), ct);
             await _linkSync.EnqueueOrUploadLinkAsync(dto, ct);
         }
 
         public async Task RemoveLessonLinkAsync(string userId, string lessonUid, CancellationToken ct = default)
         {
-            // The unlink DTO gets a new uid as well, so the deletion is carried by IsDeleted
+            // The unlink DTO gets a new uid as well, so the deletion is carried by IsDelete
             // together with the user and lesson pair, not by the original link's uid.
             string uid = Guid.NewGuid().ToString();
-            var dto = new UserLessonLinkDto(uid, userId, lessonUid, IsDeleted: true);
+            var dto = new UserLessonLinkDto(uid, userId, lessonUid, IsDelete: true);
             await _userLessonLinkService.RemoveAsync(userId, lessonUid, ct);
             await _linkSync.EnqueueOrUploadUnlinkAsync(dto, ct);
         }

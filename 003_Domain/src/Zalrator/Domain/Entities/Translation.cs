@@ -79,6 +79,12 @@ namespace Zalrator.Domain.Entities
         public string? UpdatedBy { get; set; }
 
         /// <summary>
+        /// What the last edit changed; the translation table has no column for it, so it is not
+        /// stored.
+        /// </summary>
+        [NotMapped] public string? ChangeDescription { get; set; }
+
+        /// <summary>
         /// Deletion is marked with a flag so it can be synced; SyncedAt and UploadedAt stay null
         /// until those steps run.
         /// </summary>

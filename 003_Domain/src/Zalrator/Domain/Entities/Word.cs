@@ -97,6 +97,9 @@ namespace Zalrator.Domain.Entities
         [StringLength(200)]
         public string? ImagePath { get; set; }
 
+        /// <summary>Image keyword; the word table has no column for it, so it is not stored.</summary>
+        [NotMapped] public string? ImageKeyword { get; set; }
+
         // ---------------------------------
         // 全文保留備用
         // ---------------------------------
