@@ -6,7 +6,7 @@ using RenraVel.Models;
 using RenraVel.Services.Remote;
 using RenraVel.Services.Sync;
 using Microsoft.Extensions.Logging;
-using Constants = global::Constants;
+using Constants = RenraVel.Helpers.Constants;
 
 namespace RenraVel.Services.LocalServices
 {
@@ -278,7 +278,7 @@ namespace RenraVel.Services.LocalServices
         /// Maps the remote summary into a Friend entity; null means the server has no such user.
         /// </summary>
         private async Task<Friend?> GetFriendRemoteAsync(string targetUserId) {
-            var data = await _remoteApi.GetFriendSummaryAsync(targetUserId);
+            var data = await _remoteApi.GetFriendSummaryAsync(targetUserId, default);
             if (data == null) {
                 return null;
             }
