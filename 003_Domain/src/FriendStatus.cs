@@ -8,4 +8,8 @@ public enum FriendStatus
     Accepted = 1,
     Rejected = 2,
     Blocked = 3,
+    /// <summary>The link was ended (cancelled, rejected or removed).</summary>
+    Cancelled = 4,
+    /// <summary>No relation between the two users.</summary>
+    None = 5,
 }

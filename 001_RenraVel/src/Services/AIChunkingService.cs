@@ -65,12 +65,11 @@ namespace RenraVel.Services
                 .ToList();
 
             var results = await runner.GenerateManyAsync<ChunkingResultV2>(
-                provider: "ai",
-                lang: langTarget,
+                route: "ai",
+                langTarget: langTarget,
                 lessonUid: lessonUid,
                 works,
                 maxConcurrency: maxConcurrency,
-                filesPerRequest: 1,
                 ct: ct);
 
             // ✅ 照 parts 分批的結果，依序合併每個 part 內的 items（保序）
@@ -123,11 +122,11 @@ namespace RenraVel.Services
                 // so the stores happen in item order.
                 if (!string.IsNullOrWhiteSpace(sentence.Native))
                 {
-                    await _translationService.AddOrUpdateAsync(langTarget, langNative, TranslationEntityType.LessonItem, TranslateTargetType.Target, lessonUid, itemUid, sentence.Native, nativeVoice);
+                    await _translationService.AddOrUpdateAsync(langTarget, langNative, lessonUid, TranslationEntityType.LessonItem, TranslateTargetType.Target, itemUid, sentence.Native, nativeVoice);
                 }
                 if (!string.IsNullOrWhiteSpace(sentence.NativeChunks))
                 {
-                    await _translationService.AddOrUpdateAsync(langTarget, langNative, TranslationEntityType.LessonItem, "TargetChunks", lessonUid, itemUid, sentence.NativeChunks, nativeVoice);
+                    await _translationService.AddOrUpdateAsync(langTarget, langNative, lessonUid, TranslationEntityType.LessonItem, "TargetChunks", itemUid, sentence.NativeChunks, nativeVoice);
                 }
             }
             return lessonItems;

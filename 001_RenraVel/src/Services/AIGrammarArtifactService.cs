@@ -28,7 +28,7 @@ namespace RenraVel.Services
             {
                 LessonUid = lessonUid,
                 LessonItemUid = null,  // 這是課程層級的，不綁定特定句子
-                Type = LessonArtifactType.EnglishGrammarSentenceStructure,
+                Type = LessonArtifactType.Grammar,
                 Lang = lang,                                     // UI 顯示用語言（如 "zh-TW"）
                 DataJson = JsonSerializer.Serialize(result),                     // 直接把 result 序列化成 JSON
                 HtmlBody = htmlWholePage,                                  // 如果没有「一页完整 HTML」需求，就留 null

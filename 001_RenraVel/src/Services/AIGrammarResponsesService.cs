@@ -71,7 +71,7 @@ namespace RenraVel.Services
             }
 
             // ① 取到文法主題清單（只要 Title）
-            IReadOnlyList<GrammarTopic> topics = await _grammarTopicService.GetListAsync(targetLang: langTarget);
+            IReadOnlyList<GrammarTopic> topics = await _grammarTopicService.GetListAsync(langTarget: langTarget);
             string[] topicTitles = topics
                 .Select(t => t.TopicTitle)
                 .ToArray();
@@ -91,10 +91,10 @@ namespace RenraVel.Services
             try
             {
                 int seed = 0;
-                GrammarGroupsResult result = await runner.GenerateAsync<GrammarGroupsResult>(provider: "ai",
-                                   lang: langTarget,
-                                   lessonUid: lessonUid, schema: schema, sysPrompt: GrammarSchema.BuildSystemPrompt(targetLangName, nativeLangName),
-                                   userPayload: userPayload, model: model, temperature: 0.1, seed: seed, timeout: timeout, ct: ct);
+                GrammarGroupsResult result = await runner.GenerateAsync<GrammarGroupsResult>(route: "ai",
+                                   langTarget: langTarget,
+                                   lessonUid: lessonUid, schema: schema, system: GrammarSchema.BuildSystemPrompt(targetLangName, nativeLangName),
+                                   user: userPayload, model: model, temperature: 0.1, seed: seed, timeout: timeout, ct: ct);
                 return result;
             }
             catch (Exception ex)

@@ -49,12 +49,12 @@ namespace RenraVel.Services
             string sysPrompt = LanguageLevelPrompts.BuildSystemPrompt(langTarget);
             object userPayload = LanguageLevelPrompts.BuildUserPayload(text, langTarget);
 
-            LevelOnly result = await runner.GenerateAsync<LevelOnly>(provider: "ai",
-                lang: langTarget,
+            LevelOnly result = await runner.GenerateAsync<LevelOnly>(route: "ai",
+                langTarget: langTarget,
                 lessonUid: lessonUid,
                 schema: schema,
-                sysPrompt: sysPrompt,
-                userPayload: userPayload,
+                system: sysPrompt,
+                user: userPayload,
                 model: model,
                 temperature: temperature,
                 seed: seed,

@@ -67,7 +67,7 @@ namespace RenraVel.Services
             {
                 LessonUid = lessonUid,
                 LessonItemUid = null,     // 整課層級
-                Type = LessonArtifactType.EnglishGrammarSentenceStructure,
+                Type = LessonArtifactType.Grammar,
                 Lang = langTarget,
                 DataJson = JsonSerializer.Serialize(resp), // 直接結構化保存
                 HtmlBody = combinedHtml,                 // 如需把友善的 HTML 也存一份可以開

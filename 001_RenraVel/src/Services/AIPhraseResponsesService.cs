@@ -62,10 +62,10 @@ namespace RenraVel.Services
             object userPayload = LessonPhraseSchema.BuildUserPayload(lessonUid, sentencesForPayload, excludePhrases ?? Array.Empty<string>(), desiredCount, minCountAcrossSentences);
 
             int seed = 0;
-            PhrasesResult? result = await runner.GenerateAsync<PhrasesResult>(provider: "ai", lang: langTarget, lessonUid: lessonUid,
+            PhrasesResult? result = await runner.GenerateAsync<PhrasesResult>(route: "ai", langTarget: langTarget, lessonUid: lessonUid,
                                               schema: LessonPhraseSchema.Schema,
-                                              sysPrompt: LessonPhraseSchema.BuildSystemPrompt(targetLangName, nativeLangName),
-                                              userPayload: userPayload,
+                                              system: LessonPhraseSchema.BuildSystemPrompt(targetLangName, nativeLangName),
+                                              user: userPayload,
                                               model: model,
                                               temperature: temperature,
                                               seed: seed,

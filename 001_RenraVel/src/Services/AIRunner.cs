@@ -326,7 +326,7 @@ public sealed class AiResponsesRunnerFactory : IAiResponsesRunnerFactory
     /// Only the exact, case-sensitive string "Direct" selects the Direct runner. Any other value,
     /// including an unset setting, goes to Cloud. The provider hint affects only the Cloud runner.
     /// </summary>
-    public IAiResponsesRunner Create(string? providerHint, string? modelHint, string? channelOverride)
+    public IAiResponsesRunner Create(string? providerHint = null, string? modelHint = null, string? channelOverride = null)
     {
         var channel = channelOverride ?? AppSettings.AIChannel;
         var isDirect = channel == "Direct";

@@ -248,16 +248,16 @@ public class AIWordResponsesService : IAIWordResponsesService
             if (lemmaByLexemeId.TryGetValue(w.LexemeId, out var lemma))
             {
                 // The id is built from provider, languages, POS, lemma and native meaning, with
-                // the example always empty. As a result, the same sense gets the same WordId even
-                // when the example changes.
+                // the definition always empty. As a result, the same sense gets the same WordId
+                // even when the definition or example changes.
                 var wordId = SenseKeyBuilder.Build(
                     provider: providerKey,
                     langTarget: langTarget,
                     langNative: langNative,
-                    posRaw: w.Pos,
+                    pos: w.Pos,
                     lemma: lemma,
-                    definition: w.Native,
-                    example: "");
+                    meaning: w.Native,
+                    definition: "");
                 outList.Add(new Word
                 {
                     WordId = wordId,

@@ -14,7 +14,7 @@ public class FilePickerService : IFilePickerService
     public async Task<string?> PickFileAsync(string extension)
     {
         // 平台對應的檔案類型設定
-        var fileTypes = new FilePickerFileType(new()
+        var fileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>>
         {
             { DevicePlatform.WinUI, new[] { extension } },
             { DevicePlatform.Android, new[] { "application/vnd.ms-excel.sheet.macroEnabled.12" } },

@@ -153,7 +153,7 @@ namespace RenraVel.Services
                 TargetReading = targetReading,
                 TargetMask = targetMask,
                 AudioPath = item.AudioPath,
-                POS = FlashcardElementHelper.Has(Template.PromptMask | Template.AnswerMask, FlashcardElement.PartsOfSpeech) ? basicEntity?.PartOfSpeech : null,
+                POS = FlashcardElementHelper.Has(Template.PromptMask | Template.AnswerMask, FlashcardElement.POS) ? basicEntity?.PartOfSpeech : null,
                 IPA = FlashcardElementHelper.Has(Template.PromptMask | Template.AnswerMask, FlashcardElement.IPA) ? basicEntity?.IPA : null,
                 Native = FlashcardElementHelper.Has(Template.PromptMask | Template.AnswerMask, FlashcardElement.Native) ? item.Native : null,
                 ImagePath = FlashcardElementHelper.Has(Template.PromptMask | Template.AnswerMask, FlashcardElement.Image) ? item.ImagePath : null,

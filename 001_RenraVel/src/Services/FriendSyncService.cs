@@ -219,7 +219,7 @@ public sealed class FriendSyncService : IFriendSyncService, IEntitySyncService, 
 
     private async Task<Friend?> GetFriendRemoteAsync(string targetUserId)
     {
-        var summary = await _remoteApi.GetFriendSummaryAsync(targetUserId);
+        var summary = await _remoteApi.GetFriendSummaryAsync(targetUserId, CancellationToken.None);
         if (summary == null) { return null; }
 
         return new Friend

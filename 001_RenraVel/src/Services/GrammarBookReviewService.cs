@@ -77,8 +77,8 @@ public class GrammarBookReviewService:IGrammarBookReviewService
         // 5) 開一個本地 QuizSession
         var session = await _repo.CreateSessionAsync(
             userId,
-            scope: "LearningBook",
-            scopeIds: new[] { learningBookUid },
+            sourceType: "LearningBook",
+            sourceIds: new[] { learningBookUid },
             title: "Grammar Review",
             ct: ct
         );

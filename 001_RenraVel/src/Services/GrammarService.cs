@@ -210,19 +210,19 @@ namespace RenraVel.Services
         public async Task<List<string>> GetGroupIdsByLessonsAsync(IEnumerable<string> lessonUids, CancellationToken ct = default)
             => await _repo.GetGroupIdsByLessonsAsync(lessonUids, ct);
 
-        public async Task<List<(string Id, string Title, string TopicKey, string Level)>> GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default)
+        public async Task<List<(string Id, string Title, string Summary, string Html)>> GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default)
             => await _repo.GetGroupsByLangAsync(sourceLang, ct);
 
         public async Task<List<string>> GetGroupIdsByLangAsync(string sourceLang, CancellationToken ct = default)
             => await _repo.GetGroupIdsByLangAsync(sourceLang, ct);
 
-        public async Task<List<(string Id, string Sentence, string Translation)>> GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default)
+        public async Task<List<(string Id, string Snippet, string Note)>> GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default)
             => await _repo.GetExamplesByLangAsync(sourceLang, ct);
 
-        public async Task<List<(string Id, string Title, string TopicKey, string Level)>> GetGroupsByIdsAsync(IEnumerable<string> groupIds, string sourceLang, CancellationToken ct = default)
+        public async Task<List<(string Id, string Title, string Summary, string Html)>> GetGroupsByIdsAsync(IEnumerable<string> groupIds, string sourceLang, CancellationToken ct = default)
             => await _repo.GetGroupsByIdsAsync(groupIds, sourceLang, ct);
 
-        public async Task<List<(string Id, string Sentence, string Translation)>> GetExamplesByIdsAsync(IEnumerable<string> exampleIds, CancellationToken ct)
+        public async Task<List<(string Id, string Snippet, string Note)>> GetExamplesByIdsAsync(IEnumerable<string> exampleIds, CancellationToken ct)
             => await _repo.GetExamplesByIdsAsync(exampleIds, ct);
 
         /// <summary>

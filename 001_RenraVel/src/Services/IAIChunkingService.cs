@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using Zalrator.Domain.Entities;
-using Zalrator.Infrastructure.Repositories;
-using RenraVel.Data.Repositories;
 using RenraVel.Repositories;
 using RenraVel.ViewModels;
 

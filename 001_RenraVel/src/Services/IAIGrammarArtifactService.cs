@@ -1,6 +1,5 @@
 using Zalrator.Contracts.Shared;
 using Zalrator.Domain.Entities;
-using Zalrator.Domain.Repositories;
 using RenraVel.Infrastructure;
 using RenraVel.Repositories;
 using System.Text.Json;

@@ -9,6 +9,6 @@ namespace RenraVel.Services
         /// All three arguments are nullable, so the factory decides on its own what to use when a
         /// hint is missing.
         /// </summary>
-        IAiResponsesRunner Create(string? providerHint, string? modelHint, string? channelOverride);
+        IAiResponsesRunner Create(string? providerHint = null, string? modelHint = null, string? channelOverride = null);
     }
 }

@@ -8,12 +8,12 @@ namespace RenraVel.Services
     public interface IAudioService
     {
         /// <summary>
-        /// Retrieves an audio file item by its name, returning strongly-typed metadata along with a localized status message.
+        /// Builds the audio file item for a name in a playlist, with the file's full path.
         /// </summary>
         /// <param name="playlist">The playlist containing the audio file.</param>
         /// <param name="audioName">The name of the audio file to retrieve.</param>
-        /// <returns>A <see cref="ValueTuple{AudioFileItem, String, Boolean}"/> containing the audio file item (or null), a status message, and a flag indicating whether the file is ready for playback.</returns>
-        (AudioFileItem item, string message, bool isReady) GetAudioFileItem(Playlist playlist, string audioName);
+        /// <returns>A <see cref="ValueTuple{AudioFileItem, String, Boolean}"/> containing the audio file item, the file's full path, and a flag telling whether the file already exists.</returns>
+        (AudioFileItem item, string fullPath, bool itemExist) GetAudioFileItem(Playlist playlist, string audioName);
 
         /// <summary>
         /// Playback position as reported by the service.

@@ -56,9 +56,9 @@ namespace RenraVel.Services
 
 
         /// <summary>
-        /// Gets all grammar-group RECORDS (id, langTarget, mode, pattern) for a source_lang.
+        /// Gets all grammar-group RECORDS (id, title, summary, html) for a source_lang.
         /// </summary>
-        Task<List<(string Id, string Lang, string Mode, string Pattern)>>
+        Task<List<(string Id, string Title, string Summary, string Html)>>
             GetGroupsByLangAsync(string sourceLang, CancellationToken ct = default);
 
         /// <summary>
@@ -67,24 +67,24 @@ namespace RenraVel.Services
         Task<List<string>> GetGroupIdsByLangAsync(string sourceLang, CancellationToken ct = default);
 
         /// <summary>
-        /// Gets all grammar-example RECORDS (id, langTarget, nativeTranslation) for a source_lang.
+        /// Gets all grammar-example RECORDS (id, snippet, note) for a source_lang.
         /// </summary>
-        Task<List<(string Id, string Lang, string Nt)>>
+        Task<List<(string Id, string Snippet, string Note)>>
             GetExamplesByLangAsync(string sourceLang, CancellationToken ct = default);
 
         /// <summary>
-        /// Gets grammar-group RECORDS (id, langTarget, mode, pattern) by IDs, optionally restricted to a source_lang.
+        /// Gets grammar-group RECORDS (id, title, summary, html) by IDs, optionally restricted to a source_lang.
         /// </summary>
-        Task<List<(string Id, string Lang, string Mode, string Pattern)>>
+        Task<List<(string Id, string Title, string Summary, string Html)>>
             GetGroupsByIdsAsync(
                 IEnumerable<string> groupIds,
                 string sourceLang,
                 CancellationToken ct = default);
 
         /// <summary>
-        /// Gets grammar-example RECORDS (id, target, nativeTranslation) by IDs.
+        /// Gets grammar-example RECORDS (id, snippet, note) by IDs.
         /// </summary>
-        Task<List<(string Id, string Target, string Nt)>>
+        Task<List<(string Id, string Snippet, string Note)>>
             GetExamplesByIdsAsync(
                 IEnumerable<string> exampleIds,
                 CancellationToken ct);

@@ -9,17 +9,16 @@ namespace RenraVel.Services
     public interface IQuizService
     {
         /// <summary>
-        /// Returns flat tuples for the questions in the id set; bAudioPath is the audio path field
-        /// of each row.
+        /// Returns flat tuples for the questions in the id set.
         /// </summary>
-        Task<List<(string qUid, string sentence, string bID, string bAudioPath, string type)>> GetQuestionsAsync(
+        Task<List<(string QuestionUid, string StemHtml, string ExplanationHtml, string Difficulty, string Direction)>> GetQuestionsAsync(
                         IEnumerable<string> questionUids,
                         CancellationToken ct = default);
 
         /// <summary>
-        /// Each option comes with its text and its native-language text.
+        /// Each option comes with its question uid and its content.
         /// </summary>
-        Task<List<(string optUid, string text, string nativeText)>> GetOptionsAsync(
+        Task<List<(string OptionUid, string QuestionUid, string ContentHtml)>> GetOptionsAsync(
                         IEnumerable<string> optionUids,
                         CancellationToken ct = default);
 

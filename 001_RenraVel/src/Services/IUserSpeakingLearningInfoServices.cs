@@ -1,5 +1,4 @@
 using Zalrator.Application.Common.Models;
-using Zalrator.Application.SeasonPasses.Models;
 using Refit;
 
 

@@ -83,7 +83,7 @@ namespace RenraVel.Services
             _ = Task.Run(async () =>
             {
                 await _learningBookSync.SyncFromRemoteAndNotifyAsync(
-                    userId: userId,
+                    userId,
                     onRemoteUpdated: onRemoteUpdated,
                     ct: ct);
             }, ct);

@@ -72,7 +72,7 @@ namespace RenraVel.Services
             _ = Task.Run(async () =>
             {
                 await _itemSync.SyncFromRemoteAndNotifyAsync(
-                    scopeKey: scopeKey,
+                    scopeKey,
                     onRemoteUpdated: onRemoteUpdated,
                     ct: ct);
             }, ct);
@@ -129,10 +129,10 @@ namespace RenraVel.Services
             // One batch lookup for all items. The keys are matched against LessonItemUid in
             // translate, so the lookup assumes SourceId equals that uid.
             Dictionary<string, string> dict = await _transService.GetTranslationsAsync(
-                 targetLang: langNative,
-                 sourceTable: "LessonItem",
-                 fieldName: "Target",
-                 sourceIds: sourceIds,
+                 transLang: langNative,
+                 table: "LessonItem",
+                 field: "Target",
+                 uids: sourceIds,
                  ct);
 
             foreach (var item in items)

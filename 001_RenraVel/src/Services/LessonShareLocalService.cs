@@ -2,7 +2,6 @@ using Zalrator.Application.Models;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using Zalrator.Domain.ReadModels;
-using Zalrator.Contracts.Catalog;
 using Zalrator.Contracts.Shared;
 using Zalrator.Contracts.Extensions;
 using RenraVel.Services.Sync;
@@ -172,11 +171,11 @@ public class LessonShareLocalService : ILessonShareLocalService
 
 		// 1) 直接用現有 repo：取「我自己擁有」的課程清單
 		var mine = await _lessonRepo.GetListAsync(
-			loginUserId: ownerUserId,
-			scope : LessonScope.MineAll ,path:"",
-			currentDir: null,
+			userId: ownerUserId,
+			scope : LessonScope.Authored ,level:"",
+			courseUid: null,
 			keyword: keyword,
-			language: langTarget,
+			langTarget: langTarget,
 			ct: ct);
 
 		if (mine.Count == 0)

@@ -1,6 +1,4 @@
 using System.Text.Json;
-using Zalrator.Application.Contracts;
-using Zalrator.Contracts.DTO;
 using RenraVel.ViewModels;
 
 namespace RenraVel.Services;

@@ -6,6 +6,6 @@ public class NavigationServicex : INavigationService
     public async Task GoToLessonPageAsync(string lessonUid)
     {
         // Ensure we are at the root of the TabBar, then go to LessonPage
-        await Microsoft.Maui.Controls.Shell.Current.GoToAsync($"//{nameof(RenraVel.Pages.LessonPage)}?lessonUid={lessonUid}");
+        await Microsoft.Maui.Controls.Shell.Current.GoToAsync($"//{nameof(RenraVel.Views.LessonPage)}?lessonUid={lessonUid}");
     }
 }

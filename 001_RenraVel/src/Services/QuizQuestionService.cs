@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using RenraVel.Helpers;
 using Zalrator.Domain.Entities;
-using Zalrator.Contracts.Learning;
 using Zalrator.Contracts.Shared;
 using Zalrator.Domain.Interfaces;
 using static RenraVel.Helpers.Common;
@@ -159,7 +158,7 @@ namespace RenraVel.Services
                                     // Items whose source is not a LessonItem add an empty string
                                     // here, which the next filter removes.
                                     var li = i.SourceEntity as LessonItem;
-                                    return li == null ? "" : Normalize(li.Native.ToPlain());
+                                    return li == null ? "" : Normalize(HtmlHelper.ToPlain(li.Native));
                                 })
                                 .Where(s => !string.IsNullOrWhiteSpace(s))
                                 .Distinct(StringComparer.OrdinalIgnoreCase)
@@ -173,7 +172,7 @@ namespace RenraVel.Services
                 // This is a hard cast, unlike the pool above, so an item whose source is not a
                 // LessonItem throws here.
                 var li = (LessonItem)item.SourceEntity;
-                var s = Normalize((item.SourceEntity as LessonItem)?.Native.ToPlain() ?? "");
+                var s = Normalize(HtmlHelper.ToPlain((item.SourceEntity as LessonItem)?.Native ?? ""));
                 // Distractors are drawn from the meanings of the other items in the same batch, so
                 // at least four distinct meanings (ignoring case) are needed before any question
                 // is built.
@@ -221,7 +220,7 @@ namespace RenraVel.Services
                     SourceId = item.LearningItemUid,
                     Origin = "VocabAuto",
                     OriginId = li.LessonItemUid,
-                    StemHtml = li.Target.Encode(),
+                    StemHtml = HtmlHelper.Encode(li.Target),
                     CorrectIndex = newCorrect,                     
                     Options = opts,
                     CreatedAt = DateTime.UtcNow,
@@ -248,7 +247,7 @@ namespace RenraVel.Services
             // The exclusion ignores case, which matches the case-insensitive Distinct used when
             // building the pool.
             var candidates = pool.Where(p => !p.Equals(exclude, StringComparison.OrdinalIgnoreCase)).ToList();
-            candidates.ShuffleInPlace();
+            OptionShuffleUtil.ShuffleInPlace(candidates);
             return candidates.Take(count).ToList();
         }
 
@@ -273,7 +272,7 @@ namespace RenraVel.Services
 
             // The result is synchronous but wrapped in a Task, and it returns fewer than needed
             // when the pool is small.
-            pool.ShuffleInPlace();
+            OptionShuffleUtil.ShuffleInPlace(pool);
             var take = Math.Min(needed, pool.Count);
             return Task.FromResult(pool.Take(take).ToList());
         }
@@ -386,14 +385,14 @@ namespace RenraVel.Services
 
                 // distractors: khác đáp án đúng
                 var distractorsNative = allPairs.Where(p => p.Li != li).Select(p => p.Native).Distinct().ToList();
-                distractorsNative.ShuffleInPlace();
+                OptionShuffleUtil.ShuffleInPlace(distractorsNative);
                 var opts = new List<(string Text, bool IsCorrect)> { (me.Native, true) };
                 opts.AddRange(distractorsNative.Take(3).Select(x => (x, false)));
 
                 // Fewer than three distinct other meanings skips both directions for this uid.
                 if (opts.Count < 4) continue;
 
-                var choices = opts.Select(o => new QuizOption { OptionUid = Guid.NewGuid().ToString(), ContentHtml = o.Text.Encode(), IsCorrect = o.IsCorrect }).ToList();
+                var choices = opts.Select(o => new QuizOption { OptionUid = Guid.NewGuid().ToString(), ContentHtml = HtmlHelper.Encode(o.Text), IsCorrect = o.IsCorrect }).ToList();
 
                 // 1) shuffle ngẫu nhiên (dùng util của bạn)
                 OptionShuffleUtil.ShuffleInPlace(choices);
@@ -425,7 +424,7 @@ namespace RenraVel.Services
                     SourceId = li,
                     Origin = "VocabAuto",
                     OriginId = li + "|dir:T2N",
-                    StemHtml = me.Target.Encode(),
+                    StemHtml = HtmlHelper.Encode(me.Target),
                     CorrectIndex = newCorrect,
                     Options = choices,
                     CreatedAt = DateTime.UtcNow,
@@ -435,13 +434,13 @@ namespace RenraVel.Services
                 // Hướng 2: Native -> Target 
                 var opts2 = new List<(string Text, bool IsCorrect)> { (me.Target, true) };
                 var distractorsTarget = allPairs.Where(p => p.Li != li).Select(p => p.Target).Distinct().ToList();
-                distractorsTarget.ShuffleInPlace();
+                OptionShuffleUtil.ShuffleInPlace(distractorsTarget);
                 opts2.AddRange(distractorsTarget.Take(3).Select(x => (x, false)));
                 // The reverse question is added only when three distinct other targets exist, so a
                 // uid can end up with just the forward question.
                 if (opts2.Count >= 4)
                 {
-                    var choices2 = opts2.Select(o => new QuizOption { OptionUid = Guid.NewGuid().ToString(), ContentHtml = o.Text.Encode(), IsCorrect = o.IsCorrect } ).ToList();
+                    var choices2 = opts2.Select(o => new QuizOption { OptionUid = Guid.NewGuid().ToString(), ContentHtml = HtmlHelper.Encode(o.Text), IsCorrect = o.IsCorrect } ).ToList();
 
                     // xáo ngẫu nhiên 4 lựa chọn
                     OptionShuffleUtil.ShuffleInPlace(choices2);
@@ -470,7 +469,7 @@ namespace RenraVel.Services
                         SourceId = li,
                         Origin = "VocabAuto",
                         OriginId = li + "|dir:N2T",
-                        StemHtml = me.Native.Encode(),
+                        StemHtml = HtmlHelper.Encode(me.Native),
                         CorrectIndex = newCorrect2,
                         Options = choices2,
                         CreatedAt = DateTime.UtcNow,

@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Extensions;
-using Zalrator.Contracts.Services;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using Zalrator.Domain.Services;
@@ -142,7 +140,7 @@ public class QuizService : IQuizService
     /// <param name="questionUids">題目 Uid 清單</param>
     /// <param name="ct"></param>
     /// <returns></returns>
-    public async Task<List<(string QuestionUid, string TimeCode, string QuestionType, string QuestionPrompt, string SourceId)>> GetQuestionsAsync(
+    public async Task<List<(string QuestionUid, string StemHtml, string ExplanationHtml, string Difficulty, string Direction)>> GetQuestionsAsync(
         IEnumerable<string> questionUids, CancellationToken ct = default)
     {
         return await _repo.GetQuestionsAsync(questionUids, ct);
@@ -154,7 +152,7 @@ public class QuizService : IQuizService
     /// <param name="optionUids"></param>
     /// <param name="ct"></param>
     /// <returns></returns>
-    public async Task<List<(string OptionUid, string OptionText, string QuestionUid)>> GetOptionsAsync(
+    public async Task<List<(string OptionUid, string QuestionUid, string ContentHtml)>> GetOptionsAsync(
         IEnumerable<string> optionUids, CancellationToken ct = default)
     {
         return await _repo.GetOptionsAsync(optionUids, ct);

@@ -65,14 +65,14 @@ public class SrsQuizSummaryService : ISrsQuizSummaryService
         // Items whose source is not a LessonItem still produce an entry, with empty strings in
         // every lesson field.
         var entries = items.Select(li => new FlashcardEntry(
-            LearningItemUid: li.LearningItemUid,
-            SourceType: (LessonItemType)li.SourceType,
+            Id: li.LearningItemUid,
+            ItemType: (LessonItemType)li.SourceType,
             LessonUid: (li.SourceEntity as LessonItem)?.LessonUid ?? "",
             Target: (li.SourceEntity as LessonItem)?.Target ?? "",
             Native: (li.SourceEntity as LessonItem)?.Native ?? "",
             TargetVoice: (li.SourceEntity as LessonItem)?.TargetVoice ?? "",
             AudioPath: (li.SourceEntity as LessonItem)?.AudioPath ?? "",
-            ImageMapping: (li.SourceEntity as LessonItem)?.ImagePath ?? ""
+            ImagePath: (li.SourceEntity as LessonItem)?.ImagePath ?? ""
         )).ToList();
 
         var allCards = entries
@@ -174,9 +174,9 @@ public class SrsQuizSummaryService : ISrsQuizSummaryService
     {
         var result = new List<SrsCardKey>();
 
-        Add(FlashcardElement.TargetAudio, FlashcardElement.Native | FlashcardElement.Target);
+        Add(FlashcardElement.Audio, FlashcardElement.Native | FlashcardElement.Target);
         Add(FlashcardElement.Native, FlashcardElement.Target);
-        Add(FlashcardElement.TargetText, FlashcardElement.Native | FlashcardElement.TargetAudio);
+        Add(FlashcardElement.Target, FlashcardElement.Native | FlashcardElement.Audio);
         return result;
 
         void Add(FlashcardElement prompt, FlashcardElement answer)

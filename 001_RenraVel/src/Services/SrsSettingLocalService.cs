@@ -10,12 +10,12 @@ public class SrsSettingLocalService : ISrsSettingLocalService
     {
         _repo = repo;
     }
-    public async Task<(SrsSetting setting, bool identifyNull)> GetNoTrackAsync(string userId, CancellationToken ct = default)
+    public async Task<(SrsSetting setting, bool insertedNow)> GetNoTrackAsync(string userId, CancellationToken ct = default)
     {
         return await _repo.GetNoTrackAsync(userId, ct);
     }
 
-    public async Task<(SrsSetting setting, bool identifyNull)> GetAsync(string userId, CancellationToken ct = default)
+    public async Task<(SrsSetting setting, bool insertedNow)> GetAsync(string userId, CancellationToken ct = default)
     {
         return await _repo.GetAsync(userId, ct);
     }

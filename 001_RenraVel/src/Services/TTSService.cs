@@ -1,5 +1,6 @@
 using Zalrator.Contracts.Helpers;
 using Zalrator.Contracts.Shared;
+using Zalrator.Domain.Entities;
 using RenraVel.Handler;
 using RenraVel.Helpers;
 using RenraVel.Models;
