@@ -1,10 +1,7 @@
 using System.Net.Http;
-using Zalrator.Contracts.Enums;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
-using RenraVel.Domain.Interfaces;
 using RenraVel.Services;
-using RenraVel.Services.Audio;
 using RenraVel.Services.LocalRepositories;
 using RenraVel.Services.Sync;
 using Microsoft.EntityFrameworkCore;

@@ -15,7 +15,7 @@ public static class SerializeHelper
     /// 將物件序列化為 StringContent（可直接用於 HttpClient 請求）。
     /// 預設使用 <see cref="JsonOptions.Web"/>，支援 camelCase 與 UTF-8。
     /// </summary>
-    public static StringContent ToJsonContent(object data, JsonSerializerOptions? options = null)
+    public static StringContent ToJsonContent(this object data, JsonSerializerOptions? options = null)
     {
         // Falls back to JsonOptions.Web, the same default DeserializeHelper uses, so both sides of
         // a round trip agree on naming.

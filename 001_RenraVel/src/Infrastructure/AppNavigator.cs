@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Zalrator.Domain.Common;
 using Zalrator.Domain.ValueObjects;
 using RenraVel.Services.Api;
-using Zalrator.Domain.Errors;
 
 
 namespace RenraVel.Infrastructure;

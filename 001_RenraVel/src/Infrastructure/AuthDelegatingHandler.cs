@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using RenraVel.Services.Api;
 using RenraVel.Models;
 using Zalrator.Contracts;
-using Zalrator.Contracts.Requests.Api;
 using Zalrator.Contracts.Shared;
 using System.Threading;
 

@@ -1,4 +1,3 @@
-using RenraVel.Services.App;
 using System.Collections.Generic;
 
 namespace RenraVel.Infrastructure

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using RenraVel.Constants;
 using RenraVel.Helpers;
 using RenraVel.Services;
 using System;

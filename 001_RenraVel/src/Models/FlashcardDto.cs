@@ -1,6 +1,4 @@
-using RenraVel.Constants;
 using Zalrator.Domain.Entities;
-using Zalrator.Helpers;
 using RenraVel.Helpers;
 
 namespace RenraVel.Models

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using RenraVel.Constants;
 using RenraVel.Helpers;
 using RenraVel.Services;
 using Microsoft.Maui.ApplicationModel;

@@ -33,4 +33,5 @@ public enum ReviewOutcome
 { Again = 1, Hard = 2, Good = 3, Easy = 4, Skipped = 9 }
 
 public enum AccountStatus
-{ None = 0, Anonymous = 1, Pending = 2, Verified = 3, Unauthorized = 4 }
+{ None = 0, Anonymous = 1, Pending = 2, Verified = 3, Unauthorized = 4,
+  Active = 5 }
