@@ -1,3 +1,5 @@
+using RenraVel.Services.Study;
+
 public interface IStudyNavigator
 {
     /// <summary>

@@ -1,3 +1,5 @@
+using RenraVel.Services.Study;
+
 public interface IStudyRunCoordinator
 {
     // Learning Book 시작 (userId, bookUid, langNative는 엔트리에서 제공)

@@ -128,17 +128,17 @@ public static class Common
         return "just now";
     }
     /// <summary>
-    /// Matching is case-sensitive, and any unknown scope falls back to All.
+    /// Matching is case-sensitive, and any unknown scope falls back to Mixed, the all-in-one library.
     /// </summary>
     public static LessonScope GetScope(string scope)
     {
         return scope switch
         {
-            "official" => LessonScope.Shared,
+            "official" => LessonScope.Official,
             "authored" => LessonScope.Authored,
             "published" => LessonScope.Published,
-            "mylibrary" => LessonScope.Saved,
-            _ => LessonScope.All // all!
+            "mylibrary" => LessonScope.Mixed,
+            _ => LessonScope.Mixed // all!
         };
     }
 

@@ -91,7 +91,7 @@ public static class HtmlHelper
         if (FlashcardElementHelper.Has(mask, FlashcardElement.Definition))
             AppendIf("Definition", card.Definition);
         //關聯圖片
-        if (FlashcardElementHelper.Has(mask, FlashcardElement.Images)
+        if (FlashcardElementHelper.Has(mask, FlashcardElement.Image)
             && !string.IsNullOrEmpty(card.ImagePath))
         {
             // The image path is HTML-encoded, while text content goes into the div as given, so it
@@ -132,7 +132,7 @@ public static class HtmlHelper
     // 移除 HTML 只留純文字（給 TTS 用）
     private static readonly Regex TagRegex = new Regex("<[^>]+>", RegexOptions.Compiled);
 
-    public static string ToPlain(string html)
+    public static string ToPlain(this string html)
     {
         if (string.IsNullOrEmpty(html)) return string.Empty;
         // Tags are removed before decoding, so an encoded &lt;b&gt; survives as the literal text
@@ -142,7 +142,7 @@ public static class HtmlHelper
     }
 
     // 簡單 Encode（若你把整段片語當純文字放進 <div>，可改用這個）
-    public static string Encode(string text) => WebUtility.HtmlEncode(text ?? string.Empty);
+    public static string Encode(this string text) => WebUtility.HtmlEncode(text ?? string.Empty);
 
     // 粗略判斷是不是 HTML（夠用就好）
     public static bool LooksLikeHtml(string s)

@@ -8,7 +8,7 @@ namespace RenraVel.Helpers;
 public static class OptionShuffleUtil
 {
     // === 公共接口 ===
-    public static void ShuffleInPlace<T>(IList<T> list, Random? rng = null)
+    public static void ShuffleInPlace<T>(this IList<T> list, Random? rng = null)
     {
         rng ??= Random.Shared;
         for (int i = list.Count - 1; i > 0; i--)

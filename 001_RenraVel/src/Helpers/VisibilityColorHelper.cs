@@ -9,9 +9,9 @@ public static class VisibilityColorHelper
     /// </summary>
     public static Color GetColor(VisibilityLevel visibility) => visibility switch
     {
-        VisibilityLevel.MustRemember => Colors.Red,
-        VisibilityLevel.SometimesForget => Colors.Yellow,
-        VisibilityLevel.TryShowMeaning => Colors.Green,
+        VisibilityLevel.Private => Colors.Red,
+        VisibilityLevel.InviteOnly => Colors.Yellow,
+        VisibilityLevel.Public => Colors.Green,
         _ => Colors.Gray
     };
 }

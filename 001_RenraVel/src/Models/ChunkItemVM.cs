@@ -121,12 +121,9 @@ namespace RenraVel.Models
                  lessonUid: _lessonUid,
                  ttsProvider: ttsProvider,
                  text: text,
-                 voiceId: tvoice,
-                 spellOut: false,
-                 speakingRate: AppSettings.Speed,
-                 pitch: 1,
+                 voice: tvoice,
+                 speed: AppSettings.Speed,
                  pauseMs: AppSettings.PauseMs,
-                 saveToCache: true,
                  ct: ct);
 
                 index++;

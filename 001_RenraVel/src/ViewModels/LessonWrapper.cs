@@ -58,7 +58,7 @@ public partial class LessonWrapper : ObservableObject
         this.IsLikedByCurrentUser = isLikedByCurrentUser;
         this.LikeCount = likeCount;
 
-        this.IsCourse = this.LessonType == LessonType.course;
+        this.IsCourse = this.LessonType == LessonType.Course;
         // Only courses get a "📚N" label; for other lesson types this stays null.
         ChildLessonCount = IsCourse
                 ? $"📚{lesson.ChildLessonCount}"
