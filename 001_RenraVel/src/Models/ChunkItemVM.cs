@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using RenraVel.Constants;
 using RenraVel.Helpers;
 using RenraVel.Services;
 using System;
@@ -122,12 +121,9 @@ namespace RenraVel.Models
                  lessonUid: _lessonUid,
                  ttsProvider: ttsProvider,
                  text: text,
-                 voiceId: tvoice,
-                 spellOut: false,
-                 speakingRate: AppSettings.Speed,
-                 pitch: 1,
+                 voice: tvoice,
+                 speed: AppSettings.Speed,
                  pauseMs: AppSettings.PauseMs,
-                 saveToCache: true,
                  ct: ct);
 
                 index++;
