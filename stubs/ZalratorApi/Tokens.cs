@@ -46,14 +46,17 @@ public sealed class Tokens
     /// <summary>Issues a new token pair and records the refresh token's hash as a session.</summary>
     public async Task<AuthResponse> IssueAsync(RemoteDbContext db, UserManager<AppUser> users, AppUser user, string action, DeviceDto device = null)
     {
-        var roles = await users.GetRolesAsync(user);
+        var roles = (await users.GetRolesAsync(user)).ToList();
+        // A guest is an account without an e-mail; the app reads that from the role.
+        if (string.IsNullOrEmpty(user.Email))
+            roles.Add("Guest");
         var now = DateTimeOffset.UtcNow;
         var claims = new List<Claim>
         {
             new(JwtRegisteredClaimNames.Sub, user.Id),
             new(JwtRegisteredClaimNames.Email, user.Email ?? ""),
             new(JwtRegisteredClaimNames.Name, user.DisplayName ?? ""),
-            new("status", StatusOf(user).ToString()),
+            new("account_status", StatusOf(user).ToString()),
         };
         claims.AddRange(roles.Select(r => new Claim("role", r)));
         var access = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor

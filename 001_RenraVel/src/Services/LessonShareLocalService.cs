@@ -172,7 +172,7 @@ public class LessonShareLocalService : ILessonShareLocalService
 		// 1) 直接用現有 repo：取「我自己擁有」的課程清單
 		var mine = await _lessonRepo.GetListAsync(
 			userId: ownerUserId,
-			scope : LessonScope.Authored ,level:"",
+			scope : LessonScope.Mixed ,level:"",
 			courseUid: null,
 			keyword: keyword,
 			langTarget: langTarget,
