@@ -1,14 +1,11 @@
 using Zalrator.Application.Diagnostics;
 using Zalrator.Application.Reading;
 using Zalrator.Application.Services;
-using Zalrator.Application.VoiceControl;
-using Zalrator.Contracts.Captions;
 using Zalrator.Data;
 using Zalrator.Data.Interfaces;
 using Zalrator.Data.Local;
 using Zalrator.Domain;
 using Zalrator.Domain.Interfaces;
-using Zalrator.Domain.Models;
 using Zalrator.Domain.Services;
 using Zalrator.Domain.ValueObjects;
 using RenraVel.Domain;
@@ -20,8 +17,8 @@ using RenraVel.Services.Admin;
 using RenraVel.Services.Api;
 using RenraVel.Services.LocalRepositories;
 using RenraVel.Services.LocalServices;
-using RenraVel.Services.NAudio;
 using RenraVel.Services.Remote;
+using RenraVel.Services.Study;
 using RenraVel.Services.Sync;
 using RenraVel.Services.Translations;
 using RenraVel.Services.Translators;
@@ -41,6 +38,10 @@ using Microsoft.Maui.Storage;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Devices;
 using Plugin.Maui.Audio;
+using CommunityToolkit.Maui;
+using CommunityToolkit.Maui.Markup;
+using APES.MAUI;
+using Polly;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -70,6 +71,7 @@ namespace RenraVel
             // optional: false makes startup throw when appsettings.json is absent.
             builder.Configuration.AddJsonFile("appsettings.json", optional: false, reloadOnChange: true);
 
+#if WINDOWS
             builder.ConfigureMauiHandlers(handlers =>
             {
                 // Replaces the WebView2 creation properties by reflection, so only the members
@@ -123,6 +125,7 @@ namespace RenraVel
                         propInfo.SetValue(webView, creation);
                     });
             });
+#endif
 
             // Api:BaseUrl must be present. It is passed to new Uri for several clients and
             // dereferenced when the database folder is chosen, so a missing value fails there.
@@ -534,6 +537,7 @@ namespace RenraVel
             builder.Services.AddScoped<SaveAudioViewModel>();
             builder.Services.AddScoped<AudioManagerViewModel>();
             builder.Services.AddTransient<ImportLessonViewModel>();
+            builder.Services.AddTransient<ImportWordViewModel>();
             builder.Services.AddScoped<ImportYTSubtitleViewModel>();
 
             builder.Services.AddScoped<GrammarViewModel>();
@@ -577,6 +581,26 @@ namespace RenraVel
             builder.Services.AddTransient<ShareToFriendPage>();
             builder.Services.AddTransient<MembersPage>();
             builder.Services.AddTransient<MyProfilePage>();
+
+            // Pages that AppShell routes or a navigation call names.
+            builder.Services.AddTransient<RegisterPage>();
+            builder.Services.AddTransient<EmailVerifyPage>();
+            builder.Services.AddTransient<ChangePasswordPage>();
+            builder.Services.AddTransient<AppLanguageListPage>();
+            builder.Services.AddTransient<TargetLanguageListPage>();
+            builder.Services.AddTransient<NativeLanguageListPage>();
+            builder.Services.AddTransient<LessonListPage>();
+            builder.Services.AddTransient<TabletHostPage>();
+            builder.Services.AddTransient<YTPlayerPage>();
+            builder.Services.AddTransient<UserNotePage>();
+            builder.Services.AddTransient<LessonItemPronPage>();
+            builder.Services.AddTransient<ImportYTSubtitlePage>();
+            builder.Services.AddTransient<QuizPage>();
+            builder.Services.AddTransient<FlashcardQuizPage>();
+            builder.Services.AddTransient<SrsCalendardPage>();
+            builder.Services.AddTransient<MemberDetailPage>();
+            builder.Services.AddTransient<SubscriptionPage>();
+            builder.Services.AddTransient<InvitationPage>();
             #endregion
             #endregion
             builder.Services.AddLocalization(options => { options.ResourcesPath = "Strings/Resources"; });

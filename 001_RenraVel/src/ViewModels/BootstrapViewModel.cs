@@ -9,7 +9,9 @@ using Microsoft.Maui.Storage;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Networking;
 using Zalrator.Contracts.Shared;
+#if WINDOWS
 using Windows.ApplicationModel;
+#endif
 
 using Microsoft.Maui;
 using RenraVel.Services.Sync;
@@ -61,9 +63,10 @@ public class BootstrapViewModel : ObservableObject
         if (!string.IsNullOrEmpty(refreshToken))
         {
             status = await _authSessionManager.TryRefreshOnlineAsync(refreshToken, ct);
-            // On NetworkError the whole online branch is skipped and the flow drops straight to
+            // On a failed refresh (Unauthorized, which AuthSessionManager also returns for a
+            // network error) the whole online branch is skipped and the flow drops straight to
             // guest login below.
-            if (status != AccountStatus.NetworkError)
+            if (status != AccountStatus.Unauthorized)
             {
                 // 若要離線可用，補一次快照讓 _snapshot 有值（避免 null）
                 if (status == AccountStatus.Anonymous)
@@ -83,7 +86,7 @@ public class BootstrapViewModel : ObservableObject
                     // splash time before the route is returned.
                     switch (status)
                     {
-                        case AccountStatus.EmailUnverified:   // 已註冊但 email 未驗證
+                        case AccountStatus.Pending:           // 已註冊但 email 未驗證
                             await SetOwnerId(localUserId);
                             return "/EmailVerifyPage";
                         case AccountStatus.Verified:          // Email 已驗證
@@ -135,7 +138,7 @@ public class BootstrapViewModel : ObservableObject
         // registration (no e-mail yet) and login (e-mail on file).
         if (!string.IsNullOrEmpty(guestId))
         {
-            var guestLogin = await _authApi.GuestLoginAsync(guestId);
+            var guestLogin = await _authApi.GuestLoginAsync(guestId, ct);
             if (guestLogin.Success && guestLogin.Data != null)
             {
                 if (guestLogin.Data.Email == null)

@@ -68,7 +68,7 @@ namespace RenraVel.ViewModels
             {
                 var dto = new Zalrator.Contracts.Shared.ChangePasswordDto(CurrentPassword, NewPassword,
                      RenraVel.Helpers.DeviceHelper.GetDeviceDto());
-                var result = await _authApi.ChangePasswordAsync(dto);
+                var result = await _authApi.ChangePasswordAsync(dto, CancellationToken.None);
 
                 if (result.Success)
                 {

@@ -107,7 +107,7 @@ public partial class EmailVerifyViewModel : ObservableObject
             }
 
             // refresh → 以回傳的 UserId、Email 為準（避免直接註冊過後，從擷取的本機資料為空）
-            var result = await _authApi.RefreshAsync(refreshToken);
+            var result = await _authApi.RefreshAsync(refreshToken, CancellationToken.None);
             if (!result.Success || result.Data == null)
             {
                 return;
@@ -140,7 +140,7 @@ public partial class EmailVerifyViewModel : ObservableObject
 
         try
         {
-            var r = await _authApi.ConfirmEmailByCodeAsync(UserId!, Code);
+            var r = await _authApi.ConfirmEmailByCodeAsync(UserId!, Code, CancellationToken.None);
             if (r.Success && r.Data is not null)
             {
                 Message = "驗證成功！";
@@ -174,7 +174,7 @@ public partial class EmailVerifyViewModel : ObservableObject
         Message = "";
         try
         {
-            var resp = await _authApi.RequestEmailConfirmAsync(Email!);
+            var resp = await _authApi.RequestEmailConfirmAsync(Email!, CancellationToken.None);
             // Success is treated as such only when the response contains a callbackUrl; otherwise
             // the error alert is shown.
             if (resp.Success && resp.Data.TryGetProperty("callbackUrl", out var cb))
@@ -231,7 +231,7 @@ public partial class EmailVerifyViewModel : ObservableObject
                 return;
             }
 
-            var r = await _authApi.RefreshAsync(refreshToken);
+            var r = await _authApi.RefreshAsync(refreshToken, CancellationToken.None);
             if (r.Success)
             {
                 // Either flag counts as verified.

@@ -158,7 +158,7 @@ namespace RenraVel.ViewModels
             CallbackUrl = null;
             try
             {
-                var res = await _authApi.ForgetPasswordAsync(Email.Trim());
+                var res = await _authApi.ForgetPasswordAsync(Email.Trim(), CancellationToken.None);
                 // This counts as a sent code only when the response is successful and carries a
                 // callbackUrl property; otherwise the server message or a fallback text is shown.
                 if (res.Success && res.Data.TryGetProperty("callbackUrl", out var urlEl))
@@ -197,7 +197,7 @@ namespace RenraVel.ViewModels
             {
                 // Email and code are trimmed, but the password is sent exactly as typed.
                 var dto = new ResetPasswordByCodeDto(Email.Trim(), Code.Trim(), NewPassword);
-                var res = await _authApi.ResetPasswordByCodeAsync(dto);
+                var res = await _authApi.ResetPasswordByCodeAsync(dto, CancellationToken.None);
                 if (res.Success)
                 {
                     Message = "密碼重設成功！";

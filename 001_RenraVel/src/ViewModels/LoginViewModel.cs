@@ -5,6 +5,7 @@ using Zalrator.Contracts.Shared;
 using RenraVel.Infrastructure;
 using RenraVel.Models;
 using RenraVel.Services.Api;
+using RenraVel.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
 
@@ -67,7 +68,7 @@ public partial class LoginViewModel : ObservableObject
             };
 
 
-            var result = await _authApi.LoginByEmailAsync(dto);
+            var result = await _authApi.LoginByEmailAsync(dto, CancellationToken.None);
 
             if (result.Success)
             {
@@ -171,7 +172,7 @@ public partial class LoginViewModel : ObservableObject
 
         if (string.IsNullOrEmpty(UserSession.Instance.UserId))
         {
-            var r = await _authApi.GuestLoginAsync(deviceId);
+            var r = await _authApi.GuestLoginAsync(deviceId, CancellationToken.None);
 
             if (r.Success && r.Data != null)
             {
@@ -294,14 +295,14 @@ public partial class LoginViewModel : ObservableObject
                         }
 
                         var res = await waitResp.Content.ReadFromJsonAsync<GoogleAuthResult>();
-                        if (res == null || res.Status == GoogleAuthStatus.Unknown)
+                        if (res == null || res.Status == GoogleAuthStatus.Pending)
                         {
                             await Task.Delay(1200, ct);
                             continue;
                         }
                         switch (res.Status)
                         {
-                            case GoogleAuthStatus.Authenticated:
+                            case GoogleAuthStatus.Success:
                                 // 成功：寫 TokenStore + 更新 UI 登入狀態
                                 await TokenStore.SaveAsync(res);
 
@@ -317,7 +318,7 @@ public partial class LoginViewModel : ObservableObject
                                 return true;
                             // Stores the link intent and Google email so TryAutoLinkAsync can
                             // offer binding after the next email login.
-                            case GoogleAuthStatus.EmailAlreadyRegistered:
+                            case GoogleAuthStatus.EmailExistsNeedLink:
                                 // 重要：Email 已存在 → 導去「密碼登入 → 綁定頁」
 
                                 // 1) 告知用戶
@@ -341,7 +342,7 @@ public partial class LoginViewModel : ObservableObject
                                 return false;
 
 
-                            case GoogleAuthStatus.Error:
+                            case GoogleAuthStatus.Failed:
                             default:
                                 // 其他錯誤情況直接顯示訊息即可
                                 await Shell.Current.DisplayAlertAsync("失敗", res.Message ?? "登入失敗", "OK");
@@ -393,9 +394,9 @@ public partial class LoginViewModel : ObservableObject
                 if (wr.IsSuccessStatusCode)
                 {
                     var res = await wr.Content.ReadFromJsonAsync<GoogleAuthResult>();
-                    if (res != null && res.Status != GoogleAuthStatus.Unknown)
+                    if (res != null && res.Status != GoogleAuthStatus.Pending)
                     {
-                        if (res.Status == GoogleAuthStatus.Authenticated)
+                        if (res.Status == GoogleAuthStatus.Success)
                         {
                             await TokenStore.SaveAsync(res);
 
@@ -444,9 +445,9 @@ public partial class LoginViewModel : ObservableObject
             if (wr.IsSuccessStatusCode)
             {
                 var res = await wr.Content.ReadFromJsonAsync<GoogleAuthResult>();
-                if (res != null && res.Status != GoogleAuthStatus.Unknown)
+                if (res != null && res.Status != GoogleAuthStatus.Pending)
                 {
-                    if (res.Status == GoogleAuthStatus.Authenticated)
+                    if (res.Status == GoogleAuthStatus.Success)
                     {
                         await TokenStore.SaveAsync(res);
 

@@ -60,7 +60,7 @@ public partial class RegisterViewModel : ObservableObject
         // goes straight to the library.
         if (string.IsNullOrEmpty(UserSession.Instance.UserId))
         {
-            var result = await _authApi.GuestLoginAsync(uid);
+            var result = await _authApi.GuestLoginAsync(uid, CancellationToken.None);
             if (result.Success && result.Data != null)
             {
                 await Shell.Current.GoToAsync("///mylibrary");
@@ -119,11 +119,11 @@ public partial class RegisterViewModel : ObservableObject
                 var auth = result.Data.auth;
                 
                 var userName = Email.Substring(0, Email.IndexOf("@"));
-                UserSession.Instance.SetTokens(
+                await UserSession.Instance.SetTokens(
                     accessToken: auth.AccessToken,
-                    refresh: auth.RefreshToken,
-                    name: userName,
-                    refreshExpUtc: auth.RefreshTokenExpiresAt   // ★ 用伺服器時間
+                    refreshToken: auth.RefreshToken,
+                    displayName: userName,
+                    accessExpiresAt: auth.RefreshTokenExpiresAt   // ★ 用伺服器時間
                 );
                 
                 // The form fields are cleared only after the tokens are stored. On failure the
@@ -226,7 +226,7 @@ public partial class RegisterViewModel : ObservableObject
 
             var resp = await http.PostAsJsonAsync(
                 "/api/auth/external/google/signup/start",
-                new StartRequest());
+                new StartSignupRequest());
 
             resp.EnsureSuccessStatusCode();
             var startDto = await resp.Content.ReadFromJsonAsync<StartResponse>();
@@ -265,7 +265,7 @@ public partial class RegisterViewModel : ObservableObject
                 }
                 
                 var res = await poll.Content.ReadFromJsonAsync<GoogleAuthResult>();
-                if (res is null || res.Status == GoogleAuthStatus.NotFound)
+                if (res is null || res.Status == GoogleAuthStatus.Pending)
                 {
                     await Task.Delay(1200, ct);
                     continue;
@@ -282,12 +282,12 @@ public partial class RegisterViewModel : ObservableObject
                         await Shell.Current.GoToAsync("///mylibrary");
                         return true;
                     }
-                    case GoogleAuthStatus.EmailConflict:
+                    case GoogleAuthStatus.GoogleAlreadyLinked:
                         await Shell.Current.DisplayAlertAsync("Alert", "此 Google帳戶 已註冊，請改用「以 Google 登入」。", "OK");
                         await Shell.Current.GoToAsync("/LoginPage");
                         return true;
                     
-                    case GoogleAuthStatus.Conflict:
+                    case GoogleAuthStatus.EmailExistsNeedLink:
                         const string msg = "此 Email 已註冊，請先用 Email 登入；\n登入後可將帳號與 Google 綁定。";
                         await Shell.Current.DisplayAlertAsync("Alert", msg, "OK");
                         // These two entries let the login page know it should offer linking this

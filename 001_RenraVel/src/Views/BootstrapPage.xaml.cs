@@ -63,7 +63,7 @@ public partial class BootstrapPage : ContentPage
         {
             var api = App._serviceProvider.GetRequiredService<AuthApiClient>();
 
-            var refreshed = await api.RefreshAsync(session.RefreshToken);
+            var refreshed = await api.RefreshAsync(session.RefreshToken, CancellationToken.None);
             if (refreshed.Success && refreshed.Data is not null)
                 return "//mylibrary";  // refresh 成功：直接進 MyLibrary
         }

@@ -32,6 +32,10 @@ public enum GoogleAuthStatus
 public enum ReviewOutcome
 { Again = 1, Hard = 2, Good = 3, Easy = 4, Skipped = 9 }
 
+/// <summary>
+/// GuestRegistered: a guest account the server has registered (user id, no e-mail yet); the app
+/// sends it to the registration page.
+/// </summary>
 public enum AccountStatus
 { None = 0, Anonymous = 1, Pending = 2, Verified = 3, Unauthorized = 4,
-  Active = 5 }
+  Active = 5, GuestRegistered = 6 }
