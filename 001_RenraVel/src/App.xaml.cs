@@ -107,6 +107,15 @@ public partial class App : Application
         CampaignContextStore.SaveAsync(campaignContext);
     }
 
+    /// <summary>
+    /// Goes to an absolute route ("//…"), which replaces the current navigation stack instead of
+    /// pushing onto it.
+    /// </summary>
+    public Task GoToAndResetNavigation(string route)
+    {
+        return Shell.Current.GoToAsync(route);
+    }
+
     protected override Window CreateWindow(IActivationState activationState)
     {
         return new Window(new AppShell());

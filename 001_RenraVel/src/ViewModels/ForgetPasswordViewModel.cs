@@ -30,8 +30,6 @@ namespace RenraVel.ViewModels
         private string? _callbackUrl;   // dev mode 回傳的 reset URL
         private int _cooldown;  // 冷卻剩餘秒數（0 = 可操作）
 
-        public event PropertyChangedEventHandler? PropertyChanged;
-
         public string Email
         {
             get => _email; set
@@ -256,8 +254,9 @@ namespace RenraVel.ViewModels
             !string.IsNullOrWhiteSpace(email) &&
             Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
+        // Raised through ObservableObject's PropertyChanged, the event that bindings subscribe to.
         private void OnChanged([CallerMemberName] string? n = null) =>
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n));
+            OnPropertyChanged(n);
 
         private void Update()
         {
