@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using RenraVel.Models;
 using RenraVel.ViewModels;
 using Microsoft.Maui;
@@ -283,7 +282,7 @@ public partial class ImportLessonPage : ContentPage, IQueryAttributable
         Grid.SetColumn(speakersLabel, 0);
         Context.Children.Add(speakersLabel);
 
-        var speakersView = new CollectionView { ItemTemplate = new DataTemplate(LoadSpeakerTemplate) };
+        var speakersView = new CollectionView { ItemTemplate = new DataTemplate(new iw().LoadDataTemplate) };
         speakersView.SetBinding(ItemsView.ItemsSourceProperty, "Speakers");
         Grid.SetRow(speakersView, 4);
         Grid.SetColumn(speakersView, 1);
@@ -353,7 +352,7 @@ public partial class ImportLessonPage : ContentPage, IQueryAttributable
             HorizontalOptions = LayoutOptions.FillAndExpand,
             BackgroundColor = Colors.Transparent,
             SelectionMode = SelectionMode.Single,
-            ItemTemplate = new DataTemplate(LoadWordTemplate)
+            ItemTemplate = CreateWordRowTemplate()
         };
         Grid.SetRow(wordsView, 1);
         wordsView.SetBinding(ItemsView.ItemsSourceProperty, "WordItems");
@@ -382,76 +381,57 @@ public partial class ImportLessonPage : ContentPage, IQueryAttributable
     }
 
     /// <summary>
-    /// Reads navigation parameters: "SharedText" starts extraction from that text, while "Native"
-    /// seeds the lists only when they are empty.
+    /// Row of the phrase list: speak button, the phrase with its sentence as tooltip, its
+    /// translation, and the sentence underneath.
     /// </summary>
-    public void ApplyQueryAttributes(IDictionary<string, object> query)
+    private object LoadPhraseTemplate()
     {
-        string? sharedText = null;
-
-        if (query.TryGetValue("SharedText", out var val) && val is string s)
-            sharedText = s;
-
-        // The emptiness check keeps a repeated navigation from adding the same items twice.
-        if (query.TryGetValue("Native", out var vn) && Native.Count <= 0)
+        var row = new Grid
         {
-            OpenCloseNative.IsToggled = false;
-            // The value must be a List<WordItem>; any other type throws InvalidCastException.
-            foreach (WordItem item in (System.Collections.Generic.List<WordItem>)vn)
+            ColumnDefinitions =
             {
-                Native.Add(item.Definition);
-                if (item.ManualChunk != null)
-                {
-                    foreach (var chunk in item.ManualChunk)
-                        NativeChunks.Add(chunk);
-                }
-            }
-        }
-        // Zero is ignored, so the current length stays unless a nonzero int arrives.
-        if (query.TryGetValue("ContextLength", out var vc) && vc != null && vc is int i && i != 0)
-        {
-            ContextLength = i;
-        }
-        ResetPicker(sharedText);
-    }
-
-    private void ResetPicker(string? sharedText=null)
-    {
-        Debug.WriteLine("resetPicker!");
-        try
-        {
-            // Shared text wins over existing native items.
-            if (sharedText != null)
+                new ColumnDefinition(GridLength.Auto),
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(GridLength.Star)
+            },
+            RowDefinitions =
             {
-                // Cleared first so extraction results replace the old lists rather than append to
-                // them.
-                ClearLists();
-                // The task is not awaited, so the catch below only sees synchronous failures.
-                _ = (BindingContext as ImportLessonViewModel)?.ExtractVocab(sharedText);
-            }
-            else if (sharedText==null && Native != null && Native.Count > 0)
-            {
-                ClearLists();
-                _ = (BindingContext as ImportLessonViewModel)?.ExtractVocabFromNative(Native, NativeChunks).ContinueWith(_=>
-                {
-                    MainThread.BeginInvokeOnMainThread(() =>
-                    {
-                    });
-                });
-            }
-        }
-        catch (Exception ex)
-        {
-            Debug.WriteLine($"Failed to reset picker {ex}");
-        }
-        Debug.WriteLine("resetPicker Done!");
-    }
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto)
+            },
+            ColumnSpacing = 8
+        };
 
-    private void ClearLists()
-    {
-        Vocab.Clear();
-        Phrase.Clear();
-        NativeChunks.Clear();
-        Native.Clear();
+        var speakButton = new Button
+        {
+            Text = "📢",
+            Padding = new Thickness(2),
+            BackgroundColor = Colors.Transparent,
+            BorderColor = Colors.Transparent
+        };
+        speakButton.SetBinding(Button.CommandProperty, new Binding("SpeakCommand"));
+        row.Children.Add(speakButton);
+
+        var targetLabel = new Label { FontSize = 16, FontAttributes = FontAttributes.Bold };
+        targetLabel.SetBinding(Label.TextProperty, new Binding("Target"));
+        targetLabel.SetBinding(ToolTipProperties.TextProperty, new Binding("Sentence"));
+        targetLabel.SetDynamicResource(Label.TextColorProperty, "EditorTextColor");
+        Grid.SetColumn(targetLabel, 1);
+        row.Children.Add(targetLabel);
+
+        var nativeLabel = new Label { FontSize = 16 };
+        nativeLabel.SetBinding(Label.TextProperty, new Binding("Native"));
+        nativeLabel.SetDynamicResource(Label.TextColorProperty, "EditorTextColor");
+        Grid.SetColumn(nativeLabel, 2);
+        row.Children.Add(nativeLabel);
+
+        var sentenceLabel = new Label { LineBreakMode = LineBreakMode.WordWrap, Padding = new Thickness(10, 0, 0, 0) };
+        sentenceLabel.SetBinding(Label.TextProperty, new Binding("Sentence"));
+        sentenceLabel.SetDynamicResource(Label.TextColorProperty, "EditorTextColor");
+        Grid.SetRow(sentenceLabel, 1);
+        Grid.SetColumnSpan(sentenceLabel, 3);
+        row.Children.Add(sentenceLabel);
+
+        return row;
     }
 }

@@ -15,18 +15,6 @@ public partial class ImportLessonPage : ContentPage, IQueryAttributable
     public string Word { get; set; }
 
     /// <summary>
-    /// Only a non-blank string under the "word" key fills the address, trimmed; anything else
-    /// leaves the current text unchanged.
-    /// </summary>
-    public void ApplyQueryAttributes(IDictionary<string, object> query)
-    {
-        if (query.TryGetValue("word", out var w) && w is string s && !string.IsNullOrWhiteSpace(s))
-        {
-            UrlEntry.Text = s.Trim();
-        }
-    }
-
-    /// <summary>
     /// Builds one row per speaker: the name, then the learned-language voice picker, then the
     /// learner's own-language picker.
     /// </summary>

@@ -15,9 +15,9 @@ public partial class ImportLessonPage : ContentPage, IQueryAttributable
         return new DataTemplate(() =>
         {
             // Row elements live inside the template, so the page's own binding context is reached
-            // through this named element; the menu commands bind against it rather than against
+            // through the page itself; the menu commands bind against it rather than against
             // the row item.
-            var pageRoot = FindByName("PageRoot");
+            var pageRoot = PageRoot;
 
             var wordRowRoot = new Grid
             {

@@ -5,7 +5,6 @@ using RenraVel.ViewModels;
 
 namespace RenraVel.Views;
 
-[QueryProperty(nameof(CurrentLesson), nameof(CurrentLesson))]
 public partial class LessonItemPage : ContentPage
 {
     private readonly IToolTipProperties _tooltipProperties;
@@ -531,7 +530,7 @@ public partial class LessonItemPage : ContentPage
             ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView,
             HorizontalOptions = LayoutOptions.FillAndExpand,
             SelectionMode = SelectionMode.Single,
-            ItemTemplate = new DataTemplate(LoadItemTemplate)
+            ItemTemplate = new DataTemplate(CreateLessonItemRow)
         };
         Grid.SetRow(ItemCollectionView, 1);
         ItemCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("Items"));
@@ -571,16 +570,28 @@ public partial class LessonItemPage : ContentPage
             collectionView.SelectedItem = null;
     }
 
-    private void OnToggleButtonClicked(object sender, EventArgs e)
+    /// <summary>
+    /// Tooltips go on the toolbar items and buttons once the page is loaded, when they exist;
+    /// later calls do nothing.
+    /// </summary>
+    private void SetScheduleTooltip()
     {
-        // The button text follows the panel state, so the next click shows the opposite icon.
-        setting.IsVisible = !setting.IsVisible;
-        ((Button)sender).Text = setting.IsVisible is true ? "▴" : "⚙️";
-    }
-
-    private async void OnStartRecordingClicked(object sender, EventArgs e)
-    {
-        if (sender is Button button)
-            await AnimateClick(button);
+        if (_tooltipScheduled) return;
+        _tooltipScheduled = true;
+        Loaded += (_, _) =>
+        {
+            foreach (var toolbarItem in ToolbarItems)
+            {
+                var tip = _tooltipProperties.GetToolTip(toolbarItem.Text);
+                if (tip != null)
+                    ToolTipProperties.SetText(toolbarItem, tip);
+            }
+            foreach (var button in this.GetVisualTreeDescendants().OfType<Button>())
+            {
+                var tip = _tooltipProperties.GetToolTip(button.Text);
+                if (tip != null)
+                    ToolTipProperties.SetText(button, tip);
+            }
+        };
     }
 }

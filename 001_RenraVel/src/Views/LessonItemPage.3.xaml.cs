@@ -1,9 +1,6 @@
 using CommunityToolkit.Maui.Extensions;
 using Zalrator.Application.Extensions;
-using Zalrator.Application.Interfaces.Service.Audio;
-using Zalrator.Application.Interfaces.Service.Voice;
 using Zalrator.Contracts.Shared;
-using Zalrator.Domain.DTOs.Page;
 using Zalrator.Domain.Entities;
 using RenraVel.Converters;
 using RenraVel.Handler;

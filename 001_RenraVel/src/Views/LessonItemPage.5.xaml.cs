@@ -11,7 +11,6 @@ using Microsoft.Maui.Layouts;
 
 namespace RenraVel.Views;
 
-[QueryProperty(nameof(CurrentLesson), "CurrentLesson")]
 public partial class LessonItemPage : ContentPage
 {
     public LessonItemPage(LessonItemViewModel viewModel)
@@ -198,7 +197,7 @@ public partial class LessonItemPage : ContentPage
         Grid.SetRow(chunksLayout, 0);
         chunksLayout.SetBinding(BindableLayout.ItemsSourceProperty, "Chunks");
         chunksLayout.SetBinding(VisualElement.IsVisibleProperty, ShowNativeOutsideEditBinding());
-        BindableLayout.SetItemTemplate(chunksLayout, new DataTemplate(CreateChunkItemView));
+        BindableLayout.SetItemTemplate(chunksLayout, CreateChunkItemTemplate());
         rowRoot.Children.Add(chunksLayout);
 
         // Note / AI lookup menu

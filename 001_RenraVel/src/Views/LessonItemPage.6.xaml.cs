@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls.Shapes;
 
 namespace RenraVel.Views;
 
-[QueryProperty(nameof(CurrentLesson), nameof(CurrentLesson))]
 public partial class LessonItemPage : ContentPage
 {
     /// <summary>

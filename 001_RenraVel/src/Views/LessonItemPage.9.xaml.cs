@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls.Internals;
 
 namespace RenraVel.Views;
 
-[QueryProperty(nameof(CurrentLesson), "CurrentLesson")]
 public partial class LessonItemPage : ContentPage
 {
     internal DataTemplate CreateChunkItemTemplate() => new DataTemplate(() =>

@@ -113,9 +113,6 @@ public partial class LessonItemPage : ContentPage
         }
         return segments.FirstOrDefault();
     }
-    private async void OnItemTapped(object sender, SelectionChangedEventArgs e)
-    {
-    }
     private async void OnSaveClicked(object sender, EventArgs e)
     {
        

@@ -1,5 +1,0 @@
-namespace RenraVel.Views;
-
-public partial class ImportLessonPage : ContentPage, IQueryAttributable
-{
-}

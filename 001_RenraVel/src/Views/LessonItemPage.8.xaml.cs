@@ -1,8 +1,0 @@
-using RenraVel.ViewModels;
-using Microsoft.Maui.Controls;
-
-namespace RenraVel.Views;
-
-public partial class LessonItemPage : ContentPage
-{
-}
