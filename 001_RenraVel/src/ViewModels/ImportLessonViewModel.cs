@@ -3,23 +3,18 @@ using System.Windows.Input;
 
 using Zalrator.Application.Helpers;
 using Zalrator.Application.Models;
-using Zalrator.Data.Entities;
 using Zalrator.Data.Extensions;
 using Zalrator.Data.Helpers;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Interfaces;
 using Zalrator.Domain.Options;
-using RenraVel.Enums;
 using RenraVel.Helpers;
 using RenraVel.Models;
-using RenraVel.Pages.ManageFolder;
-using RenraVel.Pages.Popups;
 using RenraVel.Services;
 using RenraVel.Services.LocalServices;
 using RenraVel.Services.Remote;
 using RenraVel.Services.Sync;
 using RenraVel.Services.Translators;
-using RenraVel.Services.TTS;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
@@ -98,10 +93,10 @@ public partial class ImportLessonViewModel : ObservableObject
     List<LessonItem> _lessonPhrases;
 
     [ObservableProperty]
-    private Zalrator.Domain.Options.SettingOption selectedLessonTypeOption;
+    private SettingOption selectedLessonTypeOption;
 
     [ObservableProperty]
-    private List<Zalrator.Domain.Options.SettingOption> lessonTypeOptions =
+    private List<SettingOption> lessonTypeOptions =
         EnumOptions.ToSettingOptions<LessonType>(t => t.ToDisplayName(AppSettings.AppLanguage));
 
     [ObservableProperty]
@@ -279,8 +274,8 @@ public partial class ImportLessonViewModel : ObservableObject
         // These fields are initialised from AppSettings when the object is built, so the voices
         // reflect the language pair current at construction.
         _targetVoice = VoiceHelper.GetVoiceByLanguage(AppSettings.TtsProvider, _langTarget).Value;
-        _targetVoices = VoiceHelper.GetVoicesByLanguage(_langTarget, filterShortNames: false);
-        _nativeVoices = VoiceHelper.GetVoicesByLanguage(_langNative, filterShortNames: false);
+        _targetVoices = VoiceHelper.GetVoicesByLanguage(_langTarget);
+        _nativeVoices = VoiceHelper.GetVoicesByLanguage(_langNative);
 
         _factory = factory;
         // The channel is forced to "Cloud" before the translator is created, because the factory
@@ -572,7 +567,7 @@ public partial class ImportLessonViewModel : ObservableObject
             }
             else
             {
-                var lessonType = _isDialog ? LessonType.Dialog : LessonType.Article;
+                var lessonType = _isDialog ? LessonType.Dialogue : LessonType.Article;
 
                 // AI chunking builds the sentence items first and keeps them in _lessonSentences,
                 // so word extraction can reuse them without splitting Context again.
@@ -581,9 +576,8 @@ public partial class ImportLessonViewModel : ObservableObject
                         _langNative,
                         Context,
                         lessonType, model: model,
-                        speakerOptions: Speakers,
-                        maxCount: 3000,
-                        maxTokensPerBatch: 2,
+                        Speakers: Speakers,
+                        maxCharsPerPart: 3000,
                         maxConcurrency: 8,
                         ct: ct
                     );
@@ -675,7 +669,7 @@ public partial class ImportLessonViewModel : ObservableObject
         // The lesson number is the next one within the chosen course, or within the uncoursed set
         // when courseUid is null.
         var lessonNo = await _lessonService.GetNextLessonNumberAsync(courseUid);
-        var lessonType = _isDialog ? LessonType.Dialog : LessonType.Article;
+        var lessonType = _isDialog ? LessonType.Dialogue : LessonType.Article;
 
         // Assigns the backing field directly, so no property-changed notification fires and the
         // course setter's save logic is skipped.
@@ -720,8 +714,8 @@ public partial class ImportLessonViewModel : ObservableObject
     private Lesson CreateLesson(string lessonUid, string courseUid, LessonType lessonType, int lessonNo, string langTarget, string langNative)
     {
         var videoId = YTUrlHelper.GetVideoId(SourceUrl);
-        // A YouTube video id in the source URL overrides the chosen type with VideoCc.
-        if (!string.IsNullOrEmpty(videoId)) lessonType = LessonType.VideoCc;
+        // A YouTube video id in the source URL overrides the chosen type with Video.
+        if (!string.IsNullOrEmpty(videoId)) lessonType = LessonType.Video;
 
         return new Lesson
         {
@@ -741,7 +735,7 @@ public partial class ImportLessonViewModel : ObservableObject
             LangNative = langNative,
             CategoryID = SelectedCategory?.Id ?? "",
             RoleID = SelectedRole?.Id ?? "",
-            Visibility = VisibilityLevel.Shared,
+            Visibility = VisibilityLevel.Public,
             OwnerId = _ownerId,
             CreatedBy = _userId,
             UpdatedBy = _userId,
@@ -770,8 +764,8 @@ public partial class ImportLessonViewModel : ObservableObject
                 var (spk, msg) = target.SplitSpeakerAndContent();
                 speaker = spk;
                 target = msg;
-                if (native != null) native = native.SplitSpeakerAndContent().msg;
-                if (nativeChunk != null) nativeChunk = nativeChunk.SplitSpeakerAndContent().msg;
+                if (native != null) native = native.SplitSpeakerAndContent().Content;
+                if (nativeChunk != null) nativeChunk = nativeChunk.SplitSpeakerAndContent().Content;
             }
 
             var item = new LessonItem
@@ -866,7 +860,7 @@ public partial class ImportLessonViewModel : ObservableObject
                 if (item.SourceEntity is Word e)
                     wrap.WordDetail = new WordWrapper(e);
 
-                if (item.ItemType == LessonItemType.WordItem)
+                if (item.ItemType == LessonItemType.Word)
                 {
                     // Words that AICreateWordBankAsync already linked keep their sentence; the
                     // rest are matched by uid and then by text.
@@ -884,7 +878,7 @@ public partial class ImportLessonViewModel : ObservableObject
 
                     WordItems.Add(wrap);
                 }
-                else if (item.ItemType == LessonItemType.PhraseItem)
+                else if (item.ItemType == LessonItemType.Phrase)
                 {
                     item.Sentence = _lessonSentences.Find(s => s.LessonItemUid == item.SentenceItemUid);
                     if (item.Sentence == null)
@@ -981,7 +975,7 @@ public partial class ImportLessonViewModel : ObservableObject
         if (_lessonWords != null) exists = _lessonWords.Select(i => i.Target).ToList();
 
         var items = await _aiWordResponsesService.ExtractLessonNewWordsAsync(
-             _lessonUid, sentenceItems, langTarget, langNative, LessonItemType.WordItem, count,
+             _lessonUid, sentenceItems, langTarget, langNative, LessonItemType.Word, count,
              _ownerId, _userId, exists,
              model: model
              );
@@ -1285,14 +1279,14 @@ public partial class ImportLessonViewModel : ObservableObject
 
         var preItems = await _itemService.GetListByLessonAsync(
              UserSession.Instance.UserId,
-             _lessonUid, _langTarget, _langNative
+             _lessonUid, _langTarget, _langNative, ct: default
              );
         _lessonSentences = preItems.Where(i => i.ItemType == LessonItemType.Sentence).ToList();
         Context = string.Join(Environment.NewLine, _lessonSentences.Select(i => i.TargetChunks));
         Native = string.Join(Environment.NewLine, _lessonSentences.Select(i => i.Native));
         NativeChunks = string.Join(Environment.NewLine, _lessonSentences.Select(i => i.NativeChunks));
 
-        _lessonWords = preItems.Where(i => i.ItemType == LessonItemType.WordItem).ToList();
+        _lessonWords = preItems.Where(i => i.ItemType == LessonItemType.Word).ToList();
         var inList = await _wordService.GetListFromLessonWordItemsAsync(_lessonWords);
         WordItems.Clear();
         foreach (var lessonWord in _lessonWords)
@@ -1307,7 +1301,7 @@ public partial class ImportLessonViewModel : ObservableObject
             }
         }
 
-        _lessonPhrases = preItems.Where(i => i.ItemType == LessonItemType.PhraseItem).ToList();
+        _lessonPhrases = preItems.Where(i => i.ItemType == LessonItemType.Phrase).ToList();
 
         PhraseItems.Clear();
         foreach (var lessonPhrase in _lessonPhrases)
@@ -1346,7 +1340,7 @@ public partial class ImportLessonViewModel : ObservableObject
 
         // At most 20 speakers are taken. A narrator entry is added when no speaker is found, and
         // every speaker starts with the first voice in each pool.
-        foreach (var spk in SpeakerExtractor.GetSpeakers(contextRaw, maxCount: 20, includeNarratorIfNoSpeaker: true))
+        foreach (var spk in SpeakerExtractor.GetSpeakers(contextRaw, includeNarrator: true).Take(20))
         {
             Speakers.Add(new SpeakerVoiceOption
             {

@@ -272,11 +272,10 @@ namespace RenraVel.ViewModels
             IsBusy = true;
             // The lesson type follows the dialog answer given during rule chunking; without that
             // step it stays Article.
-            LessonType lessonType = _isDialog ? LessonType.Dialog : LessonType.Article;
+            LessonType lessonType = _isDialog ? LessonType.Dialogue : LessonType.Article;
 
-            // The text is sent in pieces of up to 3000 characters, asking for 2 to 8 sentences per
-            // piece.
-            _lessonSentences = await _aiChunkingService.AnalyzeAndCreateLessonItemsV2Async(lessonUid: _lessonUid, culture: _langTarget, apiKey: null, text: SubTitle, lessonType: lessonType, model: "gpt-4o-mini", chunkStyle: null, chunkSize: 3000, minSentences: 2, maxSentences: 8, cancellationToken: ct);
+            // The text is sent in pieces of up to 3000 characters.
+            _lessonSentences = await _aiChunkingService.AnalyzeAndCreateLessonItemsV2Async(lessonUid: _lessonUid, langTarget: _langTarget, langNative: AppSettings.LangNative, contextRaw: SubTitle, lessonType: lessonType, model: "gpt-4o-mini", maxCharsPerPart: 3000, ct: ct);
 
             if (_isDialog)
             {

@@ -118,7 +118,7 @@ namespace RenraVel.ViewModels
             var list = await _lessonItemService.GetListByLessonAsync(userId, lessonUid, langTarget, langNative, async () =>
             {
                 // backend 新資料到也可更新
-                var newList = await _lessonItemService.GetListByLessonAsync(userId, lessonUid, langTarget, langNative);
+                var newList = await _lessonItemService.GetListByLessonAsync(userId, lessonUid, langTarget, langNative, ct: default);
                 await RefreshListAsync(newList);
                 if (Entries.Count > 0)
                 {
@@ -161,9 +161,9 @@ namespace RenraVel.ViewModels
         {
             return lessonType switch
             {
-                LessonType.Phonics => PronunciationType.Letters,
-                LessonType.Vowels => PronunciationType.Vowel,
-                LessonType.Consonants => PronunciationType.Consonant,
+                LessonType.Letter => PronunciationType.Letter,
+                LessonType.Phoneme => PronunciationType.Phoneme,
+                LessonType.Phonics => PronunciationType.Phonics,
                 _ => default
             };
         }
@@ -193,18 +193,18 @@ namespace RenraVel.ViewModels
 
             switch (item.PronunciationType)
             {
-                case PronunciationType.Letters: // 音標
+                case PronunciationType.Letter: // 音標
                     ipa = show;
 
                     break;
-                case PronunciationType.Vowel: // 母音KEY值是字母，IPA存在於ipa值
+                case PronunciationType.Phoneme: // 母音KEY值是字母，IPA存在於ipa值
                     // For vowels the first segment holds the IPA. The key is replaced by its /…/
                     // form, so Key and Ipa end up equal.
                     ipa = key;
                     (ipa,ipa_tts) = ParseIpa(ipa);
                     key = ipa;
                     break;
-                case PronunciationType.Consonant: // 子音KEY值是IPA存在於Show值
+                case PronunciationType.Phonics: // 子音KEY值是IPA存在於Show值
                     // For consonants the second segment holds the IPA, and Show is normalised to
                     // the /…/ form.
                     ipa = show;
@@ -251,12 +251,12 @@ namespace RenraVel.ViewModels
             var targetVoice = VoiceHelper.GetVoiceByLanguage(
                 _ttsProvider,
                 AppSettings.LangTarget,
-                degree: 0).Value;
+                index: 0).Value;
 
             var nativeVoice = VoiceHelper.GetVoiceByLanguage(
                 _ttsProvider,
                 AppSettings.LangNative,
-                degree: -1).Value;
+                index: -1).Value;
 
             return new PronTtsContext(
                 LessonUid: CurrentLesson.LessonUid,
@@ -375,7 +375,7 @@ namespace RenraVel.ViewModels
                 var ipa = entry.IpaTts;
                 switch (entry.Entity.PronunciationType)
                 {
-                    case PronunciationType.Letters: // 字母
+                    case PronunciationType.Letter: // 字母
                          // For letters, only the first character of the key is spoken.
                          key = key.Substring(0, 1);
                         await _ttsService.PlayTextAsync(
@@ -384,7 +384,7 @@ namespace RenraVel.ViewModels
                             key,
                             ctx.TargetVoice);
                         break;
-                    case PronunciationType.Vowel: // 母音
+                    case PronunciationType.Phoneme: // 母音
                         // Vowels are voiced through their first example word together with the
                         // IPA, so an entry with no examples fails here.
                         var tts = TtsHelper.SsmlLetterSound(entry.Examples[0].Text, ipa);
@@ -395,7 +395,7 @@ namespace RenraVel.ViewModels
                              tts,
                             ctx.TargetVoice, true);
                         break;
-                    case PronunciationType.Consonant: // 子音
+                    case PronunciationType.Phonics: // 子音
                         tts = TtsHelper.SsmlLetterSound(key, ipa);
                         tts = TtsHelper.WrapSpeak(AppSettings.LangTarget, ctx.TargetVoice, tts);
                         await _ttsService.PlayTextAsync(

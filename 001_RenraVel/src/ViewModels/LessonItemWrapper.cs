@@ -141,7 +141,7 @@ namespace RenraVel.ViewModels
             if (!string.IsNullOrEmpty(EffectiveTargetChunks))
             {
                 // Speaker icons appear only for Chunk items while chunk playback is on.
-                bool showSpeaker = (Entity.ItemType == LessonItemType.Chunk) && AppSettings.ByChunk;
+                bool showSpeaker = (Entity.ItemType == LessonItemType.Sentence) && AppSettings.ByChunk;
                 // Native chunks are paired to target chunks by position; "a／b／c" against "x／y"
                 // gives the third chunk an empty native.
                 var natives = (EffectiveNativeChunks ?? "").Split('／');
@@ -281,7 +281,7 @@ namespace RenraVel.ViewModels
             Chunks.Clear();
             if (!string.IsNullOrEmpty(newTarget))
             {
-                bool showSpeaker = (Entity.ItemType == LessonItemType.Chunk) && AppSettings.ByChunk;
+                bool showSpeaker = (Entity.ItemType == LessonItemType.Sentence) && AppSettings.ByChunk;
                 var natives = (newNChunks ?? "").Split('／');
                 int i = 0;
                 foreach (var tgt in newTarget.Split('／'))
@@ -340,7 +340,7 @@ namespace RenraVel.ViewModels
             if (oldValue == newValue) return;
             // A native text change counts as an edit only for Chunk items; for other types it
             // clears the flag.
-            IsModified = Entity.ItemType == LessonItemType.Chunk;
+            IsModified = Entity.ItemType == LessonItemType.Sentence;
         }
 
         partial void OnEffectiveNativeChunksChanged(string oldValue, string newValue)

@@ -4,7 +4,6 @@ using Zalrator.Contracts.Shared;
 using Zalrator.Domain.Interfaces;
 using RenraVel.Helpers;
 using RenraVel.Infrastructure;
-using RenraVel.Interfaces;
 using RenraVel.Models;
 using RenraVel.Services;
 using RenraVel.Services.Api;
@@ -34,7 +33,7 @@ namespace RenraVel.ViewModels
         private string webMode;
 
         [ObservableProperty]
-        private LessonScope scope = LessonScope.SelfBuilt;
+        private LessonScope scope = LessonScope.Authored;
 
         [ObservableProperty]
         private bool hasAddMenu = true;
@@ -259,28 +258,28 @@ namespace RenraVel.ViewModels
             LessonScope scope = Common.GetScope(route);
             switch (scope)
             {
-                case LessonScope.Course:
+                case LessonScope.Mixed:
                     this.HasAddMenu = false;
                     this.HasRemoveMenu = true;
                     this.HasSharingMenu = false;
                     this.HasArchiveMenu = false;
                     this.HasDeleteMenu = false;
                     break;
-                case LessonScope.SelfBuilt:
+                case LessonScope.Authored:
                     this.HasAddMenu = true;
                     this.HasRemoveMenu = false;
                     this.HasSharingMenu = false;
                     this.HasArchiveMenu = false;
                     this.HasDeleteMenu = false;
                     break;
-                case LessonScope.Shared:
+                case LessonScope.Official:
                     this.HasAddMenu = true;
                     this.HasRemoveMenu = false;
                     this.HasSharingMenu = true;
                     this.HasArchiveMenu = true;
                     this.HasDeleteMenu = true;
                     break;
-                case LessonScope.Public:
+                case LessonScope.Published:
                     this.HasAddMenu = true;
                     this.HasRemoveMenu = false;
                     this.HasSharingMenu = false;
@@ -535,9 +534,9 @@ namespace RenraVel.ViewModels
                 string page = "/LessonItemPage";
                 switch (lesson.LessonType)
                 {
-                    case LessonType.Pron1:
-                    case LessonType.Pron2:
-                    case LessonType.PronList:
+                    case LessonType.Letter:
+                    case LessonType.Phoneme:
+                    case LessonType.Phonics:
                         page = "/LessonItemPronPage";
                         // Pronunciation lessons always open in a single pane, whatever the setting
                         // says.

@@ -12,7 +12,6 @@ namespace RenraVel.ViewModels
 {
 	using System.Threading.Tasks;
 	using System.Threading;
-	using Zalrator.Helpers;
 	using Microsoft;
 
 	public partial class UserNoteViewModel : ObservableObject
@@ -96,7 +95,7 @@ namespace RenraVel.ViewModels
 				  lessonUid: LessonUid,
 				  title: Title,
 				  deltaJson: deltaJson,
-				  htmlSanitized: html
+				  htmlRaw: html
 				);
 			}
 			catch (Exception se)
@@ -106,21 +105,20 @@ namespace RenraVel.ViewModels
 			}
 		}
 
-		public async Task SpeakAsync(string text, string lessonItemUid)
+		public async Task SpeakAsync(string text, string lessonItemUid = null)
 		{
 			if (!string.IsNullOrEmpty(text))
 			{
-				// Notes are always read at rate 100, pitch 1 and no pause, ignoring the playback
+				// Notes are always read at rate 100, once and with no pause, ignoring the playback
 				// settings.
 				await _ttsService.PlayTextAsync(this.LessonUid,
 					AppSettings.TtsProvider,
 					text,
 					_targetVoice,
 					false,
-					speakingRate: 100,
-					pitch: 1,
+					speed: 100,
+					repeatFirst: 1,
 					pauseMs: 0,
-					saveToCache: true,
 					ct: default);
 			}
 		}

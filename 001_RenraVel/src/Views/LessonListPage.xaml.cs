@@ -1,8 +1,6 @@
 using APES.MAUI;
 using CommunityToolkit.Maui.Converters;
 using RenraVel.ViewModels;
-using Zalrator.Application.Abstractions;
-using Zalrator.Contracts.Audio;
 using Microsoft.Maui.Controls;
 using Plugin.Maui.Audio;
 using System;

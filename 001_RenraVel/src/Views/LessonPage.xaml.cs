@@ -38,7 +38,7 @@ public partial class LessonPage : ContentPage
             // The first route segment is passed as the id; an empty route yields an empty string
             // and a null segment list yields null.
             var id = segments.FirstOrDefault();
-            await vm.LoadAsync(id);
+            await vm.LoadAsync(id, null);
         }
     }
 

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 
 using RenraVel.Messages;
 using RenraVel.ViewModels;
-using Zalrator.Domain.Models;
 using RenraVel.Services;
 using RenraVel.Services.Remote;
 

@@ -193,7 +193,7 @@ public partial class YTPlayerView : ContentView
             }
 
             // Only tokens of kind Token carry a lexeme key; other kinds are sent without one.
-            var key = token.Kind == SegmentTokenKind.Token ? token.LexemeKey : null;
+            var key = token.Kind == SegmentTokenKind.Word ? token.LexemeKey : null;
             result.Add(new OverlayTokenDto(
                 token.Text,
                 key,
