@@ -265,7 +265,7 @@ public partial class LessonItemViewModel : ObservableObject
             IsBusy = false;
             // The background pull keeps IsSync on until it calls back; a pull that finds nothing
             // new never calls back, so the flag is cleared after a short wait.
-            _ = Task.Delay(3000).ContinueWith(_ => IsSync = false);
+            _ = Task.Delay(3000).ContinueWith(_ => MainThread.BeginInvokeOnMainThread(() => IsSync = false));
         }
     }
 
@@ -563,8 +563,11 @@ public partial class LessonItemViewModel : ObservableObject
         await _ttsService.PlayTextAsync(CurrentLesson?.LessonUid, provider, text, voice, false, AppSettings.Speed, 1, 0, true);
     }
 
-    /// <summary>Plays or pauses the whole lesson, going on from the tapped (or last) row.</summary>
-    [RelayCommand]
+    /// <summary>
+    /// Plays or pauses the whole lesson, going on from the tapped (or last) row. The command stays
+    /// enabled while playing, so the same button pauses.
+    /// </summary>
+    [RelayCommand(AllowConcurrentExecutions = true)]
     private async Task TogglePlayingAsync()
     {
         if (IsPlaying)
@@ -1102,7 +1105,8 @@ public partial class LessonItemViewModel : ObservableObject
     #region Reading page
 
     /// <summary>
-    /// The reading document: each sentence as words that can be tapped (lookup), a 📢 to speak it,
+    /// The reading document: each sentence as words that can be tapped (lookup), a 📢 after it to
+    /// speak it,
     /// a panel for the looked-up entry with grade buttons, and the hooks the page calls
     /// (__setEntryB64, __setEntryNative, __setCurrentGrade, __setOneGrade, __setSrsMap,
     /// setMaskGrades, setMaskOptions, setRubyKanaVisible).
@@ -1114,23 +1118,19 @@ public partial class LessonItemViewModel : ObservableObject
         sb.Append("<style>body{font-family:sans-serif;font-size:20px;line-height:1.8;margin:8px;}");
         sb.Append(".w{cursor:pointer;border-radius:3px;} .g1{background:#f8b4b4;} .g2{background:#fbd38d;} .g3{background:#c6f6d5;} .g4{background:#bee3f8;}");
         sb.Append(".mask{color:transparent;border-bottom:1px solid #888;} .mask.first::first-letter{color:#333;}");
-        sb.Append(".spk{cursor:pointer;text-decoration:none;margin-right:4px;} .sp{color:#888;}");
-        sb.Append("#entry{position:sticky;top:0;background:#f7f7f7;border-bottom:1px solid #ccc;padding:4px;font-size:16px;display:none;}");
-        sb.Append("#entry button{font-size:16px;margin-right:4px;} .nokana rt{display:none;}</style></head><body>");
-        sb.Append("<div id=\"entry\"><b id=\"e-surface\"></b> <span id=\"e-lemma\"></span> <span id=\"e-native\"></span>");
-        sb.Append("<div id=\"e-senses\"></div><div>");
-        for (int g = 1; g <= 4; g++)
-            sb.Append($"<button onclick=\"grade({g})\" id=\"g-{g}\">{g}</button>");
-        sb.Append("<button onclick=\"aiLookup()\">AI</button></div></div>");
+        sb.Append(".spk{cursor:pointer;text-decoration:none;margin-left:6px;} .sp{color:#888;} .sp::before{content:attr(data-sp) \": \";}");
+        sb.Append("#entry{position:fixed;left:0;right:0;bottom:0;background:#f7f7f7;border-top:1px solid #ccc;padding:4px;font-size:16px;display:none;}");
+        sb.Append("#entry button{font-size:16px;margin-right:4px;} .nokana rt{display:none;} body{padding-bottom:140px;}</style></head><body>");
 
         foreach (var item in _allItems.Where(i => i.ItemType != LessonItemType.Word && i.ItemType != LessonItemType.Phrase))
         {
             var uid = WebUtility.HtmlEncode(item.ItemUid);
             var text = item.Target ?? "";
+            // The speaker is drawn by CSS, so it is not part of the text that is spoken or copied;
+            // the 📢 after each sentence speaks it and separates the lines of a selection.
             sb.Append($"<p data-item=\"{uid}\">");
-            sb.Append($"<a class=\"spk\" data-item=\"{uid}\">📢</a>");
             if (!string.IsNullOrEmpty(item.Entity.Speaker))
-                sb.Append($"<span class=\"sp\">{WebUtility.HtmlEncode(item.Entity.Speaker)}: </span>");
+                sb.Append($"<span class=\"sp\" data-sp=\"{WebUtility.HtmlEncode(item.Entity.Speaker)}\"></span>");
 
             int cursor = 0;
             foreach (var t in GetTokens(text).Where(t => !string.IsNullOrEmpty(t.Text)).OrderBy(t => t.Start))
@@ -1153,8 +1153,15 @@ public partial class LessonItemViewModel : ObservableObject
                 cursor = t.End;
             }
             if (cursor < text.Length) sb.Append(WebUtility.HtmlEncode(text.Substring(cursor)));
+            sb.Append($"<a class=\"spk\" data-item=\"{uid}\" data-text=\"{WebUtility.HtmlEncode(text)}\">📢</a>");
             sb.Append("</p>");
         }
+
+        sb.Append("<div id=\"entry\"><b id=\"e-surface\"></b> <span id=\"e-lemma\"></span> <span id=\"e-native\"></span>");
+        sb.Append("<div id=\"e-senses\"></div><div>");
+        for (int g = 1; g <= 4; g++)
+            sb.Append($"<button onclick=\"grade({g})\" id=\"g-{g}\">{g}</button>");
+        sb.Append("<button onclick=\"aiLookup()\">AI</button></div></div>");
 
         sb.Append("<script>");
         sb.Append("var cur=null,srs={},maskGrades=[],firstLetter=false;");
@@ -1162,8 +1169,7 @@ public partial class LessonItemViewModel : ObservableObject
         sb.Append("function q(v){return encodeURIComponent(v||'');}");
         sb.Append("document.addEventListener('click',function(ev){var el=ev.target.closest('.w');if(el){cur=el;");
         sb.Append("go('app://lookup?text='+q(el.dataset.text)+'&s='+el.dataset.s+'&e='+el.dataset.e+'&key='+q(el.dataset.key)+'&base='+q(el.dataset.base)+'&lessonItemUid='+q(el.dataset.item));return;}");
-        sb.Append("var sp=ev.target.closest('.spk');if(sp){var p=sp.parentNode;var t=p.innerText.replace('📢','').trim();");
-        sb.Append("go('app://speak?text='+q(t)+'&lessonItemUid='+q(sp.dataset.item));}});");
+        sb.Append("var sp=ev.target.closest('.spk');if(sp){go('app://speak?text='+q(sp.dataset.text)+'&lessonItemUid='+q(sp.dataset.item));}});");
         sb.Append("function grade(g){if(!cur)return;go('app://setGrade?key='+q(cur.dataset.key)+'&text='+q(cur.dataset.text)+'&g='+g);}");
         sb.Append("function aiLookup(){if(!cur)return;go('app://ai-lookup?text='+q(cur.dataset.text)+'&key='+q(cur.dataset.key)+'&lessonItemUid='+q(cur.dataset.item));}");
         sb.Append("function paint(el){var g=srs[el.dataset.key]||0;el.classList.remove('g1','g2','g3','g4','mask','first');if(g>0)el.classList.add('g'+g);");

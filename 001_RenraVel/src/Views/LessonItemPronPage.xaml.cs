@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls;
 
 namespace RenraVel.Views
 {
-    [QueryProperty("Lesson", "Lesson")]
+    [QueryProperty(nameof(CurrentLesson), nameof(CurrentLesson))]
     public partial class LessonItemPronPage : ContentPage
     {
         private readonly LessonItemPronViewModel _vm;

@@ -47,9 +47,9 @@ public partial class LessonListPage : ContentPage, IQueryAttributable
         if (e.CurrentSelection.FirstOrDefault() is LessonWrapper lesson)
         {
 
-            // Hands over the wrapped Lesson, not the LessonWrapper, under the "Lesson" key.
+            // Hands over the LessonWrapper under the "CurrentLesson" key, the page's query property.
             await Shell.Current.GoToAsync($"/LessonItemPage",
-                new Dictionary<string, object> { { "Lesson", lesson.Lesson } });
+                new Dictionary<string, object> { { "CurrentLesson", lesson } });
         }
     }
 }
