@@ -86,7 +86,23 @@ public partial class LessonItemViewModel : ObservableObject
     public List<KeyValuePair<string, int>> PauseMsList => Constants.PauseMsOptions;
     public List<string> TtsProviderOptions { get; } = new() { "Google", "Azure" };
 
-    [ObservableProperty] private LessonWrapper currentLesson;
+    private LessonWrapper currentLesson;
+
+    /// <summary>
+    /// The lesson shown. A lesson picker clears its selection while its list is refilled; that
+    /// null is not taken as a lesson change.
+    /// </summary>
+    public LessonWrapper CurrentLesson
+    {
+        get => currentLesson;
+        set
+        {
+            if (value == null && currentLesson != null) return;
+            var old = currentLesson;
+            if (SetProperty(ref currentLesson, value))
+                OnCurrentLessonChanged(old, value);
+        }
+    }
     [ObservableProperty] private string lessonTitle = "";
     [ObservableProperty] private LessonItemWrapper? selectedLessonItem;
     [ObservableProperty] private string itemMode = "句子";
@@ -221,6 +237,8 @@ public partial class LessonItemViewModel : ObservableObject
                 LessonList.Clear();
                 foreach (var l in list) LessonList.Add(l);
                 CurrentLesson = current;
+                // The pickers lost their selection while the list was refilled.
+                OnPropertyChanged(nameof(CurrentLesson));
             });
         }
         finally
@@ -335,7 +353,7 @@ public partial class LessonItemViewModel : ObservableObject
         ApplyItemMode();
     }
 
-    partial void OnCurrentLessonChanged(LessonWrapper oldValue, LessonWrapper newValue)
+    private void OnCurrentLessonChanged(LessonWrapper oldValue, LessonWrapper newValue)
     {
         LessonTitle = newValue?.LessonTitle ?? "";
         // Choosing another lesson in the chooser (or ⬆/⬇) opens it; the first lesson is loaded
