@@ -27,16 +27,16 @@ public partial class CheckItemTablePage : ContentPage
     public event EventHandler Closed;
     private bool _hasLoaded = false;
     private readonly CheckItemTableViewModel _vm;
-        private readonly ISyncService _syncService;
+        private readonly ICatalogSyncService _syncService;
         private readonly AuthHelper _authHelper;
     private readonly IStringLocalizer _loc;
 
     #endregion
     CatalogItem _catalogItem;
         #region Constructors
-        public CheckItemTablePage(ISyncService syncService,
+        public CheckItemTablePage(ICatalogSyncService syncService,
             AuthHelper authHelper,  CheckItemTableViewModel vm
-             , IStringLocalizer<Resources.Strings.Resources> loc)
+             , IStringLocalizer<Resources.Strings.AppResources> loc)
         {
             InitializeComponent();
             BindingContext = vm;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
-using Zalrator.Application.SeasonPasses.Models;
 using Zalrator.Domain.Entities;
 using RenraVel.Handler;
 using RenraVel.Helpers;

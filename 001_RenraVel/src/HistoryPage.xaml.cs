@@ -1,8 +1,7 @@
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Enums;
-using Zalrator.Infrastructure.Services;
-using Zalrator.Infrastructure.Services.SrsEngine;
 using RenraVel.Data;
+using RenraVel.Handler;
 using RenraVel.Helpers;
 using RenraVel.Models;
 using RenraVel.Services;
@@ -30,8 +29,8 @@ public partial class HistoryPage : ContentPage
     public HistoryPage(ISyncService syncService,
         IUserSpeakingLearningInfoServices api,
         AuthHelper authHelper, IGlobalErrorHub errors
-        , IMemoryCache cache, IPlaybackService _playback, 
-        IGroup _group,IOfflineCountService _offlineCountService, HistoryPageViewModel vm)
+        , IMemoryCache cache, IAudioService _playback, 
+        IGroup _group,ISyncQueueRepository _offlineCountService, HistoryPageViewModel vm)
     {
         InitializeComponent();
 

@@ -3,10 +3,10 @@ using CommunityToolkit.Mvvm.Input;
 using Zalrator.Data;
 using Zalrator.Domain.Entities;
 using RenraVel.Data;
-using RenraVel.Enums;
 using RenraVel.Helpers;
 using RenraVel.Infrastructure;
 using RenraVel.Services;
+using RenraVel.Services.Sync;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Localization;
@@ -21,7 +21,7 @@ public partial class CheckItemTableViewModel : ObservableObject
 
     #region Fields
 
-    private readonly ISyncService _syncService;
+    private readonly ICatalogSyncService _syncService;
     private readonly AuthHelper _authHelper;
     private readonly ILogger<CheckItemTableViewModel> _logger;
     private readonly IStringLocalizer _loc;
@@ -37,12 +37,15 @@ public partial class CheckItemTableViewModel : ObservableObject
     [ObservableProperty] private int selectedCoinRaido = 2;
     [ObservableProperty] private ObservableCollection<FilterChip> _filterMeanings;
 
+    /// <summary>The catalog entry LoadAsync loads when it is given none.</summary>
+    public Guid? SelectedCatalogId { get; set; }
+
     #endregion
 
     #region Constructor
 
-    public CheckItemTableViewModel(ISyncService syncService,
-        AuthHelper authHelper, ILogger<CheckItemTableViewModel> logger, IStringLocalizer<Resources.Strings.Resources> loc)
+    public CheckItemTableViewModel(ICatalogSyncService syncService,
+        AuthHelper authHelper, ILogger<CheckItemTableViewModel> logger, IStringLocalizer<Resources.Strings.AppResources> loc)
     {
 
         _syncService = syncService;

@@ -18,6 +18,7 @@ using RenraVel.Models;
 using RenraVel.Services;
 using RenraVel.Services.LocalServices;
 using RenraVel.Services.Remote;
+using RenraVel.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 
@@ -151,10 +152,10 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
         var req = new FlashcardQueueRequest(
             UserId: _userId,
-            All: all,
-            MaxReviewPerRound: maxReviewPerRound,
-            MaxNewPerRound: maxNewPerRound,
-            UtcNow: null
+            Entries: all,
+            MaxReview: maxReviewPerRound,
+            MaxNew: maxNewPerRound,
+            Now: null
         );
 
         var queue = await _flashcardService.BuildQueueAsync(req, maskByGrade);
@@ -300,8 +301,8 @@ public partial class FlashcardQuizViewModel : ObservableObject
         }
 
         var TwoPanesMode = AppSettings.TwoPanesMode;
-        // Book lessons open their lesson list. Other types open an item page.
-        if (lesson.LessonType == LessonType.BOOK)
+        // Course lessons open their lesson list. Other types open an item page.
+        if (lesson.LessonType == LessonType.Course)
         {
             await Shell.Current.GoToAsync($"/{nameof(LessonListPage)}?CourseUid={lesson.LessonUid}");
         }
@@ -311,9 +312,10 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
             switch (lesson.LessonType)
             {
-                case LessonType.PRON_WORD:
-                case LessonType.PRON_PHRASE:
-                case LessonType.PRON_SENTENCE:
+                case LessonType.Pronunciation:
+                case LessonType.Letter:
+                case LessonType.Phoneme:
+                case LessonType.Phonics:
                     routePage = $"/{nameof(LessonItemPronPage)}";
                     // Pronunciation lessons always use the single-pane page.
                     TwoPanesMode = false;
@@ -646,7 +648,7 @@ public partial class FlashcardQuizViewModel : ObservableObject
             // queued for upload under the key "LearningItem:{sourceId}".
             await _flashcardService.SubmitReviewAsync(
                 userId: _userId,
-                sourceId: sourceId,
+                entryId: sourceId,
                 grade: (FsrsGrade)grade,
                 lexemeUid);
 

@@ -16,18 +16,13 @@ using Zalrator.Application.Helpers;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.ReadModels;
 
-using RenraVel.Controls;
 using RenraVel.Helpers;
 using RenraVel.Infrastructure;
 using RenraVel.Models;
 using RenraVel.Services;
-using RenraVel.Infrastructure.SignalR;
 using RenraVel.Services.LocalServices;
 using Zalrator.Application.Reading;
-using Zalrator.Application.SRS;
-using Zalrator.Domain.DTO.Srs;
 using RenraVel.Services.Remote;
-using RenraVel.Services.SRS;
 
 namespace RenraVel.ViewModels;
 
@@ -200,8 +195,8 @@ public partial class FlashcardViewModel : ObservableObject
         // the word.
         return element switch
         {
-            FlashcardElement.SourceText
-            or FlashcardElement.TargetText or FlashcardElement.TargetAudio
+            FlashcardElement.Native
+            or FlashcardElement.Target or FlashcardElement.Audio
             or FlashcardElement.Image => "Item",
             _ => "Word",// others
         };
@@ -222,7 +217,7 @@ public partial class FlashcardViewModel : ObservableObject
             FlashcardSourceType sourceType = (FlashcardSourceType)SelectedSource.Value;
             switch (sourceType)
             {
-                case FlashcardSourceType.lesson:
+                case FlashcardSourceType.ThisLesson:
                     var ids = SafeDeserializeStringList(SerializedIds);
                     // No ids clears AllItems and returns before filtering, so LearningItems keeps
                     // its previous contents.
@@ -256,7 +251,7 @@ public partial class FlashcardViewModel : ObservableObject
 					}
 
                     break;
-                case FlashcardSourceType.learningbook:
+                case FlashcardSourceType.MyLearningBook:
                     if (SelectedBook == null)
                     {
                         return;
@@ -304,9 +299,9 @@ public partial class FlashcardViewModel : ObservableObject
         FlashcardOrderType orderType = (FlashcardOrderType)SelectedOrder.Value;
         switch (orderType)
         {
-            case FlashcardOrderType.recent:
+            case FlashcardOrderType.TimeDesc:
                 return items.OrderByDescending(x => x.UpdatedAt).ToList();
-            case FlashcardOrderType.random:
+            case FlashcardOrderType.Random:
                 Random rnd = new();
                 // Sorting by a random key per item shuffles the list.
                 return items.OrderBy(x => rnd.Next()).ToList();
@@ -326,7 +321,7 @@ public partial class FlashcardViewModel : ObservableObject
         FlashcardSourceType sourceType = (FlashcardSourceType)SelectedSource.Value;
         switch (sourceType)
         {
-            case FlashcardSourceType.lesson:
+            case FlashcardSourceType.ThisLesson:
                 // Ids are compared case-insensitively so the same item is sent only once.
                 lessonItemIds = SafeDeserializeStringList(SerializedIds)
                     .Where(x => !string.IsNullOrWhiteSpace(x))
@@ -334,7 +329,7 @@ public partial class FlashcardViewModel : ObservableObject
                     .ToList();
                 break;
 
-            case FlashcardSourceType.learningbook:
+            case FlashcardSourceType.MyLearningBook:
                 if (SelectedBook == null)
                 {
                     return;
@@ -373,7 +368,7 @@ public partial class FlashcardViewModel : ObservableObject
 
         // Random order is reshuffled on every start, and FilterItemsByType rebuilds LearningItems
         // and the session from the new order.
-        if (SelectedOrder.Value == (int)FlashcardOrderType.random)
+        if (SelectedOrder.Value == (int)FlashcardOrderType.Random)
         {
             Random rnd = new();
             AllItems = AllItems.OrderBy(x => rnd.Next()).ToList();
@@ -490,7 +485,7 @@ public partial class FlashcardViewModel : ObservableObject
         IsAnswerShown = false;
         Current = next;
 
-        if (FlashcardElementHelper.Has(_session.Template.PromptMask, FlashcardElement.TargetAudio))
+        if (FlashcardElementHelper.Has(_session.Template.PromptMask, FlashcardElement.Audio))
         {
             await _ttsService!.PlayTextAsync(Current.LessonUid, AppSettings.TtsProvider, Current.Target, _targetVoice, false, 100, 1, 0, true);
         }
@@ -533,7 +528,7 @@ public partial class FlashcardViewModel : ObservableObject
         IsAnswerShown = true;
         HtmlChanged?.Invoke(this, Current);
 
-        if (FlashcardElementHelper.Has(_session.Template.AnswerMask, FlashcardElement.TargetAudio))
+        if (FlashcardElementHelper.Has(_session.Template.AnswerMask, FlashcardElement.Audio))
         {
             await _ttsService!.PlayTextAsync(Current.LessonUid, AppSettings.TtsProvider, Current.Target, _targetVoice, false, 100, 1, 0, true);
         }
@@ -602,30 +597,30 @@ public partial class FlashcardViewModel : ObservableObject
     /// </summary>
     (int, FsrsGrade) GetGrade()
     {
-        FsrsGrade grade = FsrsGrade.great;
+        FsrsGrade grade = FsrsGrade.Good;
         // The stopwatch value is in milliseconds; for example 2500 ms falls below 3000 and gives
-        // veryGood.
+        // Easy.
         int elapsedSeconds = (int)_sw.ElapsedMilliseconds;
 
         if (elapsedSeconds < 1000)
         {
-            grade = FsrsGrade.hell;
+            grade = FsrsGrade.Easy;
         }
         else if (elapsedSeconds < 3000)
         {
-            grade = FsrsGrade.veryGood;
+            grade = FsrsGrade.Easy;
         }
         else if (elapsedSeconds < 5000)
         {
-            grade = FsrsGrade.great;
+            grade = FsrsGrade.Good;
         }
         else if (elapsedSeconds < 5000)
         {
-            grade = FsrsGrade.fault;
+            grade = FsrsGrade.Hard;
         }
         else if (elapsedSeconds < 10000)
         {
-            grade = FsrsGrade.bad;
+            grade = FsrsGrade.Again;
         }
         return (elapsedSeconds, grade);
     }
@@ -646,7 +641,7 @@ public partial class FlashcardViewModel : ObservableObject
             SourceRootId = rootId,
             SourceId = learningItemUid,
 
-            SessionType = nameof(LearningMode.Flashcard),
+            SessionType = "Flashcard",
             Grade = grade,
 
             PromptMask = promptMask,
@@ -883,14 +878,12 @@ public partial class FlashcardViewModel : ObservableObject
     private string MakeLexemeKey()
     {
         // 兼容你系統：word -> Target，phrase -> Target
-        if (Current.ItemType != LessonItemType.word && Current.ItemType != LessonItemType.phrase)
+        if (Current.ItemType != LessonItemType.Word && Current.ItemType != LessonItemType.Phrase)
             return null;
 
         return LexemeHelper.MakeLexemeKey(
-            langTarget: AppSettings.LangTarget,
-            target: Current.Target,
-            posTag: null,
-            phraseType: null
+            lang: AppSettings.LangTarget,
+            surface: Current.Target
         );
     }
 
@@ -930,7 +923,7 @@ public partial class FlashcardViewModel : ObservableObject
     partial void OnSelectedBookChanged(LearningBook value)
     {
         // A book change reloads only when the book is the active source.
-        if (SelectedSource.Value == (int)FlashcardSourceType.learningbook)
+        if (SelectedSource.Value == (int)FlashcardSourceType.MyLearningBook)
         {
             LoadItemsAsync();
         }
@@ -947,15 +940,15 @@ public partial class FlashcardViewModel : ObservableObject
                 FilterItemsByType(_currentItemType, "");
                 break;
             case "單字":
-                _currentItemType = LessonItemType.word;
+                _currentItemType = LessonItemType.Word;
                 FilterItemsByType(_currentItemType, value);
                 break;
             case "片語":
-                _currentItemType = LessonItemType.phrase;
+                _currentItemType = LessonItemType.Phrase;
                 FilterItemsByType(_currentItemType, value);
                 break;
             case "句子":
-                _currentItemType = LessonItemType.sentence;
+                _currentItemType = LessonItemType.Sentence;
                 FilterItemsByType(_currentItemType, value);
                 break;
         }

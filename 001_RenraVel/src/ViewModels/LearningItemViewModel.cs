@@ -14,7 +14,6 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using Zalrator.Domain;
-using Zalrator.Domain.Constants;
 
 #nullable disable
 namespace RenraVel.ViewModels
@@ -296,7 +295,7 @@ namespace RenraVel.ViewModels
             // The source is reset before the page is pushed, so the first card is ready when the
             // page appears.
             await vm.ResetSource(
-                FlashcardSourceType.LearningBook,
+                FlashcardSourceType.MyLearningBook,
                 LbUid);
             await Shell.Current.Navigation.PushAsync(page);
         }
@@ -326,7 +325,7 @@ namespace RenraVel.ViewModels
         {
             if (lesson == null) return;
             bool tabletMode = AppSettings.TwoPanesMode;
-            if (lesson.LessonType == LessonType.Reading)
+            if (lesson.LessonType == LessonType.Course)
             {
                 await Shell.Current
                     .GoToAsync($"/LessonListPage?CourseUid={lesson.LessonUid}", true);
@@ -338,9 +337,10 @@ namespace RenraVel.ViewModels
 
                 switch (lesson.LessonType)
                 {
-                    case LessonType.Listening:
-                    case LessonType.Shadowing:
-                    case LessonType.Conversation:
+                    case LessonType.Pronunciation:
+                    case LessonType.Letter:
+                    case LessonType.Phoneme:
+                    case LessonType.Phonics:
                         route = "/LessonItemPronPage";
                         // Pronunciation lessons always open as a single page, even in two-pane
                         // mode.
@@ -569,10 +569,10 @@ namespace RenraVel.ViewModels
             var langNative = AppSettings.LangNative;
             /* 1️⃣ cache-first (fast) */
             var items = await _learningItemService.GetListByUserBookAsync(lbUid, langNative,
-            refreshHandler: async () =>
+            onRemoteUpdated: async () =>
             {
                 var fresh = await _learningItemService.GetListByUserBookAsync(
-                            lbUid, langNative);
+                            lbUid, langNative, ct);
                 await RefreshListAsync(fresh);
                 IsBusy = false;
             });

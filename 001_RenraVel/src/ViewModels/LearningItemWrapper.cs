@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zalrator.Domain.Entities;
 using Zalrator.Domain.Enums;
-using RenraVel.ViewModels.Resources.Models;
 
 namespace RenraVel.ViewModels;
 

@@ -194,7 +194,7 @@ namespace RenraVel.ViewModels
                 selectedIndex: _selectedIndex.Value,
                 isCorrect: isCorrect,
                 grade: grade,
-                responseMs: elapsedMs);
+                elapsedMs: elapsedMs);
             // Only questions tied to a source card update spaced-repetition state; the attempt
             // itself is always recorded.
             if (!string.IsNullOrWhiteSpace(_current.SourceTable) &&
@@ -202,10 +202,11 @@ namespace RenraVel.ViewModels
             {
                 await _srsService.ApplyReviewAsync(
                     userId: UserSession.Instance.UserId,
-                    cardKind: _current.SourceTable,
-                    cardUid: _current.SourceId,
-                    fsrsGrade: (FsrsGrade)grade,
-                    reviewedAtUtc: DateTime.UtcNow);
+                    sourceTable: _current.SourceTable,
+                    sourceId: _current.SourceId,
+                    grade: (FsrsGrade)grade,
+                    now: DateTime.UtcNow,
+                    lexemeKey: null);
             }
         }
         [RelayCommand]

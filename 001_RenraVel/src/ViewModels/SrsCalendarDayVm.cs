@@ -1,23 +1,33 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zalrator.Domain.Enums;
-using RenraVel.Data;
 using RenraVel.Helpers;
 using RenraVel.Models;
 using Microsoft.Extensions.Localization;
+using Microsoft.Maui.Graphics;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 namespace RenraVel.ViewModels
 {
     /// <summary>
-    /// One cell of the SRS calendar; only IsSelected raises change notifications, so other
-    /// properties must be set before the cell is bound.
+    /// One cell of the SRS calendar. Date, IsCurrentMonth and the three texts raise change
+    /// notifications, and so does IsSelected; the other plain properties must be set before the
+    /// cell is bound.
     /// </summary>
-    public class SrsCalendarDayVm : INotifyPropertyChanged
+    public partial class SrsCalendarDayVm : ObservableObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private bool _isSelected;
+
+        [ObservableProperty]
+        private DateTime date;
+        [ObservableProperty]
+        private bool isCurrentMonth;
+        [ObservableProperty]
+        private string totalText;
+        [ObservableProperty]
+        private string lastReviewedText;
+        [ObservableProperty]
+        private string dueText;
 
         public DateTime Day { get; set; }
 
@@ -58,7 +68,27 @@ namespace RenraVel.ViewModels
 
         public bool IsCompleted { get; set; }
 
-        public bool IsWeekend { get; set; }
+        public bool IsWeekend =>
+            Date.DayOfWeek == DayOfWeek.Saturday || Date.DayOfWeek == DayOfWeek.Sunday;
+
+        /// <summary>
+        /// Compares date parts only, so any time of day on today's date counts as today.
+        /// </summary>
+        public bool IsToday =>
+            Date.Date == DateTime.Today;
+
+        public Color DayTextColor =>
+            IsToday ? Colors.Red : GetTextColor();
+
+        /// <summary>
+        /// Days outside the shown month are dimmed to 30% opacity.
+        /// </summary>
+        public double Opacity =>
+            IsCurrentMonth ? 1.0 : 0.3;
+
+        // ✅ 기본 배경색
+        public Color BackgroundColor =>
+            IsWeekend ? Color.FromRgba("#343a40") : GetBGColor();
 
         public bool IsInCurrentMonth { get; set; }
 
@@ -86,15 +116,28 @@ namespace RenraVel.ViewModels
                 OnPropertyChanged(nameof(IsSelected));
             }
         }
-        protected void OnPropertyChanged([CallerMemberName] string name = null)
+        public bool IsInCurrentWeek { get; set; }
+
+        /// <summary>
+        /// Uses the app's "TextColor" resource when it exists and is a Color, otherwise white.
+        /// </summary>
+        private Color GetTextColor()
         {
-            PropertyChanged?.Invoke(this,
-                new PropertyChangedEventArgs(name));
+            if (Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue("TextColor", out var color) == true
+                && color is Color c)
+                return c;
+
+            return Colors.White; // 못 찾으면 fallback
         }
 
-       
+        private Color GetBGColor()
+        {
+            if (Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue("PageBackgroundColor", out var color) == true
+                && color is Color c)
+                return c;
 
-        public bool IsInCurrentWeek { get; set; }
+            return Colors.White; // 못 찾으면 fallback
+        }
 
     }
 }

@@ -1,0 +1,25 @@
+using RenraVel.Data;
+
+namespace RenraVel.Services.Sync;
+
+/// <summary>
+/// What the catalog/ownership check table (CheckItemTablePage, CheckItemTableViewModel) asks of a
+/// sync service. The app offers no such job: no entity, local table or server route holds catalog
+/// items or ownerships, nothing registers or navigates to that page, and <see cref="ISyncService"/>
+/// (MainSyncService) syncs lessons, words, books and reviews only. So nothing implements this
+/// interface; the page can be built only once such a store exists.
+/// </summary>
+public interface ICatalogSyncService
+{
+    Task<List<CatalogItem>> GetCatalogItemAsync(Guid catalogItemId);
+
+    Task<(Ownership Ownership, int Index)> GetOwnershipWithIndexAsync(Guid ownershipId);
+
+    Task<(Ownership Ownership, int Index, List<Ownership> Items)> GetOwnershipWithItemIndexAsync(Guid ownershipId);
+
+    Task UpsertOwnershipAsync(Ownership ownership);
+
+    Task SyncOwnershipAsync(Ownership ownership);
+
+    Task SaveAndSyncCatalogItemAsync(CatalogItem catalogItem);
+}
