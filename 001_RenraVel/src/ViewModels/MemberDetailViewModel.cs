@@ -97,8 +97,8 @@ public partial class MemberDetailViewModel : ObservableObject
         _creditApi = creditApi;
         // Setting the defaults here fires the change handlers, which start loads before UserId is
         // known.
-        SelectedCreditSource = EnumOptions.FindOption(CreditSourceOptions, CreditSource.All);
-        SelectedGroupBy = EnumOptions.FindOption(GroupByOptions, GroupByDate.Day);
+        SelectedCreditSource = EnumOptions.FindOption(CreditSourceOptions, CreditSource.None);
+        SelectedGroupBy = EnumOptions.FindOption(GroupByOptions, GroupByDate.ByDay);
     }
 
 
@@ -155,9 +155,9 @@ public partial class MemberDetailViewModel : ObservableObject
 
 
         // Parse string values into enum types
-        var creditSource = EnumOptions.ParseValue<CreditSource>(SelectedCreditSource?.Value ?? CreditSource.All.ToString(), CreditSource.All);
-        // A missing selection is read as Day, while an unparseable value falls back to All.
-        var groupByDate = EnumOptions.ParseValue<GroupByDate>(SelectedGroupBy?.Value ?? GroupByDate.Day.ToString(), GroupByDate.All);
+        var creditSource = EnumOptions.ParseValue<CreditSource>(SelectedCreditSource?.Value ?? CreditSource.None.ToString(), CreditSource.None);
+        // A missing selection is read as ByDay, while an unparseable value falls back to None (no grouping).
+        var groupByDate = EnumOptions.ParseValue<GroupByDate>(SelectedGroupBy?.Value ?? GroupByDate.ByDay.ToString(), GroupByDate.None);
 
 
         // Setting PageNumber raises OnPageNumberChanged, which starts another LoadAsync for the
@@ -210,6 +210,12 @@ public partial class MemberDetailViewModel : ObservableObject
         await LoadRolesAsync(ct);
 
     }
+
+    /// <summary>
+    /// Pull-to-refresh of the page: reloads the page of transactions now shown.
+    /// </summary>
+    [RelayCommand]
+    private Task RefreshAsync(CancellationToken ct) => LoadAsync(PageNumber, ct);
 
     public bool IsSuppressingRoleToggle => _suppressRoleToggle;
 

@@ -8,7 +8,6 @@ using RenraVel.Models;
 using RenraVel.Services.LocalServices;
 using RenraVel.Services.Remote;
 using Microsoft.Maui.Controls;
-using OversharedKernel.Enum.Constants;
 
 namespace RenraVel.ViewModels
 {

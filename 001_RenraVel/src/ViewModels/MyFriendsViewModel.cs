@@ -6,7 +6,6 @@ using Zalrator.Contracts.Shared;
 using Zalrator.Domain;
 using RenraVel.Models;
 using RenraVel.Services.LocalServices;
-using OversharedKernel.Enum.Constants;
 using FriendItemWrapperLocal = RenraVel.ViewModels.FriendItemWrapper;
 
 namespace RenraVel.ViewModels
