@@ -9,8 +9,6 @@ using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Zalrator.Domain.Entities;
-using RenraVel.Annotations;
-using RenraVel.Data;
 using RenraVel.Helpers;
 using RenraVel.Models;
 using RenraVel.Services;
@@ -113,6 +111,11 @@ public partial class LessonShareViewModel : ObservableObject
     
     public ObservableCollection<FriendShareItem> FriendShares { get; } = new();
 
+    /// <summary>
+    /// How many friends the lesson is shared with as stored (IsShared), not the pending checkboxes.
+    /// </summary>
+    public int ShareCount => FriendShares.Count(x => x.IsShared);
+
     public LessonShareViewModel(ILessonShareLocalService shareService,
         ILessonLocalService lessonService,
         IFriendLinkApiClient remote,
@@ -164,6 +167,7 @@ public partial class LessonShareViewModel : ObservableObject
                 SharedAt = isShared ? sharedAt : null,
             });
         }
+        OnPropertyChanged(nameof(ShareCount));
     }
 
     partial void OnSetForLessonsUnderCourseChanged(bool value)
@@ -246,7 +250,31 @@ public partial class LessonShareViewModel : ObservableObject
             await UpdateVisibilityByCourseUidAsync(Lesson.LessonUid, SelectedVisibility);
         }
 
+        OnPropertyChanged(nameof(ShareCount));
         await Shell.Current.DisplayAlertAsync("Info", "Save Complete", "OK");
+    }
+
+    /// <summary>
+    /// Swipe "Remove" on a friend: stops sharing the lesson with that friend at once, without Save
+    /// (and with the course's lessons too when the switch says so, as Save does).
+    /// </summary>
+    [RelayCommand]
+    private async Task RemoveAsync(string userId, CancellationToken ct)
+    {
+        var item = FriendShares.FirstOrDefault(x => x.UserId == userId);
+        if (item is null || !item.IsShared)
+            return;
+
+        var me = UserSession.Instance.UserId;
+        var unshare = new List<string> { userId };
+        await _shareService.UpdateTargetsAsync(LessonUid, me, new List<string>(), unshare, ct);
+        if (Lesson.IsCourse && SetForLessonsUnderCourse)
+            await UpdateTargetsByCourseUidAsync(me, Lesson.LessonUid, new List<string>(), unshare, ct);
+
+        item.IsShared = false;
+        item.CurrentIsShared = false;
+        item.SharedAt = null;
+        OnPropertyChanged(nameof(ShareCount));
     }
 
     private async Task UpdateTargetsByCourseUidAsync(string userId, string courseUid, List<string> toShareUserIds, List<string> toUnshareUserIds, CancellationToken ct = default)

@@ -66,8 +66,8 @@ public partial class MyPublishedItem : ObservableObject
     {
         return visibility switch
         {
-            VisibilityLevel.IsPrivate => Colors.Red,
-            VisibilityLevel.InvitOnly => Colors.Yellow,
+            VisibilityLevel.Private => Colors.Red,
+            VisibilityLevel.InviteOnly => Colors.Yellow,
             VisibilityLevel.Public => Colors.Green,
             _ => Colors.Gray
         };

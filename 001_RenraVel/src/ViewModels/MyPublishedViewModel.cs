@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Zalrator.Domain.Library;
 using Zalrator.Domain.Options;
 using RenraVel.Helpers;
 using RenraVel.Models;
@@ -102,16 +101,18 @@ public partial class MyPublishedViewModel : ObservableObject
     [RelayCommand]
     public async Task OpenAsync(string lessonUid)
     {
-        var lesson = await _lessonService.GetLessonByUidAsync(lessonUid, AppSettings.LangNative);
-        // Playlists are not opened through this page, and unknown uids are ignored without any
-        // message.
-        if (lesson is null || lesson.LessonType == Zalrator.Domain.Entities.LessonType.Playlist)
+        var lesson = await _lessonService.GetByUidAsync(lessonUid, AppSettings.LangNative);
+        // Courses (containers of lessons) are not opened through this page, and unknown uids are
+        // ignored without any message.
+        if (lesson is null || lesson.LessonType == LessonType.Course)
             return;
 
+        // LessonItemPage takes the lesson as a LessonWrapper under "CurrentLesson", as the
+        // lesson list passes it.
         await Shell.Current.GoToAsync(
             "/LessonItemPage",
             true,
-            new Dictionary<string, object> { ["Lesson"] = lesson });
+            new Dictionary<string, object> { ["CurrentLesson"] = lesson });
 
     }
 

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenraVel.Controls;
 using RenraVel.Helpers;
 using RenraVel.Infrastructure;
 using RenraVel.Services.Api;
