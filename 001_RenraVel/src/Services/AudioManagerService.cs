@@ -150,6 +150,25 @@ namespace RenraVel.Services
             await _db.SaveChangesAsync();
         }
 
+        public async Task RenamePlaylistAsync(Playlist playlist, string newName)
+        {
+            playlist.Name = newName;
+            await _repo.SavePlaylistAsync(playlist);
+        }
+
+        /// <summary>
+        /// Deletes the playlist and, first, its sub-playlists at every depth. The audio entries of
+        /// each go with it (cascade); their files stay on disk.
+        /// </summary>
+        public async Task DeletePlaylistAsync(Playlist playlist)
+        {
+            await _db.Entry(playlist).Collection(p => p.SubPlaylists).LoadAsync();
+            foreach (var sub in playlist.SubPlaylists.ToList())
+                await DeletePlaylistAsync(sub);
+
+            await _repo.DeletePlaylistAsync(playlist);
+        }
+
         public async Task DownloadAudioFileAsync(AudioFileItem audio)
         {
             // Declared outside the try so the catch can still show it; it is empty if saving never

@@ -326,6 +326,40 @@ public partial class AudioManagerViewModel : ObservableObject
     }
 
 
+    // ---------- Playlists (add, rename, delete) ----------
+    // The page may call these off the UI thread, so the lists are changed on the dispatcher.
+
+    public async Task AddPlaylistAsync(string name)
+    {
+        var playlist = new Playlist { Name = name };
+        await _audioManagerService.InsertPlaylistAsync(playlist);
+        await Application.Current!.Dispatcher.DispatchAsync(() => Playlists.Add(new PlaylistViewModel(playlist)));
+    }
+
+    public async Task RenamePlaylistAsync(PlaylistViewModel playlist, string newName)
+    {
+        await _audioManagerService.RenamePlaylistAsync(playlist.Playlist, newName);
+        await Application.Current!.Dispatcher.DispatchAsync(() => playlist.Name = newName);
+    }
+
+    /// <summary>
+    /// Deletes the playlist with its sub-playlists; their audio entries go with them, the files
+    /// stay on disk.
+    /// </summary>
+    public async Task DeletePlaylistAsync(PlaylistViewModel playlist)
+    {
+        await _audioManagerService.DeletePlaylistAsync(playlist.Playlist);
+        await Application.Current!.Dispatcher.DispatchAsync(() =>
+        {
+            if (SelectedPlaylist == playlist)
+            {
+                SelectedPlaylist = null;
+                AudioFiles = new ObservableCollection<AudioFileItemViewModel>();
+            }
+            Playlists.Remove(playlist);
+        });
+    }
+
     public event EventHandler? RequestShowPlaylistPopup;
 
     [RelayCommand]

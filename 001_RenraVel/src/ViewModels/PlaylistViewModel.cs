@@ -26,6 +26,7 @@ public partial class PlaylistViewModel : ObservableObject
             Playlist.AudioFiles = new List<AudioFileItem>();
     }
 
-    public string Name { get; set; }
+    // Observable, so a renamed playlist shows its new name at once.
+    [ObservableProperty] string name;
     public ObservableCollection<PlaylistViewModel> SubPlaylists { get; set; }
 }

@@ -47,7 +47,7 @@ namespace RenraVel.Views
                 subPlaylists.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding(
                     nameof(AudioManagerViewModel.SelectedPlaylist),
                     source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(AudioManagerViewModel))));
-                subPlaylists.ItemTemplate = CreateSubPlaylistTemplate();
+                subPlaylists.ItemTemplate = CreatePlaylistItemTemplate();
                 root.Children.Add(subPlaylists);
 
                 return root;

@@ -4,11 +4,6 @@ namespace RenraVel.Views;
 
 public partial class AudioManagerPage : ContentPage
 {
-    private void PlaylistView_Loaded(object? sender, EventArgs e)
-    {
-        HookupTrackSwiping();
-    }
-
     // ---------- Playlist CRUD ----------
 
     private async void OnAddPlaylistClick(object? sender, EventArgs e)
@@ -30,42 +25,6 @@ public partial class AudioManagerPage : ContentPage
         }
 
         Guard(async () => await _vm.AddPlaylistAsync(result.Trim()));
-    }
-
-    private async void OnAddChildPlaylistClick(object? sender, EventArgs e)
-    {
-        // Only a button whose binding context is a playlist row can add a sub-playlist. Other
-        // senders are ignored.
-        if (sender is not Button { BindingContext: PlaylistViewModel parent })
-        {
-            return;
-        }
-
-        bool ok = await DisplayAlert(
-            "Opret underspilleliste",
-            $"Vil du oprette en underspilleliste under '{parent.Name}'?",
-            "Ja",
-            "Nej");
-        if (!ok)
-        {
-            return;
-        }
-
-        string childName = await DisplayPromptAsync(
-            "Underspilleliste",
-            $"Navn på underspillelisten (under '{parent.Name}'):",
-            "Opret",
-            "Annuller",
-            placeholder: "Spilleliste 1",
-            maxLength: 80,
-            keyboard: Keyboard.Text);
-
-        if (string.IsNullOrWhiteSpace(childName))
-        {
-            return;
-        }
-
-        Guard(async () => await _vm.AddChildPlaylistAsync(parent, childName.Trim()));
     }
 
     private async void OnDeletePlaylistClick(object? sender, EventArgs e)
@@ -124,28 +83,6 @@ public partial class AudioManagerPage : ContentPage
         });
     }
 
-    private async void OnMoveTrackClick(object? sender, EventArgs e)
-    {
-        if (sender == null || ((Button)sender).BindingContext is not TrackViewModel { Playlist: PlaylistViewModel from } vm)
-        {
-            return;
-        }
-
-        // Null means the sheet was dismissed. Otherwise the result is a playlist name or the
-        // cancel button text.
-        string? destName = await DisplayActionSheetAsync("Flyt sang til:", "Annuller", null, GetPlaylistsRecursive());
-        if (destName == null || destName == "Annuller")
-        {
-            return;
-        }
-
-        // Top-level playlists are checked first, then a depth-first search. With duplicate names
-        // the first match wins, and an unmatched name throws.
-        var to = _vm.Playlists.FirstOrDefault(p => p.Name == destName) ?? FindPlaylist(_vm.Playlists, destName) ?? throw new Exception("Playlist not found");
-
-        Guard(async () => await _vm.MoveTrackAsync(vm, from, to));
-    }
-
     /// <summary>
     /// Pre-order depth-first search: a playlist is checked before its sub-playlists. Returns null
     /// when no name matches.
@@ -193,59 +130,7 @@ public partial class AudioManagerPage : ContentPage
         return [.. names];
     }
 
-    private async void OnDeleteTrackClick(object? sender, EventArgs e)
-    {
-        if (sender is not Button { BindingContext: TrackViewModel tvm })
-        {
-            return;
-        }
-
-        bool accepted = await DisplayAlertAsync(
-            "Slet sang",
-            $"Slet sang '{tvm.Name}' fra databasen? Filen bliver ikke slettet fra disk.",
-            "Slet",
-            "Annuller");
-        if (!accepted)
-        {
-            return;
-        }
-
-        // Hover and selection are cleared first so neither keeps pointing at the removed track.
-        if (_vm.HoveredTrack == tvm)
-        {
-            _vm.HoveredTrack = null;
-        }
-        if (_vm.SelectedTrack == tvm)
-        {
-            _vm.SelectedTrack = null;
-        }
-
-        // The hovered playlist must be set here. The index is read before deletion, while the
-        // track is still in the list.
-        var before_track = _vm.HoveredPlaylist!.Tracks.IndexOf(tvm);
-        Guard(async () => await _vm.DeleteTrackAsync(tvm));
-
-        //reset the hovered track to the previous track, if it exists
-        if (before_track > 0)
-        {
-            _vm.HoveredTrack = _vm.HoveredPlaylist.Tracks[before_track - 1];
-        }
-        else
-        {
-            _vm.HoveredPlaylist = null;
-        }
-    }
-
     // ---------- UI helpers ----------
-
-    private void SwipeItemView_OnInvoked(object? sender, EventArgs e)
-    {
-        if (sender is SwipeItemView siv && siv.BindingContext is TrackViewModel tvm)
-        {
-            // Closes the swipe after an item is invoked so the row doesn't stay open.
-            tvm.Swipe?.Close(animated: true);
-        }
-    }
 
     private void OnContentLoaded(object? sender, EventArgs e)
     {

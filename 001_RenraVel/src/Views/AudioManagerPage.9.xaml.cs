@@ -1,4 +1,4 @@
-using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Maui.Extensions;
 using RenraVel.Services;
 using RenraVel.ViewModels;
 
@@ -6,29 +6,6 @@ namespace RenraVel.Views;
 
 public partial class AudioManagerPage : ContentPage
 {
-    public AudioManagerPage(AudioManagerViewModel vm)
-    {
-        InitializeComponent();
-        BindingContext = vm;
-    }
-
-    protected override void OnAppearing()
-    {
-        base.OnAppearing();
-
-        // Fire-and-forget so OnAppearing returns at once; exceptions from the view model's
-        // InitializeAsync are not observed here, and it runs again on every appearance.
-        _ = InitializeAsync();
-    }
-
-    private async Task InitializeAsync()
-    {
-        if (BindingContext is AudioManagerViewModel vm)
-        {
-            await vm.InitializeAsync();
-        }
-    }
-
     private async void OnMorePopupButtonClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not AudioManagerViewModel vm)
@@ -50,38 +27,14 @@ public partial class AudioManagerPage : ContentPage
         switch (command)
         {
             case AudioOptionsPopup.DownloadLabel:
-                await vm.DownloadAudioCommand.ExecuteAsync(null);
-                break;
-            case AudioOptionsPopup.AddTextLabel:
-                await vm.AddTextCommand.ExecuteAsync(null);
-                break;
-            case AudioOptionsPopup.UploadLabel:
-                await vm.UploadAudioFilesCommand.ExecuteAsync(null);
+                await vm.DownloadAudioCommand.ExecuteAsync(vm.CurrentItem);
                 break;
             case AudioOptionsPopup.DeleteLabel:
-                await vm.DeleteSelectedAudioCommand.ExecuteAsync(null);
-                break;
-            case AudioOptionsPopup.SelectAllLabel:
-                vm.ToggleSelectAllFilteredAudio();
+                await vm.DeleteAudioCommand.ExecuteAsync(vm.CurrentItem);
                 break;
             case AudioOptionsPopup.PlayLabel:
-                await vm.TogglePlayStopForAllSelectedAudio();
-                break;
-            case AudioOptionsPopup.ManageLabel:
-                await vm.OpenSelectedAudioManageCommand.ExecuteAsync(null);
-                break;
-            case AudioOptionsPopup.MergeLabel:
-                await vm.BuildMergedAudioCommand.ExecuteAsync(null);
+                await vm.PlayPauseCommand.ExecuteAsync(null);
                 break;
         }
-    }
-
-    /// <summary>
-    /// Leaving the merge name entry closes the merge dialog; the null check covers a dialog that
-    /// isn't present.
-    /// </summary>
-    private void OnMergeDialogEntryLostFocus(object? sender, FocusEventArgs e)
-    {
-        ToMergeDialog?.Hide();
     }
 }
