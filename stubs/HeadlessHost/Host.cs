@@ -27,6 +27,9 @@ public sealed class Host
                 host.App = createApp();
                 var app = (Microsoft.Maui.IApplication)host.App.Services.GetService(typeof(Microsoft.Maui.IApplication));
                 var window = (Microsoft.Maui.Controls.Window)app.CreateWindow(null);
+                // Pages that routes and templates name are created from the app's services, found
+                // through the window's handler context, as on a platform.
+                window.Handler = new ContextHandler(new Microsoft.Maui.MauiContext(host.App.Services));
                 host.Screen.Attach(window);
                 started.SetResult();
             }
@@ -51,5 +54,18 @@ public sealed class Host
         Settle();
         if (said != null) return said;
         return Ui.Invoke(() => Task.FromResult(Screen.Render()));
+    }
+
+    /// <summary>A window handler with no platform view: it only carries the app's MauiContext.</summary>
+    private sealed class ContextHandler(Microsoft.Maui.IMauiContext context) : Microsoft.Maui.IElementHandler
+    {
+        public Microsoft.Maui.IMauiContext MauiContext { get; private set; } = context;
+        public object PlatformView => null;
+        public Microsoft.Maui.IElement VirtualView { get; private set; }
+        public void SetMauiContext(Microsoft.Maui.IMauiContext mauiContext) => MauiContext = mauiContext;
+        public void SetVirtualView(Microsoft.Maui.IElement view) => VirtualView = view;
+        public void UpdateValue(string property) { }
+        public void Invoke(string command, object args = null) { }
+        public void DisconnectHandler() => VirtualView = null;
     }
 }

@@ -31,7 +31,8 @@ public sealed class Screen
             {
                 var next = page switch
                 {
-                    Shell s => s.CurrentPage,
+                    // A platform creates the shell's current page from its ShellContent; so does this.
+                    Shell s => s.CurrentPage ?? (s.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent(),
                     NavigationPage n => n.CurrentPage,
                     TabbedPage t => t.CurrentPage,
                     FlyoutPage f => f.Detail,
@@ -68,7 +69,9 @@ public sealed class Screen
         _shown = page;
         if (old != null) Invoke(old, "SendDisappearing");
         if (page == null) return;
-        typeof(VisualElement).GetProperty("IsPlatformEnabled", Any)!.SetValue(page, true);
+        // Pages (the shell too) queue their alerts until the platform has them on screen.
+        foreach (var shown in new[] { _window.Page, page })
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", Any)!.SetValue(shown, true);
         Invoke(page, "SendAppearing");
     }
 
@@ -376,7 +379,7 @@ public sealed class Screen
             switch (args?.Length > 1 ? args[1] : null)
             {
                 case AlertArguments a:
-                    var buttons = a.Cancel == null ? a.Accept : $"{a.Accept} / {a.Cancel}";
+                    var buttons = string.Join(" / ", new[] { a.Accept, a.Cancel }.Where(b => b != null));
                     Screen.AskAsync($"alert \"{a.Title}\": {a.Message} [{buttons}]").ContinueWith(t =>
                         a.SetResult(a.Cancel == null || string.Equals(t.Result, a.Accept, StringComparison.OrdinalIgnoreCase) || t.Result is "ok" or "yes"));
                     break;

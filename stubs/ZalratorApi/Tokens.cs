@@ -89,7 +89,7 @@ public sealed class Tokens
             RefreshToken = refresh,
             UserId = user.Id,
             UserName = user.UserName ?? "",
-            Email = user.Email ?? "",
+            Email = user.Email,
             DisplayName = user.DisplayName ?? "",
             Status = StatusOf(user),
             EmailVerified = user.EmailConfirmed,

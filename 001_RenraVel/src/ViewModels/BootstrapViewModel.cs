@@ -70,7 +70,7 @@ public class BootstrapViewModel : ObservableObject
             {
                 // 若要離線可用，補一次快照讓 _snapshot 有值（避免 null）
                 if (status == AccountStatus.Anonymous)
-                    await SessionRestorer.RestoreFromSnapshotAsync(_authSessionManager);
+                    await RestoreSessionAsync(_authSessionManager);
                 else
                     UserSession.Instance.WebMode = WebMode.Online;
 
@@ -136,20 +136,30 @@ public class BootstrapViewModel : ObservableObject
         var guestId = AppSettings.UserId;
         // A stored guest id means this device signed up before, so a guest login decides between
         // registration (no e-mail yet) and login (e-mail on file).
-        if (!string.IsNullOrEmpty(guestId))
+        ServiceResult<AuthResponse> autoReg;
+        try
         {
-            var guestLogin = await _authApi.GuestLoginAsync(guestId, ct);
-            if (guestLogin.Success && guestLogin.Data != null)
+            if (!string.IsNullOrEmpty(guestId))
             {
-                if (guestLogin.Data.Email == null)
-                    return $"/RegisterPage";
+                var guestLogin = await _authApi.GuestLoginAsync(guestId, ct);
+                if (guestLogin.Success && guestLogin.Data != null)
+                {
+                    if (guestLogin.Data.Email == null)
+                        return $"/RegisterPage";
 
-                return $"/LoginPage";
+                    return $"/LoginPage";
+                }
             }
-        }
 
-        // 訪客搜尋不到(首次使用)，走自動註冊
-        var autoReg = await _authApi.AutoRegisterAsync("A", ct);
+            // 訪客搜尋不到(首次使用)，走自動註冊
+            autoReg = await _authApi.AutoRegisterAsync("A", ct);
+        }
+        catch (HttpRequestException ex)
+        {
+            // The server can't be reached: answered like a refused auto-registration below.
+            LogHelper.Error($"BootstrapVM guest login: {ex.Message}");
+            autoReg = ServiceResult<AuthResponse>.Fail(ex.Message);
+        }
         // Auto-registration is reached when there is no stored guest id or the guest login fails;
         // its id is saved so the next start takes the guest-login path.
         if (autoReg.Success)
