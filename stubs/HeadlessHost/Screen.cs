@@ -21,6 +21,9 @@ public sealed class Screen
 
     public Window Window => _window;
 
+    /// <summary>The pages shown so far, in order (type names).</summary>
+    public List<string> Shown { get; } = [];
+
     /// <summary>The page a person would see: the top modal page, else the shell's or navigation's current page.</summary>
     public Page CurrentPage
     {
@@ -69,6 +72,7 @@ public sealed class Screen
         _shown = page;
         if (old != null) Invoke(old, "SendDisappearing");
         if (page == null) return;
+        Shown.Add(page.GetType().Name);
         // Pages (the shell too) queue their alerts until the platform has them on screen.
         foreach (var shown in new[] { _window.Page, page })
             typeof(VisualElement).GetProperty("IsPlatformEnabled", Any)!.SetValue(shown, true);

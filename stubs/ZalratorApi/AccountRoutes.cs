@@ -78,7 +78,7 @@ public static class AccountRoutes
         {
             var user = await c.Users.FindByEmailAsync(dto.Email ?? "");
             if (user == null || !await c.Users.CheckPasswordAsync(user, dto.Password ?? ""))
-                return ApiHost.Error("Invalid e-mail or password.", StatusCodes.Status401Unauthorized);
+                return ApiHost.Error("Invalid e-mail or password.");
             return Results.Ok(await c.Tokens.IssueAsync(c.Db, c.Users, user, "login-email", dto.DeviceInfo));
         });
 
@@ -160,7 +160,7 @@ public static class AccountRoutes
     private const string GuestName = "Guest";
 
     /// <summary>A new account: ids are at most 10 characters, as every user-owned table expects.</summary>
-    internal static AppUser NewUser(string registerSource)
+    public static AppUser NewUser(string registerSource)
     {
         var id = "U" + Convert.ToHexString(RandomNumberGenerator.GetBytes(5))[..9];
         return new AppUser

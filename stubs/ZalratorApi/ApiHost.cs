@@ -15,6 +15,8 @@ public static class ApiHost
     public static WebApplication Build(string[] args, Action<WebApplicationBuilder> configure = null)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+        // Its own file name: a program that hosts it in-process (the tests) has the app's appsettings.json.
+        builder.Configuration.AddJsonFile("zalratorapi.json", optional: false).AddCommandLine(args);
         configure?.Invoke(builder);
         var cfg = builder.Configuration;
 
@@ -51,6 +53,8 @@ public static class ApiHost
         app.MapAccountRoutes();
         app.MapGoogleRoutes();
         app.MapChangesRoutes();
+        app.MapLanguageRoutes();
+        app.MapAnalyticsRoutes();
         return app;
     }
 
