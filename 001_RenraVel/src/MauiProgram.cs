@@ -136,7 +136,12 @@ namespace RenraVel
 
             // The WASAPI recorder is a singleton, so one capture instance is shared across the
             // whole app.
+#if WINDOWS
             builder.Services.AddSingleton<ISystemAudioRecorder, SystemAudioRecorder_Wasapi>();
+#else
+            // WASAPI loopback capture exists only on Windows.
+            builder.Services.AddSingleton<ISystemAudioRecorder, DummyNoSupportSystemAudioRecorder>();
+#endif
 
             builder.Services.AddSingleton<IAnalyticsService, ApiAnalyticsService>();
             builder.Services.AddSingleton<IAnalyticsApiClient, AnalyticsApiClient>();
