@@ -142,4 +142,20 @@ public sealed class AppTests(AppFixture fx)
         Assert.True(await server.ServiceProvider.GetRequiredService<RemoteDbContext>().UserLanguages
             .AnyAsync(x => x.UserId == guest.Data.UserId && x.Language == "ja" && x.IsTarget));
     }
+
+    [Fact]
+    public async Task A_call_refused_for_an_expired_access_token_is_refreshed_stored_and_sent_again()
+    {
+        var auth = fx.Get<AuthApiClient>();
+        var guest = await auth.AutoRegisterAsync("A", default);
+        var session = UserSession.Instance;
+        // The access token no longer passes (its signature is broken); the refresh token is good.
+        await session.SetTokens(guest.Data.AccessToken[..^4] + "AAAA", guest.Data.RefreshToken, "", guest.Data.AccessTokenExpiresAt);
+
+        var changes = await fx.Get<IBaseApiClient>().GetAsync<List<Lesson>>("api/lessons/changes");
+
+        Assert.True(changes.Success, changes.Message);
+        Assert.NotEqual(guest.Data.RefreshToken, session.RefreshToken);
+        Assert.Equal(session.RefreshToken, await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("app_refresh_token"));
+    }
 }

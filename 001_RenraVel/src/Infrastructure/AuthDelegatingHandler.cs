@@ -76,14 +76,15 @@ namespace RenraVel.Infrastructure
                     await RedirectToAuthAsync();
                     return response;
                 }
-                // A successful refresh is expected to store the new access token in UserSession,
-                // because it is read back from there below.
                 var refreshResult = await _authClient.RefreshAsync(refreshToken, ct);
 
                 if (refreshResult.Success
                     && refreshResult.Data != null)
 
                 {
+                    // The new pair is stored (UserSession and the saved tokens) before the resend
+                    // reads the access token back; the old refresh token is spent.
+                    await TokenStore.SaveAsync(refreshResult.Data, App._serviceProvider.GetRequiredService<IBaseApiClient>());
                     // Rebuild original request and attach new token (clone)
                     var newToken = UserSession.Instance.AccessToken;
                     if (!string.IsNullOrEmpty(newToken))

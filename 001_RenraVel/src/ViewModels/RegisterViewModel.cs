@@ -123,7 +123,7 @@ public partial class RegisterViewModel : ObservableObject
                     accessToken: auth.AccessToken,
                     refreshToken: auth.RefreshToken,
                     displayName: userName,
-                    accessExpiresAt: auth.RefreshTokenExpiresAt   // ★ 用伺服器時間
+                    accessExpiresAt: auth.AccessTokenExpiresAt   // ★ 用伺服器時間
                 );
                 
                 // The form fields are cleared only after the tokens are stored. On failure the

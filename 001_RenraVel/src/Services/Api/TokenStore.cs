@@ -34,7 +34,7 @@ public static class TokenStore
             accessToken: auth.AccessToken,
             refreshToken: auth.RefreshToken,
             displayName: auth.DisplayName,
-            accessExpiresAt: auth.RefreshTokenExpiresAt);
+            accessExpiresAt: auth.AccessTokenExpiresAt);
     }
 
     public static async Task SaveAsync(GoogleAuthResult auth, bool storeGoogleRefresh = false)
