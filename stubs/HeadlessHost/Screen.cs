@@ -34,8 +34,10 @@ public sealed class Screen
             {
                 var next = page switch
                 {
-                    // A platform creates the shell's current page from its ShellContent; so does this.
-                    Shell s => s.CurrentPage ?? (s.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent(),
+                    // The top of the current section's stack, else its content page, which a
+                    // platform creates from the ShellContent; so does this.
+                    Shell s => s.CurrentItem?.CurrentItem?.Stack.LastOrDefault(p => p != null)
+                        ?? (s.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent(),
                     NavigationPage n => n.CurrentPage,
                     TabbedPage t => t.CurrentPage,
                     FlyoutPage f => f.Detail,
