@@ -288,6 +288,8 @@ public sealed class Screen
 
     private async Task Tap(object target)
     {
+        if (target is VisualElement { IsEnabled: false } or MenuItem { IsEnabled: false })
+            throw new InvalidOperationException("it is disabled");
         switch (target)
         {
             case Microsoft.Maui.IButton b when target is not RadioButton: b.Clicked(); break;

@@ -121,9 +121,12 @@ public static class AccountRoutes
             var user = await c.Users.FindByEmailAsync(dto.Email ?? "");
             if (user == null || !CodeMatches(user.PasswordResetCodeHash, user.PasswordResetCodeExpiresAt, dto.Code))
                 return ApiHost.Error("The code is wrong or has expired.");
-            var reset = await c.Users.ResetPasswordAsync(user, await c.Users.GeneratePasswordResetTokenAsync(user), dto.NewPassword ?? "");
-            if (!reset.Succeeded)
-                return ApiHost.Error(Describe(reset));
+            // The mailed code already proved the owner, so the password is replaced directly.
+            var check = await c.Users.PasswordValidators[0].ValidateAsync(c.Users, user, dto.NewPassword ?? "");
+            if (!check.Succeeded)
+                return ApiHost.Error(Describe(check));
+            await c.Users.RemovePasswordAsync(user);
+            await c.Users.AddPasswordAsync(user, dto.NewPassword);
             user.PasswordResetCodeHash = null;
             user.PasswordResetCodeExpiresAt = null;
             await c.Users.UpdateAsync(user);

@@ -164,8 +164,8 @@ namespace RenraVel.ViewModels
                     Message = "已寄出驗證碼，請至信箱查看。";
                     CallbackUrl = urlEl.ToString();
 
-                    // 60 秒防重送冷卻
-                    await StartCooldownAsync(60);
+                    // 60 秒防重送冷卻 (not awaited: the page stays usable to reset meanwhile)
+                    _ = StartCooldownAsync(60);
                 }
                 else
                 {
@@ -262,6 +262,9 @@ namespace RenraVel.ViewModels
         {
             (SendCommand as Command)?.ChangeCanExecute();
             (ResetCommand as Command)?.ChangeCanExecute();
+            // The buttons' IsEnabled is bound to these two as well.
+            OnChanged(nameof(CanSend));
+            OnChanged(nameof(CanReset));
         }
     }
 }
