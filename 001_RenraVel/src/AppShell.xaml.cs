@@ -30,7 +30,8 @@ public partial class AppShell : Shell
         // -------------------------
         // Register global routes for navigation
         // -------------------------
-        Routing.RegisterRoute("BootstrapPage", typeof(BootstrapPage));
+        // BootstrapPage is the shell's first ShellContent route ("///BootstrapPage"); registering
+        // the same name as a global route too made every route under it ambiguous.
 
         // Several of these routes also appear as ShellContent routes in the hidden tab of
         // AppShell.xaml, so the same name exists both as a global route and as a shell element.
