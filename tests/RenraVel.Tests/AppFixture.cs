@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using HeadlessHost;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace RenraVel.Tests;
 
@@ -20,6 +21,8 @@ public sealed class AppFixture : IAsyncLifetime
     public IServiceProvider Services => Host.App.Services;
     /// <summary>The pages shown from the start until the first page the start-up routed to.</summary>
     public List<string> StartPages { get; private set; }
+    /// <summary>The server's account of the guest that the first start made.</summary>
+    public Zalrator.Identity.AppUser StartGuest { get; private set; }
 
     public async Task InitializeAsync()
     {
@@ -39,11 +42,18 @@ public sealed class AppFixture : IAsyncLifetime
         Host = Host.Start(RenraVel.MauiProgram.CreateMauiApp, DataDir, TextWriter.Null);
         WaitFor(page => !page.Contains("(BootstrapPage)"), TimeSpan.FromSeconds(60));
         StartPages = Host.Screen.Shown.ToList();
+        using var scope = Server.Services.CreateScope();
+        StartGuest = await scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Zalrator.Identity.AppUser>>()
+            .FindByIdAsync(RenraVel.Helpers.AppSettings.UserId);
     }
 
     public async Task StartServerAsync()
     {
-        Server = ZalratorApi.ApiHost.Build([], b => b.Configuration["Urls"] = ServerUrl);
+        Server = ZalratorApi.ApiHost.Build([], b =>
+        {
+            b.Configuration["Urls"] = ServerUrl;
+            b.Logging.AddProvider(new MailLog(Mails));
+        });
         await Server.StartAsync();
     }
 
@@ -54,10 +64,10 @@ public sealed class AppFixture : IAsyncLifetime
     }
 
     /// <summary>Shows the page until it matches (the app works asynchronously), and returns it.</summary>
-    public string WaitFor(Func<string, bool> done, TimeSpan timeout)
+    public string WaitFor(Func<string, bool> done, TimeSpan timeout, string first = null)
     {
         var end = DateTime.UtcNow + timeout;
-        string page;
+        string page = first == null ? null : Host.Run(first);
         while (!done(page = Host.Run("show")) && DateTime.UtcNow < end)
             Thread.Sleep(250);
         Assert.True(done(page), "the page never got there:\n" + page);
@@ -68,13 +78,38 @@ public sealed class AppFixture : IAsyncLifetime
     public static string NumberNear(string page, string label, string kind)
     {
         var lines = page.Split('\n');
-        var at = Array.FindIndex(lines, l => l.Contains(label));
+        var at = Array.FindIndex(lines, l => l.Trim() == label);
+        if (at < 0) at = Array.FindIndex(lines, l => l.Contains(label));
         Assert.True(at >= 0, $"no \"{label}\" on the page:\n{page}");
         var line = lines.Skip(at).First(l => l.Contains($"] {kind}"));
         return line.Trim()[1..line.Trim().IndexOf(']')];
     }
 
     public T Get<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>What the stand-in would have mailed (it logs it).</summary>
+    public List<string> Mails { get; } = [];
+
+    /// <summary>The last code mailed to <paramref name="email"/>.</summary>
+    public string CodeFor(string email)
+    {
+        lock (Mails)
+            return System.Text.RegularExpressions.Regex.Match(Mails.Last(m => m.Contains(email)), @"code (\d{6})").Groups[1].Value;
+    }
+
+    private sealed class MailLog(List<string> mails) : ILoggerProvider, ILogger
+    {
+        public ILogger CreateLogger(string category) => this;
+        public IDisposable BeginScope<TState>(TState state) => null;
+        public bool IsEnabled(LogLevel level) => true;
+        public void Log<TState>(LogLevel level, EventId id, TState state, Exception ex, Func<TState, Exception, string> format)
+        {
+            var text = format(state, ex);
+            if (text.StartsWith("Mail to"))
+                lock (mails) mails.Add(text);
+        }
+        public void Dispose() { }
+    }
 
     public async Task DisposeAsync()
     {

@@ -26,10 +26,9 @@ public sealed class AppTests(AppFixture fx)
         Assert.Equal("RegisterPage", fx.StartPages.Last());
 
         // The guest was created on the server and kept as this device's guest id.
-        using var scope = fx.Server.Services.CreateScope();
-        var guest = await scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>().FindByIdAsync(AppSettings.UserId);
-        Assert.NotNull(guest);
-        Assert.Null(guest.Email);
+        Assert.NotNull(fx.StartGuest);
+        Assert.Null(fx.StartGuest.Email);
+        await Task.CompletedTask;
     }
 
     [Fact]
