@@ -91,4 +91,55 @@ public sealed class AccountJobTests(AppFixture fx)
         fx.WaitFor(p => !p.Contains("(ForgetPasswordPage)"), TimeSpan.FromSeconds(20));
         Assert.True(await PasswordIsAsync(email, "another34"));
     }
+
+    [Fact]
+    public async Task A_signed_in_user_changes_the_password_after_a_wrong_current_one_is_refused()
+    {
+        var email = NewEmail();
+        await AccountAsync(email, "secret12");
+        var auth = fx.Get<RenraVel.Services.Api.AuthApiClient>();
+        Assert.True((await auth.LoginByEmailAsync(new Zalrator.Contracts.Shared.LoginByEmailDto { Email = email, Password = "secret12" }, default)).Success);
+
+        var page = fx.WaitFor(p => p.Contains("(ChangePasswordPage)"), TimeSpan.FromSeconds(20), "go ChangePasswordPage");
+        Type(page, "目前密碼", "not-mine");
+        Type(page, "新密碼", "changed56");
+        page = Type(page, "確認新密碼", "changed56");
+        Tap(page, "button \"變更密碼\"");
+        fx.WaitFor(p => p.Contains("! alert"), TimeSpan.FromSeconds(20));
+        fx.Host.Run("answer OK");
+        Assert.True(await PasswordIsAsync(email, "secret12"));
+
+        page = Type(fx.Host.Run("show"), "目前密碼", "secret12");
+        Tap(page, "button \"變更密碼\"");
+        fx.WaitFor(p => p.Contains("! alert"), TimeSpan.FromSeconds(20));
+        fx.Host.Run("answer OK");
+
+        fx.WaitFor(p => !p.Contains("(ChangePasswordPage)"), TimeSpan.FromSeconds(20));
+        Assert.True(await PasswordIsAsync(email, "changed56"));
+    }
+
+    [Fact]
+    public async Task Logging_out_from_the_library_forgets_the_session_and_opens_the_login_page()
+    {
+        var email = NewEmail();
+        await AccountAsync(email, "secret12");
+        Assert.True((await fx.Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(new Zalrator.Contracts.Shared.LoginByEmailDto { Email = email, Password = "secret12" }, default)).Success);
+
+        // Languages already chosen, so the library opens instead of the language setup.
+        RenraVel.Helpers.AppSettings.AppLanguage = "zh-TW";
+        using (var scope = fx.Services.CreateScope())
+        {
+            var languages = scope.ServiceProvider.GetRequiredService<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
+            await languages.UpsertAsync(new Zalrator.Domain.Entities.UserLanguage { UserId = UserSession.Instance.UserId, Language = "ja", IsTarget = true });
+            await languages.UpsertAsync(new Zalrator.Domain.Entities.UserLanguage { UserId = UserSession.Instance.UserId, Language = "zh-TW", IsNative = true });
+        }
+
+        var page = fx.WaitFor(p => p.Contains("(LessonPage)") && p.Contains("toolbar \"登出\""), TimeSpan.FromSeconds(30), "go ///mylibrary");
+        var n = page.Split('\n').First(l => l.Contains("toolbar \"登出\"")).Trim()[1..].Split(']')[0];
+        fx.Host.Run($"tap {n}");
+
+        fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20));
+        Assert.Null(UserSession.Instance.AccessToken);
+        Assert.Null(await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("app_access_token"));
+    }
 }
