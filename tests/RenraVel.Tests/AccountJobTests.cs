@@ -142,4 +142,60 @@ public sealed class AccountJobTests(AppFixture fx)
         Assert.Null(UserSession.Instance.AccessToken);
         Assert.Null(await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("app_access_token"));
     }
+
+    /// <summary>What BootstrapPage does on a later start: the view model's routing, on the UI thread.</summary>
+    private string StartAgain() => fx.Host.Ui.Invoke(() => fx.Get<RenraVel.ViewModels.BootstrapViewModel>().InitializeAsync());
+
+    [Fact]
+    public async Task A_later_start_refreshes_the_stored_session_and_routes_by_the_accounts_state()
+    {
+        var auth = fx.Get<RenraVel.Services.Api.AuthApiClient>();
+        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = NewEmail(), Password = "secret12" };
+        var user = await AccountAsync(login.Email, login.Password);
+        Assert.True((await auth.LoginByEmailAsync(login, default)).Success);
+        RenraVel.Helpers.AppSettings.AppLanguage = "zh-TW";
+        using (var scope = fx.Services.CreateScope())
+        {
+            var languages = scope.ServiceProvider.GetRequiredService<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
+            await languages.UpsertAsync(new Zalrator.Domain.Entities.UserLanguage { UserId = user.Id, Language = "ko", IsTarget = true });
+            await languages.UpsertAsync(new Zalrator.Domain.Entities.UserLanguage { UserId = user.Id, Language = "en", IsNative = true });
+        }
+
+        // Verified, languages chosen: the full sync runs (the queued languages reach the server) and the library opens.
+        Assert.Equal("///mylibrary", StartAgain());
+        using (var scope = fx.Server.Services.CreateScope())
+            Assert.Equal(2, scope.ServiceProvider.GetRequiredService<Zalrator.Data.RemoteDbContext>().UserLanguages.Count(x => x.UserId == user.Id));
+
+        // A registered but unconfirmed e-mail goes to the verification page.
+        var guest = await auth.AutoRegisterAsync("A", default);
+        await auth.RegisterAsync(new Zalrator.Contracts.Shared.RegisterDto { Email = NewEmail(), UserId = guest.Data.UserId, Password = "secret12" });
+        Assert.Equal("/EmailVerifyPage", StartAgain());
+    }
+
+    [Fact]
+    public async Task Signing_up_with_google_goes_through_the_sign_in_stand_in_and_stores_the_session()
+    {
+        var page = fx.WaitFor(p => p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(20), "go RegisterPage");
+        Tap(page, "以 Google 註冊");
+
+        // The person's browser: the stand-in's page asks which Google e-mail to use.
+        var email = NewEmail();
+        string sessionId = null;
+        for (var i = 0; i < 40 && sessionId == null; i++, Thread.Sleep(250))
+        {
+            using var scope = fx.Server.Services.CreateScope();
+            sessionId = scope.ServiceProvider.GetRequiredService<Zalrator.Data.RemoteDbContext>().OauthFlowSessions
+                .Where(f => f.Provider == "Google:signup" && f.Status == "Pending").OrderByDescending(f => f.CreatedAt).Select(f => f.SessionId).FirstOrDefault();
+        }
+        using var browser = new HttpClient();
+        var consent = await browser.PostAsync(fx.ServerUrl + "/google/consent", new FormUrlEncodedContent(new Dictionary<string, string> { ["sessionId"] = sessionId, ["email"] = email, ["name"] = "Pat" }));
+        consent.EnsureSuccessStatusCode();
+
+        fx.WaitFor(p => !p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(30));
+        Assert.Equal(email, UserSession.Instance.Email);
+        using var server = fx.Server.Services.CreateScope();
+        var user = await server.ServiceProvider.GetRequiredService<UserManager<AppUser>>().FindByEmailAsync(email);
+        Assert.True(user.IsGoogleLinked);
+        Assert.Equal(user.Id, UserSession.Instance.UserId);
+    }
 }
