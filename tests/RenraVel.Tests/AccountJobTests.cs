@@ -178,18 +178,8 @@ public sealed class AccountJobTests(AppFixture fx)
         var page = fx.WaitFor(p => p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(20), "go RegisterPage");
         Tap(page, "以 Google 註冊");
 
-        // The person's browser: the stand-in's page asks which Google e-mail to use.
         var email = NewEmail();
-        string sessionId = null;
-        for (var i = 0; i < 40 && sessionId == null; i++, Thread.Sleep(250))
-        {
-            using var scope = fx.Server.Services.CreateScope();
-            sessionId = scope.ServiceProvider.GetRequiredService<Zalrator.Data.RemoteDbContext>().OauthFlowSessions
-                .Where(f => f.Provider == "Google:signup" && f.Status == "Pending").OrderByDescending(f => f.CreatedAt).Select(f => f.SessionId).FirstOrDefault();
-        }
-        using var browser = new HttpClient();
-        var consent = await browser.PostAsync(fx.ServerUrl + "/google/consent", new FormUrlEncodedContent(new Dictionary<string, string> { ["sessionId"] = sessionId, ["email"] = email, ["name"] = "Pat" }));
-        consent.EnsureSuccessStatusCode();
+        await ChooseGoogleAccountAsync("signup", email);
 
         fx.WaitFor(p => !p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(30));
         Assert.Equal(email, UserSession.Instance.Email);
@@ -197,5 +187,42 @@ public sealed class AccountJobTests(AppFixture fx)
         var user = await server.ServiceProvider.GetRequiredService<UserManager<AppUser>>().FindByEmailAsync(email);
         Assert.True(user.IsGoogleLinked);
         Assert.Equal(user.Id, UserSession.Instance.UserId);
+    }
+
+    /// <summary>The person's browser: the stand-in's page asks which Google e-mail to use.</summary>
+    private async Task ChooseGoogleAccountAsync(string flow, string email)
+    {
+        string sessionId = null;
+        for (var i = 0; i < 40 && sessionId == null; i++, Thread.Sleep(250))
+        {
+            using var scope = fx.Server.Services.CreateScope();
+            sessionId = scope.ServiceProvider.GetRequiredService<Zalrator.Data.RemoteDbContext>().OauthFlowSessions
+                .Where(f => f.Provider == "Google:" + flow && f.Status == "Pending").OrderByDescending(f => f.CreatedAt).Select(f => f.SessionId).FirstOrDefault();
+        }
+        using var browser = new HttpClient();
+        var consent = await browser.PostAsync(fx.ServerUrl + "/google/consent", new FormUrlEncodedContent(new Dictionary<string, string> { ["sessionId"] = sessionId, ["email"] = email, ["name"] = "Pat" }));
+        consent.EnsureSuccessStatusCode();
+    }
+
+    [Fact]
+    public async Task Logging_in_with_google_signs_in_the_linked_account()
+    {
+        var email = NewEmail();
+        var user = await AccountAsync(email, "secret12");
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
+            var linked = await users.FindByIdAsync(user.Id);
+            linked.GoogleId = "g-" + ZalratorApi.Tokens.Hash(email.ToLowerInvariant())[..16];
+            linked.IsGoogleLinked = true;
+            await users.UpdateAsync(linked);
+        }
+
+        var page = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
+        Tap(page, "以 Google 登入");
+        await ChooseGoogleAccountAsync("login", email);
+
+        fx.WaitFor(p => !p.Contains("(LoginPage)"), TimeSpan.FromSeconds(30));
+        Assert.Equal((user.Id, email), (UserSession.Instance.UserId, UserSession.Instance.Email));
     }
 }
