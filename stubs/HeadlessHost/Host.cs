@@ -17,7 +17,7 @@ public sealed class Host
     public static Host Start(Func<MauiApp> createApp, string dataDir, TextWriter output)
     {
         var host = new Host(output);
-        Platform.Install(dataDir, host.Screen);
+        Platform.Install(dataDir, host.Screen, host.Ui);
         DispatcherProvider.SetCurrent(host.Ui);
         var started = new TaskCompletionSource();
         var thread = new Thread(() => host.Ui.Run(async () =>

@@ -14,8 +14,9 @@ namespace HeadlessHost;
 public static class Platform
 {
     /// <summary>Installs every service below; their SetDefault/SetCurrent are internal, so by reflection.</summary>
-    public static void Install(string dataDir, Screen screen)
+    public static void Install(string dataDir, Screen screen, UiThread ui)
     {
+        Set(typeof(MainThread), "SetCustomImplementation", (Func<bool>)(() => !ui.IsDispatchRequired), (Action<Action>)(a => ui.Dispatch(a)));
         Directory.CreateDirectory(dataDir);
         Set(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataDir, "preferences.json")));
         Set(typeof(SecureStorage), "SetDefault", new FileSecureStorage(Path.Combine(dataDir, "securestorage.json")));
@@ -29,8 +30,8 @@ public static class Platform
         Set(typeof(FilePicker), "SetDefault", new AskingFilePicker(screen));
     }
 
-    private static void Set(Type api, string method, object impl)
-        => api.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, [impl]);
+    private static void Set(Type api, string method, params object[] impl)
+        => api.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, impl);
 
     /// <summary>A string-keyed JSON file, written after every change.</summary>
     private class JsonFile(string path)
