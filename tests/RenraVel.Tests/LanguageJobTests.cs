@@ -1,0 +1,51 @@
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using RenraVel.Models;
+using RenraVel.Services.Api;
+using Zalrator.Data;
+
+namespace RenraVel.Tests;
+
+/// <summary>The language setup on its pages: app language, languages to learn, translation languages.</summary>
+[Collection("app")]
+public sealed class LanguageJobTests(AppFixture fx)
+{
+    private string TapAfter(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
+
+    [Fact]
+    public async Task A_new_user_picks_the_app_language_a_language_to_learn_and_a_translation_language()
+    {
+        var guest = await fx.Get<AuthApiClient>().AutoRegisterAsync("A", default);
+        AppSettings.AppLanguage = "zh-TW";
+
+        var page = fx.WaitFor(p => p.Contains("(AppLanguageListPage)") && p.Contains("(2 items)"), TimeSpan.FromSeconds(20), "go AppLanguageListPage");
+        TapAfter(page, "英文");
+
+        // The lists are now named in the chosen language.
+        page = fx.WaitFor(p => p.Contains("(TargetLanguageListPage)") && p.Contains("Korean"), TimeSpan.FromSeconds(20));
+        Assert.Equal("en", AppSettings.AppLanguage);
+        TapAfter(page, "Korean");
+        page = fx.WaitFor(p => p.Contains("list (1 items)"), TimeSpan.FromSeconds(20));
+        TapAfter(page, "Korean");   // in "my languages" now: choose it
+
+        page = fx.WaitFor(p => p.Contains("(NativeLanguageListPage)") && p.Contains("English"), TimeSpan.FromSeconds(20));
+        TapAfter(page, "English");
+        page = fx.WaitFor(p => p.Contains("list (1 items)"), TimeSpan.FromSeconds(20));
+        TapAfter(page, "English");
+
+        fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(20));
+        Assert.Equal("ko", AppSettings.LangTarget);
+        // Stored locally, queued and uploaded: the server has both rows of this user.
+        var end = DateTime.UtcNow.AddSeconds(20);
+        int rows;
+        do
+        {
+            using (var app = fx.Services.CreateScope())
+                await app.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.ISyncService>().SyncAllAsync();
+            using var scope = fx.Server.Services.CreateScope();
+            rows = scope.ServiceProvider.GetRequiredService<RemoteDbContext>().UserLanguages
+                .Count(x => x.UserId == guest.Data.UserId && ((x.Language == "ko" && x.IsTarget) || (x.Language == "en" && x.IsNative)));
+        } while (rows < 2 && DateTime.UtcNow < end);
+        Assert.Equal(2, rows);
+    }
+}
