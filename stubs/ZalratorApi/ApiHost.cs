@@ -55,6 +55,7 @@ public static class ApiHost
         app.MapChangesRoutes();
         app.MapLanguageRoutes();
         app.MapAnalyticsRoutes();
+        app.MapCreditRoutes();
         return app;
     }
 

@@ -157,4 +157,20 @@ public sealed class AppTests(AppFixture fx)
         Assert.NotEqual(guest.Data.RefreshToken, session.RefreshToken);
         Assert.Equal(session.RefreshToken, await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("app_refresh_token"));
     }
+
+    [Fact]
+    public async Task The_credit_balance_is_what_the_server_holds_and_another_users_is_refused()
+    {
+        var guest = await fx.Get<AuthApiClient>().AutoRegisterAsync("A", default);
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.UserCredits.Add(new UserCredit { UserId = guest.Data.UserId, CurrentCredits = 5 });   // the test's own top-up
+            await db.SaveChangesAsync();
+        }
+        var credits = fx.Get<RenraVel.Services.Remote.IUserCreditApiClient>();
+
+        Assert.Equal(5, (await credits.GetBalanceAsync(guest.Data.UserId)).Data);
+        Assert.Equal("Not your account.", (await credits.GetBalanceAsync(fx.StartGuest.Id)).Message);
+    }
 }
