@@ -327,24 +327,12 @@ public partial class MemberDetailPage : ContentPage
         // One credit transaction of the admin detail: source, delta, balance after, time, reason.
         internal object LoadDataTemplate()
         {
-            var grid = new Grid
-            {
-                ColumnDefinitions =
-                {
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star)
-                },
-                Padding = new Thickness(0, 4)
-            };
-            grid.Add(Cell(nameof(CreditTransactionDto.Source)), 0, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.Delta), "{0:F2}"), 1, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.BalanceAfter), "{0:F2}"), 2, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.CreatedAt), "{0:yyyy-MM-dd HH:mm}"), 3, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.Reason)), 4, 0);
-            return grid;
+            return StarRow(
+                Cell(nameof(CreditTransactionDto.Source)),
+                Cell(nameof(CreditTransactionDto.Delta), "{0:F2}"),
+                Cell(nameof(CreditTransactionDto.BalanceAfter), "{0:F2}"),
+                Cell(nameof(CreditTransactionDto.CreatedAt), "{0:yyyy-MM-dd HH:mm}"),
+                Cell(nameof(CreditTransactionDto.Reason)));
         }
     }
 
@@ -355,24 +343,12 @@ public partial class MemberDetailPage : ContentPage
         // One period of the grouped ledger: period, credits, AU used, cost, count.
         internal object LoadDataTemplate()
         {
-            var grid = new Grid
-            {
-                ColumnDefinitions =
-                {
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star)
-                },
-                Padding = new Thickness(0, 4)
-            };
-            grid.Add(Cell(nameof(CreditTransactionGroupDto.Period)), 0, 0);
-            grid.Add(Cell(nameof(CreditTransactionGroupDto.SumCredits), "{0:F0}"), 1, 0);
-            grid.Add(Cell(nameof(CreditTransactionGroupDto.SumAuUsed), "{0:F2}"), 2, 0);
-            grid.Add(Cell(nameof(CreditTransactionGroupDto.SumCost), "NT$ {0:F2}"), 3, 0);
-            grid.Add(Cell(nameof(CreditTransactionGroupDto.Count), "{0} 筆"), 4, 0);
-            return grid;
+            return StarRow(
+                Cell(nameof(CreditTransactionGroupDto.Period)),
+                Cell(nameof(CreditTransactionGroupDto.SumCredits), "{0:F0}"),
+                Cell(nameof(CreditTransactionGroupDto.SumAuUsed), "{0:F2}"),
+                Cell(nameof(CreditTransactionGroupDto.SumCost), "NT$ {0:F2}"),
+                Cell(nameof(CreditTransactionGroupDto.Count), "{0} 筆"));
         }
     }
 
@@ -383,22 +359,13 @@ public partial class MemberDetailPage : ContentPage
         // One credit record of the member's own ledger: reason, delta, time, then the note.
         internal object LoadDataTemplate()
         {
-            var grid = new Grid
-            {
-                ColumnDefinitions =
-                {
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star),
-                    new ColumnDefinition(GridLength.Star)
-                },
-                RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) },
-                Padding = new Thickness(0, 4)
-            };
-            grid.Add(Cell(nameof(CreditTransactionDto.Reason)), 0, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.Delta), "{0:F2}"), 1, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.AuUsed), "{0:F2}"), 2, 0);
-            grid.Add(Cell(nameof(CreditTransactionDto.CreatedAt), "{0:yyyy-MM-dd HH:mm}"), 3, 0);
+            var grid = StarRow(
+                Cell(nameof(CreditTransactionDto.Reason)),
+                Cell(nameof(CreditTransactionDto.Delta), "{0:F2}"),
+                Cell(nameof(CreditTransactionDto.AuUsed), "{0:F2}"),
+                Cell(nameof(CreditTransactionDto.CreatedAt), "{0:yyyy-MM-dd HH:mm}"));
+            grid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+            grid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
             var note = Cell(nameof(CreditTransactionDto.Note));
             note.FontSize = 12;
             grid.Add(note, 0, 1);
@@ -460,6 +427,18 @@ public partial class MemberDetailPage : ContentPage
             grid.Add(toggle, 1, 0);
             return grid;
         }
+    }
+
+    /// <summary>One row of equal-width cells, in the order given.</summary>
+    private static Grid StarRow(params View[] cells)
+    {
+        var grid = new Grid { Padding = new Thickness(0, 4) };
+        for (var i = 0; i < cells.Length; i++)
+        {
+            grid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
+            grid.Add(cells[i], i, 0);
+        }
+        return grid;
     }
 
     private static Label Cell(string path, string format = null)
