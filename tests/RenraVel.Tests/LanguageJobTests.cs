@@ -48,4 +48,33 @@ public sealed class LanguageJobTests(AppFixture fx)
         } while (rows < 2 && DateTime.UtcNow < end);
         Assert.Equal(2, rows);
     }
+
+    [Fact]
+    public async Task A_users_languages_come_back_when_they_sign_in_on_a_device_without_them()
+    {
+        var email = $"l{Guid.NewGuid():N}"[..12] + "@example.com";
+        var user = ZalratorApi.AccountRoutes.NewUser("A");
+        user.Email = email;
+        user.EmailConfirmed = true;
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Zalrator.Identity.AppUser>>().CreateAsync(user, "secret12");
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.UserLanguages.Add(new() { UserId = user.Id, Language = "ja", IsTarget = true, UpdatedAt = DateTime.UtcNow });
+            db.UserLanguages.Add(new() { UserId = user.Id, Language = "en", IsNative = true, UpdatedAt = DateTime.UtcNow });
+            await db.SaveChangesAsync();
+        }
+
+        var page = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "\"電子郵箱\"", "entry")} {email}");
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "\"密碼\"", "entry")} secret12");
+        TapAfter(page, "button \"登入\"");
+        fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
+
+        var repo = fx.Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while ((await repo.GetAllAsync(user.Id)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+        Assert.Equal(["ja"], (await repo.GetMyTargetsAsync(user.Id)).Select(x => x.Language));
+        Assert.Equal(["en"], (await repo.GetMyNativesAsync(user.Id)).Select(x => x.Language));
+    }
 }

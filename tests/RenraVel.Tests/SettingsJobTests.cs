@@ -36,4 +36,18 @@ public sealed class SettingsJobTests(AppFixture fx)
         Assert.Equal("Light", AppSettings.ReadingMode);
         Assert.Contains(page.Split('\n'), l => l.Contains("1.0.0"));   // the version shows
     }
+
+    [Fact]
+    public void The_ask_to_share_and_cloze_switches_show_their_kept_values_on_the_next_start()
+    {
+        var page = fx.WaitFor(p => p.Contains("(SettingPage)"), TimeSpan.FromSeconds(20), "go SettingPage");
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "錄音後是否詢問分享", "switch")}");
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Cloze for Flashcard and Quiz", "switch")}");
+        fx.Host.Run("back");
+        var (share, mask) = (AppSettings.AskForShareAfterRecord, AppSettings.MaskByGradeEnabled);
+
+        // The next start builds the view model afresh from the stored settings.
+        var next = fx.Host.Ui.Invoke(() => Task.FromResult(Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<RenraVel.ViewModels.SettingViewModel>(fx.Services)));
+        Assert.Equal((share, mask), (next.AskForShareAfterRecord, next.MaskByGradeEnabled));
+    }
 }

@@ -145,6 +145,8 @@ public partial class SettingViewModel : ObservableObject
         ApplyReadingMode(ReadingMode);
         TwoPanesMode = AppSettings.TwoPanesMode;
         GlobalColor = AppSettings.GlobalColor;
+        AskForShareAfterRecord = AppSettings.AskForShareAfterRecord;
+        MaskByGradeEnabled = AppSettings.MaskByGradeEnabled;
 
         // Shows the version followed by the build in parentheses, for example "1.2.0 (45)".
         AppVersion = Microsoft.Maui.ApplicationModel.AppInfo.Current.VersionString
