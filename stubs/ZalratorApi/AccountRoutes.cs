@@ -61,6 +61,12 @@ public static class AccountRoutes
             if (!saved.Succeeded)
                 return ApiHost.Error(Describe(saved));
             await SendCodeAsync(c, user, confirm: true);
+            // An invitation code is the inviter's user id (shown on the invitation page).
+            if (!string.IsNullOrWhiteSpace(dto.InvitationCode) && await c.Users.FindByIdAsync(dto.InvitationCode.Trim()) is { } inviter)
+            {
+                c.Db.Invitations.Add(new Zalrator.Domain.Entities.Invitation { InvitationUid = Guid.NewGuid().ToString(), InviterUserId = inviter.Id, InviteeEmail = user.Email });
+                await c.Db.SaveChangesAsync();
+            }
 
             var tokens = await c.Tokens.IssueAsync(c.Db, c.Users, user, "register", dto.DeviceInfo);
             return ApiHost.Envelope(new RegisterResult

@@ -9,18 +9,6 @@ namespace RenraVel.Tests;
 [Collection("app")]
 public sealed class AccountJobTests(AppFixture fx)
 {
-    private static string NewEmail() => $"p{Guid.NewGuid():N}"[..12] + "@example.com";
-
-    private async Task<AppUser> AccountAsync(string email, string password)
-    {
-        using var scope = fx.Server.Services.CreateScope();
-        var user = ZalratorApi.AccountRoutes.NewUser("A");
-        user.Email = email;
-        user.EmailConfirmed = true;
-        await scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>().CreateAsync(user, password);
-        return user;
-    }
-
     private async Task<bool> PasswordIsAsync(string email, string password)
     {
         using var scope = fx.Server.Services.CreateScope();
@@ -34,7 +22,7 @@ public sealed class AccountJobTests(AppFixture fx)
     [Fact]
     public async Task The_guest_registers_with_email_and_password_and_confirms_the_mailed_code()
     {
-        var email = NewEmail();
+        var email = AppFixture.NewEmail();
         var page = fx.WaitFor(p => p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(20), "go RegisterPage");
         Type(page, "\"電子郵箱\"", email);
         Type(page, "\"密碼\"", "secret12");
@@ -57,8 +45,8 @@ public sealed class AccountJobTests(AppFixture fx)
     [Fact]
     public async Task Logging_in_shows_the_servers_error_for_a_wrong_password_then_signs_in()
     {
-        var email = NewEmail();
-        var user = await AccountAsync(email, "secret12");
+        var email = AppFixture.NewEmail();
+        var user = await fx.AccountAsync(email, "secret12");
         var page = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
         Type(page, "\"電子郵箱\"", email);
         Type(page, "\"密碼\"", "wrong-one");
@@ -77,8 +65,8 @@ public sealed class AccountJobTests(AppFixture fx)
     [Fact]
     public async Task A_forgotten_password_is_reset_with_the_mailed_code()
     {
-        var email = NewEmail();
-        await AccountAsync(email, "secret12");
+        var email = AppFixture.NewEmail();
+        await fx.AccountAsync(email, "secret12");
         var page = fx.WaitFor(p => p.Contains("(ForgetPasswordPage)"), TimeSpan.FromSeconds(20), "go ForgetPasswordPage");
         Type(page, "Email", email);
         page = Tap(page, "寄送驗證碼");
@@ -95,8 +83,8 @@ public sealed class AccountJobTests(AppFixture fx)
     [Fact]
     public async Task A_signed_in_user_changes_the_password_after_a_wrong_current_one_is_refused()
     {
-        var email = NewEmail();
-        await AccountAsync(email, "secret12");
+        var email = AppFixture.NewEmail();
+        await fx.AccountAsync(email, "secret12");
         var auth = fx.Get<RenraVel.Services.Api.AuthApiClient>();
         Assert.True((await auth.LoginByEmailAsync(new Zalrator.Contracts.Shared.LoginByEmailDto { Email = email, Password = "secret12" }, default)).Success);
 
@@ -121,8 +109,8 @@ public sealed class AccountJobTests(AppFixture fx)
     [Fact]
     public async Task Logging_out_from_the_library_forgets_the_session_and_opens_the_login_page()
     {
-        var email = NewEmail();
-        await AccountAsync(email, "secret12");
+        var email = AppFixture.NewEmail();
+        await fx.AccountAsync(email, "secret12");
         Assert.True((await fx.Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(new Zalrator.Contracts.Shared.LoginByEmailDto { Email = email, Password = "secret12" }, default)).Success);
 
         // Languages already chosen, so the library opens instead of the language setup.
@@ -150,8 +138,8 @@ public sealed class AccountJobTests(AppFixture fx)
     public async Task A_later_start_refreshes_the_stored_session_and_routes_by_the_accounts_state()
     {
         var auth = fx.Get<RenraVel.Services.Api.AuthApiClient>();
-        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = NewEmail(), Password = "secret12" };
-        var user = await AccountAsync(login.Email, login.Password);
+        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = AppFixture.NewEmail(), Password = "secret12" };
+        var user = await fx.AccountAsync(login.Email, login.Password);
         Assert.True((await auth.LoginByEmailAsync(login, default)).Success);
         RenraVel.Helpers.AppSettings.AppLanguage = "zh-TW";
         using (var scope = fx.Services.CreateScope())
@@ -168,7 +156,7 @@ public sealed class AccountJobTests(AppFixture fx)
 
         // A registered but unconfirmed e-mail goes to the verification page.
         var guest = await auth.AutoRegisterAsync("A", default);
-        await auth.RegisterAsync(new Zalrator.Contracts.Shared.RegisterDto { Email = NewEmail(), UserId = guest.Data.UserId, Password = "secret12" });
+        await auth.RegisterAsync(new Zalrator.Contracts.Shared.RegisterDto { Email = AppFixture.NewEmail(), UserId = guest.Data.UserId, Password = "secret12" });
         Assert.Equal("/EmailVerifyPage", StartAgain());
     }
 
@@ -178,7 +166,7 @@ public sealed class AccountJobTests(AppFixture fx)
         var page = fx.WaitFor(p => p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(20), "go RegisterPage");
         Tap(page, "以 Google 註冊");
 
-        var email = NewEmail();
+        var email = AppFixture.NewEmail();
         await ChooseGoogleAccountAsync("signup", email);
 
         fx.WaitFor(p => !p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(30));
@@ -207,8 +195,8 @@ public sealed class AccountJobTests(AppFixture fx)
     [Fact]
     public async Task Logging_in_with_google_signs_in_the_linked_account()
     {
-        var email = NewEmail();
-        var user = await AccountAsync(email, "secret12");
+        var email = AppFixture.NewEmail();
+        var user = await fx.AccountAsync(email, "secret12");
         using (var scope = fx.Server.Services.CreateScope())
         {
             var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();

@@ -87,6 +87,28 @@ public sealed class AppFixture : IAsyncLifetime
 
     public T Get<T>() => Services.GetRequiredService<T>();
 
+    public static string NewEmail() => $"p{Guid.NewGuid():N}"[..12] + "@example.com";
+
+    /// <summary>A confirmed account on the server.</summary>
+    public async Task<Zalrator.Identity.AppUser> AccountAsync(string email, string password)
+    {
+        using var scope = Server.Services.CreateScope();
+        var user = ZalratorApi.AccountRoutes.NewUser("A");
+        user.Email = email;
+        user.EmailConfirmed = true;
+        await scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Zalrator.Identity.AppUser>>().CreateAsync(user, password);
+        return user;
+    }
+
+    /// <summary>A new confirmed account, signed in through the app's own log-in call.</summary>
+    public async Task<Zalrator.Identity.AppUser> SignInAsync()
+    {
+        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = NewEmail(), Password = "secret12" };
+        var user = await AccountAsync(login.Email, login.Password);
+        await Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(login, default);
+        return user;
+    }
+
     /// <summary>What the stand-in would have mailed (it logs it).</summary>
     public List<string> Mails { get; } = [];
 

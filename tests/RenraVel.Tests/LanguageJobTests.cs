@@ -52,13 +52,10 @@ public sealed class LanguageJobTests(AppFixture fx)
     [Fact]
     public async Task A_users_languages_come_back_when_they_sign_in_on_a_device_without_them()
     {
-        var email = $"l{Guid.NewGuid():N}"[..12] + "@example.com";
-        var user = ZalratorApi.AccountRoutes.NewUser("A");
-        user.Email = email;
-        user.EmailConfirmed = true;
+        var email = AppFixture.NewEmail();
+        var user = await fx.AccountAsync(email, "secret12");
         using (var scope = fx.Server.Services.CreateScope())
         {
-            await scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Zalrator.Identity.AppUser>>().CreateAsync(user, "secret12");
             var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
             db.UserLanguages.Add(new() { UserId = user.Id, Language = "ja", IsTarget = true, UpdatedAt = DateTime.UtcNow });
             db.UserLanguages.Add(new() { UserId = user.Id, Language = "en", IsNative = true, UpdatedAt = DateTime.UtcNow });

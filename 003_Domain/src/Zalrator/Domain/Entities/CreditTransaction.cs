@@ -16,5 +16,11 @@ namespace Zalrator.Domain.Entities
         public string? Reason { get; set; }
         public string? Note { get; set; }
         public string? ReferenceUid { get; set; }
+
+        /// <summary>Credits added (positive) or used (negative), and the balance it left.</summary>
+        public decimal Delta { get; set; }
+        public decimal BalanceAfter { get; set; }
+        public CreditSource Source { get; set; }
+        public DateTimeOffset CreatedAt { get; set; } = DateTimeOffset.UtcNow;
     }
 }
