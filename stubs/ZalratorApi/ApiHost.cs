@@ -57,6 +57,7 @@ public static class ApiHost
         app.MapAnalyticsRoutes();
         app.MapCreditRoutes();
         app.MapMemberRoutes();
+        app.MapAdminRoutes();
         return app;
     }
 

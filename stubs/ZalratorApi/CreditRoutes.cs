@@ -15,7 +15,7 @@ public static class CreditRoutes
             if (userId != me.Identity.Name && !me.IsInRole("Admin"))
                 return ApiHost.Error("Not your account.", StatusCodes.Status403Forbidden);
             var credit = await db.UserCredits.FirstOrDefaultAsync(x => x.UserId == userId);
-            return Results.Ok((int)(credit?.CurrentCredits ?? 0));
+            return Results.Ok((int)Math.Floor(credit?.CurrentCredits ?? 0));
         }).RequireAuthorization();
     }
 }

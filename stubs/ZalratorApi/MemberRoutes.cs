@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore;
 using Zalrator.Contracts.Shared;
 using Zalrator.Data;
 using Zalrator.Data.Remote;
+using Zalrator.Domain.Entities;
 using Zalrator.Identity;
 
 namespace ZalratorApi;
@@ -60,9 +61,47 @@ public static class MemberRoutes
         });
     }
 
+    /// <summary>The ledger summed per hour, day, week (from Monday) or month, newest first.</summary>
+    private static async Task<List<CreditTransactionGroupDto>> GroupAsync(RemoteDbContext db, IQueryable<CreditTransaction> ledger, GroupByDate groupBy)
+    {
+        var rows = await ledger.Select(x => new
+        {
+            x.CreatedAt,
+            x.Delta,
+            Usage = db.AiUsageLogs.Where(u => u.Uid == x.ReferenceUid).Select(u => new { u.Cost, u.AuUsed }).FirstOrDefault(),
+        }).ToListAsync();
+        DateTime StartOf(DateTime t) => groupBy switch
+        {
+            GroupByDate.ByHour => t.Date.AddHours(t.Hour),
+            GroupByDate.ByWeek => t.Date.AddDays(-(((int)t.DayOfWeek + 6) % 7)),
+            GroupByDate.ByMonth => new DateTime(t.Year, t.Month, 1),
+            _ => t.Date,
+        };
+        return rows.GroupBy(x => StartOf(x.CreatedAt.UtcDateTime)).OrderByDescending(g => g.Key).Select(g =>
+        {
+            var end = groupBy switch
+            {
+                GroupByDate.ByHour => g.Key.AddHours(1),
+                GroupByDate.ByWeek => g.Key.AddDays(7),
+                GroupByDate.ByMonth => g.Key.AddMonths(1),
+                _ => g.Key.AddDays(1),
+            };
+            return new CreditTransactionGroupDto
+            {
+                Period = groupBy == GroupByDate.ByHour ? g.Key.ToString("yyyy-MM-dd HH:00") : groupBy == GroupByDate.ByMonth ? g.Key.ToString("yyyy-MM") : g.Key.ToString("yyyy-MM-dd"),
+                Start = g.Key,
+                End = end,
+                SumCredits = g.Sum(x => x.Delta),
+                SumCost = g.Sum(x => x.Usage?.Cost ?? 0),
+                SumAuUsed = g.Sum(x => x.Usage?.AuUsed ?? 0),
+                Count = g.Count(),
+            };
+        }).ToList();
+    }
+
     /// <summary>The account, its current plan and one page of its credit ledger (newest first).</summary>
     public static async Task<MemberDetailDto> DetailAsync(RemoteDbContext db, UserManager<AppUser> users, AppUser user, int page, int pageSize,
-        CreditSource source = CreditSource.None)
+        CreditSource source = CreditSource.None, GroupByDate groupBy = GroupByDate.None)
     {
         var sub = await db.UserSubscriptions.Where(x => x.UserId == user.Id && x.Status == SubscriptionStatus.Active)
             .OrderByDescending(x => x.StartedAt).FirstOrDefaultAsync();
@@ -89,7 +128,8 @@ public static class MemberRoutes
         var used = -await ledger.Where(x => x.Delta < 0).SumAsync(x => x.Delta);
         var usage = db.AiUsageLogs.Where(x => x.UserId == user.Id);
         var credits = new CreditTransactionsInfoDto(balance, added, added - used, used,
-            await usage.SumAsync(x => x.Cost), await usage.SumAsync(x => x.AuUsed), rows, []);
+            await usage.SumAsync(x => x.Cost), await usage.SumAsync(x => x.AuUsed), rows,
+            groupBy == GroupByDate.None ? [] : await GroupAsync(db, ledger, groupBy));
 
         return new MemberDetailDto(user.Id, user.Email ?? "", user.DisplayName ?? "", user.EmailConfirmed,
             (await users.GetRolesAsync(user)).ToArray(), user.CreatedAt,

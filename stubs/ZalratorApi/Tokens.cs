@@ -19,6 +19,7 @@ public sealed class Tokens
     private readonly SymmetricSecurityKey _key;
     private readonly string _issuer;
     private readonly TimeSpan _access, _refresh;
+    private readonly string _adminEmail;
 
     public Tokens(IConfiguration cfg)
     {
@@ -26,6 +27,7 @@ public sealed class Tokens
         _issuer = cfg["Jwt:Issuer"];
         _access = TimeSpan.FromMinutes(cfg.GetValue("Jwt:AccessMinutes", 60));
         _refresh = TimeSpan.FromDays(cfg.GetValue("Jwt:RefreshDays", 30));
+        _adminEmail = cfg["AdminEmail"];
         Validation = new TokenValidationParameters
         {
             ValidIssuer = _issuer,
@@ -46,6 +48,9 @@ public sealed class Tokens
     /// <summary>Issues a new token pair and records the refresh token's hash as a session.</summary>
     public async Task<AuthResponse> IssueAsync(RemoteDbContext db, UserManager<AppUser> users, AppUser user, string action, DeviceDto device = null)
     {
+        // The account named in the settings is the admin.
+        if (!string.IsNullOrEmpty(user.Email) && string.Equals(user.Email, _adminEmail, StringComparison.OrdinalIgnoreCase) && !await users.IsInRoleAsync(user, "Admin"))
+            await users.AddToRoleAsync(user, "Admin");
         var roles = (await users.GetRolesAsync(user)).ToList();
         // A guest is an account without an e-mail; the app reads that from the role.
         if (string.IsNullOrEmpty(user.Email))

@@ -15,6 +15,8 @@ namespace RenraVel.Tests;
 public sealed class AppFixture : IAsyncLifetime
 {
     public string ServerUrl { get; private set; }
+    /// <summary>The account the stand-in makes an admin (its AdminEmail setting).</summary>
+    public string AdminEmail { get; } = NewEmail();
     public string DataDir { get; } = Directory.CreateTempSubdirectory("renravel-app-").FullName;
     public Host Host { get; private set; }
     public WebApplication Server { get; private set; }
@@ -52,6 +54,7 @@ public sealed class AppFixture : IAsyncLifetime
         Server = ZalratorApi.ApiHost.Build([], b =>
         {
             b.Configuration["Urls"] = ServerUrl;
+            b.Configuration["AdminEmail"] = AdminEmail;
             b.Logging.AddProvider(new MailLog(Mails));
         });
         await Server.StartAsync();
@@ -101,9 +104,9 @@ public sealed class AppFixture : IAsyncLifetime
     }
 
     /// <summary>A new confirmed account, signed in through the app's own log-in call.</summary>
-    public async Task<Zalrator.Identity.AppUser> SignInAsync()
+    public async Task<Zalrator.Identity.AppUser> SignInAsync(string email = null)
     {
-        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = NewEmail(), Password = "secret12" };
+        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = email ?? NewEmail(), Password = "secret12" };
         var user = await AccountAsync(login.Email, login.Password);
         await Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(login, default);
         return user;
