@@ -35,6 +35,7 @@ public static class ApiHost
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddScoped<Ctx>();
         builder.Services.AddScoped<SsoTicketRepository>();
+        Metering.AddMetering(builder.Services, cfg);
         builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer();
         builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme)
             .Configure<Tokens>((o, tokens) =>
@@ -56,6 +57,8 @@ public static class ApiHost
         app.MapLanguageRoutes();
         app.MapAnalyticsRoutes();
         app.MapCreditRoutes();
+        app.MapCloudRoutes();
+        app.MapTtsRoutes();
         return app;
     }
 
