@@ -35,6 +35,7 @@ public static class ApiHost
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddScoped<Ctx>();
         builder.Services.AddScoped<SsoTicketRepository>();
+        Metering.AddMetering(builder.Services, cfg);
         builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer();
         builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme)
             .Configure<Tokens>((o, tokens) =>
@@ -58,6 +59,8 @@ public static class ApiHost
         app.MapCreditRoutes();
         app.MapMemberRoutes();
         app.MapAdminRoutes();
+        app.MapCloudRoutes();
+        app.MapTtsRoutes();
         return app;
     }
 

@@ -14,9 +14,6 @@ namespace ZalratorApi;
 
 public static class MemberRoutes
 {
-    /// <summary>The plan code of an account without a subscription.</summary>
-    public const string FreePlan = "free";
-
     public static void MapMemberRoutes(this WebApplication app)
     {
         var members = app.MapGroup("/api/admin/members").RequireAuthorization();
@@ -103,7 +100,8 @@ public static class MemberRoutes
     public static async Task<MemberDetailDto> DetailAsync(RemoteDbContext db, UserManager<AppUser> users, AppUser user, int page, int pageSize,
         CreditSource source = CreditSource.None, GroupByDate groupBy = GroupByDate.None)
     {
-        var sub = await db.UserSubscriptions.Where(x => x.UserId == user.Id && x.Status == SubscriptionStatus.Active)
+        var now = DateTimeOffset.UtcNow;
+        var sub = await db.UserSubscriptions.Where(x => x.UserId == user.Id && x.Status == SubscriptionStatus.Active && (x.EndedAt == null || x.EndedAt > now))
             .OrderByDescending(x => x.StartedAt).FirstOrDefaultAsync();
         var ledger = db.CreditTransactions.Where(x => x.UserId == user.Id && (source == CreditSource.None || x.Source == source));
         var rows = await ledger.OrderByDescending(x => x.CreatedAt)
@@ -133,7 +131,7 @@ public static class MemberRoutes
 
         return new MemberDetailDto(user.Id, user.Email ?? "", user.DisplayName ?? "", user.EmailConfirmed,
             (await users.GetRolesAsync(user)).ToArray(), user.CreatedAt,
-            new SubscriptionInfoDto(sub?.PlanCode ?? FreePlan, sub?.StartedAt, sub?.EndedAt, sub?.IsAutoRenew ?? false, sub?.PaymentProvider, sub?.ExternalSubId),
+            new SubscriptionInfoDto(sub?.PlanCode ?? PlanResolver.Free, sub?.StartedAt, sub?.EndedAt, sub?.IsAutoRenew ?? false, sub?.PaymentProvider, sub?.ExternalSubId),
             credits);
     }
 }

@@ -27,7 +27,7 @@ public sealed class ProfileJobTests(AppFixture fx)
         await GiveCreditsAsync(user.Id, 500);
 
         var page = fx.WaitFor(p => p.Contains(user.Email) && p.Contains("剩餘點數:500") && p.Contains("test grant"), TimeSpan.FromSeconds(20), "go MyProfilePage");
-        Assert.Contains("free", page);
+        Assert.Contains("FREE", page);
 
         var name = AppFixture.NumberNear(page, "暱稱：", "entry");
         fx.Host.Run($"type {name}  ");
@@ -79,7 +79,7 @@ public sealed class ProfileJobTests(AppFixture fx)
         }
 
         var billing = Open("SubscriptionPage", "開啟訂閱方案");
-        Assert.Contains("Plan: free (unpaid)", await http.GetStringAsync(billing));
+        Assert.Contains("Plan: FREE (unpaid)", await http.GetStringAsync(billing));
         // The ticket is good once.
         Assert.Equal(System.Net.HttpStatusCode.BadRequest, (await http.GetAsync(billing)).StatusCode);
 
