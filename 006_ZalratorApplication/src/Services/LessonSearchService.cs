@@ -55,14 +55,15 @@ namespace Zalrator.Application.Services
             {
                 foreach (var keyword in parsed.Keywords)
                 {
-                    // 用 LIKE 比對，在 LessonTitle、Memo、Item.Target/Native 中搜尋
+                    // 用 LIKE 比對，在 LessonTitle、Memo、Item.TargetChunks 中搜尋
                     var k = keyword;
                     query = query.Where(l =>
                         EF.Functions.Like(l.LessonTitle, $"%{k}%") ||
                         (l.Memo != null && EF.Functions.Like(l.Memo, $"%{k}%")) ||
                         l.Items.Any(i =>
-                            (i.Target != null && EF.Functions.Like(i.Target, $"%{k}%")) ||
-                            (i.Native != null && EF.Functions.Like(i.Native, $"%{k}%")))
+                            // Target and Native are not columns (Target reads TargetChunks; native
+                            // text lives in translations), so the stored chunks are searched.
+                            i.TargetChunks != null && EF.Functions.Like(i.TargetChunks, $"%{k}%"))
                     );
                 }
             }
