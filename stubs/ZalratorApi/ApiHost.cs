@@ -59,6 +59,7 @@ public static class ApiHost
         app.MapCreditRoutes();
         app.MapMemberRoutes();
         app.MapAdminRoutes();
+        app.MapFriendRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
         return app;
