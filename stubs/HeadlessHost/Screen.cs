@@ -156,6 +156,9 @@ public sealed class Screen
             case Slider or Stepper or DatePicker or TimePicker:
                 sb.AppendLine($"{pad}{Number(element)} {element.GetType().Name.ToLowerInvariant()} {Value(element)}");
                 return;
+            case ProgressBar pb:
+                sb.AppendLine($"{pad}progress {pb.Progress:0.00}");
+                return;
             case WebView w:
                 sb.AppendLine($"{pad}web {(w.Source as UrlWebViewSource)?.Url ?? ((w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html")}");
                 return;
