@@ -66,6 +66,12 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(nameof(ForgetPasswordPage), typeof(ForgetPasswordPage));
         Routing.RegisterRoute(nameof(LessonItemPronPage), typeof(LessonItemPronPage));
         Routing.RegisterRoute(nameof(LogViewerPage), typeof(LogViewerPage));
+        Routing.RegisterRoute(nameof(AudioManagerPage), typeof(AudioManagerPage));
+        Routing.RegisterRoute(nameof(GrammarPage), typeof(GrammarPage));
+        Routing.RegisterRoute(nameof(MainPage), typeof(MainPage));
+        Routing.RegisterRoute(nameof(HistoryPage), typeof(HistoryPage));
+        Routing.RegisterRoute(nameof(ExamReviewPage), typeof(ExamReviewPage));
+        Routing.RegisterRoute(nameof(CheckItemTablePage), typeof(CheckItemTablePage));
 
 
         // Run exactly once per cold start.

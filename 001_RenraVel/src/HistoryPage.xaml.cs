@@ -30,7 +30,7 @@ public partial class HistoryPage : ContentPage
         IUserSpeakingLearningInfoServices api,
         AuthHelper authHelper, IGlobalErrorHub errors
         , IMemoryCache cache, IAudioService _playback, 
-        IGroup _group,ISyncQueueRepository _offlineCountService, HistoryPageViewModel vm)
+        ISyncQueueRepository _offlineCountService, HistoryPageViewModel vm)
     {
         InitializeComponent();
 

@@ -257,6 +257,11 @@ namespace RenraVel
 
             builder.Services.AddSingleton<ISrsStateApiClient, SrsStateApiClient>();
             builder.Services.AddSingleton<IFlashcardHistoryApiClient, FlashcardHistoryApiClient>();
+            builder.Services.AddSingleton(sp => Refit.RestService.For<IUserSpeakingLearningInfoServices>(sp.GetRequiredService<IHttpClientFactory>().CreateClient("Cloud")));
+            builder.Services.AddSingleton<AuthHelper>();
+            builder.Services.AddMemoryCache();
+            builder.Services.AddScoped<IOfficialLessonReadService, OfficialLessonReadService>();
+            builder.Services.AddSingleton<INavigationService, NavigationServicex>();
 
             services.AddSingleton<ITranslatorProviderFactory, TranslatorProviderFactory>();
             services.AddTransient<OpenAiTranslatorProviderDirect>();
@@ -455,6 +460,8 @@ namespace RenraVel
             builder.Services.AddScoped<RenraVel.Services.ILearningItemLocalService, LearningItemLocalService>();
             builder.Services.AddScoped<RenraVel.Services.IGrammarService, GrammarService>();
             builder.Services.AddScoped<RenraVel.Services.ILessonArtifactService, LessonArtifactService>();
+            builder.Services.AddScoped<RenraVel.Repositories.ILessonArtifactRepository, RenraVel.Repositories.LessonArtifactRepository>();
+            builder.Services.AddScoped<IAIGrammarArtifactService, AIGrammarArtifactService>();
 
             builder.Services.AddScoped<RenraVel.Services.IGrammarTopicService, GrammarTopicService>();
             builder.Services.AddScoped<RenraVel.Services.IGrammarUnitService, GrammarUnitService>();
@@ -560,6 +567,10 @@ namespace RenraVel
             builder.Services.AddScoped<UserNoteViewModel>();
 
             builder.Services.AddScoped<LessonItemPronViewModel>();
+            builder.Services.AddTransient<HistoryPageViewModel>();
+            builder.Services.AddTransient<ExamReviewPageViewModel>();
+            builder.Services.AddTransient<CheckItemTableViewModel>();
+            builder.Services.AddTransient<OfficialLessonListViewModel>();
             #endregion
             #region Pages
             builder.Services.AddTransient<BootstrapPage>();
@@ -606,6 +617,10 @@ namespace RenraVel
             builder.Services.AddTransient<MemberDetailPage>();
             builder.Services.AddTransient<SubscriptionPage>();
             builder.Services.AddTransient<InvitationPage>();
+            builder.Services.AddTransient<MainPage>();
+            builder.Services.AddTransient<HistoryPage>();
+            builder.Services.AddTransient<ExamReviewPage>();
+            builder.Services.AddTransient<CheckItemTablePage>();
             #endregion
             #endregion
             builder.Services.AddLocalization(options => { options.ResourcesPath = "Strings/Resources"; });

@@ -37,8 +37,8 @@ namespace RenraVel.Services.LocalRepositories
         public async Task<GrammarSet> SaveSetAsync(GrammarSet set, IEnumerable<GrammarGroupRow> groups, IEnumerable<GrammarExampleRow> examples, CancellationToken ct = default)
         {
             _db.GrammarSets.Add(set);
-            // This first save is needed so the database assigns GrammarSetId before it is copied
-            // onto the groups below.
+            // The set carries its GrammarSetId from creation; it is saved first so that the
+            // groups below point at a stored set.
             await _db.SaveChangesAsync(ct); // 完成 GrammarSetId
 
             // 把 set 的 Id 帶給 groups

@@ -8,7 +8,7 @@ namespace Zalrator.Domain.Entities
     public class GrammarExampleRow
     {
         [Key, StringLength(36)]
-        public string GrammarExampleId { get; set; } = null!;
+        public string GrammarExampleId { get; set; } = Guid.NewGuid().ToString();
 
         [Required, StringLength(36)]
         public string GrammarGroupId { get; set; } = null!;

@@ -9,7 +9,7 @@ namespace Zalrator.Domain.Entities
     public class GrammarGroupRow
     {
         [Key, StringLength(36)]
-        public string GrammarGroupId { get; set; } = null!;
+        public string GrammarGroupId { get; set; } = Guid.NewGuid().ToString();
 
         [Required, StringLength(36)]
         public string GrammarSetId { get; set; } = null!;

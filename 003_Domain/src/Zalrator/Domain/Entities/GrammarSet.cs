@@ -10,7 +10,7 @@ namespace Zalrator.Domain.Entities
     public class GrammarSet
     {
         [Key, StringLength(36)]
-        public string GrammarSetId { get; set; } = null!;
+        public string GrammarSetId { get; set; } = Guid.NewGuid().ToString();
 
         [Required, StringLength(36)]
         public string LessonUid { get; set; } = null!;
