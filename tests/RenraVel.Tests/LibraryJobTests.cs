@@ -131,6 +131,8 @@ public sealed class LibraryJobTests(AppFixture fx)
         }
         var lessonUid = lesson.LessonUid;
         await fx.Get<RenraVel.ViewModels.OfficialLessonListViewModel>().ImportLessonCommand.ExecuteAsync(lessonUid);
+        fx.Host.Ui.Invoke(async () => { await fx.Get<INavigationService>().GoToLessonPageAsync(lessonUid); return true; });
+        Assert.Contains(") //mylibrary", fx.Host.Run("show"));   // the library, or the language setup it sends a new user to
         using var check = fx.Services.CreateScope();
         Assert.True(await check.ServiceProvider.GetRequiredService<LocalDbContext>().UserLessonLinks.AnyAsync(l => l.LessonUid == lessonUid && l.UserId == UserSession.Instance.UserId));
     }
