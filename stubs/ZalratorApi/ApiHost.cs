@@ -62,6 +62,7 @@ public static class ApiHost
         app.MapFriendRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
+        app.MapAudioRoutes();
         return app;
     }
 
