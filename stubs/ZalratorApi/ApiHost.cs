@@ -56,6 +56,7 @@ public static class ApiHost
         app.MapLanguageRoutes();
         app.MapAnalyticsRoutes();
         app.MapCreditRoutes();
+        app.MapLessonRoutes();
         return app;
     }
 

@@ -35,9 +35,15 @@ public static class ChangesRoutes
         Map<Word>(api, "words", _ => x => true, x => x.UpdatedAt, x => x.IsToDelete);
         Map<WordForm>(api, "wordforms", _ => x => true, x => x.UpdatedAt, x => x.IsToDelete);
         Map<FriendLink>(api, "friends", u => x => x.RequesterUserId == u || x.AddresseeUserId == u, x => x.UpdatedAt, x => x.IsToDelete);
-        // Official lessons (no owner) and the user's own; courseUid narrows to a course or one lesson.
-        Map<Lesson>(api, "lessons", u => x => x.OwnerId == null || x.OwnerId == u || x.CreatedBy == u, x => x.UpdatedAt, x => x.IsToDelete,
+        // Official lessons (no owner), published ones (a publisher's) and the user's own; courseUid
+        // narrows to a course or one lesson. Their items and translations follow the lesson.
+        Map<Lesson>(api, "lessons", u => x => x.OwnerId == null || x.PublisherId != null || x.OwnerId == u || x.CreatedBy == u, x => x.UpdatedAt, x => x.IsToDelete,
             "courseUid", s => x => x.CourseUid == s || x.LessonUid == s);
+        Map<LessonItem>(api, "lessonitems", u => x => x.Lesson.OwnerId == null || x.Lesson.PublisherId != null || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
+            x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
+        Map<Translation>(api, "translations", u => x => x.Lesson.OwnerId == null || x.Lesson.PublisherId != null || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
+            x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
+        Map<UserNote>(api, "usernotes", u => x => x.UserId == u, x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
         Map<LessonShare>(api, "lessonshares", u => x => x.OwnerUserId == u || x.TargetUserId == u, x => x.UpdatedAt, x => x.IsToDelete);
         Map<UserLessonLink>(api, "userlessonlinks", u => x => x.UserId == u, x => x.UpdatedAt, x => x.IsToDelete);
         Map<LearningBook>(api, "learningbooks", u => x => x.UserId == u, x => x.UpdatedAt, x => x.IsToDelete);
