@@ -157,7 +157,8 @@ public sealed class Screen
                 sb.AppendLine($"{pad}{Number(element)} {element.GetType().Name.ToLowerInvariant()} {Value(element)}");
                 return;
             case WebView w:
-                sb.AppendLine($"{pad}web {(w.Source as UrlWebViewSource)?.Url ?? ((w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html")}");
+                WebPage.Attach(w);
+                sb.AppendLine($"{pad}{(w.Handler is WebPage ? Number(w) + " " : "")}web {(w.Source as UrlWebViewSource)?.Url ?? ((w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html")}{(WebPage.Text(w) is { } shown ? ": " + shown : "")}");
                 return;
             case ItemsView or ListView:
                 RenderItems(element, sb, depth);
@@ -306,6 +307,7 @@ public sealed class Screen
 
     private static void Type(object target, string text)
     {
+        if (target is WebView web) { WebPage.Type(web, text); return; }
         if (target is not InputView input) throw new InvalidOperationException("not a text field");
         input.Text = text;
         if (input is Entry entry) typeof(Entry).GetMethod("SendCompleted", Any)?.Invoke(entry, null);

@@ -428,6 +428,20 @@ namespace RenraVel.ViewModels
             Lessons.Remove(lesson);
         }
 
+        /// <summary>
+        /// Archiving keeps the lesson but takes it off the shared lists: it becomes private (the
+        /// sharing page can make it public again).
+        /// </summary>
+        [RelayCommand]
+        public async Task ArchiveLessonAsync(LessonWrapper lesson)
+        {
+            if (lesson == null)
+                return;
+
+            await _lessonService.UpdateVisibilityAsync(lesson.LessonUid, VisibilityLevel.Private);
+            Lessons.Remove(lesson);
+        }
+
         #region Actions
         [RelayCommand]
         private async Task OpenDetailAsync(string userId)
