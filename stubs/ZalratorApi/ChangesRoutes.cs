@@ -35,13 +35,13 @@ public static class ChangesRoutes
         Map<Word>(api, "words", _ => x => true, x => x.UpdatedAt, x => x.IsToDelete);
         Map<WordForm>(api, "wordforms", _ => x => true, x => x.UpdatedAt, x => x.IsToDelete);
         Map<FriendLink>(api, "friends", u => x => x.RequesterUserId == u || x.AddresseeUserId == u, x => x.UpdatedAt, x => x.IsToDelete);
-        // Official lessons (no owner), published ones (a publisher's) and the user's own; courseUid
+        // Official lessons (no owner), published ones (public) and the user's own; courseUid
         // narrows to a course or one lesson. Their items and translations follow the lesson.
-        Map<Lesson>(api, "lessons", u => x => x.OwnerId == null || x.PublisherId != null || x.OwnerId == u || x.CreatedBy == u, x => x.UpdatedAt, x => x.IsToDelete,
-            "courseUid", s => x => x.CourseUid == s || x.LessonUid == s);
-        Map<LessonItem>(api, "lessonitems", u => x => x.Lesson.OwnerId == null || x.Lesson.PublisherId != null || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
-            x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
-        Map<Translation>(api, "translations", u => x => x.Lesson.OwnerId == null || x.Lesson.PublisherId != null || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
+        Map<Lesson>(api, "lessons", u => x => x.OwnerId == null || x.Visibility == VisibilityLevel.Public || x.OwnerId == u || x.CreatedBy == u, x => x.UpdatedAt, x => x.IsToDelete,
+            "courseUid", s => x => x.CourseUid == s || x.LessonUid == s, x => x.CourseUid != null);
+        Map<LessonItem>(api, "lessonitems", u => x => x.Lesson.OwnerId == null || x.Lesson.Visibility == VisibilityLevel.Public || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
+            x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s, x => x.SentenceItemUid != null);
+        Map<Translation>(api, "translations", u => x => x.Lesson.OwnerId == null || x.Lesson.Visibility == VisibilityLevel.Public || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
             x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
         Map<UserNote>(api, "usernotes", u => x => x.UserId == u, x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
         Map<LessonShare>(api, "lessonshares", u => x => x.OwnerUserId == u || x.TargetUserId == u, x => x.UpdatedAt, x => x.IsToDelete);
@@ -54,16 +54,19 @@ public static class ChangesRoutes
 
     private static void Map<T>(RouteGroupBuilder api, string route,
         Func<string, Expression<Func<T, bool>>> user, Expression<Func<T, DateTime>> updatedAt, Expression<Func<T, bool>> deleted,
-        string scopeParameter = null, Func<string, Expression<Func<T, bool>>> scope = null) where T : class
+        string scopeParameter = null, Func<string, Expression<Func<T, bool>>> scope = null, Func<T, bool> later = null) where T : class
     {
+        // Rows that point at others of the list (a course's lessons, a sentence's items) come after
+        // them: the app stores the rows in the order given, under its foreign keys.
         api.MapGet($"/{route}/changes", async (HttpContext http, ClaimsPrincipal me, RemoteDbContext db, DateTime? since, CancellationToken ct) =>
         {
             var list = new ChangedList<T>(db, user, updatedAt, deleted, scope);
             var scopeUid = scopeParameter == null ? null : http.Request.Query[scopeParameter].ToString();
             since = since?.ToUniversalTime();
-            return string.IsNullOrEmpty(scopeUid)
+            var rows = string.IsNullOrEmpty(scopeUid)
                 ? await list.GetChangedListAsync(me.Identity.Name, since, ct)
                 : await list.GetChangedListAsync(me.Identity.Name, since, scopeUid, ct);
+            return later == null ? rows : rows.OrderBy(later).ToList();
         });
     }
 }
