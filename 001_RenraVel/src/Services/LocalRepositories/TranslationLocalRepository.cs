@@ -157,8 +157,7 @@ public class TranslationLocalRepository : ITranslationRepository
 			    sourceUids.Contains(t.SourceUid))
 		    .ToListAsync(ct);
 
-	    // Only rows that already exist are updated; incoming rows with no match are never inserted
-	    // here.
+	    // Rows that already exist are updated; incoming rows with no match are added.
 	    foreach (var existing in existingList)
 	    {
 		    var key = new TranslationBizKey(
@@ -168,7 +167,7 @@ public class TranslationLocalRepository : ITranslationRepository
 			    existing.TransLang
 		    );
 
-		    if (!dict.TryGetValue(key, out var incoming))
+		    if (!dict.Remove(key, out var incoming))
 			    continue;
 
 		    // Update if newer only
@@ -186,8 +185,10 @@ public class TranslationLocalRepository : ITranslationRepository
 		    db.Translations.Update(existing);
 	    }
 
-	    // Saves when any candidate row was loaded, even if none was newer.
-	    if (existingList.Count!=0)
+	    db.Translations.AddRange(dict.Values);
+
+	    // Saves when any candidate row was loaded or added, even if none was newer.
+	    if (existingList.Count!=0 || dict.Count!=0)
 	    {
 		    Console.WriteLine("existingList.Count :" + existingList.Count);
 		    await db.SaveChangesAsync(ct);
