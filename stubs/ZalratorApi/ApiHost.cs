@@ -63,6 +63,7 @@ public static class ApiHost
         app.MapCloudRoutes();
         app.MapTtsRoutes();
         app.MapAudioRoutes();
+        app.MapLessonRoutes();
         return app;
     }
 
