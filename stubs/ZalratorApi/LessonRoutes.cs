@@ -73,7 +73,8 @@ public static class LessonRoutes
             return Results.Ok(true);
         });
 
-        api.MapPost("/lessonlikes/{lessonUid}/toggle", async (string lessonUid, ClaimsPrincipal me, RemoteDbContext db) =>
+        // The app's lessonlikes route and 006's LessonApiClient route toggle the same like.
+        Delegate toggleLike = async (string lessonUid, ClaimsPrincipal me, RemoteDbContext db) =>
         {
             var lesson = await db.Lessons.FindAsync(lessonUid);
             if (lesson == null)
@@ -87,7 +88,9 @@ public static class LessonRoutes
             lesson.LikeCount = await db.LessonLikes.CountAsync(x => x.LessonUid == lessonUid);
             await db.SaveChangesAsync();
             return Results.Ok(new LessonLikeStatusDto(lessonUid, like == null, lesson.LikeCount));
-        });
+        };
+        api.MapPost("/lessonlikes/{lessonUid}/toggle", toggleLike);
+        api.MapPost("/lessons/{lessonUid}/likes/toggle", toggleLike);
 
         // The body is the bare lesson uid as a JSON string.
         api.MapPost("/lessonlikes/status", async (HttpRequest request, ClaimsPrincipal me, RemoteDbContext db) =>

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Zalrator.Application.Services;
 using Zalrator.Contracts.Shared;
@@ -52,5 +53,30 @@ public sealed class ServerClassTests(AppFixture fx)
         var tags = await new HashtagRepository(db).GetSuggestionsAsync($"#TR{id}", _lang, 10);
 
         Assert.Equal([$"tr{id}ains", $"Tr{id}avel"], tags.Select(x => x.TagText));
+    }
+
+    [Fact]
+    public async Task The_second_lesson_clients_like_toggle_likes_and_unlikes_in_the_apps_like_store()
+    {
+        var user = await fx.AccountAsync(AppFixture.NewEmail(), "secret12");
+        using var http = new HttpClient { BaseAddress = new Uri(fx.ServerUrl + "/") };
+        var login = await (await http.PostAsJsonAsync("api/auth/login-email", new LoginByEmailDto { Email = user.Email, Password = "secret12" })).Content.ReadFromJsonAsync<AuthResponse>();
+        http.DefaultRequestHeaders.Authorization = new("Bearer", login.AccessToken);
+        var lesson = new Lesson { LessonTitle = "Liked", LangTarget = _lang, Visibility = VisibilityLevel.Public };
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.Lessons.Add(lesson);
+            await db.SaveChangesAsync();
+        }
+
+        var client = new Zalrator.Application.ApiClient.LessonApiClient(http);
+        var liked = await client.ToggleLikeAsync(lesson.LessonUid);
+        // The app's own like route reads the same like.
+        var seen = await (await http.PostAsJsonAsync("api/lessonlikes/status", lesson.LessonUid)).Content.ReadFromJsonAsync<LessonLikeStatusDto>();
+        var unliked = await client.ToggleLikeAsync(lesson.LessonUid);
+
+        Assert.Equal((true, 1, true), (liked.IsLikedByCurrentUser, liked.LikeCount, seen.IsLikedByCurrentUser));
+        Assert.Equal((false, 0), (unliked.IsLikedByCurrentUser, unliked.LikeCount));
     }
 }
