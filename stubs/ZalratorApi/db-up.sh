@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Installs Debian's PostgreSQL if it is missing, starts it on 127.0.0.1:5432, and creates the role
-# and database that stubs/ZalratorApi/appsettings.json names (ConnectionStrings:Remote).
+# and database that stubs/ZalratorApi/zalratorapi.json names (ConnectionStrings:Remote).
+# --fresh drops the database first: the stand-in makes its schema only in a new database.
 set -e
 DB_USER="${ZALRATOR_DB_USER:-zalrator}"
 DB_PASS="${ZALRATOR_DB_PASSWORD:-zalrator}"
@@ -21,6 +22,7 @@ for _ in $(seq 1 30); do
 done
 su postgres -c "psql -qtAc \"select 1 from pg_roles where rolname='$DB_USER'\"" | grep -q 1 ||
   su postgres -c "psql -qc \"create role $DB_USER login createdb password '$DB_PASS'\""
+[ "$1" = --fresh ] && su postgres -c "psql -qc 'drop database if exists $DB_NAME with (force)'"
 su postgres -c "psql -qtAc \"select 1 from pg_database where datname='$DB_NAME'\"" | grep -q 1 ||
   su postgres -c "psql -qc \"create database $DB_NAME owner $DB_USER\""
 # RemoteDbContext stores e-mail addresses as citext.
