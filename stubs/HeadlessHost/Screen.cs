@@ -119,7 +119,7 @@ public sealed class Screen
 
     private void Walk(Element element, StringBuilder sb, int depth)
     {
-        if (element == null || element is VisualElement { IsVisible: false }) return;
+        if (element == null || element is VisualElement { IsVisible: false } or VisualElement { Opacity: 0 }) return;
         // A platform raises Loaded once a view is on screen.
         if (element is VisualElement ve && !(bool)typeof(VisualElement).GetProperty("IsLoadedFired", Any)!.GetValue(ve))
             typeof(VisualElement).GetMethod("SendLoaded", Any, System.Type.EmptyTypes)!.Invoke(ve, null);
@@ -212,7 +212,7 @@ public sealed class Screen
     {
         if (item == null) return null;
         if (p.ItemDisplayBinding is Binding b && !string.IsNullOrEmpty(b.Path))
-            return item.GetType().GetProperty(b.Path)?.GetValue(item)?.ToString();
+            return item.GetType().GetProperty(b.Path)?.GetValue(item)?.ToString() ?? item as string;   // Items hold the shown texts
         return item.ToString();
     }
 

@@ -62,6 +62,7 @@ public static class ApiHost
         app.MapAdminRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
+        app.MapOverrideRoutes();
         return app;
     }
 

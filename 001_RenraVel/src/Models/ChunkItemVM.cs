@@ -30,6 +30,8 @@ namespace RenraVel.Models
             _targetVoice = targetVoice;
             this.Native = native;
             this._hasSplitter = hasSplitter;
+            // Nothing hides a chunk's translation by itself: the page's ShowNativeChunk switch does.
+            this._showNative = true;
         }
 
         public bool HasSplitter

@@ -157,8 +157,7 @@ public class TranslationLocalRepository : ITranslationRepository
 			    sourceUids.Contains(t.SourceUid))
 		    .ToListAsync(ct);
 
-	    // Only rows that already exist are updated; incoming rows with no match are never inserted
-	    // here.
+	    // Rows that already exist are updated; incoming rows with no match are added below.
 	    foreach (var existing in existingList)
 	    {
 		    var key = new TranslationBizKey(
@@ -186,8 +185,12 @@ public class TranslationLocalRepository : ITranslationRepository
 		    db.Translations.Update(existing);
 	    }
 
+	    var known = existingList.Select(e => new TranslationBizKey(e.SourceTable, e.SourceField, e.SourceUid, e.TransLang)).ToHashSet();
+	    var added = list.Where(e => !known.Contains(new TranslationBizKey(e.SourceTable, e.SourceField, e.SourceUid, e.TransLang))).ToList();
+	    db.Translations.AddRange(added);
+
 	    // Saves when any candidate row was loaded, even if none was newer.
-	    if (existingList.Count!=0)
+	    if (existingList.Count!=0 || added.Count!=0)
 	    {
 		    Console.WriteLine("existingList.Count :" + existingList.Count);
 		    await db.SaveChangesAsync(ct);

@@ -1,0 +1,140 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using RenraVel.Models;
+using Zalrator.Data;
+using Zalrator.Domain.Entities;
+
+namespace RenraVel.Tests;
+
+/// <summary>Studying a lesson: its sentences, playback and voice settings, own edits, saving it as audio.</summary>
+[Collection("app")]
+public sealed class StudyJobTests(AppFixture fx)
+{
+    private sealed record Course(string UserId, string First, string Second);
+
+    /// <summary>
+    /// A signed-in learner of English (translations in Traditional Chinese) with credits, and an
+    /// official course of two lessons on the server; the first lesson is opened from the Official tab.
+    /// </summary>
+    private async Task<(Course Course, string Page)> OpenLessonAsync(decimal credits = 500)
+    {
+        var email = AppFixture.NewEmail();
+        var user = await fx.AccountAsync(email, "secret12");
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var course = new Course(user.Id, $"l1-{tag}", $"l2-{tag}");
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.UserLanguages.Add(new() { UserId = user.Id, Language = "en", IsTarget = true, UpdatedAt = DateTime.UtcNow });
+            db.UserLanguages.Add(new() { UserId = user.Id, Language = "zh-TW", IsNative = true, UpdatedAt = DateTime.UtcNow });
+            db.UserCredits.Add(new UserCredit { UserId = user.Id, CurrentCredits = credits });
+            db.Lessons.Add(new Lesson { LessonUid = $"c-{tag}", LessonTitle = $"Daily English {tag}", LessonType = LessonType.Course, Visibility = VisibilityLevel.Public, Level = "A1", CreatedBy = "editor" });
+            db.Lessons.Add(new Lesson { LessonUid = course.First, CourseUid = $"c-{tag}", LessonNo = 1, LessonTitle = "Morning talk", LessonType = LessonType.Dialogue, Visibility = VisibilityLevel.Public, Level = "A1", CreatedBy = "editor" });
+            db.Lessons.Add(new Lesson { LessonUid = course.Second, CourseUid = $"c-{tag}", LessonNo = 2, LessonTitle = "Evening talk", LessonType = LessonType.Dialogue, Visibility = VisibilityLevel.Public, Level = "A1", CreatedBy = "editor" });
+            (string Uid, string Lesson, int No, string Speaker, string Chunks, string Native, string NativeChunks)[] lines =
+            [
+                ($"{tag}-1", course.First, 1, "Tom", "Good morning,／how are you?", "早安，你好嗎？", "早安，／你好嗎？"),
+                ($"{tag}-2", course.First, 2, "Ann", "I am fine,／thank you.", "我很好，謝謝。", "我很好，／謝謝。"),
+                ($"{tag}-3", course.Second, 1, "Tom", "Good evening.", "晚安。", "晚安。"),
+            ];
+            foreach (var l in lines)
+            {
+                db.LessonItems.Add(new LessonItem { LessonItemUid = l.Uid, LessonUid = l.Lesson, OrderNo = l.No, ItemType = LessonItemType.Sentence, Speaker = l.Speaker, TargetChunks = l.Chunks, CreatedBy = "editor" });
+                foreach (var (field, text) in new[] { ("Target", l.Native), ("TargetChunks", l.NativeChunks) })
+                    db.Translations.Add(new Translation { LessonUid = l.Lesson, SourceTable = "LessonItem", SourceField = field, SourceUid = l.Uid, SourceLang = "en", TransLang = "zh-TW", TranslationText = text, CreatedBy = "editor" });
+            }
+            await db.SaveChangesAsync();
+        }
+        await fx.Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(new() { Email = email, Password = "secret12" }, default);
+        using (var app = fx.Services.CreateScope())
+            await app.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.ISyncService>().SyncAllAsync();
+        (AppSettings.AppLanguage, AppSettings.LangTarget, AppSettings.LangNative, UserSession.Instance.Balance) = ("zh-TW", "en", "zh-TW", 0);
+
+        fx.Host.Run("go ///official");
+        // The list shows what the pull had stored when it loaded; Query loads it again.
+        var page = fx.WaitFor(p => p.Contains($"Daily English {tag}")
+            || p.Contains("button \"Query\"") && fx.Host.Run($"tap {AppFixture.NumberNear(p, "button \"Query\"", "button")}") == null, TimeSpan.FromSeconds(30));
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} {ItemOf(page, $"Daily English {tag}")}");
+        page = fx.WaitFor(p => p.Contains("Morning talk"), TimeSpan.FromSeconds(20));
+        fx.Host.Run($"tap {TapOf(page, "Morning talk")}");
+        page = fx.WaitFor(p => p.Contains("(LessonItemPage)") && p.Contains("我很好，謝謝。") && !p.Contains("背景下載"), TimeSpan.FromSeconds(30));
+        return (course, page);
+    }
+
+    /// <summary>The position in its list of the entry showing <paramref name="text"/>.</summary>
+    private static int ItemOf(string page, string text)
+    {
+        var lines = page.Split('\n');
+        var at = Array.FindIndex(lines, l => l.Trim() == text);
+        var entry = lines.Take(at).Last(l => System.Text.RegularExpressions.Regex.IsMatch(l.Trim(), @"^\d+\.$"));
+        return int.Parse(entry.Trim().TrimEnd('.'));
+    }
+
+    /// <summary>The tap area just above the entry showing <paramref name="text"/>.</summary>
+    private static string TapOf(string page, string text)
+    {
+        var lines = page.Split('\n');
+        var tap = lines.Take(Array.FindIndex(lines, l => l.Trim() == text)).Last(l => l.Contains("] tap"));
+        return tap.Trim()[1..tap.Trim().IndexOf(']')];
+    }
+
+    private async Task<List<AiUsageLog>> UsageAsync(string userId)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        return await scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).ToListAsync();
+    }
+
+    private static string Button(string page, string text, int nth = 0)
+    {
+        var line = page.Split('\n').Where(l => l.Contains($"button \"{text}\"")).ElementAt(nth).Trim();
+        return line[1..line.IndexOf(']')];
+    }
+
+    [Fact]
+    public async Task A_lesson_shows_its_lines_plays_them_moves_on_and_keeps_my_own_edit_on_the_server()
+    {
+        var (course, page) = await OpenLessonAsync();
+        Assert.Contains("Good morning,", page);
+        Assert.Contains("早安，你好嗎？", page);   // the lesson's own translation, pulled with it
+
+        // One line, then the whole lesson, through the server's speech (charged).
+        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.WaitFor(p => !p.Contains("(disabled)"), TimeSpan.FromSeconds(20));
+        page = fx.Host.Run($"tap {Button(page, "▶️")}");
+        Assert.Contains("button \"⏹️\"", page);
+        fx.WaitFor(p => p.Contains("button \"▶️\""), TimeSpan.FromSeconds(30));
+        // Play-all speaks each translation too (母語 on); the first line's audio is kept from before.
+        Assert.Equal(new[] { "Good morning, how are you?", "早安，你好嗎？", "I am fine, thank you.", "我很好，謝謝。" }.Select(t => t.Length),
+            (await UsageAsync(course.UserId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+
+        // ⬆ on the first lesson stays; ⬇ opens the next, ⬆ comes back.
+        page = fx.Host.Run("show");
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"⬆\"", "toolbar")}");
+        Assert.Contains("Morning talk (LessonItemPage)", fx.Host.Run("show"));
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"⬇\"", "toolbar")}");
+        fx.WaitFor(p => p.Contains("Evening talk (LessonItemPage)") && p.Contains("晚安。"), TimeSpan.FromSeconds(20));
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"⬆\"", "toolbar")}");
+        page = fx.WaitFor(p => p.Contains("Morning talk (LessonItemPage)") && p.Contains("我很好，謝謝。"), TimeSpan.FromSeconds(20));
+
+        // My own chunks and translation of the first line: saved as my overrides, on the server too.
+        page = fx.Host.Run($"toggle {AppFixture.NumberNear(page, "✎", "switch")}");
+        var entries = page.Split('\n').Where(l => l.Contains("] entry")).Select(l => l.Trim()[1..l.Trim().IndexOf(']')]).ToList();
+        fx.Host.Run($"type {entries[1]} Good morning,／how are you doing?");
+        page = fx.Host.Run($"type {entries[2]} 早安，最近好嗎？");
+        page = fx.Host.Run($"tap {Button(page, "💾", 1)}");   // the line's save (the first 💾 saves the lesson's audio)
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "✎", "switch")}");
+        page = fx.WaitFor(p => p.Contains("how are you doing?") && p.Contains("早安，最近好嗎？"), TimeSpan.FromSeconds(20));
+
+        using var scope = fx.Server.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!await db.UserNativeOverrides.AnyAsync(x => x.UserId == course.UserId) && DateTime.UtcNow < end) await Task.Delay(200);
+        Assert.Equal("Good morning,／how are you doing?", (await db.UserTargetChunksOverrides.SingleAsync(x => x.UserId == course.UserId)).TargetChunks);
+        Assert.Equal("早安，最近好嗎？", (await db.UserNativeOverrides.SingleAsync(x => x.UserId == course.UserId)).Native);
+        Assert.Equal("Good morning,／how are you?", (await db.LessonItems.FindAsync(course.First[3..] + "-1")).TargetChunks);   // the lesson's own line is untouched
+        using var app = fx.Services.CreateScope();
+        var mine = await app.ServiceProvider.GetRequiredService<RenraVel.Services.Remote.IUserItemOverridesApiClient>().GetChangedListAsync(null, course.First);
+        Assert.Contains(mine, o => o.Text == "早安，最近好嗎？");
+    }
+}
