@@ -10,7 +10,12 @@ public sealed class UiThread : IDispatcherProvider, IDispatcher
     private Thread _thread;
     private long _lastBusy = Environment.TickCount64;
 
-    public Action<Exception> OnError { get; set; } = e => Console.Error.WriteLine(e);
+    /// <summary>What a platform does with an exception its UI thread did not handle: the app's UnhandledException handlers hear of it.</summary>
+    public Action<Exception> OnError { get; set; } = e =>
+    {
+        Console.Error.WriteLine(e);
+        System.Runtime.ExceptionServices.ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
+    };
 
     public IDispatcher GetForCurrentThread() => Thread.CurrentThread == _thread ? this : null;
     public bool IsDispatchRequired => Thread.CurrentThread != _thread;

@@ -68,13 +68,15 @@ public static class CloudRoutes
         }).RequireAuthorization();
 
         foreach (var route in new[] { "ai", "aiwords" })
-            app.MapPost($"/api/{route}/generate", async (AiGenerateRequest req, ClaimsPrincipal me, Metering meter) =>
+            app.MapPost($"/api/{route}/generate", async (AiGenerateRequest req, ClaimsPrincipal me, Metering meter, RemoteDbContext db) =>
             {
                 var (provider, model) = ((req.Provider ?? "openai").ToLowerInvariant(), req.Model);
                 var refusal = await meter.RefusalAsync(me.Identity.Name, UsageFeature.Llm, provider, model);
                 if (refusal != null)
                     return refusal;
                 var answer = await GenerateAsync(meter, me.Identity.Name, provider, req.LessonUid, req.Schema, req.System, req.User, model, req.LangTarget);
+                if (route == "aiwords")
+                    answer = await WithLexemesAsync(answer, req.LangTarget, db);
                 return Results.Text(answer, "application/json");
             }).RequireAuthorization();
 
@@ -164,6 +166,19 @@ public static class CloudRoutes
                 Examples = string.IsNullOrEmpty(w.Example) ? [] : [new DictionaryExample { Source = w.Example, Translation = w.ExampleTranslated ?? "" }],
             }).ToList(),
         });
+    }
+
+    /// <summary>The words route names each word's lexeme: the stored one of its lemma, else a new one.</summary>
+    private static async Task<string> WithLexemesAsync(string answer, string langTarget, RemoteDbContext db)
+    {
+        var json = System.Text.Json.Nodes.JsonNode.Parse(answer);
+        foreach (var word in json["words"]?.AsArray() ?? [])
+        {
+            var lemma = LexemeHelper.NormalizeSurface((string)word["lemma"] ?? (string)word["target"] ?? "");
+            word["lexeme_id"] = await db.WordLexemes.Where(l => l.LangTarget == langTarget && l.Lemma.ToLower() == lemma).Select(l => l.LexemeId).FirstOrDefaultAsync()
+                ?? Guid.NewGuid().ToString();
+        }
+        return json.ToJsonString();
     }
 
     /// <summary>Answers one prompt and charges it; a token is taken as four characters.</summary>

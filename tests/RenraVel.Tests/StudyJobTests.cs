@@ -137,4 +137,68 @@ public sealed class StudyJobTests(AppFixture fx)
         var mine = await app.ServiceProvider.GetRequiredService<RenraVel.Services.Remote.IUserItemOverridesApiClient>().GetChangedListAsync(null, course.First);
         Assert.Contains(mine, o => o.Text == "早安，最近好嗎？");
     }
+
+    [Fact]
+    public async Task The_voice_settings_change_how_a_line_is_spoken_and_are_kept()
+    {
+        var (course, page) = await OpenLessonAsync();
+        var popup = fx.WaitFor(p => p.Contains("(PopupPage)"), TimeSpan.FromSeconds(10), $"tap {AppFixture.NumberNear(page, "toolbar \"⚙️\"", "toolbar")}");
+        fx.Host.Run($"pick {AppFixture.NumberNear(popup, "速度:", "picker")} 較快");
+        fx.Host.Run($"toggle {AppFixture.NumberNear(popup, "詞組", "switch")}");
+        fx.Host.Run("back");
+
+        // By chunk: each chunk of the line is spoken on its own, faster.
+        page = fx.Host.Run("show");
+        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.WaitFor(p => !p.Contains("(disabled)"), TimeSpan.FromSeconds(20));
+        Assert.Equal(new[] { "Good morning,".Length, "how are you?".Length }, (await UsageAsync(course.UserId)).Select(x => x.CharCount));
+        Assert.Equal((150, true), (AppSettings.Speed, AppSettings.ByChunk));
+        popup = fx.WaitFor(p => p.Contains("(PopupPage)"), TimeSpan.FromSeconds(10), $"tap {AppFixture.NumberNear(page, "toolbar \"⚙️\"", "toolbar")}");
+        fx.Host.Run("back");
+        Assert.Contains("picker \"\": 較快", popup);
+    }
+
+    [Fact]
+    public async Task The_lesson_is_spoken_by_the_server_into_one_mp3_that_lands_in_the_audio_library()
+    {
+        var (course, page) = await OpenLessonAsync();
+        fx.Host.Run($"tap {Button(page, "💾")}");
+        fx.WaitFor(p => p.Contains("請於系統通知完成後才可關閉頁面"), TimeSpan.FromSeconds(10));
+        var save = fx.WaitFor(p => p.Contains("(SaveAudioPage)"), TimeSpan.FromSeconds(10), "answer OK");
+
+        // No name yet: refused.
+        fx.Host.Run($"tap {Button(save, "儲存")}");
+        fx.WaitFor(p => p.Contains("請先輸入名稱"), TimeSpan.FromSeconds(10));
+        fx.Host.Run("answer OK");
+        fx.Host.Run($"type {AppFixture.NumberNear(save, "輸入播放清單名稱", "entry")} Lessons");
+        save = fx.Host.Run($"tap {Button(save, "新增")}");
+        fx.Host.Run($"item {AppFixture.NumberNear(save, "選擇播放清單", "list")} 1");
+        fx.Host.Run($"type {AppFixture.NumberNear(save, "\"Lesson1\"", "entry")} Morning");
+        fx.Host.Run($"tap {Button(save, "儲存")}");
+        fx.WaitFor(p => p.Contains("存檔完成"), TimeSpan.FromSeconds(30));
+        fx.Host.Run("answer OK");
+
+        using var scope = fx.Services.CreateScope();
+        var item = await scope.ServiceProvider.GetRequiredService<LocalDbContext>().AudioFiles.SingleAsync(x => x.Name == "Morning");
+        var bytes = await File.ReadAllBytesAsync(Path.Combine(fx.DataDir, "appdata", "AudioFiles", item.FilePath));
+        Assert.True(bytes.Length > 2000 && bytes[0] == 0xFF && (bytes[1] & 0xE0) == 0xE0, "no MP3");
+        Assert.Equal(("Tts", "azure"), (await UsageAsync(course.UserId)).Select(x => (x.Feature, x.Provider)).Single());
+    }
+
+    [Fact]
+    public async Task With_an_overdrawn_balance_a_line_is_not_spoken_and_the_app_says_so_and_opens_the_library()
+    {
+        var (course, page) = await OpenLessonAsync(credits: -1);
+        // The speak box, with words no earlier play has kept.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"🔊\"", "toolbar")}");
+        var box = page.Split('\n').First(l => l.Contains("] entry")).Trim();
+        fx.Host.Run($"type {box[1..box.IndexOf(']')]} Nice to meet you {course.First}");
+        fx.Host.Run($"tap {Button(page, "🔊", 1)}");
+
+        page = fx.WaitFor(p => p.Contains("點數不足"), TimeSpan.FromSeconds(20));
+        Assert.Contains("沒有點數可以使用", page);
+        fx.Host.Run("answer Ok");
+        fx.WaitFor(p => p.Contains(" //mylibrary"), TimeSpan.FromSeconds(20));
+        Assert.Empty(await UsageAsync(course.UserId));
+    }
 }

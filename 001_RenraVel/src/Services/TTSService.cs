@@ -154,10 +154,10 @@ public sealed class TTSService : IDisposable
                 var playProductTts = await _ttsApiClient.SaveToFileAsync(ttsProvider, text, voice, speed, fullPath, lessonUid, isSsml, ct);
                 return (playProductTts, true);
             }
-            catch (Exception)
+            catch (Exception ex) when (ex is not CreditNotEnoughException)
             {
                 // A server failure returns an empty path, which the player treats as nothing to
-                // play instead of an error.
+                // play instead of an error; a refused balance goes on to the caller.
                 return ("", false);
             }
         }

@@ -24,6 +24,7 @@ public partial class TooltipViewModel : ObservableObject, IToolTipProperties
         ["✗"] = "清除文字",
         ["▶️"] = "播放整課",
         ["⏸️"] = "暫停",
+        ["💾"] = "儲存音檔",
     };
 
     public string? GetToolTip(string? shownText)

@@ -482,6 +482,17 @@ public partial class LessonItemPage : ContentPage
         stopButton.SetBinding(Button.CommandProperty, new Binding("StopCommand"));
         playerStack.Children.Add(stopButton);
 
+        var saveAudioButton = new Button
+        {
+            Text = "💾",
+            HeightRequest = 50,
+            WidthRequest = 50,
+            Background = Brush.Transparent,
+            BorderColor = Colors.Transparent
+        };
+        saveAudioButton.Clicked += ToSaveAudioAsync;
+        playerStack.Children.Add(saveAudioButton);
+
         controlGrid.Children.Add(playerStack);
         contentStack.Children.Add(controlGrid);
 
