@@ -46,10 +46,16 @@ public sealed class StudyJobTests(AppFixture fx)
             }
             await db.SaveChangesAsync();
         }
-        await fx.Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(new() { Email = email, Password = "secret12" }, default);
-        using (var app = fx.Services.CreateScope())
-            await app.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.ISyncService>().SyncAllAsync();
-        (AppSettings.AppLanguage, AppSettings.LangTarget, AppSettings.LangNative, UserSession.Instance.Balance) = ("zh-TW", "en", "zh-TW", 0);
+        AppSettings.AppLanguage = "zh-TW";
+        var login = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
+        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"電子郵箱\"", "entry")} {email}");
+        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"密碼\"", "entry")} secret12");
+        fx.Host.Run($"tap {AppFixture.NumberNear(login, "button \"登入\"", "button")}");
+        fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
+        var languages = fx.Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while ((await languages.GetAllAsync(user.Id)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+        (AppSettings.LangTarget, AppSettings.LangNative, UserSession.Instance.Balance) = ("en", "zh-TW", 0);
 
         fx.Host.Run("go ///official");
         // The list shows what the pull had stored when it loaded; Query loads it again.
@@ -193,7 +199,7 @@ public sealed class StudyJobTests(AppFixture fx)
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"🔊\"", "toolbar")}");
         var box = page.Split('\n').First(l => l.Contains("] entry")).Trim();
         fx.Host.Run($"type {box[1..box.IndexOf(']')]} Nice to meet you {course.First}");
-        fx.Host.Run($"tap {Button(page, "🔊", 1)}");
+        fx.Host.Run($"tap {Button(page, "🔊")}");
 
         page = fx.WaitFor(p => p.Contains("點數不足"), TimeSpan.FromSeconds(20));
         Assert.Contains("沒有點數可以使用", page);
