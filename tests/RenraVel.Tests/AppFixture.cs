@@ -15,6 +15,8 @@ namespace RenraVel.Tests;
 public sealed class AppFixture : IAsyncLifetime
 {
     public string ServerUrl { get; private set; }
+    /// <summary>The account the stand-in makes an admin (its AdminEmail setting).</summary>
+    public string AdminEmail { get; } = NewEmail();
     public string DataDir { get; } = Directory.CreateTempSubdirectory("renravel-app-").FullName;
     public Host Host { get; private set; }
     public WebApplication Server { get; private set; }
@@ -52,6 +54,7 @@ public sealed class AppFixture : IAsyncLifetime
         Server = ZalratorApi.ApiHost.Build([], b =>
         {
             b.Configuration["Urls"] = ServerUrl;
+            b.Configuration["AdminEmail"] = AdminEmail;
             b.Logging.AddProvider(new MailLog(Mails));
         });
         await Server.StartAsync();
@@ -86,6 +89,28 @@ public sealed class AppFixture : IAsyncLifetime
     }
 
     public T Get<T>() => Services.GetRequiredService<T>();
+
+    public static string NewEmail() => $"p{Guid.NewGuid():N}"[..12] + "@example.com";
+
+    /// <summary>A confirmed account on the server.</summary>
+    public async Task<Zalrator.Identity.AppUser> AccountAsync(string email, string password)
+    {
+        using var scope = Server.Services.CreateScope();
+        var user = ZalratorApi.AccountRoutes.NewUser("A");
+        user.Email = email;
+        user.EmailConfirmed = true;
+        await scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Zalrator.Identity.AppUser>>().CreateAsync(user, password);
+        return user;
+    }
+
+    /// <summary>A new confirmed account, signed in through the app's own log-in call.</summary>
+    public async Task<Zalrator.Identity.AppUser> SignInAsync(string email = null)
+    {
+        var login = new Zalrator.Contracts.Shared.LoginByEmailDto { Email = email ?? NewEmail(), Password = "secret12" };
+        var user = await AccountAsync(login.Email, login.Password);
+        await Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(login, default);
+        return user;
+    }
 
     /// <summary>What the stand-in would have mailed (it logs it).</summary>
     public List<string> Mails { get; } = [];
