@@ -63,6 +63,7 @@ public static class ApiHost
         app.MapFriendRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
+        app.MapYouTubeRoutes();
         return app;
     }
 

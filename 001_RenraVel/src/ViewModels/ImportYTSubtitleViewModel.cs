@@ -150,7 +150,7 @@ namespace RenraVel.ViewModels
                 _lessonUid = Guid.NewGuid().ToString();
 
             var videoId = YTUrlHelper.GetVideoId(SourceUrl);
-            if (videoId == null)
+            if (string.IsNullOrEmpty(videoId))
             {
                 await Shell.Current.DisplayAlertAsync("Alert", "不是正確的Youtube url", "OK");
                 return;
