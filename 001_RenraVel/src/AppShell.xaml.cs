@@ -54,6 +54,7 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(nameof(NativeLanguageListPage), typeof(NativeLanguageListPage));
         Routing.RegisterRoute(nameof(RecordingPage), typeof(RecordingPage));
         Routing.RegisterRoute(nameof(ImportLessonPage), typeof(ImportLessonPage));
+        Routing.RegisterRoute(nameof(ImportWordPage), typeof(ImportWordPage));
         Routing.RegisterRoute(nameof(FlashcardPage), typeof(FlashcardPage));
         Routing.RegisterRoute(nameof(QuizPage), typeof(QuizPage));
         Routing.RegisterRoute(nameof(YTPlayerPage), typeof(YTPlayerPage));
