@@ -68,13 +68,15 @@ public static class CloudRoutes
         }).RequireAuthorization();
 
         foreach (var route in new[] { "ai", "aiwords" })
-            app.MapPost($"/api/{route}/generate", async (AiGenerateRequest req, ClaimsPrincipal me, Metering meter) =>
+            app.MapPost($"/api/{route}/generate", async (AiGenerateRequest req, ClaimsPrincipal me, Metering meter, RemoteDbContext db) =>
             {
                 var (provider, model) = ((req.Provider ?? "openai").ToLowerInvariant(), req.Model);
                 var refusal = await meter.RefusalAsync(me.Identity.Name, UsageFeature.Llm, provider, model);
                 if (refusal != null)
                     return refusal;
                 var answer = await GenerateAsync(meter, me.Identity.Name, provider, req.LessonUid, req.Schema, req.System, req.User, model, req.LangTarget);
+                if (route == "aiwords")
+                    answer = await WithWordIdsAsync(answer, req.LangTarget, db);
                 return Results.Text(answer, "application/json");
             }).RequireAuthorization();
 
@@ -164,6 +166,23 @@ public static class CloudRoutes
                 Examples = string.IsNullOrEmpty(w.Example) ? [] : [new DictionaryExample { Source = w.Example, Translation = w.ExampleTranslated ?? "" }],
             }).ToList(),
         });
+    }
+
+    /// <summary>
+    /// The ids the backend gives each generated word (WordItem: "由後端生成"): the stored lexeme of its
+    /// lemma in that language, else the lexeme key of the lemma ("en:walk"), the same on every call.
+    /// </summary>
+    private static async Task<string> WithWordIdsAsync(string answer, string langTarget, RemoteDbContext db)
+    {
+        var reply = System.Text.Json.Nodes.JsonNode.Parse(answer);
+        foreach (var word in reply["words"]?.AsArray() ?? [])
+        {
+            var lemma = LexemeHelper.NormalizeSurface((string)word["lemma"] is { Length: > 0 } l ? l : (string)word["target"] ?? "");
+            word["lexeme_id"] = await db.WordLexemes.Where(x => x.LangTarget == langTarget && x.Lemma == lemma).Select(x => x.LexemeId).FirstOrDefaultAsync()
+                ?? LexemeHelper.MakeLexemeKey(langTarget, lemma);
+            word["word_id"] = Guid.NewGuid().ToString();
+        }
+        return reply.ToJsonString();
     }
 
     /// <summary>Answers one prompt and charges it; a token is taken as four characters.</summary>

@@ -161,8 +161,10 @@ public static class LessonRoutes
         var row = await set.FindAsync(key);
         if (row == null)
         {
-            row = set.Add(new T()).Entity;
+            // The values (the key among them) before it is tracked: a row is tracked by its key.
+            row = new T();
             db.Entry(row).CurrentValues.SetValues(dto);
+            set.Add(row);
             db.Entry(row).Property("CreatedAt").CurrentValue = DateTime.UtcNow;
         }
         else

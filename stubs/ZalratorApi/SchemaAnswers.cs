@@ -1,7 +1,7 @@
 // Part of the server stand-in: what stands in for the language model behind the AI routes. It
 // answers JSON that matches the schema the app sends, filled from the request's own text: arrays of
 // sentences split at sentence ends (a "Name: line" keeps its speaker), of words split at non-letters
-// (less the request's excluded terms), of phrases and chunks split at commas and the like; a
+// (less the request's excluded terms, no more than its desiredCount), of phrases and chunks split at commas and the like; a
 // translation field gets the stand-in translation (CloudRoutes.Translate), ids the sentence's uid,
 // numbers the position, an enum its first value (a level one by the text's length).
 using System.Text.Json;
@@ -14,7 +14,7 @@ public static partial class SchemaAnswers
 {
     private sealed record Piece(string Text, string Uid, int Index, string Speaker = null, List<Piece> Parts = null);
 
-    private sealed record Ask(string LangTarget, string LangNative, HashSet<string> Excluded);
+    private sealed record Ask(string LangTarget, string LangNative, HashSet<string> Excluded, int DesiredCount = 0);
 
     public static string Answer(JsonElement schema, string system, JsonElement user, string langTarget)
     {
@@ -25,7 +25,8 @@ public static partial class SchemaAnswers
             ? n.GetString()
             : NativeInPrompt().Match(system) is { Success: true } m ? m.Groups[1].Value : "native";
         var root = new Piece(string.Join("\n", units.Select(u => u.Text)), units.Count == 1 ? units[0].Uid : null, 0, Parts: units);
-        return Fill(schema, "", root, new Ask(langTarget ?? "", native, excluded)).ToJsonString();
+        var desired = user.ValueKind == JsonValueKind.Object && user.TryGetProperty("desiredCount", out var d) && d.ValueKind == JsonValueKind.Number ? d.GetInt32() : 0;
+        return Fill(schema, "", root, new Ask(langTarget ?? "", native, excluded, desired)).ToJsonString();
     }
 
     /// <summary>
@@ -88,6 +89,8 @@ public static partial class SchemaAnswers
                 var parts = Split(piece, name, ask);
                 if (schema.TryGetProperty("maxItems", out var max))
                     parts = parts.Take(max.GetInt32()).ToList();
+                if (ask.DesiredCount > 0 && name is "words" or "phrases")
+                    parts = parts.Take(ask.DesiredCount).ToList();
                 while (schema.TryGetProperty("minItems", out var min) && parts.Count < min.GetInt32())
                     parts.Add(piece with { Index = parts.Count });
                 return new JsonArray(parts.Select(p => Fill(items, name, p, ask)).ToArray());
