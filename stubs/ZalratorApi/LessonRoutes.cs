@@ -24,8 +24,11 @@ public static class LessonRoutes
             var lesson = await db.Lessons.FindAsync(dto.Lesson.LessonUid);
             if (lesson != null && lesson.CreatedBy != userId && lesson.OwnerId != userId)
                 return ApiHost.Error("Not your lesson.", StatusCodes.Status403Forbidden);
+            // Items added to a stored lesson name it by its uid alone (LessonItemExtension.ToImportDto): it stays as it is.
+            var named = lesson != null && dto.Lesson.LessonTitle == null;
             lesson ??= db.Lessons.Add(new Lesson { LessonUid = dto.Lesson.LessonUid, CreatedBy = userId, CreatedAt = DateTime.UtcNow }).Entity;
-            db.Entry(lesson).CurrentValues.SetValues(dto.Lesson);
+            if (!named)
+                db.Entry(lesson).CurrentValues.SetValues(dto.Lesson);
             lesson.CourseUid = NullIfEmpty(lesson.CourseUid);
             Stamp(lesson, userId);
 
@@ -39,7 +42,9 @@ public static class LessonRoutes
             {
                 if (string.IsNullOrEmpty(f.FormId))
                     f.FormId = Guid.NewGuid().ToString();
-                Stamp(await Upsert(db.WordForms, f.FormId, f, db), userId);
+                var form = await Upsert(db.WordForms, f.FormId, f, db);
+                form.CreatedBy ??= userId;
+                Stamp(form, userId);
             }
             // Sentences before the items that point at them.
             foreach (var i in dto.Items.OrderBy(i => string.IsNullOrEmpty(i.SentenceItemUid) ? 0 : 1))

@@ -1,0 +1,197 @@
+using System.Text.RegularExpressions;
+using ClosedXML.Excel;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using Zalrator.Data;
+using Zalrator.Domain.Entities;
+using Zalrator.Domain.Interfaces;
+
+namespace RenraVel.Tests;
+
+/// <summary>A lesson made from pasted text, a YouTube video's subtitles made a lesson, words imported from Excel.</summary>
+[Collection("app")]
+public sealed class ImportJobTests(AppFixture fx)
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+    /// <summary>A signed-in account that learns English from Traditional Chinese, with credits for the cloud work.</summary>
+    private async Task<string> NewUserAsync()
+    {
+        var user = await fx.SignInAsync();
+        // What the log-in page sets for a member who is no editor (the client call alone does not).
+        RenraVel.Models.UserSession.Instance.OwnerId = user.Id;
+        AppSettings.AppLanguage = "zh-TW";
+        AppSettings.LangTarget = "en";
+        AppSettings.LangNative = "zh-TW";
+        var langs = fx.Get<IUserLanguageRepository>();
+        await langs.UpsertLocalAsync(new UserLanguage { UserId = user.Id, Language = "en", IsTarget = true });
+        await langs.UpsertLocalAsync(new UserLanguage { UserId = user.Id, Language = "zh-TW", IsNative = true });
+        using var scope = fx.Server.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+        db.UserCredits.Add(new UserCredit { UserId = user.Id, CurrentCredits = 500 });
+        await db.SaveChangesAsync();
+        return user.Id;
+    }
+
+    /// <summary>The number of the element of that kind whose text is exactly <paramref name="text"/>.</summary>
+    private static string No(string page, string kind, string text)
+    {
+        var m = Regex.Match(page, $@"\[(\d+)\] {kind} ""{Regex.Escape(text)}""");
+        Assert.True(m.Success, $"no {kind} \"{text}\" on the page:\n{page}");
+        return m.Groups[1].Value;
+    }
+
+    private static string Entry(string page, string placeholder) => AppFixture.NumberNear(page, placeholder, "entry");
+
+    private string Library() => fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains("+📄"), Wait, "go ///mylibrary");
+
+    /// <summary>Answers the alert the page shows with <paramref name="text"/>, and returns the page.</summary>
+    private string Alert(string text)
+    {
+        var page = fx.WaitFor(p => p.Contains(text), Wait);
+        fx.Host.Run("answer OK");
+        return page;
+    }
+
+    private async Task<T> ServerAsync<T>(Func<RemoteDbContext, Task<T>> read)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        return await read(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
+    }
+
+    private async Task<T> LocalAsync<T>(Func<LocalDbContext, Task<T>> read)
+    {
+        await using var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
+        return await read(db);
+    }
+
+    private static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
+    {
+        var end = DateTime.UtcNow + Wait;
+        T value;
+        while (!done(value = await read()) && DateTime.UtcNow < end) await Task.Delay(250);
+        return value;
+    }
+
+    /// <summary>Translates the editor's text and saves the lesson; returns the library page that shows it.</summary>
+    private string TranslateAndSave(string page, string title)
+    {
+        fx.Host.Run($"tap {No(page, "button", "A⇆文")}");
+        page = Alert("翻譯完成!");
+        fx.Host.Run($"tap {No(page, "button", "💾")}");
+        return fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains(title), Wait);
+    }
+
+    [Fact]
+    public async Task A_lesson_made_from_pasted_text_is_translated_saved_and_given_words_and_phrases()
+    {
+        var userId = await NewUserAsync();
+        var title = "Walk " + Guid.NewGuid().ToString("N")[..6];
+        var page = fx.WaitFor(p => p.Contains("(ImportLessonPage)"), Wait, $"tap {No(Library(), "toolbar", "+📄")}");
+        fx.Host.Run($"type {Entry(page, "input title here")} {title}");
+
+        // Text in another language than the one learned is refused.
+        fx.Host.Run($"type {Entry(page, "input context here")} 我每天早上去公園散步。");
+        fx.Host.Run($"tap {No(page, "button", "A⇆文")}");
+        Alert("您輸入的內容不是目前的學習語言");
+
+        fx.Host.Run($"type {Entry(page, "input context here")} I walk to the park every morning. The air is fresh, and the birds sing.");
+        fx.Host.Run($"tap {No(page, "button", "A⇆文")}");
+        page = Alert("翻譯完成!");
+        Assert.Contains("[zh-TW] I walk to the park every morning.\n[zh-TW] The air is fresh, and the birds sing.", page);
+        Assert.Contains($"entry \"\": [zh-TW] {title}", page);
+        fx.Host.Run($"tap {No(page, "button", "💾")}");
+        page = fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains(title), Wait);
+
+        var lesson = await Until(() => ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
+        Assert.Equal(userId, lesson.OwnerId);
+        Assert.Equal(2, await ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Sentence)));
+
+        // Opened from the library, the lesson gets its new words and phrases by AI.
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 1");
+        page = fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)"), Wait);
+        page = fx.WaitFor(p => p.Contains("(ImportLessonPage)") && p.Contains("AI找生字/片語"), Wait, $"tap {No(page, "toolbar", "找生字/片語")}");
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "生字", "entry")} 3");
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "片語", "entry")} 1");
+        fx.Host.Run($"tap {No(page, "button", "AI找生字/片語")}");
+        page = Alert("找到 3 生字 / 1 片語");
+        Assert.Contains("walk\n", page);
+        Assert.Contains("I walk to\n", page);
+        var words = await Until(() => ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word).Select(i => i.TargetChunks).ToListAsync()), w => w.Count == 3);
+        Assert.Equal(["I", "to", "walk"], words.Order());
+        Assert.Equal(3, await LocalAsync(db => db.Words.CountAsync(w => w.Lemma == "i" || w.Lemma == "walk" || w.Lemma == "to")));
+
+        // A word dropped from the lesson.
+        page = fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 2");
+        page = fx.WaitFor(p => Regex.IsMatch(p, @"list \(2 items\)"), Wait);
+        Assert.Equal(2, await LocalAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word && !i.IsToDelete)));
+    }
+
+    [Fact]
+    public async Task A_youtube_videos_subtitles_are_chunked_and_saved_as_a_video_lesson()
+    {
+        await NewUserAsync();
+        var videoId = "v" + Guid.NewGuid().ToString("N")[..10];
+        var title = "Park " + videoId;
+        var folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "youtube-subtitles")).FullName;
+        File.WriteAllText(Path.Combine(folder, videoId + ".vtt"), $"""
+            WEBVTT - {title}
+
+            00:00:00.500 --> 00:00:03.000
+            Hello everyone, welcome back.
+
+            00:00:03.000 --> 00:01:06.200
+            Today we walk <c>to the park.</c>
+            """);
+
+        var page = fx.WaitFor(p => p.Contains("(ImportYTSubtitlePage)"), Wait, $"tap {No(Library(), "toolbar", "+🎬")}");
+        var url = Entry(page, "input youtube url here");
+        fx.Host.Run($"type {url} https://example.com/watch?v={videoId}");
+        fx.Host.Run($"tap {No(page, "button", "+")}");
+        Alert("不是正確的Youtube url");
+
+        fx.Host.Run($"type {url} https://www.youtube.com/watch?v={videoId}");
+        page = fx.WaitFor(p => p.Contains($"\"title\": {title}") && p.Contains("Hello everyone, welcome back. Today we walk to the park.") && p.Contains("entry \"\": A"),
+            Wait, $"tap {No(page, "button", "+")}");
+        page = fx.WaitFor(p => p.Contains("welcome back.\nToday we walk"), Wait, $"tap {No(page, "button", "Chunking")}");
+
+        page = fx.WaitFor(p => p.Contains("(ImportLessonPage)") && p.Contains($"input title here\": {title}"), Wait, $"tap {No(page, "button", "➡")}");
+        TranslateAndSave(page, title);
+
+        var lesson = await Until(() => ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
+        Assert.Equal((LessonType.Video, videoId, "00:01:06"), (lesson.LessonType, lesson.VideoId, lesson.Duration));
+        Assert.Equal(2, await ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid)));
+    }
+
+    [Fact]
+    public async Task Words_are_imported_from_an_excel_sheet()
+    {
+        await NewUserAsync();
+        var dir = Directory.CreateTempSubdirectory("renravel-words-").FullName;
+        var lemma = "w" + Guid.NewGuid().ToString("N")[..8];
+        var path = Path.Combine(dir, "words.xlsx");
+        using (var book = new XLWorkbook())
+        {
+            var sheet = book.AddWorksheet("Words");
+            string[][] rows = [["Lemma", "PartOfSpeech", "NativeMeaning", "Level"], [lemma, "n.", "蘋果", "A1"], ["", "v.", "跑", ""], [lemma + "s", "v.", "跑", "A2"]];
+            for (var r = 0; r < rows.Length; r++)
+                for (var c = 0; c < rows[r].Length; c++)
+                    sheet.Cell(r + 1, c + 1).Value = rows[r][c];
+            book.SaveAs(path);
+        }
+        File.WriteAllText(Path.Combine(dir, "words.txt"), "not a workbook");
+
+        var page = fx.WaitFor(p => p.Contains("(ImportWordPage)"), Wait, "go ImportWordPage");
+        var import = No(page, "button", "Import Words from Excel");
+
+        // A file that is not a workbook: the status line tells.
+        fx.WaitFor(p => p.Contains("pick a file"), Wait, $"tap {import}");
+        fx.WaitFor(p => p.Contains("Error:"), Wait, $"answer {Path.Combine(dir, "words.txt")}");
+
+        fx.WaitFor(p => p.Contains("pick a file"), Wait, $"tap {import}");
+        fx.WaitFor(p => p.Contains($"Imported 2 words: {lemma}, {lemma}s"), Wait, $"answer {path}");
+        var word = await LocalAsync(db => db.Words.Include(w => w.Lexeme).SingleAsync(w => w.Lemma == lemma));
+        Assert.Equal(("en", "zh-TW", "n.", "蘋果", "A1", lemma), (word.LangTarget, word.LangNative, word.PartOfSpeech, word.NativeMeaning, word.Level, word.Lexeme.Lemma));
+    }
+}
