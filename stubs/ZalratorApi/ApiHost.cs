@@ -65,6 +65,7 @@ public static class ApiHost
         app.MapAudioRoutes();
         app.MapLessonRoutes();
         app.MapOverrideRoutes();
+        app.MapYouTubeRoutes();
         return app;
     }
 

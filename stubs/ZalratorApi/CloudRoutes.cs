@@ -76,7 +76,7 @@ public static class CloudRoutes
                     return refusal;
                 var answer = await GenerateAsync(meter, me.Identity.Name, provider, req.LessonUid, req.Schema, req.System, req.User, model, req.LangTarget);
                 if (route == "aiwords")
-                    answer = await WithLexemesAsync(answer, req.LangTarget, db);
+                    answer = await WithWordIdsAsync(answer, req.LangTarget, db);
                 return Results.Text(answer, "application/json");
             }).RequireAuthorization();
 
@@ -168,17 +168,21 @@ public static class CloudRoutes
         });
     }
 
-    /// <summary>The words route names each word's lexeme: the stored one of its lemma, else a new one.</summary>
-    private static async Task<string> WithLexemesAsync(string answer, string langTarget, RemoteDbContext db)
+    /// <summary>
+    /// The ids the backend gives each generated word (WordItem: "由後端生成"): the stored lexeme of its
+    /// lemma in that language, else the lexeme key of the lemma ("en:walk"), the same on every call.
+    /// </summary>
+    private static async Task<string> WithWordIdsAsync(string answer, string langTarget, RemoteDbContext db)
     {
-        var json = System.Text.Json.Nodes.JsonNode.Parse(answer);
-        foreach (var word in json["words"]?.AsArray() ?? [])
+        var reply = System.Text.Json.Nodes.JsonNode.Parse(answer);
+        foreach (var word in reply["words"]?.AsArray() ?? [])
         {
-            var lemma = LexemeHelper.NormalizeSurface((string)word["lemma"] ?? (string)word["target"] ?? "");
-            word["lexeme_id"] = await db.WordLexemes.Where(l => l.LangTarget == langTarget && l.Lemma.ToLower() == lemma).Select(l => l.LexemeId).FirstOrDefaultAsync()
-                ?? Guid.NewGuid().ToString();
+            var lemma = LexemeHelper.NormalizeSurface((string)word["lemma"] is { Length: > 0 } l ? l : (string)word["target"] ?? "");
+            word["lexeme_id"] = await db.WordLexemes.Where(x => x.LangTarget == langTarget && x.Lemma == lemma).Select(x => x.LexemeId).FirstOrDefaultAsync()
+                ?? LexemeHelper.MakeLexemeKey(langTarget, lemma);
+            word["word_id"] = Guid.NewGuid().ToString();
         }
-        return json.ToJsonString();
+        return reply.ToJsonString();
     }
 
     /// <summary>Answers one prompt and charges it; a token is taken as four characters.</summary>
