@@ -61,6 +61,7 @@ public static class ApiHost
         app.MapAdminRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
+        app.MapLearningRoutes();
         return app;
     }
 

@@ -23,8 +23,8 @@ namespace RenraVel.ViewModels
 
         public async Task<List<LearningBook>> GetBooksAsync()
         {
-            // The first result is kept for the whole life of the view model; books added later are
-            // not seen through this method.
+            // The first result is kept until the page appears again (Initialize), so books added in
+            // the book popup show in the item menus.
             return _cachedBooks ?? (_cachedBooks = await _learningBookService.GetListAsync(UserSession.Instance.UserId, AppSettings.LangTarget));
         }
 
@@ -161,6 +161,9 @@ namespace RenraVel.ViewModels
 
         public async Task Initialize()
         {
+            // The view model outlives a sign-out; the books and items are the signed-in user's.
+            UserId = UserSession.Instance.UserId;
+            _cachedBooks = null;
             _ttsProvider = AppSettings.TtsProvider.ToLower();
             _loop = AppSettings.Loop;
 
