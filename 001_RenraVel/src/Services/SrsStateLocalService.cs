@@ -119,6 +119,8 @@ public class SrsStateLocalService : ISrsStateLocalService
         st.Reps += 1;
         if (grade == FsrsGrade.Again) st.Lapses += 1;
         st.LastGrade = grade;
+        // The FSRS state kind (a required column): due again within a day is still learning.
+        st.FsrsState = nextDueRaw - now < TimeSpan.FromDays(1) ? "Learning" : "Review";
         st.UpdatedAt = now;
         st.SyncedAt = null;
 

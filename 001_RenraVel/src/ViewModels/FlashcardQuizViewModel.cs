@@ -620,15 +620,17 @@ public partial class FlashcardQuizViewModel : ObservableObject
     {
         try
         {
-            // A parameter that is not a number is ignored, and the card stays on screen.
-            if (!int.TryParse(param, out var grade))
+            // The page's buttons pass the grade's name ("Good"); a number is read as well. Anything
+            // else is ignored, and the card stays on screen.
+            if (!Enum.TryParse<FsrsGrade>(param, out var fsrsGrade))
             {
                 return;
             }
+            var grade = (int)fsrsGrade;
 
-            // Any number other than Again, Hard, Good or Easy, such as a skip value, moves to the
+            // Any grade other than Again, Hard, Good or Easy, such as a skip value, moves to the
             // next card without recording a review.
-            if (!IsValidFsrsGrade((FsrsGrade)int.Parse(param)))
+            if (!IsValidFsrsGrade(fsrsGrade))
             {
                 await NextAsync();
                 return;

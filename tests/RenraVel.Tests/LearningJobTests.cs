@@ -1,0 +1,95 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using RenraVel.Models;
+using Zalrator.Data;
+using Zalrator.Domain.Entities;
+
+namespace RenraVel.Tests;
+
+/// <summary>Learning books, their items, flashcards, the review run, quizzes, SRS settings and calendar.</summary>
+[Collection("app")]
+public sealed class LearningJobTests(AppFixture fx)
+{
+    private string TapAfter(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
+
+    /// <summary>A signed-in user learning Japanese from English, with no current book.</summary>
+    private async Task<Zalrator.Identity.AppUser> LearnerAsync()
+    {
+        var user = await fx.SignInAsync();
+        AppSettings.LangTarget = "ja";
+        AppSettings.LangNative = "en";
+        AppSettings.CurrentLearningBookUid = "";
+        return user;
+    }
+
+    /// <summary>A book holding a lesson's two words and a sentence, made through the app's own services (uploaded as the app does).</summary>
+    private async Task<(string LbUid, string LessonUid, List<LearningItem> Items)> BookWithItemsAsync(string userId, string title = "Greetings")
+    {
+        var books = fx.Get<RenraVel.Services.ILearningBookLocalService>();
+        await books.AddBookAsync(userId, "ja", title);
+        var lbUid = (await books.GetListAsync(userId, "ja")).Single(b => b.Title == title).LBUid;
+
+        var lesson = new Lesson { LessonUid = Guid.NewGuid().ToString(), LangTarget = "ja", LessonTitle = "Lesson " + title, Level = "A1", OwnerId = userId, CreatedBy = userId };
+        var rows = new[] { ("おはよう", "good morning", LessonItemType.Word), ("ありがとう", "thank you", LessonItemType.Word), ("水を飲みます", "I drink water", LessonItemType.Sentence) };
+        var items = new List<LearningItem>();
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+        {
+            db.Lessons.Add(lesson);
+            foreach (var (i, (target, native, type)) in rows.Index())
+            {
+                var li = new LessonItem { LessonUid = lesson.LessonUid, TargetChunks = target, ItemType = type, OrderNo = i, Level = "A1" };
+                db.LessonItems.Add(li);
+                db.Translations.Add(new Translation { LessonUid = lesson.LessonUid, SourceTable = "LessonItem", SourceField = "Target", SourceUid = li.LessonItemUid, SourceLang = "ja", SourceValue = target, TransLang = "en", TranslationText = native });
+                items.Add(new LearningItem { LearningItemUid = Guid.NewGuid().ToString(), UserId = userId, TargetLang = "ja", LBUid = lbUid, SourceTable = "LessonItem", SourceId = li.LessonItemUid, SourceType = (int)type });
+            }
+            await db.SaveChangesAsync();
+        }
+        foreach (var item in items)
+            await fx.Get<RenraVel.Services.ILearningItemLocalService>().UploadUpsertAsync(item);
+        return (lbUid, lesson.LessonUid, items);
+    }
+
+    /// <summary>The page after the app moved by itself.</summary>
+    private string Page(string route, Func<string, bool> more = null, string first = null)
+        => fx.WaitFor(p => p.Contains($"({route})") && (more == null || more(p)), TimeSpan.FromSeconds(20), first);
+
+    [Fact]
+    public async Task A_review_run_grades_flashcards_stores_the_srs_state_and_history_and_uploads_them()
+    {
+        var user = await LearnerAsync();
+        var (lbUid, _, items) = await BookWithItemsAsync(user.Id);
+        var page = Page("LearningItemPage", p => p.Contains("おはよう"), "go //LearningItemPage");
+        TapAfter(page, "button \"Quiz\"");
+
+        // Three cards per item (audio, native and target prompts).
+        page = Page("FlashcardQuizPage", p => p.Contains("Card 1 / 9"));
+        Assert.Contains("Lesson Greetings", page);
+        Assert.Contains("NEW", page);
+        TapAfter(page, "button \"Flip\"");
+        page = Page("FlashcardQuizPage", p => p.Contains("button \"Back\""));
+        // The FSRS preview of Good on a new card, with the default retention.
+        var good = AppFixture.NumberNear(page, "button \"コピー\"", "button");
+        fx.Host.Run($"tap {int.Parse(good) + 3}");
+        page = Page("FlashcardQuizPage", p => p.Contains("Card 2 / 9"));
+
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+        {
+            var state = db.SrsStates.Single(x => x.UserId == user.Id);
+            Assert.Equal(FsrsGrade.Good, state.LastGrade);
+            Assert.True(state.DueAt > DateTime.UtcNow.AddDays(1));
+            Assert.Equal(FsrsGrade.Good, db.FlashcardHistories.Single(x => x.UserId == user.Id).Grade);
+        }
+        var end = DateTime.UtcNow.AddSeconds(75);
+        bool uploaded;
+        do
+        {
+            await fx.Get<RenraVel.Services.Sync.IUploadSyncService>().TryKickAsync();
+            using var scope = fx.Server.Services.CreateScope();
+            var server = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            uploaded = server.SrsStates.Any(x => x.UserId == user.Id && x.LastGrade == FsrsGrade.Good)
+                && server.FlashcardHistories.Any(x => x.UserId == user.Id && x.Grade == FsrsGrade.Good);
+        } while (!uploaded && DateTime.UtcNow < end && await Task.Delay(500).ContinueWith(_ => true));
+        Assert.True(uploaded);
+    }
+}
