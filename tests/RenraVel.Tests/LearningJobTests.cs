@@ -20,6 +20,8 @@ public sealed class LearningJobTests(AppFixture fx)
         AppSettings.LangTarget = "ja";
         AppSettings.LangNative = "en";
         AppSettings.CurrentLearningBookUid = "";
+        // Away from the learning book, so that it appears anew for this user.
+        fx.WaitFor(p => p.Contains("(LogViewerPage)"), TimeSpan.FromSeconds(20), "go LogViewerPage");
         return user;
     }
 
@@ -91,5 +93,90 @@ public sealed class LearningJobTests(AppFixture fx)
                 && server.FlashcardHistories.Any(x => x.UserId == user.Id && x.Grade == FsrsGrade.Good);
         } while (!uploaded && DateTime.UtcNow < end && await Task.Delay(500).ContinueWith(_ => true));
         Assert.True(uploaded);
+    }
+
+    private async Task<LearningBook> ServerBookAsync(string userId, string title)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (true)
+        {
+            using var scope = fx.Server.Services.CreateScope();
+            var book = scope.ServiceProvider.GetRequiredService<RemoteDbContext>().LearningBooks.AsNoTracking().FirstOrDefault(b => b.UserId == userId && b.Title == title);
+            if (book != null || DateTime.UtcNow > end) return book;
+            await Task.Delay(250);
+        }
+    }
+
+    [Fact]
+    public async Task Learning_books_are_added_renamed_archived_and_opened_in_the_book_popup_and_kept_on_the_server()
+    {
+        var user = await LearnerAsync();
+        var page = Page("LearningItemPage", null, "go //LearningItemPage");
+        TapAfter(page, "toolbar \"📚\"", "toolbar");
+        page = Page("PopupPage", p => p.Contains("My Learning Books"));
+        string Add(string title)
+        {
+            fx.Host.Run($"type {AppFixture.NumberNear(page, "\"my new book\"", "entry")} {title}");
+            TapAfter(page, "button \"新增\"");
+            return Page("PopupPage", p => p.Contains(title) && p.Contains("list (1 items)"));
+        }
+        page = Add("Verbs");
+        Assert.Contains("Total items", page);
+        Assert.NotNull(await ServerBookAsync(user.Id, "Verbs"));
+
+        // Rename it; a blank title is not saved and the title stays open for editing.
+        var menu = AppFixture.NumberNear(page, "menu [Open", "menu");
+        fx.Host.Run($"menu {menu} 2");
+        page = Page("PopupPage", p => p.Contains("button \"🗃️\""));
+        var entry = AppFixture.NumberNear(page, "menu [Open", "entry");
+        fx.Host.Run($"type {entry}  ");
+        TapAfter(page, "button \"🗃️\"");
+        Assert.Contains("button \"🗃️\"", fx.Host.Run("show"));
+        fx.Host.Run($"type {entry} Irregular verbs");
+        TapAfter(page, "button \"🗃️\"");
+        page = Page("PopupPage", p => !p.Contains("🗃️") && p.Contains("Irregular verbs"));
+        var renamed = await ServerBookAsync(user.Id, "Irregular verbs");
+        Assert.NotNull(renamed);
+
+        // Archive it (after the confirmation), then open a new one.
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [Open", "menu")} 3");
+        Page("PopupPage", p => p.Contains("確認封存"));
+        fx.Host.Run("answer 封存");
+        page = Page("PopupPage", p => p.Contains("list (0 items)"));
+        page = Add("Nouns");
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [Open", "menu")} 1");
+        page = Page("LearningItemPage", p => p.Contains("   Nouns"));
+        var nouns = await ServerBookAsync(user.Id, "Nouns");
+        Assert.Equal(nouns.LBUid, AppSettings.CurrentLearningBookUid);
+        using var scope = fx.Server.Services.CreateScope();
+        Assert.True(scope.ServiceProvider.GetRequiredService<RemoteDbContext>().LearningBooks.Single(b => b.LBUid == renamed.LBUid).IsArchived);
+    }
+
+    [Fact]
+    public async Task Srs_settings_are_saved_and_reset_and_the_next_round_holds_at_most_the_new_cards_set()
+    {
+        var user = await LearnerAsync();
+        await BookWithItemsAsync(user.Id);
+        var page = Page("LearningItemPage", p => p.Contains("おはよう"), "go //LearningItemPage");
+        TapAfter(page, "toolbar \"⚙️\"", "toolbar");
+        page = Page("PopupPage", p => p.Contains("SRS Settings"));
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "Max new cards per round", "entry")} 2");
+        // Save closes the popup.
+        TapAfter(page, "button \"Save\"");
+        page = Page("LearningItemPage");
+        var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
+        Assert.Equal(2, (await settings.GetAsync(user.Id)).Item1.MaxNewCardsPerRound);
+
+        TapAfter(page, "button \"Quiz\"");
+        page = Page("FlashcardQuizPage", p => p.Contains("Card 1 / 2"));
+
+        fx.WaitFor(p => p.Contains("(LearningItemPage)"), TimeSpan.FromSeconds(20), "back");
+        page = Page("LearningItemPage", p => p.Contains("おはよう"));
+        TapAfter(page, "toolbar \"⚙️\"", "toolbar");
+        page = Page("PopupPage", p => p.Contains("SRS Settings"));
+        Assert.Contains("entry \"\": 2\n", page);
+        TapAfter(page, "button \"Default\"");
+        Page("LearningItemPage");
+        Assert.Equal(20, (await settings.GetAsync(user.Id)).Item1.MaxNewCardsPerRound);
     }
 }
