@@ -125,6 +125,8 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
     public async Task InitializeAsync(string lbUid, CancellationToken ct = default)
     {
+        // The view model outlives a sign-out; the run is the signed-in user's.
+        _userId = UserSession.Instance.UserId;
         IsNewCard = false;
         _targetVoice = VoiceHelper.GetVoiceByLanguage(AppSettings.TtsProvider, AppSettings.LangTarget).Value;
         var (setting, _) = await _srsSettingService.GetNoTrackAsync(UserSession.Instance.UserId);
