@@ -66,6 +66,7 @@ public static class ApiHost
         app.MapLessonRoutes();
         app.MapOverrideRoutes();
         app.MapYouTubeRoutes();
+        app.MapLearningRoutes();
         return app;
     }
 

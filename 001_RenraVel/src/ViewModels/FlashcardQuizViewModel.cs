@@ -125,6 +125,8 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
     public async Task InitializeAsync(string lbUid, CancellationToken ct = default)
     {
+        // The view model outlives a sign-out; the run is the signed-in user's.
+        _userId = UserSession.Instance.UserId;
         IsNewCard = false;
         _targetVoice = VoiceHelper.GetVoiceByLanguage(AppSettings.TtsProvider, AppSettings.LangTarget).Value;
         var (setting, _) = await _srsSettingService.GetNoTrackAsync(UserSession.Instance.UserId);
@@ -620,15 +622,17 @@ public partial class FlashcardQuizViewModel : ObservableObject
     {
         try
         {
-            // A parameter that is not a number is ignored, and the card stays on screen.
-            if (!int.TryParse(param, out var grade))
+            // The page's buttons pass the grade's name ("Good"); a number is read as well. Anything
+            // else is ignored, and the card stays on screen.
+            if (!Enum.TryParse<FsrsGrade>(param, out var fsrsGrade))
             {
                 return;
             }
+            var grade = (int)fsrsGrade;
 
-            // Any number other than Again, Hard, Good or Easy, such as a skip value, moves to the
+            // Any grade other than Again, Hard, Good or Easy, such as a skip value, moves to the
             // next card without recording a review.
-            if (!IsValidFsrsGrade((FsrsGrade)int.Parse(param)))
+            if (!IsValidFsrsGrade(fsrsGrade))
             {
                 await NextAsync();
                 return;
