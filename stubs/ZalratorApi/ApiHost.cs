@@ -64,6 +64,7 @@ public static class ApiHost
         app.MapTtsRoutes();
         app.MapAudioRoutes();
         app.MapLessonRoutes();
+        app.MapShareRoutes();
         return app;
     }
 

@@ -35,13 +35,14 @@ public static class ChangesRoutes
         Map<Word>(api, "words", _ => x => true, x => x.UpdatedAt, x => x.IsToDelete);
         Map<WordForm>(api, "wordforms", _ => x => true, x => x.UpdatedAt, x => x.IsToDelete);
         Map<FriendLink>(api, "friends", u => x => x.RequesterUserId == u || x.AddresseeUserId == u, x => x.UpdatedAt, x => x.IsToDelete);
-        // Official lessons (no owner), published ones (public) and the user's own; courseUid
-        // narrows to a course or one lesson. Their items and translations follow the lesson.
-        Map<Lesson>(api, "lessons", u => x => x.OwnerId == null || x.Visibility == VisibilityLevel.Public || x.OwnerId == u || x.CreatedBy == u, x => x.UpdatedAt, x => x.IsToDelete,
+        // Official lessons (no owner), published ones (public), the user's own and those shared
+        // with the user; courseUid narrows to a course or one lesson. Their items and translations
+        // follow the lesson.
+        Map<Lesson>(api, "lessons", u => x => x.OwnerId == null || x.Visibility == VisibilityLevel.Public || x.OwnerId == u || x.CreatedBy == u || x.Shares.Any(s => s.TargetUserId == u && !s.IsToDelete), x => x.UpdatedAt, x => x.IsToDelete,
             "courseUid", s => x => x.CourseUid == s || x.LessonUid == s, x => x.CourseUid != null);
-        Map<LessonItem>(api, "lessonitems", u => x => x.Lesson.OwnerId == null || x.Lesson.Visibility == VisibilityLevel.Public || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
+        Map<LessonItem>(api, "lessonitems", u => x => x.Lesson.OwnerId == null || x.Lesson.Visibility == VisibilityLevel.Public || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u || x.Lesson.Shares.Any(s => s.TargetUserId == u && !s.IsToDelete),
             x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s, x => x.SentenceItemUid != null);
-        Map<Translation>(api, "translations", u => x => x.Lesson.OwnerId == null || x.Lesson.Visibility == VisibilityLevel.Public || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u,
+        Map<Translation>(api, "translations", u => x => x.Lesson.OwnerId == null || x.Lesson.Visibility == VisibilityLevel.Public || x.Lesson.OwnerId == u || x.Lesson.CreatedBy == u || x.Lesson.Shares.Any(s => s.TargetUserId == u && !s.IsToDelete),
             x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
         Map<UserNote>(api, "usernotes", u => x => x.UserId == u, x => x.UpdatedAt, x => x.IsToDelete, "lessonUid", s => x => x.LessonUid == s);
         Map<LessonShare>(api, "lessonshares", u => x => x.OwnerUserId == u || x.TargetUserId == u, x => x.UpdatedAt, x => x.IsToDelete);

@@ -110,6 +110,7 @@ public class LessonShareLocalService : ILessonShareLocalService
 
 		var share = new LessonShare
 		{
+			ShareUid = Guid.NewGuid().ToString(),
 			OwnerUserId = ownerUserId,
 			LessonUid = lessonUid,
 			TargetUserId = targetUserId,
@@ -139,7 +140,9 @@ public class LessonShareLocalService : ILessonShareLocalService
 			TargetUserId = targetUserId,
 			IsToDelete= true
 		};
-		await _repo.UpsertAsync(existing, ct);
+		// Removed at once, as UpdateTargetsAsync does (UpsertRangeAsync deletes a share marked for
+		// deletion): the lists and the re-share check do not count it any more.
+		await _repo.UpsertRangeAsync([existing], ct);
 
 		await _shareSync.EnqueueOrUnshareAsync(existing.ToDto(), ct);
 	}

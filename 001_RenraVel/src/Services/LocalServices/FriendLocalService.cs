@@ -18,7 +18,8 @@ namespace RenraVel.Services.LocalServices
         private readonly IFriendSyncService _friendSync;
         private readonly ILessonShareSyncService _shareSync;
         private readonly ILogger<FriendSyncService> _logger;
-        private string _currentUserId;
+        // Read at each use: the service lives as long as the app, and another account may sign in.
+        private string _currentUserId => UserSession.Instance?.UserId;
 
         public FriendLocalService(
             IFriendRepository friendRepo,
@@ -34,9 +35,6 @@ namespace RenraVel.Services.LocalServices
             _friendSync = friendSync;
             _shareSync = shareSync;
             _logger = logger;
-            // The user id is captured once at construction; a later login change is not seen by
-            // this instance.
-            _currentUserId = UserSession.Instance?.UserId;
         }
 
         public async Task<List<FriendLinkSummary>> GetFriendListAsync(CancellationToken ct = default) {

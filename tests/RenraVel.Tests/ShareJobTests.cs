@@ -1,0 +1,125 @@
+using System.Net.Http.Json;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using RenraVel.Services.Api;
+using RenraVel.Services.LocalServices;
+using Zalrator.Contracts.Shared;
+using Zalrator.Data;
+using Zalrator.Domain.Entities;
+using Zalrator.Domain.Interfaces;
+
+namespace RenraVel.Tests;
+
+/// <summary>Sharing my lessons with a friend, a lesson's sharing settings and my published lessons.</summary>
+[Collection("app")]
+public sealed class ShareJobTests(AppFixture fx)
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+    private string Tap(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
+
+    /// <summary>The account's own HTTP client, signed in (a second device).</summary>
+    private async Task<HttpClient> DeviceAsync(string email)
+    {
+        var http = new HttpClient { BaseAddress = new Uri(fx.ServerUrl) };
+        var login = await (await http.PostAsJsonAsync("/api/auth/login-email", new LoginByEmailDto { Email = email, Password = "secret12" })).Content.ReadFromJsonAsync<AuthResponse>();
+        http.DefaultRequestHeaders.Authorization = new("Bearer", login.AccessToken);
+        return http;
+    }
+
+    /// <summary>
+    /// A signed-in user learning Japanese from English with a friend (a second account) and one
+    /// lesson of their own, saved through the app's save path (stored, then uploaded).
+    /// </summary>
+    private async Task<(Zalrator.Identity.AppUser Me, Zalrator.Identity.AppUser Friend, string LessonUid, string Title)> UserWithFriendAndLessonAsync(VisibilityLevel visibility)
+    {
+        var friend = await fx.AccountAsync(AppFixture.NewEmail(), "secret12");
+        var me = await fx.SignInAsync();
+        await LearnJapaneseAsync(me.Id);
+
+        using (var theirs = await DeviceAsync(friend.Email))
+            (await theirs.PostAsJsonAsync("/api/friends/request", new FriendLinkDto { LinkUid = Guid.NewGuid().ToString(), AddresseeUserId = me.Id })).EnsureSuccessStatusCode();
+        using (var mine = await DeviceAsync(me.Email))
+        {
+            var link = await OnServerAsync(db => db.FriendLinks.AsNoTracking().SingleAsync(x => x.RequesterUserId == friend.Id && x.AddresseeUserId == me.Id));
+            (await mine.PostAsync($"/api/friends/accept/{link.LinkUid}", null)).EnsureSuccessStatusCode();
+        }
+
+        var uid = Guid.NewGuid().ToString();
+        var title = "Shared " + uid[..8];
+        await fx.Get<ILessonLocalService>().AddLessonSentencesAsync(new Lesson
+        {
+            LessonUid = uid, LessonTitle = title, LessonType = LessonType.Dialogue, OwnerId = me.Id, CreatedBy = me.Id, UpdatedBy = me.Id,
+            Level = "A1", LangTarget = "ja", Visibility = visibility, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow,
+        }, [new LessonItem { LessonItemUid = Guid.NewGuid().ToString(), LessonUid = uid, OrderNo = 1, TargetChunks = "おはよう", Native = "Good morning", ItemType = LessonItemType.Sentence }], [], null);
+        await Until(() => OnServerAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == uid)), x => x);
+        return (me, friend, uid, title);
+    }
+
+    /// <summary>Japanese from English, as the language pages leave it.</summary>
+    private async Task LearnJapaneseAsync(string userId)
+    {
+        AppSettings.AppLanguage = "en";
+        AppSettings.LangTarget = "ja";
+        AppSettings.LangNative = "en";
+        var langs = fx.Get<IUserLanguageRepository>();
+        await langs.UpsertLocalAsync(new UserLanguage { UserId = userId, Language = "ja", IsTarget = true });
+        await langs.UpsertLocalAsync(new UserLanguage { UserId = userId, Language = "en", IsNative = true });
+    }
+
+    private async Task<T> OnServerAsync<T>(Func<RemoteDbContext, Task<T>> read)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        return await read(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
+    }
+
+    private async Task<T> LocalAsync<T>(Func<LocalDbContext, Task<T>> read)
+    {
+        await using var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
+        return await read(db);
+    }
+
+    private static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
+    {
+        var end = DateTime.UtcNow + Wait;
+        T value;
+        while (!done(value = await read()) && DateTime.UtcNow < end) await Task.Delay(250);
+        return value;
+    }
+
+    [Fact]
+    public async Task A_lesson_shared_with_a_friend_shows_in_their_shared_tab_and_unsharing_takes_it_back()
+    {
+        var (me, friend, lessonUid, title) = await UserWithFriendAndLessonAsync(VisibilityLevel.InviteOnly);
+
+        var page = fx.WaitFor(p => p.Contains(friend.Email) && p.Contains("分享課程"), Wait, "go ///MyFriendsPage");
+        page = fx.WaitFor(p => p.Contains("(ShareToFriendPage)"), Wait, $"tap {AppFixture.NumberNear(page, friend.Email, "button \"分享課程\"")}");
+        // Share with no lesson picked: nothing is shared.
+        page = Tap(page, "📤 Share To");
+        Assert.Contains("list (0 items)", page);
+        page = fx.Host.Run($"type {AppFixture.NumberNear(page, "input keyword for lesson", "entry")} {title}");
+        page = Tap(page, "🔎");
+        fx.Host.Run($"pick {AppFixture.NumberNear(page, "選擇要分享的課程", "picker")} 1");
+        page = fx.WaitFor(p => p.Contains($"(InviteOnly) - {title}") && p.Contains(friend.Email), Wait, $"tap {AppFixture.NumberNear(page, "📤 Share To", "button")}");
+        var share = await Until(() => OnServerAsync(db => db.LessonShares.AsNoTracking().FirstOrDefaultAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x != null);
+        Assert.Equal(me.Id, share.OwnerUserId);
+        Assert.False(share.IsToDelete);
+
+        // The friend, signed in on this install: their friends page syncs the share and its lesson.
+        await fx.Get<AuthApiClient>().LoginByEmailAsync(new LoginByEmailDto { Email = friend.Email, Password = "secret12" }, default);
+        await LearnJapaneseAsync(friend.Id);
+        fx.Host.Run("go SettingPage");
+        fx.WaitFor(p => p.Contains("(MyFriendsPage)") && p.Contains(me.Email), Wait, "go ///MyFriendsPage");
+        Assert.True(await Until(() => LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x));
+        fx.WaitFor(p => p.Contains("(LessonPage) //published") && p.Contains(title), Wait, "go //published");
+
+        // Back as the owner: unsharing takes the lesson off the list and off the server.
+        await fx.Get<AuthApiClient>().LoginByEmailAsync(new LoginByEmailDto { Email = me.Email, Password = "secret12" }, default);
+        page = fx.WaitFor(p => p.Contains(friend.Email) && p.Contains("分享課程"), Wait, "go ///MyFriendsPage");
+        page = fx.WaitFor(p => p.Contains($"(InviteOnly) - {title}"), Wait, $"tap {AppFixture.NumberNear(page, friend.Email, "button \"分享課程\"")}");
+        page = fx.WaitFor(p => !p.Contains($"(InviteOnly) - {title}"), Wait, $"tap {AppFixture.NumberNear(page, $"(InviteOnly) - {title}", "button")}");
+        Assert.True((await Until(() => OnServerAsync(db => db.LessonShares.AsNoTracking().SingleAsync(x => x.ShareUid == share.ShareUid)), x => x.IsToDelete)).IsToDelete);
+        Assert.False(await LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid)));
+    }
+}
