@@ -32,7 +32,7 @@ public sealed class ShareJobTests(AppFixture fx)
     /// A signed-in user learning Japanese from English with a friend (a second account) and one
     /// lesson of their own, saved through the app's save path (stored, then uploaded).
     /// </summary>
-    private async Task<(Zalrator.Identity.AppUser Me, Zalrator.Identity.AppUser Friend, string LessonUid, string Title)> UserWithFriendAndLessonAsync(VisibilityLevel visibility)
+    private async Task<(Zalrator.Identity.AppUser Me, Zalrator.Identity.AppUser Friend, string LessonUid, string Title)> UserWithFriendAndLessonAsync(VisibilityLevel visibility, string courseUid = null)
     {
         var friend = await fx.AccountAsync(AppFixture.NewEmail(), "secret12");
         var me = await fx.SignInAsync();
@@ -46,14 +46,19 @@ public sealed class ShareJobTests(AppFixture fx)
             (await mine.PostAsync($"/api/friends/accept/{link.LinkUid}", null)).EnsureSuccessStatusCode();
         }
 
+        var lessons = fx.Get<ILessonLocalService>();
+        Lesson Mine(string uid, string title, LessonType type, string parent) => new()
+        {
+            LessonUid = uid, LessonTitle = title, LessonType = type, CourseUid = parent, OwnerId = me.Id, CreatedBy = me.Id, UpdatedBy = me.Id,
+            Level = "A1", LangTarget = "ja", Visibility = visibility, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow,
+        };
+        if (courseUid != null)
+            await lessons.AddLessonSentencesAsync(Mine(courseUid, "Course " + courseUid[..8], LessonType.Course, null), [], [], null);
         var uid = Guid.NewGuid().ToString();
         var title = "Shared " + uid[..8];
-        await fx.Get<ILessonLocalService>().AddLessonSentencesAsync(new Lesson
-        {
-            LessonUid = uid, LessonTitle = title, LessonType = LessonType.Dialogue, OwnerId = me.Id, CreatedBy = me.Id, UpdatedBy = me.Id,
-            Level = "A1", LangTarget = "ja", Visibility = visibility, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow,
-        }, [new LessonItem { LessonItemUid = Guid.NewGuid().ToString(), LessonUid = uid, OrderNo = 1, TargetChunks = "おはよう", Native = "Good morning", ItemType = LessonItemType.Sentence }], [], null);
-        await Until(() => OnServerAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == uid)), x => x);
+        await lessons.AddLessonSentencesAsync(Mine(uid, title, LessonType.Dialogue, courseUid),
+            [new LessonItem { LessonItemUid = Guid.NewGuid().ToString(), LessonUid = uid, OrderNo = 1, TargetChunks = "おはよう", Native = "Good morning", ItemType = LessonItemType.Sentence }], [], null);
+        Assert.True(await Until(() => OnServerAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == uid)), x => x));
         return (me, friend, uid, title);
     }
 
@@ -121,5 +126,32 @@ public sealed class ShareJobTests(AppFixture fx)
         page = fx.WaitFor(p => !p.Contains($"(InviteOnly) - {title}"), Wait, $"tap {AppFixture.NumberNear(page, $"(InviteOnly) - {title}", "button")}");
         Assert.True((await Until(() => OnServerAsync(db => db.LessonShares.AsNoTracking().SingleAsync(x => x.ShareUid == share.ShareUid)), x => x.IsToDelete)).IsToDelete);
         Assert.False(await LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid)));
+    }
+
+    [Fact]
+    public async Task A_lessons_sharing_settings_change_its_visibility_and_share_it_with_a_chosen_friend()
+    {
+        var courseUid = Guid.NewGuid().ToString();
+        var (me, friend, lessonUid, title) = await UserWithFriendAndLessonAsync(VisibilityLevel.Public, courseUid);
+        var course = "Course " + courseUid[..8];
+
+        // The friend as this install knows them (from the friends page's sync).
+        fx.WaitFor(p => p.Contains(friend.Email), Wait, "go ///MyFriendsPage");
+        var page = fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains(course), Wait, "go //mylibrary");
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 1");
+        page = fx.WaitFor(p => p.Contains($"== {course} (LessonListPage)") && p.Contains(title), Wait);
+        page = fx.WaitFor(p => p.Contains("(LessonSharePage)") && p.Contains(friend.Email), Wait, $"menu {AppFixture.NumberNear(page, title, "menu")} 4");
+        Assert.Contains("Shared with 0 users", page);
+
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "radio \"InviteOnly\"", "radio")}");
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "] list", "checkbox")}");
+        page = Tap(page, "Save");
+        Assert.Contains("Save Complete", page);
+        page = fx.Host.Run("answer OK");
+        Assert.Contains("Shared with 1 users", page);
+        Assert.Contains("InviteOnly", page);
+        Assert.Equal(VisibilityLevel.InviteOnly, (await Until(() => OnServerAsync(db => db.Lessons.AsNoTracking().SingleAsync(x => x.LessonUid == lessonUid)), l => l.Visibility == VisibilityLevel.InviteOnly)).Visibility);
+        Assert.True(await Until(() => OnServerAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id && x.OwnerUserId == me.Id && !x.IsToDelete)), x => x));
+        Assert.Equal(VisibilityLevel.InviteOnly, await LocalAsync(db => db.Lessons.Where(x => x.LessonUid == lessonUid).Select(x => x.Visibility).SingleAsync()));
     }
 }
