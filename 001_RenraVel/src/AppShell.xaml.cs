@@ -59,6 +59,7 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(nameof(YTPlayerPage), typeof(YTPlayerPage));
         Routing.RegisterRoute(nameof(LessonSharePage), typeof(LessonSharePage));
         Routing.RegisterRoute(nameof(ShareToFriendPage), typeof(ShareToFriendPage));
+        Routing.RegisterRoute(nameof(MyPublishedPage), typeof(MyPublishedPage));
         Routing.RegisterRoute(nameof(UserNotePage), typeof(UserNotePage));
         Routing.RegisterRoute(nameof(RegisterPage), typeof(RegisterPage));
         Routing.RegisterRoute(nameof(EmailVerifyPage), typeof(EmailVerifyPage));

@@ -154,4 +154,28 @@ public sealed class ShareJobTests(AppFixture fx)
         Assert.True(await Until(() => OnServerAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id && x.OwnerUserId == me.Id && !x.IsToDelete)), x => x));
         Assert.Equal(VisibilityLevel.InviteOnly, await LocalAsync(db => db.Lessons.Where(x => x.LessonUid == lessonUid).Select(x => x.Visibility).SingleAsync()));
     }
+
+    [Fact]
+    public async Task My_published_lessons_list_by_visibility_change_it_open_one_and_manage_its_sharing()
+    {
+        var (_, friend, lessonUid, title) = await UserWithFriendAndLessonAsync(VisibilityLevel.Public);
+        fx.WaitFor(p => p.Contains(friend.Email), Wait, "go ///MyFriendsPage");
+
+        var page = fx.WaitFor(p => p.Contains("(MyPublishedPage)") && p.Contains(title), Wait, "go MyPublishedPage");
+        Assert.Contains("radio \"Public\" (x)", page);
+        // A keyword that none of my lessons has: an empty list.
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "input keyword", "entry")} zzz-none");
+        page = fx.WaitFor(p => p.Contains("list (0 items)"), Wait, $"tap {AppFixture.NumberNear(page, "🔎", "button")}");
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "input keyword", "entry")} {title}");
+        page = fx.WaitFor(p => p.Contains(title), Wait, $"tap {AppFixture.NumberNear(page, "🔎", "button")}");
+
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "radio \"Private\"", "radio")}");
+        Assert.Contains("radio \"Private\" (x)", page);
+        Assert.Equal(VisibilityLevel.Private, (await Until(() => OnServerAsync(db => db.Lessons.AsNoTracking().SingleAsync(x => x.LessonUid == lessonUid)), l => l.Visibility == VisibilityLevel.Private)).Visibility);
+
+        page = fx.WaitFor(p => p.Contains("(LessonSharePage)") && p.Contains(friend.Email) && p.Contains("radio \"Private\" (x)"), Wait, $"tap {AppFixture.NumberNear(page, "分享設定", "button")}");
+        Assert.Contains(title, page);
+        page = fx.WaitFor(p => p.Contains("(MyPublishedPage)") && p.Contains(title), Wait, "back");
+        fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)") && p.Contains("おはよう"), Wait, $"tap {AppFixture.NumberNear(page, "開啟", "button")}");
+    }
 }
