@@ -144,7 +144,7 @@ public sealed class Screen
                 sb.AppendLine($"{pad}{Number(input)} {(input is SearchBar ? "search" : "entry")} \"{input.Placeholder}\": {hidden}");
                 return;
             case Picker p:
-                var options = p.ItemsSource?.Cast<object>() ?? p.Items.Cast<object>();
+                var options = p.Items.Count > 0 ? p.Items.Cast<object>() : p.ItemsSource?.Cast<object>() ?? [];
                 sb.AppendLine($"{pad}{Number(p)} picker \"{p.Title}\": {Display(p, p.SelectedItem) ?? (p.SelectedIndex >= 0 && p.Items.Count > p.SelectedIndex ? p.Items[p.SelectedIndex] : "")}  [{string.Join(" | ", options.Select(o => Display(p, o)))}]");
                 return;
             case Switch s:
@@ -322,7 +322,7 @@ public sealed class Screen
         switch (target)
         {
             case Picker p:
-                var options = (p.ItemsSource?.Cast<object>() ?? p.Items.Cast<object>()).ToList();
+                var options = p.Items.Count > 0 ? p.Items.Cast<object>().ToList() : p.ItemsSource?.Cast<object>().ToList() ?? [];
                 var index = options.FindIndex(o => string.Equals(Display(p, o), value.Trim(), StringComparison.OrdinalIgnoreCase));
                 if (index < 0 && int.TryParse(value, out var i)) index = i - 1;
                 if (index < 0 || index >= options.Count) throw new InvalidOperationException($"no option \"{value}\"");

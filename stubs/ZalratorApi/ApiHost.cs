@@ -60,11 +60,11 @@ public static class ApiHost
         app.MapMemberRoutes();
         app.MapAdminRoutes();
         app.MapFriendRoutes();
+        app.MapShareRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
         app.MapAudioRoutes();
         app.MapLessonRoutes();
-        app.MapShareRoutes();
         return app;
     }
 
