@@ -60,6 +60,7 @@ public static class ApiHost
         app.MapMemberRoutes();
         app.MapAdminRoutes();
         app.MapFriendRoutes();
+        app.MapShareRoutes();
         app.MapCloudRoutes();
         app.MapTtsRoutes();
         app.MapAudioRoutes();
