@@ -49,7 +49,8 @@ public sealed class AdminJobTests(AppFixture fx)
     public async Task A_member_who_is_not_an_admin_gets_no_admin_entry_and_the_server_refuses_the_admin_calls()
     {
         var member = await fx.SignInAsync();
-        var page = fx.WaitFor(p => p.Contains("(LessonPage)") && p.Contains("toolbar"), TimeSpan.FromSeconds(20), "go //mylibrary/LessonPage");
+        // The toolbar is this member's once it names them.
+        var page = fx.WaitFor(p => p.Contains("(LessonPage)") && p.Contains(member.Id), TimeSpan.FromSeconds(20), "go //mylibrary/LessonPage");
         Assert.DoesNotContain("管理", page);
 
         var api = fx.Get<RenraVel.Services.Remote.IAdminMembersApi>();
