@@ -3,6 +3,7 @@
 // deletions included).
 using System.Linq.Expressions;
 using System.Security.Claims;
+using Zalrator.Application.Extensions;
 using Zalrator.Data;
 using Zalrator.Data.Remote;
 using Zalrator.Domain.Entities;
@@ -67,6 +68,9 @@ public static class ChangesRoutes
             var rows = string.IsNullOrEmpty(scopeUid)
                 ? await list.GetChangedListAsync(me.Identity.Name, since, ct)
                 : await list.GetChangedListAsync(me.Identity.Name, since, scopeUid, ct);
+            // As the server does, a user's own chunks and translations stand in the items they pull.
+            if (rows is List<LessonItem> items)
+                await items.ApplyOverridesAsync(db, me.Identity.Name, ct);
             return later == null ? rows : rows.OrderBy(later).ToList();
         });
     }

@@ -79,4 +79,25 @@ public sealed class ServerClassTests(AppFixture fx)
         Assert.Equal((true, 1, true), (liked.IsLikedByCurrentUser, liked.LikeCount, seen.IsLikedByCurrentUser));
         Assert.Equal((false, 0), (unliked.IsLikedByCurrentUser, unliked.LikeCount));
     }
+
+    [Fact]
+    public async Task The_lesson_item_pull_gives_a_user_their_own_chunks_and_others_the_lessons()
+    {
+        var user = await fx.SignInAsync();
+        var lesson = new Lesson { LessonTitle = "Overridden", LangTarget = _lang };
+        var item = new LessonItem { LessonUid = lesson.LessonUid, TargetChunks = "Good morning／how are you?" };
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.Lessons.Add(lesson);
+            db.LessonItems.Add(item);
+            db.UserTargetChunksOverrides.Add(new UserTargetChunksOverride { UserId = user.Id, LessonUid = lesson.LessonUid, LessonItemUid = item.LessonItemUid, TargetChunks = "Good morning／how are you doing?" });
+            db.UserTargetChunksOverrides.Add(new UserTargetChunksOverride { UserId = "UOTHER0001", LessonUid = lesson.LessonUid, LessonItemUid = item.LessonItemUid, TargetChunks = "someone else's" });
+            await db.SaveChangesAsync();
+        }
+
+        var pulled = await fx.Get<RenraVel.Services.Remote.ILessonItemApiClient>().GetChangedListAsync(null, lesson.LessonUid);
+
+        Assert.Equal("Good morning／how are you doing?", Assert.Single(pulled).TargetChunks);
+    }
 }
