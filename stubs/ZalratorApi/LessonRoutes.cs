@@ -42,6 +42,9 @@ public static class LessonRoutes
             {
                 if (string.IsNullOrEmpty(f.FormId))
                     f.FormId = Guid.NewGuid().ToString();
+                // A form is one per text and language: another install's id for it names the stored one.
+                f.FormId = await db.WordForms.Where(x => x.FormTextNorm == f.FormTextNorm && x.LangTarget == f.LangTarget && x.FormId != f.FormId)
+                    .Select(x => x.FormId).FirstOrDefaultAsync() ?? f.FormId;
                 var form = await Upsert(db.WordForms, f.FormId, f, db);
                 form.CreatedBy ??= userId;
                 Stamp(form, userId);
@@ -58,6 +61,24 @@ public static class LessonRoutes
                 Stamp(await Upsert(db.Translations, t.TranslationUid, t, db), userId);
             if (dto.Link != null)
                 await SetLinkAsync(db, userId, dto.Link.LessonUid ?? lesson.LessonUid, dto.Link.LinkUid, false);
+            await db.SaveChangesAsync();
+            return Results.Ok(true);
+        });
+
+        // The editor's AI word refresh: the item now stands for the renewed word (LessonItemLocalService.RenewLessonWordAsync).
+        api.MapPost("/lessonitems/renewword", async (RenewLessonWordDto dto, ClaimsPrincipal me, RemoteDbContext db) =>
+        {
+            var userId = me.Identity.Name;
+            var item = await db.LessonItems.Include(x => x.Lesson).FirstOrDefaultAsync(x => x.LessonItemUid == dto.LessonItemUid);
+            if (item == null || dto.word == null)
+                return ApiHost.Error("No such lesson item.", StatusCodes.Status404NotFound);
+            if (item.Lesson.CreatedBy != userId && item.Lesson.OwnerId != userId)
+                return ApiHost.Error("Not your lesson.", StatusCodes.Status403Forbidden);
+            if (await db.WordLexemes.FindAsync(dto.word.LexemeId) == null)
+                db.WordLexemes.Add(new WordLexeme { LexemeId = dto.word.LexemeId, LangTarget = dto.word.LangTarget, Lemma = dto.word.Lemma, CreatedBy = userId, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow });
+            Stamp(await Upsert(db.Words, dto.word.WordId, dto.word, db), userId);
+            (item.SourceTable, item.SourceId) = ("Word", dto.word.WordId);
+            Stamp(item, userId);
             await db.SaveChangesAsync();
             return Results.Ok(true);
         });

@@ -122,6 +122,11 @@ public sealed class ImportJobTests(AppFixture fx)
         Assert.Equal(["I", "to", "walk"], words.Order());
         Assert.Equal(3, await LocalAsync(db => db.Words.CountAsync(w => w.Lemma == "i" || w.Lemma == "walk" || w.Lemma == "to")));
 
+        // An AI lookup renews the first word: on the server its item then stands for the word.
+        fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 1");
+        var renewed = await Until(() => ServerAsync(db => db.LessonItems.FirstOrDefaultAsync(i => i.LessonUid == lesson.LessonUid && i.SourceTable == "Word")), i => i != null);
+        Assert.True(await ServerAsync(db => db.Words.AnyAsync(w => w.WordId == renewed.SourceId)));
+
         // A word dropped from the lesson.
         page = fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 2");
         page = fx.WaitFor(p => Regex.IsMatch(p, @"list \(2 items\)"), Wait);
