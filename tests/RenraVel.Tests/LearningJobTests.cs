@@ -14,7 +14,7 @@ public sealed class LearningJobTests(AppFixture fx)
     private string TapAfter(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
 
     /// <summary>A signed-in user learning Japanese from English, with no current book.</summary>
-    private async Task<Zalrator.Identity.AppUser> LearnerAsync()
+    internal async Task<Zalrator.Identity.AppUser> LearnerAsync()
     {
         var user = await fx.SignInAsync();
         AppSettings.LangTarget = "ja";
@@ -26,7 +26,7 @@ public sealed class LearningJobTests(AppFixture fx)
     }
 
     /// <summary>A book holding a lesson's two words and a sentence, made through the app's own services (uploaded as the app does).</summary>
-    private async Task<(string LbUid, string LessonUid, List<LearningItem> Items)> BookWithItemsAsync(string userId, string title = "Greetings")
+    internal async Task<(string LbUid, string LessonUid, List<LearningItem> Items)> BookWithItemsAsync(string userId, string title = "Greetings")
     {
         var books = fx.Get<RenraVel.Services.ILearningBookLocalService>();
         await books.AddBookAsync(userId, "ja", title);
