@@ -99,4 +99,46 @@ public sealed class LearningJob2Tests(AppFixture fx)
         page = Page("LearningItemPage", p => p.Contains("   Favourites") && p.Contains("list (1 items)"), "go //LearningItemPage");
         Assert.Contains("おはよう", page);
     }
+
+    private void Credits(string userId)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+        db.UserCredits.Add(new UserCredit { UserId = userId, CurrentCredits = 500 });
+        db.SaveChanges();
+    }
+
+    [Fact]
+    public async Task Flashcards_of_a_book_advance_by_themselves_with_the_chosen_masks_order_and_audio()
+    {
+        var (userId, lbUid, _, items, page) = await TwoBooksAsync();
+        Credits(userId);
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Flashcard\"", "button")}");
+        page = Page("FlashcardPage", p => p.Contains("/\n     2"));
+        // The ⚙️ button opens the settings panel.
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"⚙️\"", "button")}");
+        page = Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("picker \"\": Greetings"));
+        // All item kinds, one second for prompt and answer, audio as the prompt, newest first.
+        fx.Host.Run($"pick {AppFixture.NumberNear(page, "Seconds", "picker")} 1");
+        fx.Host.Run($"pick {int.Parse(AppFixture.NumberNear(page, "Seconds", "picker")) + 1} 1");
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Audio", "checkbox")}");
+        // A new order reloads the cards (and closes the panel).
+        fx.Host.Run($"pick {AppFixture.NumberNear(page, "Card Order", "picker")} Time(New to Old)");
+        page = Page("FlashcardPage", p => !p.Contains("Card Order"));
+        // All item kinds (this closes the panel), then start.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"全部\"", "button")}");
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
+        Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"));
+        // They advance by themselves; after the last the settings panel opens again.
+        Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("     3\n     /\n     3"));
+        Assert.Equal(((int)(FlashcardElement.Audio | FlashcardElement.Target), (int)FlashcardElement.Native, 1, 1),
+            (AppSettings.PromptMask, AppSettings.AnswerMask, AppSettings.PromptSeconds, AppSettings.AnswerSeconds));
+        // Each card is kept in the history, newest item first, and its word spoken by the server.
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            Assert.Equal(items.Select(x => x.LearningItemUid).Reverse(),
+                db.FlashcardHistories.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).Select(x => x.SourceId));
+        using var scope = fx.Server.Services.CreateScope();
+        Assert.Equal(new[] { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
+            .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).Order());
+    }
 }

@@ -335,8 +335,8 @@ public partial class FlashcardViewModel : ObservableObject
                     return;
                 }
                 string langNative = AppSettings.LangNative;
-                AllItems = await _learningItemService.GetListByUserBookAsync(SelectedBook.LBUid, langNative, ct);
-                lessonItemIds = AllItems
+                var bookItems = await _learningItemService.GetListByUserBookAsync(SelectedBook.LBUid, langNative, ct);
+                lessonItemIds = bookItems
                     .Select(x => x.SourceId)
                     .Where(x => !string.IsNullOrWhiteSpace(x))
                     .Distinct(StringComparer.OrdinalIgnoreCase)
