@@ -141,4 +141,67 @@ public sealed class LearningJob2Tests(AppFixture fx)
         Assert.Equal(new[] { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
             .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).Order());
     }
+
+    /// <summary>
+    /// A command and the page after it without waiting for the UI thread to go quiet: the quiz
+    /// clock ticks four times a second.
+    /// </summary>
+    private string Now(string line)
+        => fx.Host.Ui.Invoke(() => fx.Host.Screen.ExecuteAsync(line)) ?? fx.Host.Ui.Invoke(() => Task.FromResult(fx.Host.Screen.Render()));
+
+    private static string Within(Func<string> show, Func<string, bool> pred)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        var page = show();
+        while (!pred(page) && DateTime.UtcNow < end) { Thread.Sleep(100); page = show(); }
+        Assert.True(pred(page), "the page never got there:\n" + page);
+        return page;
+    }
+
+    [Fact]
+    public async Task A_review_run_goes_on_from_the_flashcards_to_a_vocabulary_quiz_that_records_each_answer()
+    {
+        var user = await _books.LearnerAsync();
+        Credits(user.Id);
+        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id, "Greetings", ("水", "water", LessonItemType.Word));
+        var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
+        var setting = (await settings.GetAsync(user.Id)).Item1;
+        setting.MaxNewCardsPerRound = 1;
+        await settings.UpsertAsync(setting);
+        AppSettings.CurrentLearningBookUid = lbUid;
+        var page = Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
+        Now($"tap {AppFixture.NumberNear(page, "button \"Quiz\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("(FlashcardQuizPage)") && p.Contains("Card 1 / 1"));
+        Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("button \"Back\""));
+        Now($"tap {int.Parse(AppFixture.NumberNear(page, "button \"コピー\"", "button")) + 3}");
+
+        // The quiz on the book's four items: the first answered wrongly, the others rightly.
+        page = Within(() => Now("show"), p => p.Contains("(QuizPage)") && p.Contains("Q 1 / 4") && p.Contains("Vocab Review"));
+        string session;
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            session = db.QuizSessions.Where(x => x.UserId == user.Id).Single().SessionUid;
+        var questions = await fx.Get<RenraVel.Services.IQuizService>().GetSessionQuestionsAsync(session);
+        foreach (var (i, q) in questions.Index())
+        {
+            var right = HtmlHelper.ToPlain(q.Options.Single(o => o.Index == q.CorrectIndex).ContentHtml);
+            var choice = i == 0 ? HtmlHelper.ToPlain(q.Options.First(o => o.Index != q.CorrectIndex).ContentHtml) : right;
+            page = Within(() => Now("show"), p => p.Contains($"Q {i + 1} / 4") && p.Contains("\"Submit\" (disabled)"));
+            Now($"tap {AppFixture.NumberNear(page, $"button \"{choice}\"", "button")}");
+            page = Now($"tap {AppFixture.NumberNear(page, "button \"Submit\"", "button")}");
+            page = Within(() => Now("show"), p => p.Contains(i == 0 ? "❌ Wrong • Grade: Again" : "✅ Correct"));
+            Now($"tap {AppFixture.NumberNear(page, "button \"Next\"", "button")}");
+        }
+        Within(() => Now("show"), p => p.Contains("All done 🎉"));
+        Now("answer OK");
+        Within(() => Now("show"), p => p.Contains("(LearningItemPage)"));
+
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+        {
+            var uids = questions.Select(q => q.QuestionUid).ToList();
+            Assert.Equal(new[] { false, true, true, true }, db.QuizAttempts.Where(a => uids.Contains(a.QuestionUid)).OrderBy(a => a.CreatedAt).Select(a => a.IsCorrect));
+            // Each answer also schedules its item.
+            Assert.Equal(FsrsGrade.Again, db.SrsStates.Single(s => s.UserId == user.Id && s.SourceId == questions[0].SourceId && s.SourceTable == "LearningItem").LastGrade);
+        }
+    }
 }

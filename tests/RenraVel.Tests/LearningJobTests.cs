@@ -26,14 +26,14 @@ public sealed class LearningJobTests(AppFixture fx)
     }
 
     /// <summary>A book holding a lesson's two words and a sentence, made through the app's own services (uploaded as the app does).</summary>
-    internal async Task<(string LbUid, string LessonUid, List<LearningItem> Items)> BookWithItemsAsync(string userId, string title = "Greetings")
+    internal async Task<(string LbUid, string LessonUid, List<LearningItem> Items)> BookWithItemsAsync(string userId, string title = "Greetings", params (string, string, LessonItemType)[] more)
     {
         var books = fx.Get<RenraVel.Services.ILearningBookLocalService>();
         await books.AddBookAsync(userId, "ja", title);
         var lbUid = (await books.GetListAsync(userId, "ja")).Single(b => b.Title == title).LBUid;
 
         var lesson = new Lesson { LessonUid = Guid.NewGuid().ToString(), LangTarget = "ja", LessonTitle = "Lesson " + title, Level = "A1", OwnerId = userId, CreatedBy = userId };
-        var rows = new[] { ("おはよう", "good morning", LessonItemType.Word), ("ありがとう", "thank you", LessonItemType.Word), ("水を飲みます", "I drink water", LessonItemType.Sentence) };
+        var rows = new[] { ("おはよう", "good morning", LessonItemType.Word), ("ありがとう", "thank you", LessonItemType.Word), ("水を飲みます", "I drink water", LessonItemType.Sentence) }.Concat(more);
         var items = new List<LearningItem>();
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
         {

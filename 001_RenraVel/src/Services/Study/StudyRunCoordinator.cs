@@ -6,6 +6,7 @@ public class StudyRunCoordinator : IStudyRunCoordinator
 {
     private readonly ILearningItemLocalService _learningItemService;
     private readonly IGrammarBookReviewService _grammarBookReview;
+    private readonly IQuizService _quizService;
 
     private readonly List<StudyStep> _pipeline;
     private int _index;
@@ -17,6 +18,7 @@ public class StudyRunCoordinator : IStudyRunCoordinator
     {
         _learningItemService = learningItemService;
         _grammarBookReview = grammarBookReview;
+        _quizService = quizService;
 
         _pipeline = new();
     }
@@ -31,9 +33,14 @@ public class StudyRunCoordinator : IStudyRunCoordinator
         _pipeline.Clear();
         _index = 0;
 
-        await _learningItemService.GetListByUserBookAsync(lbUid, langNative, ct);
+        var items = await _learningItemService.GetListByUserBookAsync(lbUid, langNative, ct);
         // The flashcard step is always first in the pipeline.
         _pipeline.Add(new StudyStep(StudyStepKind.FlashcardQuiz, null, lbUid));
+
+        // Then the vocabulary quiz on the book's due and new items (a session without questions
+        // moves straight on).
+        var vocab = await _quizService.CreateSessionFromVocabAsync(userId, items, langNative, "LearningBook", new[] { lbUid }, "Vocab Review", ct);
+        _pipeline.Add(new StudyStep(StudyStepKind.VocabQuiz, vocab.SessionUid));
 
         var grammarSessionUid =
             await _grammarBookReview.BuildForBookAsync(userId, lbUid, 999, 10, ct);
