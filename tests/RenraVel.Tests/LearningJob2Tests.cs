@@ -204,4 +204,52 @@ public sealed class LearningJob2Tests(AppFixture fx)
             Assert.Equal(FsrsGrade.Again, db.SrsStates.Single(s => s.UserId == user.Id && s.SourceId == questions[0].SourceId && s.SourceTable == "LearningItem").LastGrade);
         }
     }
+
+    [Fact]
+    public async Task The_srs_calendar_of_a_book_shows_the_day_a_graded_card_is_due_and_pages_by_month_and_year()
+    {
+        var user = await _books.LearnerAsync();
+        Credits(user.Id);
+        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id);
+        var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
+        var setting = (await settings.GetAsync(user.Id)).Item1;
+        setting.MaxNewCardsPerRound = 1;
+        await settings.UpsertAsync(setting);
+        AppSettings.CurrentLearningBookUid = lbUid;
+        // One card graded Good in a review run (three items give no vocabulary quiz).
+        var page = Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
+        Now($"tap {AppFixture.NumberNear(page, "button \"Quiz\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("(FlashcardQuizPage)") && p.Contains("Card 1 / 1"));
+        Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("button \"Back\""));
+        Now($"tap {int.Parse(AppFixture.NumberNear(page, "button \"コピー\"", "button")) + 3}");
+        Within(() => Now("show"), p => p.Contains("All done 🎉"));
+        Now("answer OK");
+        page = Within(() => Now("show"), p => p.Contains("(LearningItemPage)"));
+
+        SrsState state;
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            state = db.SrsStates.Single(x => x.UserId == user.Id);
+        // A day's cell: its number, then the total, the reviewed and the due counts ("(n)target;native;audio").
+        static string Cell(string cal, DateTime day)
+        {
+            var lines = cal.Split('\n').Select(l => l.Trim()).ToList();
+            var at = lines.FindIndex(lines.FindIndex(l => l == "1"), l => l == day.Day.ToString());
+            return string.Join("|", lines.Skip(at + 1).TakeWhile(l => !l.EndsWith('.')));
+        }
+        var counts = "(1)" + string.Join(";", new[] { FlashcardElement.Target, FlashcardElement.Native, FlashcardElement.Audio }.Select(m => state.PromptMask == m ? 1 : 0));
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"📆\"", "button")}");
+        var today = DateTime.UtcNow.Date;
+        page = Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts));
+        Assert.Equal("(1)|" + counts, Cell(page, today));
+        if (state.DueAt.Value.Month == today.Month)
+            Assert.Equal("(1)|" + counts, Cell(page, state.DueAt.Value.Date));
+
+        // A month on, a year on (nothing due there), and back to today.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"→\"", "button")}");
+        Assert.Contains($"{today.AddMonths(1):yyyy MMMM}", page);
+        page = Page("SrsCalendardPage", p => p.Contains($"{today.AddMonths(1).AddYears(1):yyyy MMMM}"), $"tap {AppFixture.NumberNear(page, "button \"⮕\"", "button")}");
+        Assert.DoesNotContain("(1)", page);
+        Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts), $"tap {AppFixture.NumberNear(page, "button \"T\"", "button")}");
+    }
 }
