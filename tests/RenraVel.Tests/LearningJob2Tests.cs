@@ -1,0 +1,255 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using RenraVel.Models;
+using Zalrator.Data;
+using Zalrator.Domain.Entities;
+
+namespace RenraVel.Tests;
+
+/// <summary>Learning items kept from a lesson and moved between books, self-paced flashcards, the quiz step and the SRS calendar.</summary>
+[Collection("app")]
+public sealed class LearningJob2Tests(AppFixture fx)
+{
+    private readonly LearningJobTests _books = new(fx);
+
+    private string Page(string route, Func<string, bool> more = null, string first = null)
+        => fx.WaitFor(p => p.Contains($"({route})") && (more == null || more(p)), TimeSpan.FromSeconds(20), first);
+
+    private List<LearningItem> ServerItems(string userId)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        return scope.ServiceProvider.GetRequiredService<RemoteDbContext>().LearningItems.AsNoTracking().Where(x => x.UserId == userId).ToList();
+    }
+
+    private static bool Eventually(Func<bool> pred)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!pred() && DateTime.UtcNow < end) Thread.Sleep(250);
+        return pred();
+    }
+
+    /// <summary>A learner whose book "Greetings" holds a lesson's three items, with a second, empty book "Favourites"; the first is open.</summary>
+    private async Task<(string UserId, string LbUid, string FavUid, List<LearningItem> Items, string Page)> TwoBooksAsync()
+    {
+        var user = await _books.LearnerAsync();
+        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id);
+        var books = fx.Get<RenraVel.Services.ILearningBookLocalService>();
+        await books.AddBookAsync(user.Id, "ja", "Favourites");
+        var favUid = (await books.GetListAsync(user.Id, "ja")).Single(b => b.Title == "Favourites").LBUid;
+        AppSettings.CurrentLearningBookUid = lbUid;
+        return (user.Id, lbUid, favUid, items, Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage"));
+    }
+
+    [Fact]
+    public async Task An_item_is_added_from_its_lesson_page_to_another_book_and_removed_again()
+    {
+        var (userId, _, favUid, items, page) = await TwoBooksAsync();
+        // The lesson button names the lesson of the selected item and opens it.
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 3");
+        page = Page("LearningItemPage", p => p.Contains("button \"Lesson Greetings\""));
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Lesson Greetings\"", "button")}");
+        page = Page("LessonItemPage", p => p.Contains("水を飲みます") && p.Contains("menu [♡ Favourites | ♥ Greetings]"));
+
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [♡ Favourites", "menu")} 1");
+        page = Page("LessonItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
+        var sentence = items[2].SourceId;
+        Assert.True(Eventually(() => ServerItems(userId).Any(x => x.LBUid == favUid && x.SourceId == sentence && !x.IsArchived)));
+
+        // Removing it archives it in that book, here and on the server.
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [♥ Favourites", "menu")} 1");
+        Page("LessonItemPage", p => p.Contains("menu [♡ Favourites | ♥ Greetings]"));
+        Assert.True(Eventually(() => ServerItems(userId).Single(x => x.LBUid == favUid).IsArchived));
+        Assert.Equal(3, ServerItems(userId).Count(x => x.LBUid != favUid && !x.IsArchived));
+    }
+
+    [Fact]
+    public async Task Book_items_are_played_moved_to_another_book_and_archived_here_and_on_the_server()
+    {
+        var (userId, lbUid, favUid, items, page) = await TwoBooksAsync();
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.UserCredits.Add(new UserCredit { UserId = userId, CurrentCredits = 500 });
+            await db.SaveChangesAsync();
+        }
+        // Play all speaks each item and its translation through the server (charged) and stops after the last one.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"▶️\"", "button")}");
+        Assert.Contains("button \"⏸️\"", page);
+        Page("LearningItemPage", p => p.Contains("button \"▶️\"") && p.Contains("button \"Lesson Greetings\""));
+        using (var scope = fx.Server.Services.CreateScope())
+            Assert.Equal(new[] { "おはよう", "good morning", "ありがとう", "thank you", "水を飲みます", "I drink water" }.Select(t => t.Length).Order(),
+                scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).Order());
+
+        // The first item goes to Favourites and out of this book; the second is archived.
+        var first = int.Parse(AppFixture.NumberNear(page, "] list", "menu"));
+        fx.Host.Run($"menu {first} 1");
+        page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
+        fx.Host.Run($"menu {first} 2");
+        fx.Host.Run($"menu {first + 1} 2");
+        page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]") && p.Contains("menu [♡ Favourites | ♡ Greetings]"));
+        Assert.True(Eventually(() => ServerItems(userId).Count(x => x.LBUid == lbUid && x.IsArchived) == 2));
+        var server = ServerItems(userId);
+        Assert.Equal(items[0].SourceId, server.Single(x => x.LBUid == favUid && !x.IsArchived).SourceId);
+        Assert.Equal(items[2].SourceId, server.Single(x => x.LBUid == lbUid && !x.IsArchived).SourceId);
+
+        // Favourites shows the moved item; Greetings keeps only the third.
+        fx.WaitFor(p => p.Contains("(LogViewerPage)"), TimeSpan.FromSeconds(20), "go LogViewerPage");
+        AppSettings.CurrentLearningBookUid = favUid;
+        page = Page("LearningItemPage", p => p.Contains("   Favourites") && p.Contains("list (1 items)"), "go //LearningItemPage");
+        Assert.Contains("おはよう", page);
+    }
+
+    private void Credits(string userId)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+        db.UserCredits.Add(new UserCredit { UserId = userId, CurrentCredits = 500 });
+        db.SaveChanges();
+    }
+
+    [Fact]
+    public async Task Flashcards_of_a_book_advance_by_themselves_with_the_chosen_masks_order_and_audio()
+    {
+        var (userId, lbUid, _, items, page) = await TwoBooksAsync();
+        Credits(userId);
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Flashcard\"", "button")}");
+        page = Page("FlashcardPage", p => p.Contains("/\n     2"));
+        // The ⚙️ button opens the settings panel.
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"⚙️\"", "button")}");
+        page = Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("picker \"\": Greetings"));
+        // All item kinds, one second for prompt and answer, audio as the prompt, newest first.
+        fx.Host.Run($"pick {AppFixture.NumberNear(page, "Seconds", "picker")} 1");
+        fx.Host.Run($"pick {int.Parse(AppFixture.NumberNear(page, "Seconds", "picker")) + 1} 1");
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Audio", "checkbox")}");
+        // A new order reloads the cards (and closes the panel).
+        fx.Host.Run($"pick {AppFixture.NumberNear(page, "Card Order", "picker")} Time(New to Old)");
+        page = Page("FlashcardPage", p => !p.Contains("Card Order"));
+        // All item kinds (this closes the panel), then start.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"全部\"", "button")}");
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
+        Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"));
+        // They advance by themselves; after the last the settings panel opens again.
+        Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("     3\n     /\n     3"));
+        Assert.Equal(((int)(FlashcardElement.Audio | FlashcardElement.Target), (int)FlashcardElement.Native, 1, 1),
+            (AppSettings.PromptMask, AppSettings.AnswerMask, AppSettings.PromptSeconds, AppSettings.AnswerSeconds));
+        // Each card is kept in the history, newest item first, and its word spoken by the server.
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            Assert.Equal(items.Select(x => x.LearningItemUid).Reverse(),
+                db.FlashcardHistories.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).Select(x => x.SourceId));
+        using var scope = fx.Server.Services.CreateScope();
+        Assert.Equal(new[] { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
+            .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).Order());
+    }
+
+    /// <summary>
+    /// A command and the page after it without waiting for the UI thread to go quiet: the quiz
+    /// clock ticks four times a second.
+    /// </summary>
+    private string Now(string line)
+        => fx.Host.Ui.Invoke(() => fx.Host.Screen.ExecuteAsync(line)) ?? fx.Host.Ui.Invoke(() => Task.FromResult(fx.Host.Screen.Render()));
+
+    private static string Within(Func<string> show, Func<string, bool> pred)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        var page = show();
+        while (!pred(page) && DateTime.UtcNow < end) { Thread.Sleep(100); page = show(); }
+        Assert.True(pred(page), "the page never got there:\n" + page);
+        return page;
+    }
+
+    [Fact]
+    public async Task A_review_run_goes_on_from_the_flashcards_to_a_vocabulary_quiz_that_records_each_answer()
+    {
+        var user = await _books.LearnerAsync();
+        Credits(user.Id);
+        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id, "Greetings", ("水", "water", LessonItemType.Word));
+        var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
+        var setting = (await settings.GetAsync(user.Id)).Item1;
+        setting.MaxNewCardsPerRound = 1;
+        await settings.UpsertAsync(setting);
+        AppSettings.CurrentLearningBookUid = lbUid;
+        var page = Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
+        Now($"tap {AppFixture.NumberNear(page, "button \"Quiz\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("(FlashcardQuizPage)") && p.Contains("Card 1 / 1"));
+        Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("button \"Back\""));
+        Now($"tap {int.Parse(AppFixture.NumberNear(page, "button \"コピー\"", "button")) + 3}");
+
+        // The quiz on the book's four items: the first answered wrongly, the others rightly.
+        page = Within(() => Now("show"), p => p.Contains("(QuizPage)") && p.Contains("Q 1 / 4") && p.Contains("Vocab Review"));
+        string session;
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            session = db.QuizSessions.Where(x => x.UserId == user.Id).Single().SessionUid;
+        var questions = await fx.Get<RenraVel.Services.IQuizService>().GetSessionQuestionsAsync(session);
+        foreach (var (i, q) in questions.Index())
+        {
+            var right = HtmlHelper.ToPlain(q.Options.Single(o => o.Index == q.CorrectIndex).ContentHtml);
+            var choice = i == 0 ? HtmlHelper.ToPlain(q.Options.First(o => o.Index != q.CorrectIndex).ContentHtml) : right;
+            page = Within(() => Now("show"), p => p.Contains($"Q {i + 1} / 4") && p.Contains("\"Submit\" (disabled)"));
+            Now($"tap {AppFixture.NumberNear(page, $"button \"{choice}\"", "button")}");
+            page = Now($"tap {AppFixture.NumberNear(page, "button \"Submit\"", "button")}");
+            page = Within(() => Now("show"), p => p.Contains(i == 0 ? "❌ Wrong • Grade: Again" : "✅ Correct"));
+            Now($"tap {AppFixture.NumberNear(page, "button \"Next\"", "button")}");
+        }
+        Within(() => Now("show"), p => p.Contains("All done 🎉"));
+        Now("answer OK");
+        Within(() => Now("show"), p => p.Contains("(LearningItemPage)"));
+
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+        {
+            var uids = questions.Select(q => q.QuestionUid).ToList();
+            Assert.Equal(new[] { false, true, true, true }, db.QuizAttempts.Where(a => uids.Contains(a.QuestionUid)).OrderBy(a => a.CreatedAt).Select(a => a.IsCorrect));
+            // Each answer also schedules its item.
+            Assert.Equal(FsrsGrade.Again, db.SrsStates.Single(s => s.UserId == user.Id && s.SourceId == questions[0].SourceId && s.SourceTable == "LearningItem").LastGrade);
+        }
+    }
+
+    [Fact]
+    public async Task The_srs_calendar_of_a_book_shows_the_day_a_graded_card_is_due_and_pages_by_month_and_year()
+    {
+        var user = await _books.LearnerAsync();
+        Credits(user.Id);
+        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id);
+        var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
+        var setting = (await settings.GetAsync(user.Id)).Item1;
+        setting.MaxNewCardsPerRound = 1;
+        await settings.UpsertAsync(setting);
+        AppSettings.CurrentLearningBookUid = lbUid;
+        // One card graded Good in a review run (three items give no vocabulary quiz).
+        var page = Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
+        Now($"tap {AppFixture.NumberNear(page, "button \"Quiz\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("(FlashcardQuizPage)") && p.Contains("Card 1 / 1"));
+        Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
+        page = Within(() => Now("show"), p => p.Contains("button \"Back\""));
+        Now($"tap {int.Parse(AppFixture.NumberNear(page, "button \"コピー\"", "button")) + 3}");
+        Within(() => Now("show"), p => p.Contains("All done 🎉"));
+        Now("answer OK");
+        page = Within(() => Now("show"), p => p.Contains("(LearningItemPage)"));
+
+        SrsState state;
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            state = db.SrsStates.Single(x => x.UserId == user.Id);
+        // A day's cell: its number, then the total, the reviewed and the due counts ("(n)target;native;audio").
+        static string Cell(string cal, DateTime day)
+        {
+            var lines = cal.Split('\n').Select(l => l.Trim()).ToList();
+            var at = lines.FindIndex(lines.FindIndex(l => l == "1"), l => l == day.Day.ToString());
+            return string.Join("|", lines.Skip(at + 1).TakeWhile(l => !l.EndsWith('.')));
+        }
+        var counts = "(1)" + string.Join(";", new[] { FlashcardElement.Target, FlashcardElement.Native, FlashcardElement.Audio }.Select(m => state.PromptMask == m ? 1 : 0));
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"📆\"", "button")}");
+        var today = DateTime.UtcNow.Date;
+        page = Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts));
+        Assert.Equal("(1)|" + counts, Cell(page, today));
+        if (state.DueAt.Value.Month == today.Month)
+            Assert.Equal("(1)|" + counts, Cell(page, state.DueAt.Value.Date));
+
+        // A month on, a year on (nothing due there), and back to today.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"→\"", "button")}");
+        Assert.Contains($"{today.AddMonths(1):yyyy MMMM}", page);
+        page = Page("SrsCalendardPage", p => p.Contains($"{today.AddMonths(1).AddYears(1):yyyy MMMM}"), $"tap {AppFixture.NumberNear(page, "button \"⮕\"", "button")}");
+        Assert.DoesNotContain("(1)", page);
+        Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts), $"tap {AppFixture.NumberNear(page, "button \"T\"", "button")}");
+    }
+}
