@@ -243,7 +243,11 @@ public sealed class Screen
         {
             case "" : return null;
             case "show": return Render();
-            case "tap": await Tap(Target(rest)); break;
+            case "tap":
+                var (t, shown) = Split(rest);
+                if (shown != "" && Target(t) is WebView web) WebPage.Click(web, shown);
+                else await Tap(Target(rest));
+                break;
             case "type":
                 var (n, text) = Split(rest);
                 Type(Target(n), text);

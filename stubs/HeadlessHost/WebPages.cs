@@ -2,6 +2,8 @@
 // WebView whose source is one of the app's own files gets a document with its scripts running
 // (AngleSharp with its JavaScript engine), is told it navigated, and answers EvaluateJavaScriptAsync
 // from that document. Typing into it writes the text of its editable element, as a person would.
+// Inline html and pages of the app's own server (127.0.0.1) load too; a page going to an app://
+// address raises the view's Navigating (as WebView2 does), and `tap N TEXT` clicks the element showing TEXT.
 using AngleSharp;
 using AngleSharp.Dom;
 using AngleSharp.Js;
@@ -22,33 +24,72 @@ public sealed class WebPage : IViewHandler
     public bool HasContainer { get; set; }
     public object ContainerView => null;
 
-    /// <summary>Loads the app file the view shows, once; pages from the web stay unloaded (no network here).</summary>
+    /// <summary>Loads the page the view shows, once; pages from the web other than 127.0.0.1 stay unloaded (no network here).</summary>
     public static void Attach(WebView view)
     {
-        if (view.Handler != null || view.Source is not UrlWebViewSource { Url: { } url } || url.Contains("://"))
+        if (view.Handler != null) return;
+        var url = (view.Source as UrlWebViewSource)?.Url;
+        var inline = (view.Source as HtmlWebViewSource)?.Html;
+        if (inline == null && (url == null || url.Contains("://") && !url.StartsWith("http://127.0.0.1")))
             return;
         var page = new WebPage();
         view.Handler = page;
-        _ = page.LoadAsync(view, url);
+        _ = page.LoadAsync(view, url, inline);
     }
 
-    private async Task LoadAsync(WebView view, string url)
+    private async Task LoadAsync(WebView view, string url, string html)
     {
-        string html;
-        using (var file = new StreamReader(await FileSystem.OpenAppPackageFileAsync(url)))
-            html = await file.ReadToEndAsync();
-        var context = BrowsingContext.New(Configuration.Default.WithJs());
-        _document = await context.OpenAsync(r => r.Content(html).Address("https://appdir/" + url));
+        if (html == null && url.StartsWith("http"))
+            html = await new HttpClient().GetStringAsync(url);
+        else if (html == null)
+            using (var file = new StreamReader(await FileSystem.OpenAppPackageFileAsync(url)))
+                html = await file.ReadToEndAsync();
+        var context = BrowsingContext.New(Configuration.Default.WithJs().With(new AppLinks(this, view)));
+        _document = await context.OpenAsync(r => r.Content(html).Address(url?.StartsWith("http") == true ? url : "https://appdir/" + url));
+        // What AngleSharp lacks of a browser's page: no text can be selected here; the body's text as a reader sees it.
+        _document.ExecuteScript("if(!window.getSelection)window.getSelection=function(){return {toString:function(){return '';}};};"
+            + "if(document.body.innerText===undefined)Object.defineProperty(document.body,'innerText',{get:function(){var c=document.body.cloneNode(true);"
+            + "c.querySelectorAll('script,style,[hidden]').forEach(function(e){e.remove();});return c.textContent.replace(/\\s+/g,' ').trim();}});");
         ((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, view.Source, url, WebNavigationResult.Success));
     }
 
     /// <summary>The text of the element a person types into: the first editable one, else the body.</summary>
-    public static string Text(WebView view) => Editable(view)?.TextContent;
+    public static string Text(WebView view)
+    {
+        if (Editable(view) is not { } shown) return null;
+        if (shown is not AngleSharp.Html.Dom.IHtmlElement { TagName: "BODY" }) return shown.TextContent;
+        // The body as a reader sees it: no scripts or styles, nothing hidden, spaces collapsed.
+        var copy = (AngleSharp.Dom.IElement)shown.Clone(true);
+        foreach (var e in copy.QuerySelectorAll("script, style, [hidden]").ToList()) e.Remove();
+        return System.Text.RegularExpressions.Regex.Replace(copy.TextContent, @"\s+", " ").Trim();
+    }
 
     public static void Type(WebView view, string text)
     {
         var target = Editable(view) ?? throw new InvalidOperationException("the page is not loaded");
         target.TextContent = text;
+    }
+
+    /// <summary>Clicks the innermost element whose text is <paramref name="text"/>, as a person taps a word.</summary>
+    public static void Click(WebView view, string text)
+    {
+        var document = (view.Handler as WebPage)?._document ?? throw new InvalidOperationException("the page is not loaded");
+        var target = document.All.LastOrDefault(e => e.TextContent.Trim() == text.Trim() && e is not AngleSharp.Html.Dom.IHtmlScriptElement)
+            ?? throw new InvalidOperationException($"no \"{text}\" on the page");
+        ((AngleSharp.Html.Dom.IHtmlElement)target).DoClick();
+    }
+
+    /// <summary>app:// addresses are the page calling the app: raised as Navigating, the page stays.</summary>
+    private sealed class AppLinks(WebPage page, WebView view) : AngleSharp.Browser.INavigationHandler
+    {
+        public bool SupportsProtocol(string protocol) => protocol == "app";
+
+        public Task<IDocument> NavigateAsync(AngleSharp.Io.DocumentRequest request, CancellationToken cancel)
+        {
+            var url = request.Target.Href;
+            Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() => ((IWebViewController)view).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, view.Source, url)));
+            return Task.FromResult(page._document);
+        }
     }
 
     private static AngleSharp.Dom.IElement Editable(WebView view)

@@ -68,6 +68,8 @@ public static class ApiHost
         app.MapOverrideRoutes();
         app.MapYouTubeRoutes();
         app.MapLearningRoutes();
+        app.MapReadingRoutes();
+        app.MapPronunciationRoutes();
         return app;
     }
 

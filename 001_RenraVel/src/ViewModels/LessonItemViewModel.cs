@@ -780,7 +780,7 @@ public partial class LessonItemViewModel : ObservableObject
 
     public async Task<ReadingPage> GetReadingPage()
     {
-        ContextHtml = BuildReadingHtml();
+        ContextHtml = await HtmlTemplateLoader.LoadReadingHtmlAsync(BuildReadingHtml());
         var gradeApi = App._serviceProvider.GetRequiredService<ILexemeGradeApiClient>();
         return new ReadingPage(this, gradeApi);
     }
@@ -1123,23 +1123,12 @@ public partial class LessonItemViewModel : ObservableObject
     #region Reading page
 
     /// <summary>
-    /// The reading document: each sentence as words that can be tapped (lookup), a 📢 after it to
-    /// speak it,
-    /// a panel for the looked-up entry with grade buttons, and the hooks the page calls
-    /// (__setEntryB64, __setEntryNative, __setCurrentGrade, __setOneGrade, __setSrsMap,
-    /// setMaskGrades, setMaskOptions, setRubyKanaVisible).
+    /// The reading text put into reading.html: each sentence as words that can be tapped (lookup)
+    /// and a 📢 after it to speak it.
     /// </summary>
     private string BuildReadingHtml()
     {
         var sb = new StringBuilder();
-        sb.Append("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><meta name=\"viewport\" content=\"width=device-width, initial-scale=1\">");
-        sb.Append("<style>body{font-family:sans-serif;font-size:20px;line-height:1.8;margin:8px;}");
-        sb.Append(".w{cursor:pointer;border-radius:3px;} .g1{background:#f8b4b4;} .g2{background:#fbd38d;} .g3{background:#c6f6d5;} .g4{background:#bee3f8;}");
-        sb.Append(".mask{color:transparent;border-bottom:1px solid #888;} .mask.first::first-letter{color:#333;}");
-        sb.Append(".spk{cursor:pointer;text-decoration:none;margin-left:6px;} .sp{color:#888;} .sp::before{content:attr(data-sp) \": \";}");
-        sb.Append("#entry{position:fixed;left:0;right:0;bottom:0;background:#f7f7f7;border-top:1px solid #ccc;padding:4px;font-size:16px;display:none;}");
-        sb.Append("#entry button{font-size:16px;margin-right:4px;} .nokana rt{display:none;} body{padding-bottom:140px;}</style></head><body>");
-
         foreach (var item in _allItems.Where(i => i.ItemType != LessonItemType.Word && i.ItemType != LessonItemType.Phrase))
         {
             var uid = WebUtility.HtmlEncode(item.ItemUid);
@@ -1175,37 +1164,6 @@ public partial class LessonItemViewModel : ObservableObject
             sb.Append("</p>");
         }
 
-        sb.Append("<div id=\"entry\"><b id=\"e-surface\"></b> <span id=\"e-lemma\"></span> <span id=\"e-native\"></span>");
-        sb.Append("<div id=\"e-senses\"></div><div>");
-        for (int g = 1; g <= 4; g++)
-            sb.Append($"<button onclick=\"grade({g})\" id=\"g-{g}\">{g}</button>");
-        sb.Append("<button onclick=\"aiLookup()\">AI</button></div></div>");
-
-        sb.Append("<script>");
-        sb.Append("var cur=null,srs={},maskGrades=[],firstLetter=false;");
-        sb.Append("function go(u){window.location.href=u;}");
-        sb.Append("function q(v){return encodeURIComponent(v||'');}");
-        sb.Append("document.addEventListener('click',function(ev){var el=ev.target.closest('.w');if(el){cur=el;");
-        sb.Append("go('app://lookup?text='+q(el.dataset.text)+'&s='+el.dataset.s+'&e='+el.dataset.e+'&key='+q(el.dataset.key)+'&base='+q(el.dataset.base)+'&lessonItemUid='+q(el.dataset.item));return;}");
-        sb.Append("var sp=ev.target.closest('.spk');if(sp){go('app://speak?text='+q(sp.dataset.text)+'&lessonItemUid='+q(sp.dataset.item));}});");
-        sb.Append("function grade(g){if(!cur)return;go('app://setGrade?key='+q(cur.dataset.key)+'&text='+q(cur.dataset.text)+'&g='+g);}");
-        sb.Append("function aiLookup(){if(!cur)return;go('app://ai-lookup?text='+q(cur.dataset.text)+'&key='+q(cur.dataset.key)+'&lessonItemUid='+q(cur.dataset.item));}");
-        sb.Append("function paint(el){var g=srs[el.dataset.key]||0;el.classList.remove('g1','g2','g3','g4','mask','first');if(g>0)el.classList.add('g'+g);");
-        sb.Append("if(g>0&&maskGrades.indexOf(g)>=0){el.classList.add('mask');if(firstLetter)el.classList.add('first');}}");
-        sb.Append("function paintAll(){document.querySelectorAll('.w').forEach(paint);}");
-        sb.Append("window.__setSrsMap=function(m){srs=m||{};paintAll();};");
-        sb.Append("window.__setOneGrade=function(k,g){srs[k]=g;document.querySelectorAll('.w').forEach(function(el){if(el.dataset.key===k)paint(el);});};");
-        sb.Append("window.__setCurrentGrade=function(g){for(var i=1;i<=4;i++){var b=document.getElementById('g-'+i);b.style.fontWeight=(i===g)?'bold':'normal';}};");
-        sb.Append("window.__setEntryNative=function(s){document.getElementById('e-native').innerText=s||'';};");
-        sb.Append("window.__setEntryB64=function(b){var j=JSON.parse(new TextDecoder().decode(Uint8Array.from(atob(b),function(c){return c.charCodeAt(0);})));");
-        sb.Append("document.getElementById('entry').style.display='block';document.getElementById('e-surface').innerText=j.Surface||'';");
-        sb.Append("document.getElementById('e-lemma').innerText=(j.Lemma&&j.Lemma!==j.Surface)?j.Lemma:'';");
-        sb.Append("document.getElementById('e-senses').innerText=(j.Senses||[]).map(function(s){return (s.PartOfSpeech?s.PartOfSpeech+' ':'')+(s.Meaning||'')+(s.Definition?' — '+s.Definition:'');}).join('\\n');};");
-        sb.Append("window.setMaskGrades=function(a){maskGrades=a||[];paintAll();};");
-        sb.Append("window.setMaskOptions=function(o){firstLetter=(typeof o==='object'&&o!==null)?!!o.blankShowFirstLetter:!!o;paintAll();};");
-        sb.Append("window.setRubyKanaVisible=function(v){document.body.classList.toggle('nokana',!v);};");
-        sb.Append("window.addEventListener('load',function(){go('app://ready');});");
-        sb.Append("</script></body></html>");
         return sb.ToString();
     }
 

@@ -1,0 +1,140 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenraVel.Helpers;
+using RenraVel.Models;
+using Zalrator.Data;
+using Zalrator.Domain.Entities;
+
+namespace RenraVel.Tests;
+
+/// <summary>Lessons with media: the two-pane host with its video, reading, pronunciation lessons, recording and assessment.</summary>
+[Collection("app")]
+public sealed class MediaJobTests(AppFixture fx)
+{
+    /// <summary>
+    /// A signed-in learner of English (native Traditional Chinese) with credits, and an official
+    /// course whose lesson <paramref name="title"/> has <paramref name="type"/>, the video
+    /// <paramref name="videoId"/> and the <paramref name="lines"/> (target chunks and timelines);
+    /// the course's lesson list is opened from the Official tab.
+    /// </summary>
+    private async Task<(string UserId, string LessonUid, string Page)> OpenCourseAsync(string title, LessonType type, string videoId,
+        params (string Chunks, string Timeline, PronunciationType Pron)[] lines)
+    {
+        var email = AppFixture.NewEmail();
+        var user = await fx.AccountAsync(email, "secret12");
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var lessonUid = $"m-{tag}";
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            db.UserLanguages.Add(new() { UserId = user.Id, Language = "en", IsTarget = true, UpdatedAt = DateTime.UtcNow });
+            db.UserLanguages.Add(new() { UserId = user.Id, Language = "zh-TW", IsNative = true, UpdatedAt = DateTime.UtcNow });
+            db.UserCredits.Add(new UserCredit { UserId = user.Id, CurrentCredits = 500 });
+            db.Lessons.Add(new Lesson { LessonUid = $"c-{tag}", LessonTitle = $"Media {tag}", LessonType = LessonType.Course, Visibility = VisibilityLevel.Public, Level = "A1", CreatedBy = "editor" });
+            db.Lessons.Add(new Lesson { LessonUid = lessonUid, CourseUid = $"c-{tag}", LessonNo = 1, LessonTitle = title, LessonType = type, VideoId = videoId, Visibility = VisibilityLevel.Public, Level = "A1", CreatedBy = "editor" });
+            for (int i = 0; i < lines.Length; i++)
+                db.LessonItems.Add(new LessonItem { LessonItemUid = $"{tag}-{i + 1}", LessonUid = lessonUid, OrderNo = i + 1, ItemType = LessonItemType.Sentence,
+                    TargetChunks = lines[i].Chunks, Timeline = lines[i].Timeline, PronunciationType = lines[i].Pron, CreatedBy = "editor" });
+            await db.SaveChangesAsync();
+        }
+        AppSettings.AppLanguage = "zh-TW";
+        var login = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
+        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"電子郵箱\"", "entry")} {email}");
+        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"密碼\"", "entry")} secret12");
+        fx.Host.Run($"tap {AppFixture.NumberNear(login, "button \"登入\"", "button")}");
+        fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
+        var languages = fx.Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while ((await languages.GetAllAsync(user.Id)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+        (AppSettings.LangTarget, AppSettings.LangNative, UserSession.Instance.Balance) = ("en", "zh-TW", 0);
+
+        fx.Host.Run("go ///official");
+        var page = fx.WaitFor(p => p.Contains($"Media {tag}")
+            || p.Contains("button \"Query\"") && fx.Host.Run($"tap {AppFixture.NumberNear(p, "button \"Query\"", "button")}") == null, TimeSpan.FromSeconds(30));
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} {ItemOf(page, $"Media {tag}")}");
+        page = fx.WaitFor(p => p.Contains(title), TimeSpan.FromSeconds(20));
+        return (user.Id, lessonUid, page);
+    }
+
+    private static int ItemOf(string page, string text)
+    {
+        var lines = page.Split('\n');
+        var at = Array.FindIndex(lines, l => l.Trim() == text);
+        var entry = lines.Take(at).Last(l => System.Text.RegularExpressions.Regex.IsMatch(l.Trim(), @"^\d+\.$"));
+        return int.Parse(entry.Trim().TrimEnd('.'));
+    }
+
+    private static string TapOf(string page, string text)
+    {
+        var lines = page.Split('\n');
+        var tap = lines.Take(Array.FindIndex(lines, l => l.Trim() == text)).Last(l => l.Contains("] tap"));
+        return tap.Trim()[1..tap.Trim().IndexOf(']')];
+    }
+
+    private static string Button(string page, string text, int nth = 0)
+    {
+        var line = page.Split('\n').Where(l => l.Contains($"button \"{text}\"")).ElementAt(nth).Trim();
+        return line[1..line.IndexOf(']')];
+    }
+
+    private static string WebOf(string page, string shown)
+    {
+        var line = page.Split('\n').First(l => l.Contains("] web") && l.Contains(shown)).Trim();
+        return line[1..line.IndexOf(']')];
+    }
+
+    private async Task<List<AiUsageLog>> UsageAsync(string userId)
+    {
+        using var scope = fx.Server.Services.CreateScope();
+        return await scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).ToListAsync();
+    }
+
+    [Fact]
+    public async Task A_video_lesson_in_two_panes_reads_looks_up_grades_and_keeps_a_word_sense()
+    {
+        // The two-pane setting, on the settings page.
+        var settings = fx.WaitFor(p => p.Contains("(SettingPage)"), TimeSpan.FromSeconds(20), "go SettingPage");
+        if (!AppSettings.TwoPanesMode)
+            fx.Host.Run($"toggle {AppFixture.NumberNear(settings, "影片課程採用雙窗格模式", "switch")}");
+        using (var scope = fx.Server.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            if (!await db.WordLexemes.AnyAsync(l => l.LangTarget == "en" && l.Lemma == "morning"))
+            {
+                db.WordLexemes.Add(new WordLexeme { LexemeId = "lx-morning", LangTarget = "en", Lemma = "morning" });
+                db.Words.Add(new Word { WordId = "w-morning", LexemeId = "lx-morning", LangTarget = "en", LangNative = "zh-TW", Lemma = "morning", Level = "A1",
+                    PartOfSpeech = "noun", NativeMeaning = "早晨", Definition = "the early part of the day" });
+                await db.SaveChangesAsync();
+            }
+        }
+        var (userId, lessonUid, page) = await OpenCourseAsync("Video talk", LessonType.Video, "vid12345",
+            ("Good morning,／how are you?", "1-->3", PronunciationType.None),
+            ("I am fine,／thank you.", "3-->5", PronunciationType.None));
+        fx.Host.Run($"tap {TapOf(page, "Video talk")}");
+        page = fx.WaitFor(p => p.Contains("(TabletHostPage)") && p.Contains("[zh-TW] I am fine, thank you."), TimeSpan.FromSeconds(30));
+
+        // 📝 → 📖: the reading pane; a word tapped is spoken and looked up, graded Good, its sense kept.
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"📝\"", "toolbar")}");
+        page = fx.WaitFor(p => p.Contains("chars of html: Good morning, how are you?📢I am fine, thank you.📢"), TimeSpan.FromSeconds(20));
+        var web = WebOf(page, "chars of html");
+        fx.Host.Run($"tap {web} morning");
+        page = fx.WaitFor(p => p.Contains("noun 早晨 — the early part of the day ＋"), TimeSpan.FromSeconds(20));
+        Assert.Contains("morning [zh-TW] morning", page);
+        fx.Host.Run($"tap {web} 3");
+        fx.Host.Run($"tap {web} ＋");
+        using var server = fx.Server.Services.CreateScope();
+        var db2 = server.ServiceProvider.GetRequiredService<RemoteDbContext>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!await db2.SavedSenses.AnyAsync(x => x.UserId == userId) && DateTime.UtcNow < end) await Task.Delay(200);
+        Assert.Equal(FsrsGrade.Good, (await db2.LexemeGrades.SingleAsync(x => x.UserId == userId)).Grade);
+        var sense = await db2.SavedSenses.SingleAsync(x => x.UserId == userId);
+        Assert.Equal(("en:morning", "早晨", lessonUid), (sense.LexemeKey, sense.Meaning, sense.LessonUid));
+
+        // 🔊 with nothing selected speaks the first sentence.
+        page = fx.Host.Run("show");
+        fx.Host.Run($"tap {Button(page, "🔊")}");
+        end = DateTime.UtcNow.AddSeconds(20);
+        while ((await UsageAsync(userId)).Count(x => x.Feature == "Tts") < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+        Assert.Equal(new[] { "morning".Length, "Good morning, how are you?".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+    }
+}
