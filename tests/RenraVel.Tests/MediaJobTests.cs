@@ -137,4 +137,29 @@ public sealed class MediaJobTests(AppFixture fx)
         while ((await UsageAsync(userId)).Count(x => x.Feature == "Tts") < 2 && DateTime.UtcNow < end) await Task.Delay(200);
         Assert.Equal(new[] { "morning".Length, "Good morning, how are you?".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
     }
+
+    [Fact]
+    public async Task A_pronunciation_lesson_plays_a_letter_an_example_and_all_letters()
+    {
+        var (userId, _, page) = await OpenCourseAsync("Letters A B", LessonType.Letter, "",
+            ("A#/eɪ/#apple,ant-eater", "", PronunciationType.Letter),
+            ("B#/biː/#ball", "", PronunciationType.Letter));
+        fx.Host.Run($"tap {TapOf(page, "Letters A B")}");
+        page = fx.WaitFor(p => p.Contains("Letters A B (LessonItemPronPage)") && p.Contains("/eɪ/") && p.Contains("ant-eater"), TimeSpan.FromSeconds(20));
+        Assert.Matches(@"1\.\s+A\s+2\.\s+B\s", page);   // the list of letters
+
+        // The letter, then an example; an example with a hyphen is not spoken.
+        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.Host.Run($"tap {Button(page, "🔊", 1)}");
+        fx.Host.Run($"tap {Button(page, "🔊", 2)}");
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while ((await UsageAsync(userId)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+
+        // ▶️ plays every letter (A's audio is kept from before), then stops.
+        page = fx.Host.Run($"tap {Button(page, "▶️")}");
+        Assert.Contains("button \"⏸️\"", page);
+        page = fx.WaitFor(p => p.Contains("button \"▶️\""), TimeSpan.FromSeconds(30));
+        Assert.Contains("/biː/", page);
+        Assert.Equal(new[] { "A".Length, "apple".Length, "B".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+    }
 }

@@ -12,6 +12,8 @@ public sealed class PronEntry
     public string Ipa { get; init; } = "";
     public string IpaTts { get; init; } = "";
     public string Show { get; init; } = "";
+    /// <summary>The row's label in the entry list.</summary>
+    public string Title => Key;
     /// <summary>
     /// Null when the row has no lesson item behind it.
     /// </summary>
