@@ -16,6 +16,7 @@ namespace HeadlessHost;
 public sealed class WebPage : IViewHandler
 {
     private IDocument _document;
+    private string _html;
 
     public IMauiContext MauiContext { get; private set; }
     public object PlatformView => _document;
@@ -27,12 +28,15 @@ public sealed class WebPage : IViewHandler
     /// <summary>Loads the page the view shows, once; pages from the web other than 127.0.0.1 stay unloaded (no network here).</summary>
     public static void Attach(WebView view)
     {
-        if (view.Handler != null) return;
         var url = (view.Source as UrlWebViewSource)?.Url;
         var inline = (view.Source as HtmlWebViewSource)?.Html;
+        // A new html for the view is loaded anew, as a WebView does when its source changes.
+        if (view.Handler is WebPage shown && inline != null && inline != shown._html)
+            _ = shown.LoadAsync(view, url, shown._html = inline);
+        if (view.Handler != null) return;
         if (inline == null && (url == null || url.Contains("://") && !url.StartsWith("http://127.0.0.1")))
             return;
-        var page = new WebPage();
+        var page = new WebPage { _html = inline };
         view.Handler = page;
         _ = page.LoadAsync(view, url, inline);
     }

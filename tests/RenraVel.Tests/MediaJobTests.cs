@@ -136,6 +136,7 @@ public sealed class MediaJobTests(AppFixture fx)
         end = DateTime.UtcNow.AddSeconds(20);
         while ((await UsageAsync(userId)).Count(x => x.Feature == "Tts") < 2 && DateTime.UtcNow < end) await Task.Delay(200);
         Assert.Equal(new[] { "morning".Length, "Good morning, how are you?".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+        AppSettings.TwoPanesMode = false;
     }
 
     [Fact]
@@ -161,5 +162,31 @@ public sealed class MediaJobTests(AppFixture fx)
         page = fx.WaitFor(p => p.Contains("button \"▶️\""), TimeSpan.FromSeconds(30));
         Assert.Contains("/biː/", page);
         Assert.Equal(new[] { "A".Length, "apple".Length, "B".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+    }
+
+    [Fact]
+    public async Task A_sentence_is_recorded_from_the_lesson_and_assessed_against_its_text()
+    {
+        var (_, _, page) = await OpenCourseAsync("Say it", LessonType.Dialogue, "",
+            ("Good morning,／how are you?", "", PronunciationType.None),
+            ("I am fine.", "", PronunciationType.None));
+        fx.Host.Run($"tap {TapOf(page, "Say it")}");
+        page = fx.WaitFor(p => p.Contains("(LessonItemPage)") && p.Contains("I am fine."), TimeSpan.FromSeconds(20));
+        page = fx.WaitFor(p => p.Contains("(RecordingPage)"), TimeSpan.FromSeconds(20), $"tap {Button(page, "🎙️")}");
+        Assert.Contains("Good morning, how are you?", page);
+
+        // Nothing recorded yet: nothing to assess.
+        page = fx.WaitFor(p => p.Contains("請先錄音再分析"), TimeSpan.FromSeconds(10), $"tap {AppFixture.NumberNear(page, "button \"📊", "button")}");
+
+        // This machine has no microphone: the recording is silent, and the plain scoring finds no word said.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "開始錄音", "button")}");
+        Thread.Sleep(1000);
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "停止錄音", "button")}");
+        page = fx.WaitFor(p => p.Contains("Score : 0.0"), TimeSpan.FromSeconds(20), $"tap {AppFixture.NumberNear(page, "button \"📊", "button")}");
+        Assert.Contains("chars of html: Good / morning / how / are / you", page);
+
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "下一筆", "button")}");
+        Assert.Contains("I am fine.", page);
+        Assert.DoesNotContain("Good / morning", page);   // the analysis is of the sentence before
     }
 }
