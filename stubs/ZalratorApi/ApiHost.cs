@@ -70,6 +70,7 @@ public static class ApiHost
         app.MapLearningRoutes();
         app.MapReadingRoutes();
         app.MapPronunciationRoutes();
+        app.MapYTPlayerRoutes();
         return app;
     }
 

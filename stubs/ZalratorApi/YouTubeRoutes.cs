@@ -15,7 +15,7 @@ public static partial class YouTubeRoutes
     {
         var folder = Path.Combine(app.Environment.ContentRootPath, app.Configuration["YouTube:Folder"] ?? "youtube-subtitles");
 
-        app.MapPost("/api/youtube/import", (SubtitleImportRequest req) =>
+        app.MapPost("/api/youtube/import", (SubtitleImportRequest req, HttpRequest http) =>
         {
             var videoId = (req.VideoId ?? "").Trim();
             var path = Path.Combine(folder, videoId + ".vtt");
@@ -26,10 +26,16 @@ public static partial class YouTubeRoutes
             return Results.Ok(new SubtitleImportResult(true, videoId, title ?? videoId,
                 end.ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture), req.Lang, cues.Count, false, req.LessonUid)
             {
-                VttPath = path,
+                VttPath = $"{http.Scheme}://{http.Host}/api/youtube/vtt/{videoId}.vtt",
                 Article = string.Join(" ", cues),
             });
         }).RequireAuthorization();
+
+        // The subtitle file itself, where VttPath points (the video pane's ↻ keeps it).
+        app.MapGet("/api/youtube/vtt/{videoId}.vtt", (string videoId) =>
+            VideoId().IsMatch(videoId) && File.Exists(Path.Combine(folder, videoId + ".vtt"))
+                ? Results.File(Path.Combine(folder, videoId + ".vtt"), "text/vtt")
+                : Results.NotFound()).RequireAuthorization();
     }
 
     /// <summary>The header's title, the cues' text (tags removed, a line repeated by the next cue once) and the last cue's end.</summary>

@@ -189,4 +189,46 @@ public sealed class MediaJobTests(AppFixture fx)
         Assert.Contains("I am fine.", page);
         Assert.DoesNotContain("Good / morning", page);   // the analysis is of the sentence before
     }
+
+    [Fact]
+    public async Task A_video_plays_its_subtitles_a_word_of_a_cue_is_graded_and_the_panes_switch()
+    {
+        var settings = fx.WaitFor(p => p.Contains("(SettingPage)"), TimeSpan.FromSeconds(20), "go SettingPage");
+        if (!AppSettings.TwoPanesMode)
+            fx.Host.Run($"toggle {AppFixture.NumberNear(settings, "影片課程採用雙窗格模式", "switch")}");
+        var videoId = "v" + Guid.NewGuid().ToString("N")[..10];
+        var (userId, _, page) = await OpenCourseAsync("Clip", LessonType.Video, videoId, ("See you later.", "", PronunciationType.None));
+        fx.Host.Run($"tap {TapOf(page, "Clip")}");
+        page = fx.WaitFor(p => p.Contains("(TabletHostPage)") && p.Contains("無法取得字幕檔"), TimeSpan.FromSeconds(30));
+
+        // ↻ before the video has subtitles: the app says so.
+        fx.WaitFor(p => p.Contains("無法取得字幕"), TimeSpan.FromSeconds(20), $"tap {AppFixture.NumberNear(page, "toolbar \"↻\"", "toolbar")}");
+        fx.Host.Run("answer OK");
+        var folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "youtube-subtitles")).FullName;
+        File.WriteAllText(Path.Combine(folder, videoId + ".vtt"), "WEBVTT - Clip\n\n00:00:00.500 --> 00:00:30.000\nGood morning, how are you?\n");
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"↻\"", "toolbar")}");
+        page = fx.WaitFor(p => p.Contains("▶ 0.0 s Clip") && !p.Contains("無法取得字幕檔"), TimeSpan.FromSeconds(20));
+
+        // ▶: the player's clock runs into the cue, shown with its translation; a word of it graded Hard.
+        var web = WebOf(page, "yt_player");
+        fx.Host.Run($"tap {web} ▶");
+        page = fx.WaitFor(p => p.Contains("Good morning, how are you?📢 [zh-TW] Good morning, how are you?"), TimeSpan.FromSeconds(10));
+        fx.Host.Run($"tap {web} morning");
+        fx.WaitFor(p => p.Contains("you? morning [zh-TW] morning"), TimeSpan.FromSeconds(20));
+        fx.Host.Run($"tap {web} 2");
+        using var server = fx.Server.Services.CreateScope();
+        var db = server.ServiceProvider.GetRequiredService<RemoteDbContext>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!await db.LexemeGrades.AnyAsync(x => x.UserId == userId) && DateTime.UtcNow < end) await Task.Delay(200);
+        var grade = await db.LexemeGrades.SingleAsync(x => x.UserId == userId);
+        Assert.Equal(("en:morning", FsrsGrade.Hard), (grade.LexemeKey, grade.Grade));
+
+        // The right pane: lesson items → reading → flashcards → (video only) → lesson items.
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"📝\"", "toolbar")}");
+        page = fx.WaitFor(p => p.Contains("toolbar \"📖\"") && p.Contains("chars of html: See you later.📢"), TimeSpan.FromSeconds(20));
+        fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"📖\"", "toolbar")}");
+        page = fx.WaitFor(p => p.Contains("toolbar \"🗂\""), TimeSpan.FromSeconds(20));
+        Assert.Contains("button \"開始\"", page);   // the flashcards of the lesson
+        AppSettings.TwoPanesMode = false;
+    }
 }
