@@ -2,7 +2,7 @@
 // WebView whose source is one of the app's own files gets a document with its scripts running
 // (AngleSharp with its JavaScript engine), is told it navigated, and answers EvaluateJavaScriptAsync
 // from that document. Typing into it writes the text of its editable element, as a person would.
-// Inline html and pages of the app's own server (127.0.0.1) load too; a page going to an app://
+// Inline html and static pages (.html) of the app's own server (127.0.0.1) load too; a page going to an app://
 // address raises the view's Navigating (as WebView2 does), and `tap N TEXT` clicks the element showing TEXT.
 using AngleSharp;
 using AngleSharp.Dom;
@@ -25,7 +25,7 @@ public sealed class WebPage : IViewHandler
     public bool HasContainer { get; set; }
     public object ContainerView => null;
 
-    /// <summary>Loads the page the view shows, once; pages from the web other than 127.0.0.1 stay unloaded (no network here).</summary>
+    /// <summary>Loads the page the view shows, once; pages from the web other than 127.0.0.1's static .html stay unloaded (no network here; a page that acts, like a one-time ticket, is left to the person).</summary>
     public static void Attach(WebView view)
     {
         var url = (view.Source as UrlWebViewSource)?.Url;
@@ -34,7 +34,7 @@ public sealed class WebPage : IViewHandler
         if (view.Handler is WebPage shown && inline != null && inline != shown._html)
             _ = shown.LoadAsync(view, url, shown._html = inline);
         if (view.Handler != null) return;
-        if (inline == null && (url == null || url.Contains("://") && !url.StartsWith("http://127.0.0.1")))
+        if (inline == null && (url == null || url.Contains("://") && !(url.StartsWith("http://127.0.0.1") && new Uri(url).AbsolutePath.EndsWith(".html"))))
             return;
         var page = new WebPage { _html = inline };
         view.Handler = page;

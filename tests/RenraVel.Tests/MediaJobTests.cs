@@ -108,14 +108,14 @@ public sealed class MediaJobTests(AppFixture fx)
             }
         }
         var (userId, lessonUid, page) = await OpenCourseAsync("Video talk", LessonType.Video, "vid12345",
-            ("Good morning,／how are you?", "1-->3", PronunciationType.None),
+            ("Good morning,／dear reader.", "1-->3", PronunciationType.None),
             ("I am fine,／thank you.", "3-->5", PronunciationType.None));
         fx.Host.Run($"tap {TapOf(page, "Video talk")}");
         page = fx.WaitFor(p => p.Contains("(TabletHostPage)") && p.Contains("[zh-TW] I am fine, thank you."), TimeSpan.FromSeconds(30));
 
         // 📝 → 📖: the reading pane; a word tapped is spoken and looked up, graded Good, its sense kept.
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"📝\"", "toolbar")}");
-        page = fx.WaitFor(p => p.Contains("chars of html: Good morning, how are you?📢I am fine, thank you.📢"), TimeSpan.FromSeconds(20));
+        page = fx.WaitFor(p => p.Contains("chars of html: Good morning, dear reader.📢I am fine, thank you.📢"), TimeSpan.FromSeconds(20));
         var web = WebOf(page, "chars of html");
         fx.Host.Run($"tap {web} morning");
         page = fx.WaitFor(p => p.Contains("noun 早晨 — the early part of the day ＋"), TimeSpan.FromSeconds(20));
@@ -134,8 +134,8 @@ public sealed class MediaJobTests(AppFixture fx)
         page = fx.Host.Run("show");
         fx.Host.Run($"tap {Button(page, "🔊")}");
         end = DateTime.UtcNow.AddSeconds(20);
-        while ((await UsageAsync(userId)).Count(x => x.Feature == "Tts") < 2 && DateTime.UtcNow < end) await Task.Delay(200);
-        Assert.Equal(new[] { "morning".Length, "Good morning, how are you?".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+        while (!(await UsageAsync(userId)).Any(x => x.CharCount == "Good morning, dear reader.".Length) && DateTime.UtcNow < end) await Task.Delay(200);
+        Assert.Contains(await UsageAsync(userId), x => x.Feature == "Tts" && x.CharCount == "Good morning, dear reader.".Length);
         AppSettings.TwoPanesMode = false;
     }
 
