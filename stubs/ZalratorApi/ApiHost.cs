@@ -68,6 +68,9 @@ public static class ApiHost
         app.MapOverrideRoutes();
         app.MapYouTubeRoutes();
         app.MapLearningRoutes();
+        app.MapReadingRoutes();
+        app.MapPronunciationRoutes();
+        app.MapYTPlayerRoutes();
         return app;
     }
 
