@@ -73,13 +73,14 @@ public sealed class LearningJob2Tests(AppFixture fx)
             db.UserCredits.Add(new UserCredit { UserId = userId, CurrentCredits = 500 });
             await db.SaveChangesAsync();
         }
-        // Play all speaks each item and its translation through the server (charged) and stops after the last one.
+        // Play all speaks each item and its translation through the server (charged, unless an
+        // earlier test left that audio in the cache) and stops after the last one.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"▶️\"", "button")}");
         Assert.Contains("button \"⏸️\"", page);
         Page("LearningItemPage", p => p.Contains("button \"▶️\"") && p.Contains("button \"Lesson Greetings\""));
         using (var scope = fx.Server.Services.CreateScope())
-            Assert.Equal(new[] { "おはよう", "good morning", "ありがとう", "thank you", "水を飲みます", "I drink water" }.Select(t => t.Length).Order(),
-                scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).Order());
+            Assert.Subset(new[] { "おはよう", "good morning", "ありがとう", "thank you", "水を飲みます", "I drink water" }.Select(t => t.Length).ToHashSet(),
+                scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).ToHashSet());
 
         // The first item goes to Favourites and out of this book; the second is archived.
         var first = int.Parse(AppFixture.NumberNear(page, "] list", "menu"));
@@ -133,13 +134,14 @@ public sealed class LearningJob2Tests(AppFixture fx)
         Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("     3\n     /\n     3"));
         Assert.Equal(((int)(FlashcardElement.Audio | FlashcardElement.Target), (int)FlashcardElement.Native, 1, 1),
             (AppSettings.PromptMask, AppSettings.AnswerMask, AppSettings.PromptSeconds, AppSettings.AnswerSeconds));
-        // Each card is kept in the history, newest item first, and its word spoken by the server.
+        // Each card is kept in the history, newest item first, and its word spoken by the server
+        // (charged unless already cached).
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
             Assert.Equal(items.Select(x => x.LearningItemUid).Reverse(),
                 db.FlashcardHistories.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).Select(x => x.SourceId));
         using var scope = fx.Server.Services.CreateScope();
-        Assert.Equal(new[] { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
-            .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).Order());
+        Assert.Subset(new HashSet<int> { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
+            .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).ToHashSet());
     }
 
     /// <summary>
