@@ -83,6 +83,15 @@ public sealed class MediaJobTests(AppFixture fx)
         return line[1..line.IndexOf(']')];
     }
 
+    /// <summary>Video lessons open in two panes or not: the switch on the settings page.</summary>
+    private void TwoPanes(bool on)
+    {
+        var settings = fx.WaitFor(p => p.Contains("(SettingPage)"), TimeSpan.FromSeconds(20), "go SettingPage");
+        if (AppSettings.TwoPanesMode != on)
+            fx.Host.Run($"toggle {AppFixture.NumberNear(settings, "影片課程採用雙窗格模式", "switch")}");
+        fx.Host.Run("go ///official");
+    }
+
     private async Task<List<AiUsageLog>> UsageAsync(string userId)
     {
         using var scope = fx.Server.Services.CreateScope();
@@ -93,9 +102,7 @@ public sealed class MediaJobTests(AppFixture fx)
     public async Task A_video_lesson_in_two_panes_reads_looks_up_grades_and_keeps_a_word_sense()
     {
         // The two-pane setting, on the settings page.
-        var settings = fx.WaitFor(p => p.Contains("(SettingPage)"), TimeSpan.FromSeconds(20), "go SettingPage");
-        if (!AppSettings.TwoPanesMode)
-            fx.Host.Run($"toggle {AppFixture.NumberNear(settings, "影片課程採用雙窗格模式", "switch")}");
+        TwoPanes(true);
         using (var scope = fx.Server.Services.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
@@ -136,7 +143,7 @@ public sealed class MediaJobTests(AppFixture fx)
         end = DateTime.UtcNow.AddSeconds(20);
         while (!(await UsageAsync(userId)).Any(x => x.CharCount == "Good morning, dear reader.".Length) && DateTime.UtcNow < end) await Task.Delay(200);
         Assert.Contains(await UsageAsync(userId), x => x.Feature == "Tts" && x.CharCount == "Good morning, dear reader.".Length);
-        AppSettings.TwoPanesMode = false;
+        TwoPanes(false);
     }
 
     [Fact]
@@ -193,9 +200,7 @@ public sealed class MediaJobTests(AppFixture fx)
     [Fact]
     public async Task A_video_plays_its_subtitles_a_word_of_a_cue_is_graded_and_the_panes_switch()
     {
-        var settings = fx.WaitFor(p => p.Contains("(SettingPage)"), TimeSpan.FromSeconds(20), "go SettingPage");
-        if (!AppSettings.TwoPanesMode)
-            fx.Host.Run($"toggle {AppFixture.NumberNear(settings, "影片課程採用雙窗格模式", "switch")}");
+        TwoPanes(true);
         var videoId = "v" + Guid.NewGuid().ToString("N")[..10];
         var (userId, _, page) = await OpenCourseAsync("Clip", LessonType.Video, videoId, ("See you later.", "", PronunciationType.None));
         fx.Host.Run($"tap {TapOf(page, "Clip")}");
@@ -229,6 +234,6 @@ public sealed class MediaJobTests(AppFixture fx)
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"📖\"", "toolbar")}");
         page = fx.WaitFor(p => p.Contains("toolbar \"🗂\""), TimeSpan.FromSeconds(20));
         Assert.Contains("button \"開始\"", page);   // the flashcards of the lesson
-        AppSettings.TwoPanesMode = false;
+        TwoPanes(false);
     }
 }
