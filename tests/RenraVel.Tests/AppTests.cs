@@ -36,7 +36,8 @@ public sealed class AppTests(AppFixture fx)
     {
         var page = fx.Host.Run("go SettingPage");
         var n = AppFixture.NumberNear(page, "影片課程採用雙窗格模式", "switch");
-        var before = AppSettings.TwoPanesMode;
+        // What the switch shows (the page's view model lives for the app; another user may have changed the setting).
+        var before = page.Contains($"[{n}] switch on");
 
         page = fx.Host.Run($"toggle {n}");
         fx.Host.Run("back");
