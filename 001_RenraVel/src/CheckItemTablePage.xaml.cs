@@ -21,6 +21,7 @@ using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 
 namespace RenraVel;
  
+[QueryProperty(nameof(CatalogId), "catalogId")]
 public partial class CheckItemTablePage : ContentPage
 {
     #region Fields
@@ -32,7 +33,10 @@ public partial class CheckItemTablePage : ContentPage
     private readonly IStringLocalizer _loc;
 
     #endregion
-    CatalogItem _catalogItem;
+    CatalogItem _catalogItem => _vm.CatalogItem;
+
+    /// <summary>The catalog entry to open, as <c>CheckItemTablePage?catalogId=…</c>.</summary>
+    public string CatalogId { set => _vm.SelectedCatalogId = Guid.Parse(value); }
         #region Constructors
         public CheckItemTablePage(ICatalogSyncService syncService,
             AuthHelper authHelper,  CheckItemTableViewModel vm
@@ -103,8 +107,7 @@ public partial class CheckItemTablePage : ContentPage
         try
             {
             
-            // Uses the page's own _catalogItem, which must be set with an OwnershipId before
-            // saving.
+            // Uses the catalog entry the view model loaded, which must carry an OwnershipId.
             var ownershipItem =
                 (await _syncService.GetOwnershipWithIndexAsync(_catalogItem.OwnershipId.Value)).Ownership;
            

@@ -347,6 +347,7 @@ namespace RenraVel
             // Resolving IEnumerable<IEntitySyncService> returns all of them in registration order.
             // Resolving a single IEntitySyncService returns only the last one registered.
             builder.Services.AddScoped<ISyncService, MainSyncService>();
+            builder.Services.AddSingleton<ICatalogSyncService, CatalogSyncService>();
             builder.Services.AddScoped<IEntitySyncService, FriendSyncService>();
             builder.Services.AddScoped<IFriendSyncService, FriendSyncService>();
 

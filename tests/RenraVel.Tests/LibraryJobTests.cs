@@ -137,6 +137,37 @@ public sealed class LibraryJobTests(AppFixture fx)
         Assert.True(await check.ServiceProvider.GetRequiredService<LocalDbContext>().UserLessonLinks.AnyAsync(l => l.LessonUid == lessonUid && l.UserId == UserSession.Instance.UserId));
     }
 
+    [Fact]
+    public async Task The_check_table_shows_an_entrys_choices_and_saves_the_coin_and_a_clamped_rate()
+    {
+        var store = fx.Get<RenraVel.Services.Sync.ICatalogSyncService>();
+        var ownership = new RenraVel.Data.Ownership { EntryPricePoints = 4, Rate = 3 };
+        var item = new RenraVel.Data.CatalogItem { OwnershipId = ownership.Id, PosFilterValues = ["noun", "verb"] };
+        var empty = new RenraVel.Data.CatalogItem { OwnershipId = ownership.Id };
+        await store.UpsertOwnershipAsync(ownership);
+        await store.SaveAndSyncCatalogItemAsync(item);
+        await store.SaveAndSyncCatalogItemAsync(empty);
+
+        // An entry with nothing to choose: the page refuses to save.
+        var page = fx.WaitFor(p => p.Contains("(CheckItemTablePage)") && p.Contains("\"Rate 1–5\": 3"), TimeSpan.FromSeconds(20), $"go CheckItemTablePage?catalogId={empty.Id}");
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "\"Save\"", "button")}");
+        Assert.Contains("At least one option needs to be selected", page);
+        fx.Host.Run("answer OK");
+        fx.Host.Run("back");
+
+        // Stored 4 price points show as the fourth coin; the second coin and a rate of 7 are saved as 2 and 5.
+        page = fx.WaitFor(p => p.Contains("verb") && p.Contains("\"Rate 1–5\": 3"), TimeSpan.FromSeconds(20), $"go CheckItemTablePage?catalogId={item.Id}");
+        Assert.Contains("\"Coin\": 4", page);
+        fx.Host.Run($"pick {AppFixture.NumberNear(page, "\"Coin\"", "picker")} 2");
+        fx.Host.Run($"type {AppFixture.NumberNear(page, "\"Rate 1–5\"", "entry")} 7");
+        page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "\"Save\"", "button")}");
+        Assert.Contains("Selected successfully", page);
+        fx.Host.Run("answer Ok");
+
+        var saved = (await store.GetOwnershipWithIndexAsync(ownership.Id)).Ownership;
+        Assert.Equal(("noun;verb", 2, 5), (saved.Choice, saved.ChoiceCoinBias, saved.Rate));
+    }
+
     /// <summary>The number of the row's button <paramref name="text"/>, in the row named <paramref name="row"/>.</summary>
     private static string RowButton(string page, string row, string text)
     {

@@ -3,12 +3,14 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace RenraVel.Data;
 
 // The catalog/ownership check table (CheckItemTablePage, CheckItemTableViewModel) reads and writes
-// these. The app keeps no catalog or ownership store and its server has no route for them (see
-// ICatalogSyncService), so these are only the shapes those two callers use.
+// these through ICatalogSyncService (CatalogSyncService keeps them on the device; its server has no
+// route for them), so these are only the shapes those callers use.
 
 /// <summary>A catalog entry: the ownership record it belongs to and the parts of speech it can be filtered by.</summary>
 public class CatalogItem
 {
+    public Guid Id { get; set; } = Guid.NewGuid();
+
     public Guid? OwnershipId { get; set; }
 
     public List<string> PosFilterValues { get; set; } = new();
@@ -17,6 +19,8 @@ public class CatalogItem
 /// <summary>A user's ownership record of a catalog entry: the choices made on the check table.</summary>
 public class Ownership
 {
+    public Guid Id { get; set; } = Guid.NewGuid();
+
     /// <summary>";"-joined selected values, e.g. "noun;verb".</summary>
     public string Choice { get; set; }
 

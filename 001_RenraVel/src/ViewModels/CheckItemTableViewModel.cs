@@ -26,6 +26,9 @@ public partial class CheckItemTableViewModel : ObservableObject
     private readonly ILogger<CheckItemTableViewModel> _logger;
     private readonly IStringLocalizer _loc;
     CatalogItem _catalogItem;
+
+    /// <summary>The catalog entry LoadAsync loaded, which the page saves.</summary>
+    public CatalogItem CatalogItem => _catalogItem;
     #endregion
 
     #region ObservableProperties

@@ -4,10 +4,9 @@ namespace RenraVel.Services.Sync;
 
 /// <summary>
 /// What the catalog/ownership check table (CheckItemTablePage, CheckItemTableViewModel) asks of a
-/// sync service. The app offers no such job: no entity, local table or server route holds catalog
-/// items or ownerships, nothing registers or navigates to that page, and <see cref="ISyncService"/>
-/// (MainSyncService) syncs lessons, words, books and reviews only. So nothing implements this
-/// interface; the page can be built only once such a store exists.
+/// sync service. No entity, local table or server route holds catalog items or ownerships, and
+/// <see cref="ISyncService"/> (MainSyncService) syncs lessons, words, books and reviews only, so
+/// <see cref="CatalogSyncService"/> keeps them on the device.
 /// </summary>
 public interface ICatalogSyncService
 {
