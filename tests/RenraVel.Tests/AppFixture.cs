@@ -3,8 +3,10 @@ using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using HeadlessHost;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Zalrator.Data;
 
 namespace RenraVel.Tests;
 
@@ -111,6 +113,82 @@ public sealed class AppFixture : IAsyncLifetime
         await Get<RenraVel.Services.Api.AuthApiClient>().LoginByEmailAsync(login, default);
         return user;
     }
+
+    /// <summary>
+    /// Signs <paramref name="email"/> in through the login page (app language 繁體中文), waits for the
+    /// two languages the server holds for them (English to learn, Traditional Chinese), and opens the
+    /// official course <paramref name="course"/> from the Official tab.
+    /// </summary>
+    public async Task OpenOfficialCourseAsync(string userId, string email, string course)
+    {
+        RenraVel.Helpers.AppSettings.AppLanguage = "zh-TW";
+        var login = WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
+        Host.Run($"type {NumberNear(login, "\"電子郵箱\"", "entry")} {email}");
+        Host.Run($"type {NumberNear(login, "\"密碼\"", "entry")} secret12");
+        Host.Run($"tap {NumberNear(login, "button \"登入\"", "button")}");
+        WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
+        var languages = Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while ((await languages.GetAllAsync(userId)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+        (RenraVel.Helpers.AppSettings.LangTarget, RenraVel.Helpers.AppSettings.LangNative, RenraVel.Models.UserSession.Instance.Balance) = ("en", "zh-TW", 0);
+
+        Host.Run("go ///official");
+        // The list shows what the pull had stored when it loaded; Query loads it again.
+        var page = WaitFor(p => p.Contains(course)
+            || p.Contains("button \"Query\"") && Host.Run($"tap {NumberNear(p, "button \"Query\"", "button")}") == null, TimeSpan.FromSeconds(30));
+        Host.Run($"item {NumberNear(page, "] list", "list")} {ItemOf(page, course)}");
+    }
+
+    /// <summary>The position in its list of the entry showing <paramref name="text"/>.</summary>
+    public static int ItemOf(string page, string text)
+    {
+        var lines = page.Split('\n');
+        var at = Array.FindIndex(lines, l => l.Trim() == text);
+        var entry = lines.Take(at).Last(l => System.Text.RegularExpressions.Regex.IsMatch(l.Trim(), @"^\d+\.$"));
+        return int.Parse(entry.Trim().TrimEnd('.'));
+    }
+
+    /// <summary>The tap area (or the element of <paramref name="kind"/>) just above the entry showing <paramref name="text"/>.</summary>
+    public static string TapOf(string page, string text, string kind = "tap")
+    {
+        var lines = page.Split('\n');
+        var tap = lines.Take(Array.FindIndex(lines, l => l.Trim() == text)).Last(l => l.Contains($"] {kind}"));
+        return tap.Trim()[1..tap.Trim().IndexOf(']')];
+    }
+
+    /// <summary>The number of the <paramref name="nth"/> button showing <paramref name="text"/>.</summary>
+    public static string Button(string page, string text, int nth = 0)
+    {
+        var line = page.Split('\n').Where(l => l.Contains($"button \"{text}\"")).ElementAt(nth).Trim();
+        return line[1..line.IndexOf(']')];
+    }
+
+    /// <summary>Reads the server's database.</summary>
+    public async Task<T> ServerAsync<T>(Func<RemoteDbContext, Task<T>> read)
+    {
+        using var scope = Server.Services.CreateScope();
+        return await read(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
+    }
+
+    /// <summary>Reads the app's local database.</summary>
+    public async Task<T> LocalAsync<T>(Func<LocalDbContext, Task<T>> read)
+    {
+        await using var db = await Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
+        return await read(db);
+    }
+
+    /// <summary>Reads again until the value is done, for up to 30 s (the app syncs in the background).</summary>
+    public static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
+    {
+        var end = DateTime.UtcNow.AddSeconds(30);
+        T value;
+        while (!done(value = await read()) && DateTime.UtcNow < end) await Task.Delay(250);
+        return value;
+    }
+
+    /// <summary>The server's usage rows of <paramref name="userId"/>, oldest first.</summary>
+    public Task<List<Zalrator.Domain.Entities.AiUsageLog>> UsageAsync(string userId)
+        => ServerAsync(db => db.AiUsageLogs.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).ToListAsync());
 
     /// <summary>What the stand-in would have mailed (it logs it).</summary>
     public List<string> Mails { get; } = [];

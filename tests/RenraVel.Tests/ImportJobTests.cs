@@ -54,26 +54,6 @@ public sealed class ImportJobTests(AppFixture fx)
         return page;
     }
 
-    private async Task<T> ServerAsync<T>(Func<RemoteDbContext, Task<T>> read)
-    {
-        using var scope = fx.Server.Services.CreateScope();
-        return await read(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
-    }
-
-    private async Task<T> LocalAsync<T>(Func<LocalDbContext, Task<T>> read)
-    {
-        await using var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
-        return await read(db);
-    }
-
-    private static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
-    {
-        var end = DateTime.UtcNow + Wait;
-        T value;
-        while (!done(value = await read()) && DateTime.UtcNow < end) await Task.Delay(250);
-        return value;
-    }
-
     /// <summary>Translates the editor's text and saves the lesson; returns the library page that shows it.</summary>
     private string TranslateAndSave(string page, string title)
     {
@@ -104,9 +84,9 @@ public sealed class ImportJobTests(AppFixture fx)
         fx.Host.Run($"tap {No(page, "button", "💾")}");
         page = fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains(title), Wait);
 
-        var lesson = await Until(() => ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
+        var lesson = await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
         Assert.Equal(userId, lesson.OwnerId);
-        Assert.Equal(2, await ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Sentence)));
+        Assert.Equal(2, await fx.ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Sentence)));
 
         // Opened from the library, the lesson gets its new words and phrases by AI.
         fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 1");
@@ -118,19 +98,19 @@ public sealed class ImportJobTests(AppFixture fx)
         page = Alert("找到 3 生字 / 1 片語");
         Assert.Contains("walk\n", page);
         Assert.Contains("I walk to\n", page);
-        var words = await Until(() => ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word).Select(i => i.TargetChunks).ToListAsync()), w => w.Count == 3);
+        var words = await AppFixture.Until(() => fx.ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word).Select(i => i.TargetChunks).ToListAsync()), w => w.Count == 3);
         Assert.Equal(["I", "to", "walk"], words.Order());
-        Assert.Equal(3, await LocalAsync(db => db.Words.CountAsync(w => w.Lemma == "i" || w.Lemma == "walk" || w.Lemma == "to")));
+        Assert.Equal(3, await fx.LocalAsync(db => db.Words.CountAsync(w => w.Lemma == "i" || w.Lemma == "walk" || w.Lemma == "to")));
 
         // An AI lookup renews the first word: on the server its item then stands for the word.
         fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 1");
-        var renewed = await Until(() => ServerAsync(db => db.LessonItems.FirstOrDefaultAsync(i => i.LessonUid == lesson.LessonUid && i.SourceTable == "Word")), i => i != null);
-        Assert.True(await ServerAsync(db => db.Words.AnyAsync(w => w.WordId == renewed.SourceId)));
+        var renewed = await AppFixture.Until(() => fx.ServerAsync(db => db.LessonItems.FirstOrDefaultAsync(i => i.LessonUid == lesson.LessonUid && i.SourceTable == "Word")), i => i != null);
+        Assert.True(await fx.ServerAsync(db => db.Words.AnyAsync(w => w.WordId == renewed.SourceId)));
 
         // A word dropped from the lesson.
         page = fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 2");
         page = fx.WaitFor(p => Regex.IsMatch(p, @"list \(2 items\)"), Wait);
-        Assert.Equal(2, await LocalAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word && !i.IsToDelete)));
+        Assert.Equal(2, await fx.LocalAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word && !i.IsToDelete)));
     }
 
     [Fact]
@@ -164,9 +144,9 @@ public sealed class ImportJobTests(AppFixture fx)
         page = fx.WaitFor(p => p.Contains("(ImportLessonPage)") && p.Contains($"input title here\": {title}"), Wait, $"tap {No(page, "button", "➡")}");
         TranslateAndSave(page, title);
 
-        var lesson = await Until(() => ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
+        var lesson = await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
         Assert.Equal((LessonType.Video, videoId, "00:01:06"), (lesson.LessonType, lesson.VideoId, lesson.Duration));
-        Assert.Equal(2, await ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid)));
+        Assert.Equal(2, await fx.ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid)));
     }
 
     [Fact]
@@ -196,7 +176,7 @@ public sealed class ImportJobTests(AppFixture fx)
 
         fx.WaitFor(p => p.Contains("pick a file"), Wait, $"tap {import}");
         fx.WaitFor(p => p.Contains($"Imported 2 words: {lemma}, {lemma}s"), Wait, $"answer {path}");
-        var word = await LocalAsync(db => db.Words.Include(w => w.Lexeme).SingleAsync(w => w.Lemma == lemma));
+        var word = await fx.LocalAsync(db => db.Words.Include(w => w.Lexeme).SingleAsync(w => w.Lemma == lemma));
         Assert.Equal(("en", "zh-TW", "n.", "蘋果", "A1", lemma), (word.LangTarget, word.LangNative, word.PartOfSpeech, word.NativeMeaning, word.Level, word.Lexeme.Lemma));
     }
 }

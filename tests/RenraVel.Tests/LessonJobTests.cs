@@ -42,26 +42,6 @@ public sealed class LessonJobTests(AppFixture fx)
         await work(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
     }
 
-    private async Task<T> ServerAsync<T>(Func<RemoteDbContext, Task<T>> read)
-    {
-        using var scope = fx.Server.Services.CreateScope();
-        return await read(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
-    }
-
-    private async Task<T> LocalAsync<T>(Func<LocalDbContext, Task<T>> read)
-    {
-        await using var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
-        return await read(db);
-    }
-
-    private static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
-    {
-        var end = DateTime.UtcNow + Wait;
-        T value;
-        while (!done(value = await read()) && DateTime.UtcNow < end) await Task.Delay(250);
-        return value;
-    }
-
     /// <summary>The number of the list on the page (the lesson grid or the course's list).</summary>
     private static string List(string page) => AppFixture.NumberNear(page, "] list", "list");
 
@@ -129,22 +109,22 @@ public sealed class LessonJobTests(AppFixture fx)
 
         var page = OpenCourse(course);
         page = fx.WaitFor(p => System.Text.RegularExpressions.Regex.IsMatch(p, @"button ""☻""\s+1\s"), Wait, $"tap {AppFixture.NumberNear(page, "Lesson of " + course, "button")}");
-        Assert.Equal(1, await ServerAsync(db => db.LessonLikes.CountAsync(x => x.LessonUid == lessonUid && x.UserId == userId)));
+        Assert.Equal(1, await fx.ServerAsync(db => db.LessonLikes.CountAsync(x => x.LessonUid == lessonUid && x.UserId == userId)));
 
         fx.Host.Run($"menu {MenuOf(page, "Lesson of " + course)} 2");   // Add to My Library
-        var link = await Until(() => ServerAsync(db => db.UserLessonLinks.FirstOrDefaultAsync(x => x.LessonUid == lessonUid && x.UserId == userId)), l => l != null);
+        var link = await AppFixture.Until(() => fx.ServerAsync(db => db.UserLessonLinks.FirstOrDefaultAsync(x => x.LessonUid == lessonUid && x.UserId == userId)), l => l != null);
         Assert.False(link.IsToDelete);
-        Assert.True(await LocalAsync(db => db.UserLessonLinks.AnyAsync(x => x.LessonUid == lessonUid && x.UserId == userId && !x.IsToDelete)));
+        Assert.True(await fx.LocalAsync(db => db.UserLessonLinks.AnyAsync(x => x.LessonUid == lessonUid && x.UserId == userId && !x.IsToDelete)));
 
         // Remove Link asks first: "no" keeps the link.
         page = fx.Host.Run($"menu {MenuOf(page, "Lesson of " + course)} 3");
         Assert.Contains("是否移除", page);
         fx.Host.Run("answer 否");
-        Assert.False((await ServerAsync(db => db.UserLessonLinks.SingleAsync(x => x.LessonUid == lessonUid && x.UserId == userId))).IsToDelete);
+        Assert.False((await fx.ServerAsync(db => db.UserLessonLinks.SingleAsync(x => x.LessonUid == lessonUid && x.UserId == userId))).IsToDelete);
         page = fx.Host.Run($"menu {MenuOf(page, "Lesson of " + course)} 3");
         page = fx.Host.Run("answer 是");
         Assert.Contains("list (0 items)", page);
-        link = await Until(() => ServerAsync(db => db.UserLessonLinks.SingleAsync(x => x.LessonUid == lessonUid && x.UserId == userId)), l => l.IsToDelete);
+        link = await AppFixture.Until(() => fx.ServerAsync(db => db.UserLessonLinks.SingleAsync(x => x.LessonUid == lessonUid && x.UserId == userId)), l => l.IsToDelete);
         Assert.True(link.IsToDelete);
 
         page = fx.Host.Run("back");
@@ -166,11 +146,11 @@ public sealed class LessonJobTests(AppFixture fx)
             [new LessonItem { LessonItemUid = itemUid, LessonUid = one, OrderNo = 1, TargetChunks = "おはよう／ございます", Native = "Good morning", ItemType = LessonItemType.Sentence }],
             [new Translation { TranslationUid = Uid(), LessonUid = one, SourceTable = "Lesson", SourceField = "LessonTitle", SourceUid = one, SourceLang = "ja", TransLang = "en", TranslationText = "First (en)" }], null);
         await lessons.AddLessonSentencesAsync(Made(two, "Second of " + course, LessonType.Dialogue, courseUid), [], [], null);
-        Assert.Equal("おはよう／ございます", (await Until(() => ServerAsync(db => db.LessonItems.FirstOrDefaultAsync(x => x.LessonItemUid == itemUid)), i => i != null))?.TargetChunks);
+        Assert.Equal("おはよう／ございます", (await AppFixture.Until(() => fx.ServerAsync(db => db.LessonItems.FirstOrDefaultAsync(x => x.LessonItemUid == itemUid)), i => i != null))?.TargetChunks);
 
         // A fresh install: no lessons and no sync marks on the device.
         string[] made = [courseUid, one, two];
-        await LocalAsync(async db =>
+        await fx.LocalAsync(async db =>
         {
             db.LessonItems.RemoveRange(db.LessonItems.Where(x => made.Contains(x.LessonUid)));
             db.Translations.RemoveRange(db.Translations.Where(x => made.Contains(x.LessonUid)));
@@ -183,18 +163,18 @@ public sealed class LessonJobTests(AppFixture fx)
         var page = OpenCourse(course);
         fx.Host.Run($"item {List(page)} {ItemNo(page, "First of " + course)}");
         fx.WaitFor(p => p.Contains($"== First of {course} (LessonItemPage)") && p.Contains("おはよう"), Wait);
-        Assert.True(await Until(() => LocalAsync(db => db.Translations.AnyAsync(x => x.LessonUid == one && x.TranslationText == "First (en)")), x => x));
+        Assert.True(await AppFixture.Until(() => fx.LocalAsync(db => db.Translations.AnyAsync(x => x.LessonUid == one && x.TranslationText == "First (en)")), x => x));
         page = fx.WaitFor(p => p.Contains("(LessonListPage)"), Wait, "back");
 
         fx.Host.Run($"menu {MenuOf(page, "Second of " + course)} 5");    // Archive
-        Assert.Equal(VisibilityLevel.Private, (await Until(() => ServerAsync(db => db.Lessons.SingleAsync(x => x.LessonUid == two)), l => l.Visibility == VisibilityLevel.Private)).Visibility);
+        Assert.Equal(VisibilityLevel.Private, (await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.SingleAsync(x => x.LessonUid == two)), l => l.Visibility == VisibilityLevel.Private)).Visibility);
 
         page = fx.WaitFor(p => !p.Contains("Second of " + course), Wait);
         page = fx.Host.Run($"menu {MenuOf(page, "First of " + course)} 6");   // Delete
         page = fx.Host.Run("answer 是");
         Assert.DoesNotContain("First of " + course, page);
-        Assert.True((await Until(() => ServerAsync(db => db.Lessons.SingleAsync(x => x.LessonUid == one)), l => l.IsToDelete)).IsToDelete);
-        Assert.True(await LocalAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == one && x.IsToDelete)));
+        Assert.True((await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.SingleAsync(x => x.LessonUid == one)), l => l.IsToDelete)).IsToDelete);
+        Assert.True(await fx.LocalAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == one && x.IsToDelete)));
     }
 
     [Fact]
@@ -213,7 +193,7 @@ public sealed class LessonJobTests(AppFixture fx)
         page = fx.WaitFor(p => p.Contains("(UserNotePage)") && p.Contains("web quill203/editor.html"), Wait, $"menu {MenuOf(page, "Lesson of " + course)} 1");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "web quill203", "web")} Ohayou is for mornings.");
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "🗃️", "button")}");
-        var note = await Until(() => ServerAsync(db => db.UserNotes.FirstOrDefaultAsync(x => x.SourceUid == lessonUid && x.UserId == userId)), n => n != null);
+        var note = await AppFixture.Until(() => fx.ServerAsync(db => db.UserNotes.FirstOrDefaultAsync(x => x.SourceUid == lessonUid && x.UserId == userId)), n => n != null);
         Assert.Equal("Lesson", note.SourceTable);
         Assert.Equal("Ohayou is for mornings.", note.TextIndex);
         Assert.Contains("Ohayou is for mornings.\\n", note.DeltaJson);
@@ -224,8 +204,8 @@ public sealed class LessonJobTests(AppFixture fx)
         // Saving again changes the one note, locally and on the server.
         fx.Host.Run($"type {AppFixture.NumberNear(page, "web quill203", "web")} Konbanwa is for evenings.");
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "🗃️", "button")}");
-        note = await Until(() => ServerAsync(db => db.UserNotes.SingleAsync(x => x.SourceUid == lessonUid && x.UserId == userId)), n => n.TextIndex.StartsWith("Konbanwa"));
+        note = await AppFixture.Until(() => fx.ServerAsync(db => db.UserNotes.SingleAsync(x => x.SourceUid == lessonUid && x.UserId == userId)), n => n.TextIndex.StartsWith("Konbanwa"));
         Assert.Equal("Konbanwa is for evenings.", note.TextIndex);
-        Assert.Equal(["Konbanwa is for evenings."], await LocalAsync(db => db.UserNotes.Where(x => x.SourceUid == lessonUid && x.UserId == userId).Select(x => x.TextIndex).ToListAsync()));
+        Assert.Equal(["Konbanwa is for evenings."], await fx.LocalAsync(db => db.UserNotes.Where(x => x.SourceUid == lessonUid && x.UserId == userId).Select(x => x.TextIndex).ToListAsync()));
     }
 }

@@ -37,44 +37,9 @@ public sealed class MediaJobTests(AppFixture fx)
                     TargetChunks = lines[i].Chunks, Timeline = lines[i].Timeline, PronunciationType = lines[i].Pron, CreatedBy = "editor" });
             await db.SaveChangesAsync();
         }
-        AppSettings.AppLanguage = "zh-TW";
-        var login = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
-        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"電子郵箱\"", "entry")} {email}");
-        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"密碼\"", "entry")} secret12");
-        fx.Host.Run($"tap {AppFixture.NumberNear(login, "button \"登入\"", "button")}");
-        fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
-        var languages = fx.Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while ((await languages.GetAllAsync(user.Id)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
-        (AppSettings.LangTarget, AppSettings.LangNative, UserSession.Instance.Balance) = ("en", "zh-TW", 0);
-
-        fx.Host.Run("go ///official");
-        var page = fx.WaitFor(p => p.Contains($"Media {tag}")
-            || p.Contains("button \"Query\"") && fx.Host.Run($"tap {AppFixture.NumberNear(p, "button \"Query\"", "button")}") == null, TimeSpan.FromSeconds(30));
-        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} {ItemOf(page, $"Media {tag}")}");
-        page = fx.WaitFor(p => p.Contains(title), TimeSpan.FromSeconds(20));
+        await fx.OpenOfficialCourseAsync(user.Id, email, $"Media {tag}");
+        var page = fx.WaitFor(p => p.Contains(title), TimeSpan.FromSeconds(20));
         return (user.Id, lessonUid, page);
-    }
-
-    private static int ItemOf(string page, string text)
-    {
-        var lines = page.Split('\n');
-        var at = Array.FindIndex(lines, l => l.Trim() == text);
-        var entry = lines.Take(at).Last(l => System.Text.RegularExpressions.Regex.IsMatch(l.Trim(), @"^\d+\.$"));
-        return int.Parse(entry.Trim().TrimEnd('.'));
-    }
-
-    private static string TapOf(string page, string text)
-    {
-        var lines = page.Split('\n');
-        var tap = lines.Take(Array.FindIndex(lines, l => l.Trim() == text)).Last(l => l.Contains("] tap"));
-        return tap.Trim()[1..tap.Trim().IndexOf(']')];
-    }
-
-    private static string Button(string page, string text, int nth = 0)
-    {
-        var line = page.Split('\n').Where(l => l.Contains($"button \"{text}\"")).ElementAt(nth).Trim();
-        return line[1..line.IndexOf(']')];
     }
 
     private static string WebOf(string page, string shown)
@@ -90,12 +55,6 @@ public sealed class MediaJobTests(AppFixture fx)
         if (AppSettings.TwoPanesMode != on)
             fx.Host.Run($"toggle {AppFixture.NumberNear(settings, "影片課程採用雙窗格模式", "switch")}");
         fx.Host.Run("go ///official");
-    }
-
-    private async Task<List<AiUsageLog>> UsageAsync(string userId)
-    {
-        using var scope = fx.Server.Services.CreateScope();
-        return await scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).ToListAsync();
     }
 
     [Fact]
@@ -117,7 +76,7 @@ public sealed class MediaJobTests(AppFixture fx)
         var (userId, lessonUid, page) = await OpenCourseAsync("Video talk", LessonType.Video, "vid12345",
             ("Good morning,／dear reader.", "1-->3", PronunciationType.None),
             ("I am fine,／thank you.", "3-->5", PronunciationType.None));
-        fx.Host.Run($"tap {TapOf(page, "Video talk")}");
+        fx.Host.Run($"tap {AppFixture.TapOf(page, "Video talk")}");
         page = fx.WaitFor(p => p.Contains("(TabletHostPage)") && p.Contains("[zh-TW] I am fine, thank you."), TimeSpan.FromSeconds(30));
 
         // 📝 → 📖: the reading pane; a word tapped is spoken and looked up, graded Good, its sense kept.
@@ -139,10 +98,10 @@ public sealed class MediaJobTests(AppFixture fx)
 
         // 🔊 with nothing selected speaks the first sentence.
         page = fx.Host.Run("show");
-        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊")}");
         end = DateTime.UtcNow.AddSeconds(20);
-        while (!(await UsageAsync(userId)).Any(x => x.CharCount == "Good morning, dear reader.".Length) && DateTime.UtcNow < end) await Task.Delay(200);
-        Assert.Contains(await UsageAsync(userId), x => x.Feature == "Tts" && x.CharCount == "Good morning, dear reader.".Length);
+        while (!(await fx.UsageAsync(userId)).Any(x => x.CharCount == "Good morning, dear reader.".Length) && DateTime.UtcNow < end) await Task.Delay(200);
+        Assert.Contains(await fx.UsageAsync(userId), x => x.Feature == "Tts" && x.CharCount == "Good morning, dear reader.".Length);
         TwoPanes(false);
     }
 
@@ -152,23 +111,23 @@ public sealed class MediaJobTests(AppFixture fx)
         var (userId, _, page) = await OpenCourseAsync("Letters A B", LessonType.Letter, "",
             ("A#/eɪ/#apple,ant-eater", "", PronunciationType.Letter),
             ("B#/biː/#ball", "", PronunciationType.Letter));
-        fx.Host.Run($"tap {TapOf(page, "Letters A B")}");
+        fx.Host.Run($"tap {AppFixture.TapOf(page, "Letters A B")}");
         page = fx.WaitFor(p => p.Contains("Letters A B (LessonItemPronPage)") && p.Contains("/eɪ/") && p.Contains("ant-eater"), TimeSpan.FromSeconds(20));
         Assert.Matches(@"1\.\s+A\s+2\.\s+B\s", page);   // the list of letters
 
         // The letter, then an example; an example with a hyphen is not spoken.
-        fx.Host.Run($"tap {Button(page, "🔊")}");
-        fx.Host.Run($"tap {Button(page, "🔊", 1)}");
-        fx.Host.Run($"tap {Button(page, "🔊", 2)}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊")}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊", 1)}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊", 2)}");
         var end = DateTime.UtcNow.AddSeconds(20);
-        while ((await UsageAsync(userId)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
+        while ((await fx.UsageAsync(userId)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
 
         // ▶️ plays every letter (A's audio is kept from before), then stops.
-        page = fx.Host.Run($"tap {Button(page, "▶️")}");
+        page = fx.Host.Run($"tap {AppFixture.Button(page, "▶️")}");
         Assert.Contains("button \"⏸️\"", page);
         page = fx.WaitFor(p => p.Contains("button \"▶️\""), TimeSpan.FromSeconds(30));
         Assert.Contains("/biː/", page);
-        Assert.Equal(new[] { "A".Length, "apple".Length, "B".Length }, (await UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+        Assert.Equal(new[] { "A".Length, "apple".Length, "B".Length }, (await fx.UsageAsync(userId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
     }
 
     [Fact]
@@ -177,9 +136,9 @@ public sealed class MediaJobTests(AppFixture fx)
         var (_, _, page) = await OpenCourseAsync("Say it", LessonType.Dialogue, "",
             ("Good morning,／how are you?", "", PronunciationType.None),
             ("I am fine.", "", PronunciationType.None));
-        fx.Host.Run($"tap {TapOf(page, "Say it")}");
+        fx.Host.Run($"tap {AppFixture.TapOf(page, "Say it")}");
         page = fx.WaitFor(p => p.Contains("(LessonItemPage)") && p.Contains("I am fine."), TimeSpan.FromSeconds(20));
-        page = fx.WaitFor(p => p.Contains("(RecordingPage)"), TimeSpan.FromSeconds(20), $"tap {Button(page, "🎙️")}");
+        page = fx.WaitFor(p => p.Contains("(RecordingPage)"), TimeSpan.FromSeconds(20), $"tap {AppFixture.Button(page, "🎙️")}");
         Assert.Contains("Good morning, how are you?", page);
 
         // Nothing recorded yet: nothing to assess.
@@ -203,7 +162,7 @@ public sealed class MediaJobTests(AppFixture fx)
         TwoPanes(true);
         var videoId = "v" + Guid.NewGuid().ToString("N")[..10];
         var (userId, _, page) = await OpenCourseAsync("Clip", LessonType.Video, videoId, ("See you later.", "", PronunciationType.None));
-        fx.Host.Run($"tap {TapOf(page, "Clip")}");
+        fx.Host.Run($"tap {AppFixture.TapOf(page, "Clip")}");
         page = fx.WaitFor(p => p.Contains("(TabletHostPage)") && p.Contains("無法取得字幕檔"), TimeSpan.FromSeconds(30));
 
         // ↻ before the video has subtitles: the app says so.

@@ -42,7 +42,7 @@ public sealed class ShareJobTests(AppFixture fx)
             (await theirs.PostAsJsonAsync("/api/friends/request", new FriendLinkDto { LinkUid = Guid.NewGuid().ToString(), AddresseeUserId = me.Id })).EnsureSuccessStatusCode();
         using (var mine = await DeviceAsync(me.Email))
         {
-            var link = await OnServerAsync(db => db.FriendLinks.AsNoTracking().SingleAsync(x => x.RequesterUserId == friend.Id && x.AddresseeUserId == me.Id));
+            var link = await fx.ServerAsync(db => db.FriendLinks.AsNoTracking().SingleAsync(x => x.RequesterUserId == friend.Id && x.AddresseeUserId == me.Id));
             (await mine.PostAsync($"/api/friends/accept/{link.LinkUid}", null)).EnsureSuccessStatusCode();
         }
 
@@ -58,7 +58,7 @@ public sealed class ShareJobTests(AppFixture fx)
         var title = "Shared " + uid[..8];
         await lessons.AddLessonSentencesAsync(Mine(uid, title, LessonType.Dialogue, courseUid),
             [new LessonItem { LessonItemUid = Guid.NewGuid().ToString(), LessonUid = uid, OrderNo = 1, TargetChunks = "おはよう", Native = "Good morning", ItemType = LessonItemType.Sentence }], [], null);
-        Assert.True(await Until(() => OnServerAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == uid)), x => x));
+        Assert.True(await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == uid)), x => x));
         return (me, friend, uid, title);
     }
 
@@ -71,26 +71,6 @@ public sealed class ShareJobTests(AppFixture fx)
         var langs = fx.Get<IUserLanguageRepository>();
         await langs.UpsertLocalAsync(new UserLanguage { UserId = userId, Language = "ja", IsTarget = true });
         await langs.UpsertLocalAsync(new UserLanguage { UserId = userId, Language = "en", IsNative = true });
-    }
-
-    private async Task<T> OnServerAsync<T>(Func<RemoteDbContext, Task<T>> read)
-    {
-        using var scope = fx.Server.Services.CreateScope();
-        return await read(scope.ServiceProvider.GetRequiredService<RemoteDbContext>());
-    }
-
-    private async Task<T> LocalAsync<T>(Func<LocalDbContext, Task<T>> read)
-    {
-        await using var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
-        return await read(db);
-    }
-
-    private static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
-    {
-        var end = DateTime.UtcNow + Wait;
-        T value;
-        while (!done(value = await read()) && DateTime.UtcNow < end) await Task.Delay(250);
-        return value;
     }
 
     [Fact]
@@ -107,7 +87,7 @@ public sealed class ShareJobTests(AppFixture fx)
         page = Tap(page, "🔎");
         fx.Host.Run($"pick {AppFixture.NumberNear(page, "選擇要分享的課程", "picker")} 1");
         page = fx.WaitFor(p => p.Contains($"(InviteOnly) - {title}") && p.Contains(friend.Email), Wait, $"tap {AppFixture.NumberNear(page, "📤 Share To", "button")}");
-        var share = await Until(() => OnServerAsync(db => db.LessonShares.AsNoTracking().FirstOrDefaultAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x != null);
+        var share = await AppFixture.Until(() => fx.ServerAsync(db => db.LessonShares.AsNoTracking().FirstOrDefaultAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x != null);
         Assert.Equal(me.Id, share.OwnerUserId);
         Assert.False(share.IsToDelete);
 
@@ -116,7 +96,7 @@ public sealed class ShareJobTests(AppFixture fx)
         await LearnJapaneseAsync(friend.Id);
         fx.Host.Run("go SettingPage");
         fx.WaitFor(p => p.Contains("(MyFriendsPage)") && p.Contains(me.Email), Wait, "go ///MyFriendsPage");
-        Assert.True(await Until(() => LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x));
+        Assert.True(await AppFixture.Until(() => fx.LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x));
         fx.WaitFor(p => p.Contains("(LessonPage) //published") && p.Contains(title), Wait, "go //published");
 
         // Back as the owner: unsharing takes the lesson off the list and off the server.
@@ -124,8 +104,8 @@ public sealed class ShareJobTests(AppFixture fx)
         page = fx.WaitFor(p => p.Contains(friend.Email) && p.Contains("分享課程"), Wait, "go ///MyFriendsPage");
         page = fx.WaitFor(p => p.Contains($"(InviteOnly) - {title}"), Wait, $"tap {AppFixture.NumberNear(page, friend.Email, "button \"分享課程\"")}");
         page = fx.WaitFor(p => !p.Contains($"(InviteOnly) - {title}"), Wait, $"tap {AppFixture.NumberNear(page, $"(InviteOnly) - {title}", "button")}");
-        Assert.True((await Until(() => OnServerAsync(db => db.LessonShares.AsNoTracking().SingleAsync(x => x.ShareUid == share.ShareUid)), x => x.IsToDelete)).IsToDelete);
-        Assert.False(await LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid)));
+        Assert.True((await AppFixture.Until(() => fx.ServerAsync(db => db.LessonShares.AsNoTracking().SingleAsync(x => x.ShareUid == share.ShareUid)), x => x.IsToDelete)).IsToDelete);
+        Assert.False(await fx.LocalAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid)));
     }
 
     [Fact]
@@ -150,9 +130,9 @@ public sealed class ShareJobTests(AppFixture fx)
         page = fx.Host.Run("answer OK");
         Assert.Contains("Shared with 1 users", page);
         Assert.Contains("InviteOnly", page);
-        Assert.Equal(VisibilityLevel.InviteOnly, (await Until(() => OnServerAsync(db => db.Lessons.AsNoTracking().SingleAsync(x => x.LessonUid == lessonUid)), l => l.Visibility == VisibilityLevel.InviteOnly)).Visibility);
-        Assert.True(await Until(() => OnServerAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id && x.OwnerUserId == me.Id && !x.IsToDelete)), x => x));
-        Assert.Equal(VisibilityLevel.InviteOnly, await LocalAsync(db => db.Lessons.Where(x => x.LessonUid == lessonUid).Select(x => x.Visibility).SingleAsync()));
+        Assert.Equal(VisibilityLevel.InviteOnly, (await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.AsNoTracking().SingleAsync(x => x.LessonUid == lessonUid)), l => l.Visibility == VisibilityLevel.InviteOnly)).Visibility);
+        Assert.True(await AppFixture.Until(() => fx.ServerAsync(db => db.LessonShares.AnyAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id && x.OwnerUserId == me.Id && !x.IsToDelete)), x => x));
+        Assert.Equal(VisibilityLevel.InviteOnly, await fx.LocalAsync(db => db.Lessons.Where(x => x.LessonUid == lessonUid).Select(x => x.Visibility).SingleAsync()));
     }
 
     [Fact]
@@ -171,7 +151,7 @@ public sealed class ShareJobTests(AppFixture fx)
 
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "radio \"Private\"", "radio")}");
         Assert.Contains("radio \"Private\" (x)", page);
-        Assert.Equal(VisibilityLevel.Private, (await Until(() => OnServerAsync(db => db.Lessons.AsNoTracking().SingleAsync(x => x.LessonUid == lessonUid)), l => l.Visibility == VisibilityLevel.Private)).Visibility);
+        Assert.Equal(VisibilityLevel.Private, (await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.AsNoTracking().SingleAsync(x => x.LessonUid == lessonUid)), l => l.Visibility == VisibilityLevel.Private)).Visibility);
 
         page = fx.WaitFor(p => p.Contains("(LessonSharePage)") && p.Contains(friend.Email) && p.Contains("radio \"Private\" (x)"), Wait, $"tap {AppFixture.NumberNear(page, "分享設定", "button")}");
         Assert.Contains(title, page);

@@ -46,55 +46,11 @@ public sealed class StudyJobTests(AppFixture fx)
             }
             await db.SaveChangesAsync();
         }
-        AppSettings.AppLanguage = "zh-TW";
-        var login = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
-        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"電子郵箱\"", "entry")} {email}");
-        fx.Host.Run($"type {AppFixture.NumberNear(login, "\"密碼\"", "entry")} secret12");
-        fx.Host.Run($"tap {AppFixture.NumberNear(login, "button \"登入\"", "button")}");
-        fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
-        var languages = fx.Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while ((await languages.GetAllAsync(user.Id)).Count < 2 && DateTime.UtcNow < end) await Task.Delay(200);
-        (AppSettings.LangTarget, AppSettings.LangNative, UserSession.Instance.Balance) = ("en", "zh-TW", 0);
-
-        fx.Host.Run("go ///official");
-        // The list shows what the pull had stored when it loaded; Query loads it again.
-        var page = fx.WaitFor(p => p.Contains($"Daily English {tag}")
-            || p.Contains("button \"Query\"") && fx.Host.Run($"tap {AppFixture.NumberNear(p, "button \"Query\"", "button")}") == null, TimeSpan.FromSeconds(30));
-        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} {ItemOf(page, $"Daily English {tag}")}");
-        page = fx.WaitFor(p => p.Contains("Morning talk"), TimeSpan.FromSeconds(20));
-        fx.Host.Run($"tap {TapOf(page, "Morning talk")}");
+        await fx.OpenOfficialCourseAsync(user.Id, email, $"Daily English {tag}");
+        var page = fx.WaitFor(p => p.Contains("Morning talk"), TimeSpan.FromSeconds(20));
+        fx.Host.Run($"tap {AppFixture.TapOf(page, "Morning talk")}");
         page = fx.WaitFor(p => p.Contains("(LessonItemPage)") && p.Contains("我很好，謝謝。") && !p.Contains("背景下載"), TimeSpan.FromSeconds(30));
         return (course, page);
-    }
-
-    /// <summary>The position in its list of the entry showing <paramref name="text"/>.</summary>
-    private static int ItemOf(string page, string text)
-    {
-        var lines = page.Split('\n');
-        var at = Array.FindIndex(lines, l => l.Trim() == text);
-        var entry = lines.Take(at).Last(l => System.Text.RegularExpressions.Regex.IsMatch(l.Trim(), @"^\d+\.$"));
-        return int.Parse(entry.Trim().TrimEnd('.'));
-    }
-
-    /// <summary>The tap area just above the entry showing <paramref name="text"/>.</summary>
-    private static string TapOf(string page, string text)
-    {
-        var lines = page.Split('\n');
-        var tap = lines.Take(Array.FindIndex(lines, l => l.Trim() == text)).Last(l => l.Contains("] tap"));
-        return tap.Trim()[1..tap.Trim().IndexOf(']')];
-    }
-
-    private async Task<List<AiUsageLog>> UsageAsync(string userId)
-    {
-        using var scope = fx.Server.Services.CreateScope();
-        return await scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).ToListAsync();
-    }
-
-    private static string Button(string page, string text, int nth = 0)
-    {
-        var line = page.Split('\n').Where(l => l.Contains($"button \"{text}\"")).ElementAt(nth).Trim();
-        return line[1..line.IndexOf(']')];
     }
 
     [Fact]
@@ -105,14 +61,14 @@ public sealed class StudyJobTests(AppFixture fx)
         Assert.Contains("早安，你好嗎？", page);   // the lesson's own translation, pulled with it
 
         // One line, then the whole lesson, through the server's speech (charged).
-        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊")}");
         fx.WaitFor(p => !p.Contains("(disabled)"), TimeSpan.FromSeconds(20));
-        page = fx.Host.Run($"tap {Button(page, "▶️")}");
+        page = fx.Host.Run($"tap {AppFixture.Button(page, "▶️")}");
         Assert.Contains("button \"⏹️\"", page);
         fx.WaitFor(p => p.Contains("button \"▶️\""), TimeSpan.FromSeconds(30));
         // Play-all speaks each translation too (母語 on); the first line's audio is kept from before.
         Assert.Equal(new[] { "Good morning, how are you?", "早安，你好嗎？", "I am fine, thank you.", "我很好，謝謝。" }.Select(t => t.Length),
-            (await UsageAsync(course.UserId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
+            (await fx.UsageAsync(course.UserId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
 
         // ⬆ on the first lesson stays; ⬇ opens the next, ⬆ comes back.
         page = fx.Host.Run("show");
@@ -128,7 +84,7 @@ public sealed class StudyJobTests(AppFixture fx)
         var entries = page.Split('\n').Where(l => l.Contains("] entry")).Select(l => l.Trim()[1..l.Trim().IndexOf(']')]).ToList();
         fx.Host.Run($"type {entries[1]} Good morning,／how are you doing?");
         page = fx.Host.Run($"type {entries[2]} 早安，最近好嗎？");
-        page = fx.Host.Run($"tap {Button(page, "💾", 1)}");   // the line's save (the first 💾 saves the lesson's audio)
+        page = fx.Host.Run($"tap {AppFixture.Button(page, "💾", 1)}");   // the line's save (the first 💾 saves the lesson's audio)
         fx.Host.Run($"toggle {AppFixture.NumberNear(page, "✎", "switch")}");
         page = fx.WaitFor(p => p.Contains("how are you doing?") && p.Contains("早安，最近好嗎？"), TimeSpan.FromSeconds(20));
 
@@ -155,9 +111,9 @@ public sealed class StudyJobTests(AppFixture fx)
 
         // By chunk: each chunk of the line is spoken on its own, faster.
         page = fx.Host.Run("show");
-        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊")}");
         fx.WaitFor(p => !p.Contains("(disabled)"), TimeSpan.FromSeconds(20));
-        Assert.Equal(new[] { "Good morning,".Length, "how are you?".Length }, (await UsageAsync(course.UserId)).Select(x => x.CharCount));
+        Assert.Equal(new[] { "Good morning,".Length, "how are you?".Length }, (await fx.UsageAsync(course.UserId)).Select(x => x.CharCount));
         Assert.Equal((150, true), (AppSettings.Speed, AppSettings.ByChunk));
         popup = fx.WaitFor(p => p.Contains("(PopupPage)"), TimeSpan.FromSeconds(10), $"tap {AppFixture.NumberNear(page, "toolbar \"⚙️\"", "toolbar")}");
         fx.Host.Run("back");
@@ -168,19 +124,19 @@ public sealed class StudyJobTests(AppFixture fx)
     public async Task The_lesson_is_spoken_by_the_server_into_one_mp3_that_lands_in_the_audio_library()
     {
         var (course, page) = await OpenLessonAsync();
-        fx.Host.Run($"tap {Button(page, "💾")}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "💾")}");
         fx.WaitFor(p => p.Contains("請於系統通知完成後才可關閉頁面"), TimeSpan.FromSeconds(10));
         var save = fx.WaitFor(p => p.Contains("(SaveAudioPage)"), TimeSpan.FromSeconds(10), "answer OK");
 
         // No name yet: refused.
-        fx.Host.Run($"tap {Button(save, "儲存")}");
+        fx.Host.Run($"tap {AppFixture.Button(save, "儲存")}");
         fx.WaitFor(p => p.Contains("請先輸入名稱"), TimeSpan.FromSeconds(10));
         fx.Host.Run("answer OK");
         fx.Host.Run($"type {AppFixture.NumberNear(save, "輸入播放清單名稱", "entry")} Lessons");
-        save = fx.Host.Run($"tap {Button(save, "新增")}");
+        save = fx.Host.Run($"tap {AppFixture.Button(save, "新增")}");
         fx.Host.Run($"item {AppFixture.NumberNear(save, "選擇播放清單", "list")} 1");
         fx.Host.Run($"type {AppFixture.NumberNear(save, "\"Lesson1\"", "entry")} Morning");
-        fx.Host.Run($"tap {Button(save, "儲存")}");
+        fx.Host.Run($"tap {AppFixture.Button(save, "儲存")}");
         fx.WaitFor(p => p.Contains("存檔完成"), TimeSpan.FromSeconds(30));
         fx.Host.Run("answer OK");
 
@@ -188,7 +144,7 @@ public sealed class StudyJobTests(AppFixture fx)
         var item = await scope.ServiceProvider.GetRequiredService<LocalDbContext>().AudioFiles.SingleAsync(x => x.Name == "Morning");
         var bytes = await File.ReadAllBytesAsync(Path.Combine(fx.DataDir, "appdata", "AudioFiles", item.FilePath));
         Assert.True(bytes.Length > 2000 && bytes[0] == 0xFF && (bytes[1] & 0xE0) == 0xE0, "no MP3");
-        Assert.Equal(("Tts", "azure"), (await UsageAsync(course.UserId)).Select(x => (x.Feature, x.Provider)).Single());
+        Assert.Equal(("Tts", "azure"), (await fx.UsageAsync(course.UserId)).Select(x => (x.Feature, x.Provider)).Single());
     }
 
     [Fact]
@@ -199,12 +155,12 @@ public sealed class StudyJobTests(AppFixture fx)
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"🔊\"", "toolbar")}");
         var box = page.Split('\n').First(l => l.Contains("] entry")).Trim();
         fx.Host.Run($"type {box[1..box.IndexOf(']')]} Nice to meet you {course.First}");
-        fx.Host.Run($"tap {Button(page, "🔊")}");
+        fx.Host.Run($"tap {AppFixture.Button(page, "🔊")}");
 
         page = fx.WaitFor(p => p.Contains("點數不足"), TimeSpan.FromSeconds(20));
         Assert.Contains("沒有點數可以使用", page);
         fx.Host.Run("answer Ok");
         fx.WaitFor(p => p.Contains(" //mylibrary"), TimeSpan.FromSeconds(20));
-        Assert.Empty(await UsageAsync(course.UserId));
+        Assert.Empty(await fx.UsageAsync(course.UserId));
     }
 }
