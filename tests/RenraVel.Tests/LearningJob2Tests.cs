@@ -63,42 +63,40 @@ public sealed class LearningJob2Tests(AppFixture fx)
         Assert.Equal(3, ServerItems(userId).Count(x => x.LBUid != favUid && !x.IsArchived));
     }
 
-    [Fact(Skip = "Timing-sensitive in a full run (failed once at the move step); passes alone, to be made steady")]
+    [Fact]
     public async Task Book_items_are_played_moved_to_another_book_and_archived_here_and_on_the_server()
     {
         var (userId, lbUid, favUid, items, page) = await TwoBooksAsync();
-        using (var scope = fx.Server.Services.CreateScope())
-        {
-            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
-            db.UserCredits.Add(new UserCredit { UserId = userId, CurrentCredits = 500 });
-            await db.SaveChangesAsync();
-        }
+        Credits(userId);
         // Play all speaks each item and its translation through the server (charged, unless an
         // earlier test left that audio in the cache) and stops after the last one.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"▶️\"", "button")}");
         Assert.Contains("button \"⏸️\"", page);
-        Page("LearningItemPage", p => p.Contains("button \"▶️\"") && p.Contains("button \"Lesson Greetings\""));
+        page = Page("LearningItemPage", p => p.Contains("button \"▶️\"") && p.Contains("button \"Lesson Greetings\""));
         using (var scope = fx.Server.Services.CreateScope())
             Assert.Subset(new[] { "おはよう", "good morning", "ありがとう", "thank you", "水を飲みます", "I drink water" }.Select(t => t.Length).ToHashSet(),
                 scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).ToHashSet());
 
-        // The first item goes to Favourites and out of this book; the second is archived.
-        var first = int.Parse(AppFixture.NumberNear(page, "] list", "menu"));
-        fx.Host.Run($"menu {first} 1");
+        // The first item listed (least recently changed first) goes to Favourites and out of this
+        // book; the second is archived.
+        string[] texts = ["おはよう", "ありがとう", "水を飲みます"];
+        var listed = texts.OrderBy(t => page.IndexOf(t, page.IndexOf("] list"))).ToList();
+        fx.Host.Run($"menu {AppFixture.TapOf(page, listed[0], "menu")} 1");
         page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
-        fx.Host.Run($"menu {first} 2");
-        fx.Host.Run($"menu {first + 1} 2");
-        page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]") && p.Contains("menu [♡ Favourites | ♡ Greetings]"));
+        fx.Host.Run($"menu {AppFixture.TapOf(page, listed[0], "menu")} 2");
+        page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]"));
+        fx.Host.Run($"menu {AppFixture.TapOf(page, listed[1], "menu")} 2");
+        Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]") && p.Contains("menu [♡ Favourites | ♡ Greetings]"));
         Assert.True(Eventually(() => ServerItems(userId).Count(x => x.LBUid == lbUid && x.IsArchived) == 2));
         var server = ServerItems(userId);
-        Assert.Equal(items[0].SourceId, server.Single(x => x.LBUid == favUid && !x.IsArchived).SourceId);
-        Assert.Equal(items[2].SourceId, server.Single(x => x.LBUid == lbUid && !x.IsArchived).SourceId);
+        Assert.Equal(items[Array.IndexOf(texts, listed[0])].SourceId, server.Single(x => x.LBUid == favUid && !x.IsArchived).SourceId);
+        Assert.Equal(items[Array.IndexOf(texts, listed[2])].SourceId, server.Single(x => x.LBUid == lbUid && !x.IsArchived).SourceId);
 
-        // Favourites shows the moved item; Greetings keeps only the third.
+        // Favourites shows the moved item.
         fx.WaitFor(p => p.Contains("(LogViewerPage)"), TimeSpan.FromSeconds(20), "go LogViewerPage");
         AppSettings.CurrentLearningBookUid = favUid;
         page = Page("LearningItemPage", p => p.Contains("   Favourites") && p.Contains("list (1 items)"), "go //LearningItemPage");
-        Assert.Contains("おはよう", page);
+        Assert.Contains(listed[0], page);
     }
 
     private void Credits(string userId)
@@ -109,10 +107,12 @@ public sealed class LearningJob2Tests(AppFixture fx)
         db.SaveChanges();
     }
 
-    [Fact(Skip = "Timing-sensitive in a full run (the settings panel's pickers load after the page settles); passes alone, to be made steady")]
+    [Fact]
     public async Task Flashcards_of_a_book_advance_by_themselves_with_the_chosen_masks_order_and_audio()
     {
-        var (userId, lbUid, _, items, page) = await TwoBooksAsync();
+        // The flashcard view model lives as long as the app: here it is made before this learner signs in.
+        fx.Get<RenraVel.ViewModels.FlashcardViewModel>();
+        var (userId, lbUid, _, _, page) = await TwoBooksAsync();
         Credits(userId);
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Flashcard\"", "button")}");
         page = Page("FlashcardPage", p => p.Contains("/\n     2"));
@@ -128,6 +128,9 @@ public sealed class LearningJob2Tests(AppFixture fx)
         page = Page("FlashcardPage", p => !p.Contains("Card Order"));
         // All item kinds (this closes the panel), then start.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"全部\"", "button")}");
+        List<string> newestFirst;
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            newestFirst = db.LearningItems.Where(x => x.LBUid == lbUid).OrderByDescending(x => x.UpdatedAt).Select(x => x.LearningItemUid).ToList();
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
         Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"));
         // They advance by themselves; after the last the settings panel opens again.
@@ -137,7 +140,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
         // Each card is kept in the history, newest item first, and its word spoken by the server
         // (charged unless already cached).
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
-            Assert.Equal(items.Select(x => x.LearningItemUid).Reverse(),
+            Assert.Equal(newestFirst,
                 db.FlashcardHistories.Where(x => x.UserId == userId).OrderBy(x => x.CreatedAt).Select(x => x.SourceId));
         using var scope = fx.Server.Services.CreateScope();
         Assert.Subset(new HashSet<int> { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
@@ -160,12 +163,15 @@ public sealed class LearningJob2Tests(AppFixture fx)
         return page;
     }
 
-    [Fact]
-    public async Task A_review_run_goes_on_from_the_flashcards_to_a_vocabulary_quiz_that_records_each_answer()
+    /// <summary>
+    /// A learner with credits whose book "Greetings" holds a lesson's items (and <paramref name="more"/>),
+    /// one new card a round: a review run is started from the book and its card graded Good.
+    /// </summary>
+    private async Task<string> ReviewOneCardAsync(params (string, string, LessonItemType)[] more)
     {
         var user = await _books.LearnerAsync();
         Credits(user.Id);
-        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id, "Greetings", ("水", "water", LessonItemType.Word));
+        var (lbUid, _, _) = await _books.BookWithItemsAsync(user.Id, "Greetings", more);
         var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
         var setting = (await settings.GetAsync(user.Id)).Item1;
         setting.MaxNewCardsPerRound = 1;
@@ -177,12 +183,19 @@ public sealed class LearningJob2Tests(AppFixture fx)
         Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
         page = Within(() => Now("show"), p => p.Contains("button \"Back\""));
         Now($"tap {int.Parse(AppFixture.NumberNear(page, "button \"コピー\"", "button")) + 3}");
+        return user.Id;
+    }
+
+    [Fact]
+    public async Task A_review_run_goes_on_from_the_flashcards_to_a_vocabulary_quiz_that_records_each_answer()
+    {
+        var userId = await ReviewOneCardAsync(("水", "water", LessonItemType.Word));
 
         // The quiz on the book's four items: the first answered wrongly, the others rightly.
-        page = Within(() => Now("show"), p => p.Contains("(QuizPage)") && p.Contains("Q 1 / 4") && p.Contains("Vocab Review"));
+        var page = Within(() => Now("show"), p => p.Contains("(QuizPage)") && p.Contains("Q 1 / 4") && p.Contains("Vocab Review"));
         string session;
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
-            session = db.QuizSessions.Where(x => x.UserId == user.Id).Single().SessionUid;
+            session = db.QuizSessions.Where(x => x.UserId == userId).Single().SessionUid;
         var questions = await fx.Get<RenraVel.Services.IQuizService>().GetSessionQuestionsAsync(session);
         foreach (var (i, q) in questions.Index())
         {
@@ -203,35 +216,22 @@ public sealed class LearningJob2Tests(AppFixture fx)
             var uids = questions.Select(q => q.QuestionUid).ToList();
             Assert.Equal(new[] { false, true, true, true }, db.QuizAttempts.Where(a => uids.Contains(a.QuestionUid)).OrderBy(a => a.CreatedAt).Select(a => a.IsCorrect));
             // Each answer also schedules its item.
-            Assert.Equal(FsrsGrade.Again, db.SrsStates.Single(s => s.UserId == user.Id && s.SourceId == questions[0].SourceId && s.SourceTable == "LearningItem").LastGrade);
+            Assert.Equal(FsrsGrade.Again, db.SrsStates.Single(s => s.UserId == userId && s.SourceId == questions[0].SourceId && s.SourceTable == "LearningItem").LastGrade);
         }
     }
 
     [Fact]
     public async Task The_srs_calendar_of_a_book_shows_the_day_a_graded_card_is_due_and_pages_by_month_and_year()
     {
-        var user = await _books.LearnerAsync();
-        Credits(user.Id);
-        var (lbUid, _, items) = await _books.BookWithItemsAsync(user.Id);
-        var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
-        var setting = (await settings.GetAsync(user.Id)).Item1;
-        setting.MaxNewCardsPerRound = 1;
-        await settings.UpsertAsync(setting);
-        AppSettings.CurrentLearningBookUid = lbUid;
         // One card graded Good in a review run (three items give no vocabulary quiz).
-        var page = Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
-        Now($"tap {AppFixture.NumberNear(page, "button \"Quiz\"", "button")}");
-        page = Within(() => Now("show"), p => p.Contains("(FlashcardQuizPage)") && p.Contains("Card 1 / 1"));
-        Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
-        page = Within(() => Now("show"), p => p.Contains("button \"Back\""));
-        Now($"tap {int.Parse(AppFixture.NumberNear(page, "button \"コピー\"", "button")) + 3}");
+        var userId = await ReviewOneCardAsync();
         Within(() => Now("show"), p => p.Contains("All done 🎉"));
         Now("answer OK");
-        page = Within(() => Now("show"), p => p.Contains("(LearningItemPage)"));
+        var page = Within(() => Now("show"), p => p.Contains("(LearningItemPage)"));
 
         SrsState state;
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
-            state = db.SrsStates.Single(x => x.UserId == user.Id);
+            state = db.SrsStates.Single(x => x.UserId == userId);
         // A day's cell: its number, then the total, the reviewed and the due counts ("(n)target;native;audio").
         static string Cell(string cal, DateTime day)
         {

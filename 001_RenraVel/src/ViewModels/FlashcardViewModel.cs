@@ -31,7 +31,7 @@ public partial class FlashcardViewModel : ObservableObject
 {
     private readonly IAnalyticsService _analytics;
     private readonly ISrsStateLocalService _srsService;
-    private readonly string _userId;
+    private string _userId;
 	private readonly IWordSegmenter _segmenter;
     private readonly ILexemeGradeApiClient _lexemeGradeApi;
 
@@ -166,6 +166,12 @@ public partial class FlashcardViewModel : ObservableObject
 
     public async Task ResetSource(FlashcardSourceType sourceType,string lbUid)
     {
+        // The view model lives as long as the app: the books are the signed-in user's, as they are now.
+        _userId = UserSession.Instance.UserId;
+        var books = await _learningBookService.GetListAsync(_userId, AppSettings.LangTarget);
+        LearningBooks.Clear();
+        foreach (var bk in books)
+            LearningBooks.Add(bk);
         SelectedSource = Constants.FlashcarSourceOptions.FirstOrDefault(fs => fs.Value == (int)sourceType);
         SelectedBook = LearningBooks.FirstOrDefault(b => b.LBUid == lbUid);
     }
