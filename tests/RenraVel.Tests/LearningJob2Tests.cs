@@ -46,7 +46,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
     {
         var (userId, _, favUid, items, page) = await TwoBooksAsync();
         // The lesson button names the lesson of the selected item and opens it.
-        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 3");
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} {AppFixture.ItemOf(page, "水を飲みます")}");
         page = Page("LearningItemPage", p => p.Contains("button \"Lesson Greetings\""));
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Lesson Greetings\"", "button")}");
         page = Page("LessonItemPage", p => p.Contains("水を飲みます") && p.Contains("menu [♡ Favourites | ♥ Greetings]"));
