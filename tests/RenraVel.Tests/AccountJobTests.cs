@@ -17,8 +17,6 @@ public sealed class AccountJobTests(AppFixture fx)
     }
 
     private string Type(string page, string field, string text) => fx.Host.Run($"type {AppFixture.NumberNear(page, field, "entry")} {text}");
-    private string Tap(string page, string label) => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, "button")}");
-
     [Fact]
     public async Task The_guest_registers_with_email_and_password_and_confirms_the_mailed_code()
     {
@@ -27,11 +25,11 @@ public sealed class AccountJobTests(AppFixture fx)
         Type(page, "\"電子郵箱\"", email);
         Type(page, "\"密碼\"", "secret12");
         Type(page, "\"確認密碼\"", "secret12");
-        Tap(page, "button \"註冊\"");
+        fx.Tap(page, "button \"註冊\"");
 
         page = fx.WaitFor(p => p.Contains("(EmailVerifyPage)") && p.Contains(email), TimeSpan.FromSeconds(20));
         Type(page, "輸入 6 碼註冊驗證碼", fx.CodeFor(email));
-        Tap(page, "送出註冊驗證碼");
+        fx.Tap(page, "送出註冊驗證碼");
         fx.WaitFor(p => p.Contains("驗證成功"), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
 
@@ -50,13 +48,13 @@ public sealed class AccountJobTests(AppFixture fx)
         var page = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
         Type(page, "\"電子郵箱\"", email);
         Type(page, "\"密碼\"", "wrong-one");
-        Tap(page, "button \"登入\"");
+        fx.Tap(page, "button \"登入\"");
         fx.WaitFor(p => p.Contains("Invalid e-mail or password."), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
 
         page = fx.Host.Run("show");
         Type(page, "\"密碼\"", "secret12");
-        Tap(page, "button \"登入\"");
+        fx.Tap(page, "button \"登入\"");
 
         fx.WaitFor(p => !p.Contains("(LoginPage)"), TimeSpan.FromSeconds(30));
         Assert.Equal((user.Id, email), (UserSession.Instance.UserId, UserSession.Instance.Email));
@@ -69,12 +67,12 @@ public sealed class AccountJobTests(AppFixture fx)
         await fx.AccountAsync(email, "secret12");
         var page = fx.WaitFor(p => p.Contains("(ForgetPasswordPage)"), TimeSpan.FromSeconds(20), "go ForgetPasswordPage");
         Type(page, "Email", email);
-        page = Tap(page, "寄送驗證碼");
+        page = fx.Tap(page, "寄送驗證碼");
         page = fx.WaitFor(p => p.Contains("已寄出驗證碼"), TimeSpan.FromSeconds(20));
         Type(page, "驗證碼", fx.CodeFor(email));
         Type(page, "新的密碼", "another34");
         page = Type(page, "確認密碼", "another34");
-        Tap(page, "重設密碼");
+        fx.Tap(page, "重設密碼");
 
         fx.WaitFor(p => !p.Contains("(ForgetPasswordPage)"), TimeSpan.FromSeconds(20));
         Assert.True(await PasswordIsAsync(email, "another34"));
@@ -92,13 +90,13 @@ public sealed class AccountJobTests(AppFixture fx)
         Type(page, "目前密碼", "not-mine");
         Type(page, "新密碼", "changed56");
         page = Type(page, "確認新密碼", "changed56");
-        Tap(page, "button \"變更密碼\"");
+        fx.Tap(page, "button \"變更密碼\"");
         fx.WaitFor(p => p.Contains("! alert"), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
         Assert.True(await PasswordIsAsync(email, "secret12"));
 
         page = Type(fx.Host.Run("show"), "目前密碼", "secret12");
-        Tap(page, "button \"變更密碼\"");
+        fx.Tap(page, "button \"變更密碼\"");
         fx.WaitFor(p => p.Contains("! alert"), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
 
@@ -164,7 +162,7 @@ public sealed class AccountJobTests(AppFixture fx)
     public async Task Signing_up_with_google_goes_through_the_sign_in_stand_in_and_stores_the_session()
     {
         var page = fx.WaitFor(p => p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(20), "go RegisterPage");
-        Tap(page, "以 Google 註冊");
+        fx.Tap(page, "以 Google 註冊");
 
         var email = AppFixture.NewEmail();
         await ChooseGoogleAccountAsync("signup", email);
@@ -207,7 +205,7 @@ public sealed class AccountJobTests(AppFixture fx)
         }
 
         var page = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
-        Tap(page, "以 Google 登入");
+        fx.Tap(page, "以 Google 登入");
         await ChooseGoogleAccountAsync("login", email);
 
         fx.WaitFor(p => !p.Contains("(LoginPage)"), TimeSpan.FromSeconds(30));

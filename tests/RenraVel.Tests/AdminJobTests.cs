@@ -10,8 +10,6 @@ namespace RenraVel.Tests;
 [Collection("app")]
 public sealed class AdminJobTests(AppFixture fx)
 {
-    private string Tap(string page, string label) => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, "button")}");
-
     [Fact]
     public async Task The_admin_finds_a_member_adjusts_points_and_toggles_a_role()
     {
@@ -27,11 +25,11 @@ public sealed class AdminJobTests(AppFixture fx)
 
         fx.Host.Run($"type {AppFixture.NumberNear(page, "±點數", "entry")} abc");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "理由", "entry")} welcome bonus");
-        Tap(page, "\"調整\"");
+        fx.Tap(page, "\"調整\"");
         fx.WaitFor(p => p.Contains("請輸入非 0 的整數點數。"), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "±點數", "entry")} 300");
-        Tap(page, "\"調整\"");
+        fx.Tap(page, "\"調整\"");
         page = fx.WaitFor(p => p.Contains("點數已調整。"), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
         page = fx.WaitFor(p => p.Contains("welcome bonus"), TimeSpan.FromSeconds(20));

@@ -79,6 +79,13 @@ public sealed class AppFixture : IAsyncLifetime
         return page;
     }
 
+    /// <summary>The page after the app moved by itself to <paramref name="route"/>.</summary>
+    public string Page(string route, Func<string, bool> more = null, string first = null)
+        => WaitFor(p => p.Contains($"({route})") && (more == null || more(p)), TimeSpan.FromSeconds(20), first);
+
+    /// <summary>Taps the element of <paramref name="kind"/> after <paramref name="label"/>; returns the page.</summary>
+    public string Tap(string page, string label, string kind = "button") => Host.Run($"tap {NumberNear(page, label, kind)}");
+
     /// <summary>The number the page gives the element on the line after <paramref name="label"/> (or on its line).</summary>
     public static string NumberNear(string page, string label, string kind)
     {

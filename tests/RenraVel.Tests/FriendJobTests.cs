@@ -10,8 +10,6 @@ namespace RenraVel.Tests;
 [Collection("app")]
 public sealed class FriendJobTests(AppFixture fx)
 {
-    private string Tap(string page, string label) => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, "button")}");
-
     [Fact]
     public async Task A_request_accepted_by_the_other_account_makes_a_friend_who_can_be_blocked_and_unblocked()
     {
@@ -20,12 +18,12 @@ public sealed class FriendJobTests(AppFixture fx)
 
         var page = fx.WaitFor(p => p.Contains("(MyFriendsPage)"), TimeSpan.FromSeconds(20), "go ///MyFriendsPage");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "User Id", "entry")} {me.Id}");
-        Tap(page, "送出邀請");
+        fx.Tap(page, "送出邀請");
         fx.WaitFor(p => p.Contains("不能加自己為好友!"), TimeSpan.FromSeconds(20));
         fx.Host.Run("answer OK");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "User Id", "entry")} {other.Id}");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "備註", "entry")} hello");
-        Tap(page, "送出邀請");
+        fx.Tap(page, "送出邀請");
         page = fx.WaitFor(p => p.Contains(other.Email) && p.Contains("取消"), TimeSpan.FromSeconds(20));
 
         // The other account accepts on its own device (its calls to the server).

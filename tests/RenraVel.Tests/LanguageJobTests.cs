@@ -10,8 +10,6 @@ namespace RenraVel.Tests;
 [Collection("app")]
 public sealed class LanguageJobTests(AppFixture fx)
 {
-    private string TapAfter(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
-
     [Fact]
     public async Task A_new_user_picks_the_app_language_a_language_to_learn_and_a_translation_language()
     {
@@ -19,19 +17,19 @@ public sealed class LanguageJobTests(AppFixture fx)
         AppSettings.AppLanguage = "zh-TW";
 
         var page = fx.WaitFor(p => p.Contains("(AppLanguageListPage)") && p.Contains("(2 items)"), TimeSpan.FromSeconds(20), "go AppLanguageListPage");
-        TapAfter(page, "英文");
+        fx.Tap(page, "英文");
 
         // The lists are now named in the chosen language.
         page = fx.WaitFor(p => p.Contains("(TargetLanguageListPage)") && p.Contains("Korean"), TimeSpan.FromSeconds(20));
         Assert.Equal("en", AppSettings.AppLanguage);
-        TapAfter(page, "Korean");
+        fx.Tap(page, "Korean");
         page = fx.WaitFor(p => p.Contains("list (1 items)"), TimeSpan.FromSeconds(20));
-        TapAfter(page, "Korean");   // in "my languages" now: choose it
+        fx.Tap(page, "Korean");   // in "my languages" now: choose it
 
         page = fx.WaitFor(p => p.Contains("(NativeLanguageListPage)") && p.Contains("English"), TimeSpan.FromSeconds(20));
-        TapAfter(page, "English");
+        fx.Tap(page, "English");
         page = fx.WaitFor(p => p.Contains("list (1 items)"), TimeSpan.FromSeconds(20));
-        TapAfter(page, "English");
+        fx.Tap(page, "English");
 
         fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(20));
         Assert.Equal("ko", AppSettings.LangTarget);
@@ -65,7 +63,7 @@ public sealed class LanguageJobTests(AppFixture fx)
         var page = fx.WaitFor(p => p.Contains("(LoginPage)"), TimeSpan.FromSeconds(20), "go LoginPage");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "\"電子郵箱\"", "entry")} {email}");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "\"密碼\"", "entry")} secret12");
-        TapAfter(page, "button \"登入\"");
+        fx.Tap(page, "button \"登入\"");
         fx.WaitFor(p => p.Contains("(LessonPage)"), TimeSpan.FromSeconds(30));
 
         var repo = fx.Get<Zalrator.Domain.Interfaces.IUserLanguageRepository>();

@@ -13,9 +13,6 @@ public sealed class LearningJob2Tests(AppFixture fx)
 {
     private readonly LearningJobTests _books = new(fx);
 
-    private string Page(string route, Func<string, bool> more = null, string first = null)
-        => fx.WaitFor(p => p.Contains($"({route})") && (more == null || more(p)), TimeSpan.FromSeconds(20), first);
-
     private List<LearningItem> ServerItems(string userId)
     {
         using var scope = fx.Server.Services.CreateScope();
@@ -38,7 +35,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
         await books.AddBookAsync(user.Id, "ja", "Favourites");
         var favUid = (await books.GetListAsync(user.Id, "ja")).Single(b => b.Title == "Favourites").LBUid;
         AppSettings.CurrentLearningBookUid = lbUid;
-        return (user.Id, lbUid, favUid, items, Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage"));
+        return (user.Id, lbUid, favUid, items, fx.Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage"));
     }
 
     [Fact]
@@ -47,18 +44,18 @@ public sealed class LearningJob2Tests(AppFixture fx)
         var (userId, _, favUid, items, page) = await TwoBooksAsync();
         // The lesson button names the lesson of the selected item and opens it.
         fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} {AppFixture.ItemOf(page, "水を飲みます")}");
-        page = Page("LearningItemPage", p => p.Contains("button \"Lesson Greetings\""));
+        page = fx.Page("LearningItemPage", p => p.Contains("button \"Lesson Greetings\""));
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Lesson Greetings\"", "button")}");
-        page = Page("LessonItemPage", p => p.Contains("水を飲みます") && p.Contains("menu [♡ Favourites | ♥ Greetings]"));
+        page = fx.Page("LessonItemPage", p => p.Contains("水を飲みます") && p.Contains("menu [♡ Favourites | ♥ Greetings]"));
 
         fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [♡ Favourites", "menu")} 1");
-        page = Page("LessonItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
+        page = fx.Page("LessonItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
         var sentence = items[2].SourceId;
         Assert.True(Eventually(() => ServerItems(userId).Any(x => x.LBUid == favUid && x.SourceId == sentence && !x.IsArchived)));
 
         // Removing it archives it in that book, here and on the server.
         fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [♥ Favourites", "menu")} 1");
-        Page("LessonItemPage", p => p.Contains("menu [♡ Favourites | ♥ Greetings]"));
+        fx.Page("LessonItemPage", p => p.Contains("menu [♡ Favourites | ♥ Greetings]"));
         Assert.True(Eventually(() => ServerItems(userId).Single(x => x.LBUid == favUid).IsArchived));
         Assert.Equal(3, ServerItems(userId).Count(x => x.LBUid != favUid && !x.IsArchived));
     }
@@ -72,7 +69,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
         // earlier test left that audio in the cache) and stops after the last one.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"▶️\"", "button")}");
         Assert.Contains("button \"⏸️\"", page);
-        page = Page("LearningItemPage", p => p.Contains("button \"▶️\"") && p.Contains("button \"Lesson Greetings\""));
+        page = fx.Page("LearningItemPage", p => p.Contains("button \"▶️\"") && p.Contains("button \"Lesson Greetings\""));
         using (var scope = fx.Server.Services.CreateScope())
             Assert.Subset(new[] { "おはよう", "good morning", "ありがとう", "thank you", "水を飲みます", "I drink water" }.Select(t => t.Length).ToHashSet(),
                 scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs.Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).ToHashSet());
@@ -82,11 +79,11 @@ public sealed class LearningJob2Tests(AppFixture fx)
         string[] texts = ["おはよう", "ありがとう", "水を飲みます"];
         var listed = texts.OrderBy(t => page.IndexOf(t, page.IndexOf("] list"))).ToList();
         fx.Host.Run($"menu {AppFixture.TapOf(page, listed[0], "menu")} 1");
-        page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
+        page = fx.Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♥ Greetings]"));
         fx.Host.Run($"menu {AppFixture.TapOf(page, listed[0], "menu")} 2");
-        page = Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]"));
+        page = fx.Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]"));
         fx.Host.Run($"menu {AppFixture.TapOf(page, listed[1], "menu")} 2");
-        Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]") && p.Contains("menu [♡ Favourites | ♡ Greetings]"));
+        fx.Page("LearningItemPage", p => p.Contains("menu [♥ Favourites | ♡ Greetings]") && p.Contains("menu [♡ Favourites | ♡ Greetings]"));
         Assert.True(Eventually(() => ServerItems(userId).Count(x => x.LBUid == lbUid && x.IsArchived) == 2));
         var server = ServerItems(userId);
         Assert.Equal(items[Array.IndexOf(texts, listed[0])].SourceId, server.Single(x => x.LBUid == favUid && !x.IsArchived).SourceId);
@@ -95,7 +92,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
         // Favourites shows the moved item.
         fx.WaitFor(p => p.Contains("(LogViewerPage)"), TimeSpan.FromSeconds(20), "go LogViewerPage");
         AppSettings.CurrentLearningBookUid = favUid;
-        page = Page("LearningItemPage", p => p.Contains("   Favourites") && p.Contains("list (1 items)"), "go //LearningItemPage");
+        page = fx.Page("LearningItemPage", p => p.Contains("   Favourites") && p.Contains("list (1 items)"), "go //LearningItemPage");
         Assert.Contains(listed[0], page);
     }
 
@@ -115,26 +112,26 @@ public sealed class LearningJob2Tests(AppFixture fx)
         var (userId, lbUid, _, _, page) = await TwoBooksAsync();
         Credits(userId);
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Flashcard\"", "button")}");
-        page = Page("FlashcardPage", p => p.Contains("/\n     2"));
+        page = fx.Page("FlashcardPage", p => p.Contains("/\n     2"));
         // The ⚙️ button opens the settings panel.
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"⚙️\"", "button")}");
-        page = Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("picker \"\": Greetings"));
+        page = fx.Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("picker \"\": Greetings"));
         // All item kinds, one second for prompt and answer, audio as the prompt, newest first.
         fx.Host.Run($"pick {AppFixture.NumberNear(page, "Seconds", "picker")} 1");
         fx.Host.Run($"pick {int.Parse(AppFixture.NumberNear(page, "Seconds", "picker")) + 1} 1");
         fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Audio", "checkbox")}");
         // A new order reloads the cards (and closes the panel).
         fx.Host.Run($"pick {AppFixture.NumberNear(page, "Card Order", "picker")} Time(New to Old)");
-        page = Page("FlashcardPage", p => !p.Contains("Card Order"));
+        page = fx.Page("FlashcardPage", p => !p.Contains("Card Order"));
         // All item kinds (this closes the panel), then start.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"全部\"", "button")}");
         List<string> newestFirst;
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
             newestFirst = db.LearningItems.Where(x => x.LBUid == lbUid).OrderByDescending(x => x.UpdatedAt).Select(x => x.LearningItemUid).ToList();
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
-        Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"));
+        fx.Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"));
         // They advance by themselves; after the last the settings panel opens again.
-        Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("     3\n     /\n     3"));
+        fx.Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("     3\n     /\n     3"));
         Assert.Equal(((int)(FlashcardElement.Audio | FlashcardElement.Target), (int)FlashcardElement.Native, 1, 1),
             (AppSettings.PromptMask, AppSettings.AnswerMask, AppSettings.PromptSeconds, AppSettings.AnswerSeconds));
         // Each card is kept in the history, newest item first, and its word spoken by the server
@@ -177,7 +174,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
         setting.MaxNewCardsPerRound = 1;
         await settings.UpsertAsync(setting);
         AppSettings.CurrentLearningBookUid = lbUid;
-        var page = Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
+        var page = fx.Page("LearningItemPage", p => p.Contains("水を飲みます"), "go //LearningItemPage");
         Now($"tap {AppFixture.NumberNear(page, "button \"Quiz\"", "button")}");
         page = Within(() => Now("show"), p => p.Contains("(FlashcardQuizPage)") && p.Contains("Card 1 / 1"));
         Now($"tap {AppFixture.NumberNear(page, "button \"Flip\"", "button")}");
@@ -242,7 +239,7 @@ public sealed class LearningJob2Tests(AppFixture fx)
         var counts = "(1)" + string.Join(";", new[] { FlashcardElement.Target, FlashcardElement.Native, FlashcardElement.Audio }.Select(m => state.PromptMask == m ? 1 : 0));
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"📆\"", "button")}");
         var today = DateTime.UtcNow.Date;
-        page = Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts));
+        page = fx.Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts));
         Assert.Equal("(1)|" + counts, Cell(page, today));
         if (state.DueAt.Value.Month == today.Month)
             Assert.Equal("(1)|" + counts, Cell(page, state.DueAt.Value.Date));
@@ -250,8 +247,8 @@ public sealed class LearningJob2Tests(AppFixture fx)
         // A month on, a year on (nothing due there), and back to today.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"→\"", "button")}");
         Assert.Contains($"{today.AddMonths(1):yyyy MMMM}", page);
-        page = Page("SrsCalendardPage", p => p.Contains($"{today.AddMonths(1).AddYears(1):yyyy MMMM}"), $"tap {AppFixture.NumberNear(page, "button \"⮕\"", "button")}");
+        page = fx.Page("SrsCalendardPage", p => p.Contains($"{today.AddMonths(1).AddYears(1):yyyy MMMM}"), $"tap {AppFixture.NumberNear(page, "button \"⮕\"", "button")}");
         Assert.DoesNotContain("(1)", page);
-        Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts), $"tap {AppFixture.NumberNear(page, "button \"T\"", "button")}");
+        fx.Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts), $"tap {AppFixture.NumberNear(page, "button \"T\"", "button")}");
     }
 }

@@ -11,8 +11,6 @@ namespace RenraVel.Tests;
 [Collection("app")]
 public sealed class LearningJobTests(AppFixture fx)
 {
-    private string TapAfter(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
-
     /// <summary>A signed-in user learning Japanese from English, with no current book.</summary>
     internal async Task<Zalrator.Identity.AppUser> LearnerAsync()
     {
@@ -52,28 +50,24 @@ public sealed class LearningJobTests(AppFixture fx)
         return (lbUid, lesson.LessonUid, items);
     }
 
-    /// <summary>The page after the app moved by itself.</summary>
-    private string Page(string route, Func<string, bool> more = null, string first = null)
-        => fx.WaitFor(p => p.Contains($"({route})") && (more == null || more(p)), TimeSpan.FromSeconds(20), first);
-
     [Fact]
     public async Task A_review_run_grades_flashcards_stores_the_srs_state_and_history_and_uploads_them()
     {
         var user = await LearnerAsync();
         var (lbUid, _, items) = await BookWithItemsAsync(user.Id);
-        var page = Page("LearningItemPage", p => p.Contains("おはよう"), "go //LearningItemPage");
-        TapAfter(page, "button \"Quiz\"");
+        var page = fx.Page("LearningItemPage", p => p.Contains("おはよう"), "go //LearningItemPage");
+        fx.Tap(page, "button \"Quiz\"");
 
         // Three cards per item (audio, native and target prompts).
-        page = Page("FlashcardQuizPage", p => p.Contains("Card 1 / 9"));
+        page = fx.Page("FlashcardQuizPage", p => p.Contains("Card 1 / 9"));
         Assert.Contains("Lesson Greetings", page);
         Assert.Contains("NEW", page);
-        TapAfter(page, "button \"Flip\"");
-        page = Page("FlashcardQuizPage", p => p.Contains("button \"Back\""));
+        fx.Tap(page, "button \"Flip\"");
+        page = fx.Page("FlashcardQuizPage", p => p.Contains("button \"Back\""));
         // The FSRS preview of Good on a new card, with the default retention.
         var good = AppFixture.NumberNear(page, "button \"コピー\"", "button");
         fx.Host.Run($"tap {int.Parse(good) + 3}");
-        page = Page("FlashcardQuizPage", p => p.Contains("Card 2 / 9"));
+        page = fx.Page("FlashcardQuizPage", p => p.Contains("Card 2 / 9"));
 
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
         {
@@ -111,14 +105,14 @@ public sealed class LearningJobTests(AppFixture fx)
     public async Task Learning_books_are_added_renamed_archived_and_opened_in_the_book_popup_and_kept_on_the_server()
     {
         var user = await LearnerAsync();
-        var page = Page("LearningItemPage", null, "go //LearningItemPage");
-        TapAfter(page, "toolbar \"📚\"", "toolbar");
-        page = Page("PopupPage", p => p.Contains("My Learning Books"));
+        var page = fx.Page("LearningItemPage", null, "go //LearningItemPage");
+        fx.Tap(page, "toolbar \"📚\"", "toolbar");
+        page = fx.Page("PopupPage", p => p.Contains("My Learning Books"));
         string Add(string title)
         {
             fx.Host.Run($"type {AppFixture.NumberNear(page, "\"my new book\"", "entry")} {title}");
-            TapAfter(page, "button \"新增\"");
-            return Page("PopupPage", p => p.Contains(title) && p.Contains("list (1 items)"));
+            fx.Tap(page, "button \"新增\"");
+            return fx.Page("PopupPage", p => p.Contains(title) && p.Contains("list (1 items)"));
         }
         page = Add("Verbs");
         Assert.Contains("Total items", page);
@@ -127,25 +121,25 @@ public sealed class LearningJobTests(AppFixture fx)
         // Rename it; a blank title is not saved and the title stays open for editing.
         var menu = AppFixture.NumberNear(page, "menu [Open", "menu");
         fx.Host.Run($"menu {menu} 2");
-        page = Page("PopupPage", p => p.Contains("button \"🗃️\""));
+        page = fx.Page("PopupPage", p => p.Contains("button \"🗃️\""));
         var entry = AppFixture.NumberNear(page, "menu [Open", "entry");
         fx.Host.Run($"type {entry}  ");
-        TapAfter(page, "button \"🗃️\"");
+        fx.Tap(page, "button \"🗃️\"");
         Assert.Contains("button \"🗃️\"", fx.Host.Run("show"));
         fx.Host.Run($"type {entry} Irregular verbs");
-        TapAfter(page, "button \"🗃️\"");
-        page = Page("PopupPage", p => !p.Contains("🗃️") && p.Contains("Irregular verbs"));
+        fx.Tap(page, "button \"🗃️\"");
+        page = fx.Page("PopupPage", p => !p.Contains("🗃️") && p.Contains("Irregular verbs"));
         var renamed = await ServerBookAsync(user.Id, "Irregular verbs");
         Assert.NotNull(renamed);
 
         // Archive it (after the confirmation), then open a new one.
         fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [Open", "menu")} 3");
-        Page("PopupPage", p => p.Contains("確認封存"));
+        fx.Page("PopupPage", p => p.Contains("確認封存"));
         fx.Host.Run("answer 封存");
-        page = Page("PopupPage", p => p.Contains("list (0 items)"));
+        page = fx.Page("PopupPage", p => p.Contains("list (0 items)"));
         page = Add("Nouns");
         fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [Open", "menu")} 1");
-        page = Page("LearningItemPage", p => p.Contains("   Nouns"));
+        page = fx.Page("LearningItemPage", p => p.Contains("   Nouns"));
         var nouns = await ServerBookAsync(user.Id, "Nouns");
         Assert.Equal(nouns.LBUid, AppSettings.CurrentLearningBookUid);
         using var scope = fx.Server.Services.CreateScope();
@@ -157,26 +151,26 @@ public sealed class LearningJobTests(AppFixture fx)
     {
         var user = await LearnerAsync();
         await BookWithItemsAsync(user.Id);
-        var page = Page("LearningItemPage", p => p.Contains("おはよう"), "go //LearningItemPage");
-        TapAfter(page, "toolbar \"⚙️\"", "toolbar");
-        page = Page("PopupPage", p => p.Contains("SRS Settings"));
+        var page = fx.Page("LearningItemPage", p => p.Contains("おはよう"), "go //LearningItemPage");
+        fx.Tap(page, "toolbar \"⚙️\"", "toolbar");
+        page = fx.Page("PopupPage", p => p.Contains("SRS Settings"));
         fx.Host.Run($"type {AppFixture.NumberNear(page, "Max new cards per round", "entry")} 2");
         // Save closes the popup.
-        TapAfter(page, "button \"Save\"");
-        page = Page("LearningItemPage");
+        fx.Tap(page, "button \"Save\"");
+        page = fx.Page("LearningItemPage");
         var settings = fx.Get<RenraVel.Services.ISrsSettingLocalService>();
         Assert.Equal(2, (await settings.GetAsync(user.Id)).Item1.MaxNewCardsPerRound);
 
-        TapAfter(page, "button \"Quiz\"");
-        page = Page("FlashcardQuizPage", p => p.Contains("Card 1 / 2"));
+        fx.Tap(page, "button \"Quiz\"");
+        page = fx.Page("FlashcardQuizPage", p => p.Contains("Card 1 / 2"));
 
         fx.WaitFor(p => p.Contains("(LearningItemPage)"), TimeSpan.FromSeconds(20), "back");
-        page = Page("LearningItemPage", p => p.Contains("おはよう"));
-        TapAfter(page, "toolbar \"⚙️\"", "toolbar");
-        page = Page("PopupPage", p => p.Contains("SRS Settings"));
+        page = fx.Page("LearningItemPage", p => p.Contains("おはよう"));
+        fx.Tap(page, "toolbar \"⚙️\"", "toolbar");
+        page = fx.Page("PopupPage", p => p.Contains("SRS Settings"));
         Assert.Contains("entry \"\": 2\n", page);
-        TapAfter(page, "button \"Default\"");
-        Page("LearningItemPage");
+        fx.Tap(page, "button \"Default\"");
+        fx.Page("LearningItemPage");
         Assert.Equal(20, (await settings.GetAsync(user.Id)).Item1.MaxNewCardsPerRound);
     }
 }

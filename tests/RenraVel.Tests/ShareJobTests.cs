@@ -17,8 +17,6 @@ public sealed class ShareJobTests(AppFixture fx)
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
-    private string Tap(string page, string label, string kind = "button") => fx.Host.Run($"tap {AppFixture.NumberNear(page, label, kind)}");
-
     /// <summary>The account's own HTTP client, signed in (a second device).</summary>
     private async Task<HttpClient> DeviceAsync(string email)
     {
@@ -81,10 +79,10 @@ public sealed class ShareJobTests(AppFixture fx)
         var page = fx.WaitFor(p => p.Contains(friend.Email) && p.Contains("分享課程"), Wait, "go ///MyFriendsPage");
         page = fx.WaitFor(p => p.Contains("(ShareToFriendPage)"), Wait, $"tap {AppFixture.NumberNear(page, friend.Email, "button \"分享課程\"")}");
         // Share with no lesson picked: nothing is shared.
-        page = Tap(page, "📤 Share To");
+        page = fx.Tap(page, "📤 Share To");
         Assert.Contains("list (0 items)", page);
         page = fx.Host.Run($"type {AppFixture.NumberNear(page, "input keyword for lesson", "entry")} {title}");
-        page = Tap(page, "🔎");
+        page = fx.Tap(page, "🔎");
         fx.Host.Run($"pick {AppFixture.NumberNear(page, "選擇要分享的課程", "picker")} 1");
         page = fx.WaitFor(p => p.Contains($"(InviteOnly) - {title}") && p.Contains(friend.Email), Wait, $"tap {AppFixture.NumberNear(page, "📤 Share To", "button")}");
         var share = await AppFixture.Until(() => fx.ServerAsync(db => db.LessonShares.AsNoTracking().FirstOrDefaultAsync(x => x.LessonUid == lessonUid && x.TargetUserId == friend.Id)), x => x != null);
@@ -125,7 +123,7 @@ public sealed class ShareJobTests(AppFixture fx)
 
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "radio \"InviteOnly\"", "radio")}");
         fx.Host.Run($"toggle {AppFixture.NumberNear(page, "] list", "checkbox")}");
-        page = Tap(page, "Save");
+        page = fx.Tap(page, "Save");
         Assert.Contains("Save Complete", page);
         page = fx.Host.Run("answer OK");
         Assert.Contains("Shared with 1 users", page);
