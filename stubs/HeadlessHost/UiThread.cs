@@ -20,10 +20,11 @@ public sealed class UiThread : IDispatcherProvider, IDispatcher
     public IDispatcher GetForCurrentThread() => Thread.CurrentThread == _thread ? this : null;
     public bool IsDispatchRequired => Thread.CurrentThread != _thread;
 
+    /// <summary>Queues the action; once the thread has stopped (the app closed) nothing more runs, as on a platform.</summary>
     public bool Dispatch(Action action)
     {
-        _queue.Add(action);
-        return true;
+        try { _queue.Add(action); return true; }
+        catch (InvalidOperationException) when (_queue.IsAddingCompleted) { return false; }
     }
 
     public bool DispatchDelayed(TimeSpan delay, Action action)
