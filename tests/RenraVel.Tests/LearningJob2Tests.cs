@@ -251,4 +251,35 @@ public sealed class LearningJob2Tests(AppFixture fx)
         Assert.DoesNotContain("(1)", page);
         fx.Page("SrsCalendardPage", p => p.Contains($"{today:yyyy MMMM}") && p.Contains(counts), $"tap {AppFixture.NumberNear(page, "button \"T\"", "button")}");
     }
+
+    [Fact]
+    public async Task Review_progress_pulled_from_the_server_updates_the_card_graded_here()
+    {
+        var userId = await ReviewOneCardAsync();
+        Within(() => Now("show"), p => p.Contains("All done 🎉"));
+        Now("answer OK");
+        var card = await fx.LocalAsync(db => db.SrsStates.SingleAsync(x => x.UserId == userId));
+        // The upload runs at most once a minute (Until waits 30 s).
+        Func<Task<SrsState>> uploaded = async () =>
+        {
+            await fx.Get<RenraVel.Services.Sync.IUploadSyncService>().TryKickAsync();
+            return await fx.ServerAsync(db => db.SrsStates.AsNoTracking().SingleOrDefaultAsync(x => x.UserId == userId && x.SourceId == card.SourceId));
+        };
+        Assert.NotNull(await AppFixture.Until(uploaded, s => s != null) ?? await AppFixture.Until(uploaded, s => s != null));
+
+        // Another device reviews the card later: the server's row (its own key) gets another due time.
+        var server = await fx.ServerAsync(async db =>
+        {
+            var row = await db.SrsStates.SingleAsync(x => x.UserId == userId && x.SourceId == card.SourceId);
+            (row.LastReviewedAt, row.DueAt, row.Reps, row.UpdatedAt) = (row.LastReviewedAt.Value.AddHours(1), row.DueAt.Value.AddDays(10), row.Reps + 1, DateTime.UtcNow);
+            await db.SaveChangesAsync();
+            return row;
+        });
+        using (var scope = fx.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.ISrsStateSyncService>().SyncFromRemoteAsync(userId);
+
+        // The card's row here, under its own key, holds the server's values.
+        var local = await fx.LocalAsync(db => db.SrsStates.SingleAsync(x => x.SrsUid == card.SrsUid));
+        Assert.Equal((server.LastReviewedAt, server.DueAt, server.Reps), (local.LastReviewedAt, local.DueAt, local.Reps));
+    }
 }

@@ -37,11 +37,13 @@ public class SrsStateLocalRepository : ISrsStateRepository
         {
             NormalizeSrsState(e);
             var key = new { e.UserId, e.SourceTable, e.SourceId };
-            // The lookup only decides between Update and Add. The incoming entity is attached as
-            // it is, so every one of its columns, including its own key, overwrites the stored
-            // row.
-            if (dict.ContainsKey(key))
+            // A card already stored here keeps its own key (the server's row has another); every
+            // other column of the incoming entity overwrites the stored row.
+            if (dict.TryGetValue(key, out var stored))
+            {
+                e.SrsUid = stored.SrsUid;
                 db.SrsStates.Update(e);
+            }
             else
                 await db.SrsStates.AddAsync(e, ct);
         }
