@@ -44,6 +44,10 @@ public sealed class ImportJobTests(AppFixture fx)
 
     private static string Entry(string page, string placeholder) => AppFixture.NumberNear(page, placeholder, "entry");
 
+    /// <summary>Stores a video's WebVTT subtitles where the stand-in's api/youtube/import reads them.</summary>
+    private static void Subtitles(string videoId, string vtt)
+        => File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "youtube-subtitles")).FullName, videoId + ".vtt"), vtt);
+
     private string Library() => fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains("+📄"), Wait, "go ///mylibrary");
 
     /// <summary>Answers the alert the page shows with <paramref name="text"/>, and returns the page.</summary>
@@ -119,8 +123,7 @@ public sealed class ImportJobTests(AppFixture fx)
         await NewUserAsync();
         var videoId = "v" + Guid.NewGuid().ToString("N")[..10];
         var title = "Park " + videoId;
-        var folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "youtube-subtitles")).FullName;
-        File.WriteAllText(Path.Combine(folder, videoId + ".vtt"), $"""
+        Subtitles(videoId, $"""
             WEBVTT - {title}
 
             00:00:00.500 --> 00:00:03.000
@@ -147,6 +150,27 @@ public sealed class ImportJobTests(AppFixture fx)
         var lesson = await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
         Assert.Equal((LessonType.Video, videoId, "00:01:06"), (lesson.LessonType, lesson.VideoId, lesson.Duration));
         Assert.Equal(2, await fx.ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid)));
+    }
+
+    [Fact]
+    public async Task A_youtube_videos_subtitles_chunked_by_ai_are_saved_as_the_lessons_sentences()
+    {
+        await NewUserAsync();
+        var videoId = "v" + Guid.NewGuid().ToString("N")[..10];
+        var title = "Ferry " + videoId;
+        Subtitles(videoId, $"WEBVTT - {title}\n\n00:00:00.500 --> 00:00:03.000\nThe ferry leaves at nine, so we hurry.\n\n00:00:03.000 --> 00:00:06.000\nGulls follow the boat across the bay.\n");
+
+        var page = fx.WaitFor(p => p.Contains("(ImportYTSubtitlePage)"), Wait, $"tap {No(Library(), "toolbar", "+🎬")}");
+        fx.Host.Run($"type {Entry(page, "input youtube url here")} https://www.youtube.com/watch?v={videoId}");
+        page = fx.WaitFor(p => p.Contains($"\"title\": {title}") && p.Contains("entry \"\": A"), Wait, $"tap {No(page, "button", "+")}");
+        string[] lines = ["The ferry leaves／at nine,／so we hurry.", "Gulls follow the／boat across the／bay."];
+        page = fx.WaitFor(p => p.Contains(string.Join("\n", lines)), Wait, $"tap {No(page, "button", "AI Chunking")}");
+
+        page = fx.WaitFor(p => p.Contains("(ImportLessonPage)") && p.Contains($"input title here\": {title}"), Wait, $"tap {No(page, "button", "➡")}");
+        TranslateAndSave(page, title);
+
+        var lesson = await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.FirstOrDefaultAsync(l => l.LessonTitle == title)), l => l != null);
+        Assert.Equal(lines, await fx.ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid).OrderBy(i => i.OrderNo).Select(i => i.TargetChunks).ToArrayAsync()));
     }
 
     [Fact]

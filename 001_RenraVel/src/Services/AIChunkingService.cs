@@ -11,8 +11,8 @@ using System.Threading;
 namespace RenraVel.Services
 {
     /// <summary>
-    /// Turns raw lesson text into ordered sentence items. It splits the text into parts, asks the
-    /// model to chunk each part, then stores translations for each item.
+    /// Turns raw lesson text into ordered sentence items. It splits the text into parts and asks the
+    /// model to chunk each part; each item carries its translations, which are stored with the lesson.
     /// </summary>
     public class AIChunkingService : IAIChunkingService
     {
@@ -99,8 +99,7 @@ namespace RenraVel.Services
 
                 // 依 langTarget / Native 找 speaker 配音設定（只取 voiceId）
                 string targetVoice = Speakers is null ? "" : ResolveTargetVoiceFor(Speakers, sentence.Speaker);
-                // The native voice is only passed to the translation store. The lesson item keeps
-                // only the target voice.
+                // The native voice goes with the item's translations (Native, NativeChunks).
                 string nativeVoice = Speakers is null ? "" : ResolveNativeVoiceFor(Speakers, sentence.Speaker);
 
                 LessonItem item = new LessonItem
@@ -114,20 +113,12 @@ namespace RenraVel.Services
                     Native = sentence.Native ?? string.Empty,
                     NativeChunks = sentence.NativeChunks ?? string.Empty,
                     TargetVoice = targetVoice,
+                    NativeVoice = nativeVoice,
                     CreatedAt = DateTime.UtcNow
                 };
+                // No translation is stored here: a translation belongs to its lesson's row, which
+                // does not exist until the lesson is saved; the save stores the item's translations.
                 lessonItems.Add(item);
-
-                // Translations are written only for non-blank text. Each write is awaited in turn,
-                // so the stores happen in item order.
-                if (!string.IsNullOrWhiteSpace(sentence.Native))
-                {
-                    await _translationService.AddOrUpdateAsync(langTarget, langNative, lessonUid, TranslationEntityType.LessonItem, TranslateTargetType.Target, itemUid, sentence.Native, nativeVoice);
-                }
-                if (!string.IsNullOrWhiteSpace(sentence.NativeChunks))
-                {
-                    await _translationService.AddOrUpdateAsync(langTarget, langNative, lessonUid, TranslationEntityType.LessonItem, "TargetChunks", itemUid, sentence.NativeChunks, nativeVoice);
-                }
             }
             return lessonItems;
         }
