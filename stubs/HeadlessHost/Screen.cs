@@ -16,6 +16,7 @@ public sealed class Screen
     private readonly List<(string Question, Action<string> Answer)> _pending = [];
     private Window _window;
     private Page _shown;
+    private bool _reading;
 
     public Screen(TextWriter output) => _out = output;
 
@@ -68,7 +69,13 @@ public sealed class Screen
     /// <summary>Sends Disappearing/Appearing when the visible page changed, as a platform does.</summary>
     public void Track()
     {
-        var page = CurrentPage;
+        // Reading the page may create it, and creating it may navigate (the library's page sends
+        // a new user to the language setup), which calls this again: that call is left out, or
+        // this one would then take the page on top off screen, which a platform never does.
+        if (_reading) return;
+        Page page;
+        try { _reading = true; page = CurrentPage; }
+        finally { _reading = false; }
         if (page == _shown) return;
         var old = _shown;
         _shown = page;
