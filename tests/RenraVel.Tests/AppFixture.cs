@@ -68,6 +68,24 @@ public sealed class AppFixture : IAsyncLifetime
         await Server.DisposeAsync();
     }
 
+    /// <summary>
+    /// The app started again as on a device that never ran it (no session, guest id or app
+    /// language): the window gets a new AppShell, as App.CreateWindow gives it, and the host shows
+    /// it; BootstrapPage registers a new guest and opens RegisterPage, which is returned.
+    /// </summary>
+    public async Task<string> FirstStartAsync()
+    {
+        await RenraVel.Services.Api.TokenStore.ClearAsync();
+        (RenraVel.Helpers.AppSettings.UserId, RenraVel.Helpers.AppSettings.AppLanguage) = ("", "");
+        Host.Ui.Invoke(() =>
+        {
+            Host.Screen.Window.Page = new RenraVel.AppShell();
+            Host.Screen.Attach(Host.Screen.Window);
+            return Task.FromResult(true);
+        });
+        return WaitFor(p => p.Contains("(RegisterPage)"), TimeSpan.FromSeconds(60));
+    }
+
     /// <summary>Shows the page until it matches (the app works asynchronously), and returns it.</summary>
     public string WaitFor(Func<string, bool> done, TimeSpan timeout, string first = null)
     {

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using RenraVel.Helpers;
 using RenraVel.Models;
-using RenraVel.Services.Api;
 using Zalrator.Data;
 
 namespace RenraVel.Tests;
@@ -13,10 +12,13 @@ public sealed class LanguageJobTests(AppFixture fx)
     [Fact]
     public async Task A_new_user_picks_the_app_language_a_language_to_learn_and_a_translation_language()
     {
-        var guest = await fx.Get<AuthApiClient>().AutoRegisterAsync("A", default);
-        AppSettings.AppLanguage = "zh-TW";
-
-        var page = fx.WaitFor(p => p.Contains("(AppLanguageListPage)") && p.Contains("(2 items)"), TimeSpan.FromSeconds(20), "go AppLanguageListPage");
+        // A new guest on a first start goes on as a guest: the library sends them to the app
+        // language list, and what the list loaded is what the page shows.
+        fx.Tap(await fx.FirstStartAsync(), "訪客");
+        var guest = UserSession.Instance.UserId;
+        var languages = fx.Get<AppLanguageListViewModel>().AvailableLanguages;
+        await AppFixture.Until(() => Task.FromResult(languages.Count), n => n > 0);
+        var page = fx.Page("AppLanguageListPage", p => p.Contains("zh-TW"));
         fx.Tap(page, "英文");
 
         // The lists are now named in the chosen language.
@@ -42,7 +44,7 @@ public sealed class LanguageJobTests(AppFixture fx)
                 await app.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.ISyncService>().SyncAllAsync();
             using var scope = fx.Server.Services.CreateScope();
             rows = scope.ServiceProvider.GetRequiredService<RemoteDbContext>().UserLanguages
-                .Count(x => x.UserId == guest.Data.UserId && ((x.Language == "ko" && x.IsTarget) || (x.Language == "en" && x.IsNative)));
+                .Count(x => x.UserId == guest && ((x.Language == "ko" && x.IsTarget) || (x.Language == "en" && x.IsNative)));
         } while (rows < 2 && DateTime.UtcNow < end);
         Assert.Equal(2, rows);
     }
