@@ -99,7 +99,8 @@ namespace RenraVel.Services
 
                 // 依 langTarget / Native 找 speaker 配音設定（只取 voiceId）
                 string targetVoice = Speakers is null ? "" : ResolveTargetVoiceFor(Speakers, sentence.Speaker);
-                // The native voice goes with the item's translations (Native, NativeChunks).
+                // The native voice was for the translations stored here; the lesson's save now stores
+                // them with a voice of its own, so it is not used.
                 string nativeVoice = Speakers is null ? "" : ResolveNativeVoiceFor(Speakers, sentence.Speaker);
 
                 LessonItem item = new LessonItem
@@ -113,7 +114,6 @@ namespace RenraVel.Services
                     Native = sentence.Native ?? string.Empty,
                     NativeChunks = sentence.NativeChunks ?? string.Empty,
                     TargetVoice = targetVoice,
-                    NativeVoice = nativeVoice,
                     CreatedAt = DateTime.UtcNow
                 };
                 // No translation is stored here: a translation belongs to its lesson's row, which
