@@ -425,12 +425,10 @@ public partial class ImportLessonViewModel : ObservableObject
               _langNative, _langTarget,
               ct: default(CancellationToken));
 
-        // The translation is keyed to the new course uid, while the following argument passes this
-        // screen's lesson uid.
         translations.Add(_translationService.CreateTranslation(
             _langTarget, _langNative,
             course.LessonUid, nameof(Lesson), nameof(LessonTitle),
-            _lessonUid, translated, "",
+            course.LessonUid, translated, "",
             AppSettings.TranslatorProvider,
             AppSettings.TranslatorAIModel,
             UserSession.Instance.UserId));
