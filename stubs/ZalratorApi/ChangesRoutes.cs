@@ -3,6 +3,7 @@
 // deletions included).
 using System.Linq.Expressions;
 using System.Security.Claims;
+using Microsoft.EntityFrameworkCore;
 using Zalrator.Application.Extensions;
 using Zalrator.Data;
 using Zalrator.Data.Remote;
@@ -71,6 +72,13 @@ public static class ChangesRoutes
             // As the server does, a user's own chunks and translations stand in the items they pull.
             if (rows is List<LessonItem> items)
                 await items.ApplyOverridesAsync(db, me.Identity.Name, ct);
+            // A lesson's course comes with it, whatever the course's own visibility or update time:
+            // the app stores a lesson only under its course.
+            if (rows is List<Lesson> lessons)
+            {
+                var courses = lessons.Select(x => x.CourseUid).Where(x => x != null).Except(lessons.Select(x => x.LessonUid)).ToList();
+                lessons.AddRange(await db.Lessons.AsNoTracking().Where(x => courses.Contains(x.LessonUid)).ToListAsync(ct));
+            }
             return later == null ? rows : rows.OrderBy(later).ToList();
         });
     }

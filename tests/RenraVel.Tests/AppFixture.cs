@@ -202,6 +202,22 @@ public sealed class AppFixture : IAsyncLifetime
         return await read(db);
     }
 
+    /// <summary>
+    /// The device as a fresh install holds it: no rows of the course and its lessons (items and
+    /// translations included), and no sync marks.
+    /// </summary>
+    public Task ForgetCourseAsync(string courseUid) => LocalAsync(async db =>
+    {
+        var made = await db.Lessons.Where(x => x.CourseUid == courseUid || x.LessonUid == courseUid).Select(x => x.LessonUid).ToListAsync();
+        db.LessonItems.RemoveRange(db.LessonItems.Where(x => made.Contains(x.LessonUid)));
+        db.Translations.RemoveRange(db.Translations.Where(x => made.Contains(x.LessonUid)));
+        db.Lessons.RemoveRange(db.Lessons.Where(x => x.CourseUid == courseUid));
+        await db.SaveChangesAsync();
+        db.Lessons.RemoveRange(db.Lessons.Where(x => x.LessonUid == courseUid));
+        db.SyncStates.RemoveRange(db.SyncStates);
+        return await db.SaveChangesAsync();
+    });
+
     /// <summary>Reads again until the value is done, for up to 30 s (the app syncs in the background).</summary>
     public static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
     {

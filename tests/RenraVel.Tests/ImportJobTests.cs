@@ -174,6 +174,33 @@ public sealed class ImportJobTests(AppFixture fx)
     }
 
     [Fact]
+    public async Task A_course_of_two_lessons_made_on_the_import_page_reaches_another_users_lesson_sync()
+    {
+        await NewUserAsync();
+        var course = "Bakery " + Guid.NewGuid().ToString("N")[..6];
+        foreach (var title in new[] { course + " one", course + " two" })
+        {
+            var page = fx.WaitFor(p => p.Contains("(ImportLessonPage)"), Wait, $"tap {No(Library(), "toolbar", "+📄")}");
+            if (title.EndsWith("one"))
+            {
+                fx.Host.Run($"type {Entry(page, "Coure Title")} {course}");
+                page = fx.WaitFor(p => p.Contains($"picker \"\": {course}"), Wait, $"tap {No(page, "button", "+")}");
+            }
+            fx.Host.Run($"type {Entry(page, "input title here")} {title}");
+            fx.Host.Run($"type {Entry(page, "input context here")} The bread is still warm. We buy two rolls.");
+            TranslateAndSave(page, course);    // the library lists the course
+        }
+        var made = await AppFixture.Until(() => fx.ServerAsync(db => db.Lessons.Where(l => l.LessonTitle.StartsWith(course)).Select(l => l.LessonUid).ToListAsync()), l => l.Count == 3);
+
+        // Another user, on a device without them: the library's lesson sync stores the course first.
+        await fx.ForgetCourseAsync(await fx.ServerAsync(db => db.Lessons.Where(l => l.LessonTitle == course).Select(l => l.LessonUid).SingleAsync()));
+        await fx.SignInAsync();
+        fx.Host.Run("go SettingPage");
+        Library();
+        Assert.Equal(3, await AppFixture.Until(() => fx.LocalAsync(db => db.Lessons.CountAsync(l => made.Contains(l.LessonUid))), n => n == 3));
+    }
+
+    [Fact]
     public async Task Words_are_imported_from_an_excel_sheet()
     {
         await NewUserAsync();

@@ -149,17 +149,7 @@ public sealed class LessonJobTests(AppFixture fx)
         Assert.Equal("おはよう／ございます", (await AppFixture.Until(() => fx.ServerAsync(db => db.LessonItems.FirstOrDefaultAsync(x => x.LessonItemUid == itemUid)), i => i != null))?.TargetChunks);
 
         // A fresh install: no lessons and no sync marks on the device.
-        string[] made = [courseUid, one, two];
-        await fx.LocalAsync(async db =>
-        {
-            db.LessonItems.RemoveRange(db.LessonItems.Where(x => made.Contains(x.LessonUid)));
-            db.Translations.RemoveRange(db.Translations.Where(x => made.Contains(x.LessonUid)));
-            db.Lessons.RemoveRange(db.Lessons.Where(x => x.CourseUid == courseUid));
-            await db.SaveChangesAsync();
-            db.Lessons.RemoveRange(db.Lessons.Where(x => x.LessonUid == courseUid));
-            db.SyncStates.RemoveRange(db.SyncStates);
-            return await db.SaveChangesAsync();
-        });
+        await fx.ForgetCourseAsync(courseUid);
         var page = OpenCourse(course);
         fx.Host.Run($"item {List(page)} {ItemNo(page, "First of " + course)}");
         fx.WaitFor(p => p.Contains($"== First of {course} (LessonItemPage)") && p.Contains("おはよう"), Wait);
