@@ -83,6 +83,20 @@ public static class LessonRoutes
             return Results.Ok(true);
         });
 
+        // The editor's delete of a word or phrase: a tombstone that the other installs pull (LessonItemSyncService).
+        api.MapPost("/lessonitems/delete", async (LessonItemDto dto, ClaimsPrincipal me, RemoteDbContext db) =>
+        {
+            var item = await db.LessonItems.Include(x => x.Lesson).FirstOrDefaultAsync(x => x.LessonItemUid == dto.LessonItemUid);
+            if (item == null)
+                return ApiHost.Error("No such lesson item.", StatusCodes.Status404NotFound);
+            if (item.Lesson.CreatedBy != me.Identity.Name && item.Lesson.OwnerId != me.Identity.Name)
+                return ApiHost.Error("Not your lesson.", StatusCodes.Status403Forbidden);
+            item.IsToDelete = true;
+            Stamp(item, me.Identity.Name);
+            await db.SaveChangesAsync();
+            return Results.Ok(true);
+        });
+
         // The owner's delete: a tombstone that the other installs pull.
         api.MapPost("/lessons/delete/{lessonUid}", async (string lessonUid, ClaimsPrincipal me, RemoteDbContext db) =>
         {
