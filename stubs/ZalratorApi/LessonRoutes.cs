@@ -53,6 +53,8 @@ public static class LessonRoutes
             foreach (var i in dto.Items.OrderBy(i => string.IsNullOrEmpty(i.SentenceItemUid) ? 0 : 1))
             {
                 var item = await Upsert(db.LessonItems, i.LessonItemUid, i, db);
+                if (db.Entry(item).State == EntityState.Added && string.IsNullOrEmpty(item.CreatedBy))
+                    item.CreatedBy = userId;
                 item.LessonUid = lesson.LessonUid;
                 item.SentenceItemUid = NullIfEmpty(item.SentenceItemUid);
                 Stamp(item, userId);

@@ -115,6 +115,16 @@ public sealed class ImportJobTests(AppFixture fx)
         page = fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 2");
         page = fx.WaitFor(p => Regex.IsMatch(p, @"list \(2 items\)"), Wait);
         Assert.Equal(2, await fx.LocalAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word && !i.IsToDelete)));
+
+        // Opened again, the lesson pulls its items as the server holds them; a word deleted after that leaves the list, and its server row is flagged.
+        page = Library();
+        page = fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)"), Wait, $"item {AppFixture.NumberNear(page, "] list", "list")} 1");
+        var stored = await fx.ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid).Select(i => i.UpdatedAt).ToListAsync());
+        await AppFixture.Until(() => fx.LocalAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid).Select(i => i.UpdatedAt).ToListAsync()), l => stored.All(l.Contains));
+        page = fx.WaitFor(p => p.Contains("[native] to"), Wait, $"tap {No(page, "toolbar", "找生字/片語")}");
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, "[native] to", "menu")} 2");
+        fx.WaitFor(p => !p.Contains("[native] to"), Wait);
+        Assert.True(await fx.ServerAsync(db => db.LessonItems.AnyAsync(i => i.LessonUid == lesson.LessonUid && i.TargetChunks == "to" && i.IsToDelete)));
     }
 
     [Fact]
