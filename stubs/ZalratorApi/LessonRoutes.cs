@@ -53,6 +53,8 @@ public static class LessonRoutes
             foreach (var i in dto.Items.OrderBy(i => string.IsNullOrEmpty(i.SentenceItemUid) ? 0 : 1))
             {
                 var item = await Upsert(db.LessonItems, i.LessonItemUid, i, db);
+                if (db.Entry(item).State == EntityState.Added && string.IsNullOrEmpty(item.CreatedBy))
+                    item.CreatedBy = userId;
                 item.LessonUid = lesson.LessonUid;
                 item.SentenceItemUid = NullIfEmpty(item.SentenceItemUid);
                 Stamp(item, userId);
@@ -79,6 +81,20 @@ public static class LessonRoutes
             Stamp(await Upsert(db.Words, dto.word.WordId, dto.word, db), userId);
             (item.SourceTable, item.SourceId) = ("Word", dto.word.WordId);
             Stamp(item, userId);
+            await db.SaveChangesAsync();
+            return Results.Ok(true);
+        });
+
+        // The editor's delete of a word or phrase: a tombstone that the other installs pull (LessonItemSyncService).
+        api.MapPost("/lessonitems/delete", async (LessonItemDto dto, ClaimsPrincipal me, RemoteDbContext db) =>
+        {
+            var item = await db.LessonItems.Include(x => x.Lesson).FirstOrDefaultAsync(x => x.LessonItemUid == dto.LessonItemUid);
+            if (item == null)
+                return ApiHost.Error("No such lesson item.", StatusCodes.Status404NotFound);
+            if (item.Lesson.CreatedBy != me.Identity.Name && item.Lesson.OwnerId != me.Identity.Name)
+                return ApiHost.Error("Not your lesson.", StatusCodes.Status403Forbidden);
+            item.IsToDelete = true;
+            Stamp(item, me.Identity.Name);
             await db.SaveChangesAsync();
             return Results.Ok(true);
         });
