@@ -108,11 +108,11 @@ public sealed class LearningJobTests(AppFixture fx)
         var page = fx.Page("LearningItemPage", null, "go //LearningItemPage");
         fx.Tap(page, "toolbar \"📚\"", "toolbar");
         page = fx.Page("PopupPage", p => p.Contains("My Learning Books"));
-        string Add(string title)
+        string Add(string title, int count = 1)
         {
             fx.Host.Run($"type {AppFixture.NumberNear(page, "\"my new book\"", "entry")} {title}");
             fx.Tap(page, "button \"新增\"");
-            return fx.Page("PopupPage", p => p.Contains(title) && p.Contains("list (1 items)"));
+            return fx.Page("PopupPage", p => p.Contains(title) && p.Contains($"list ({count} items)"));
         }
         page = Add("Verbs");
         Assert.Contains("Total items", page);
@@ -144,6 +144,21 @@ public sealed class LearningJobTests(AppFixture fx)
         Assert.Equal(nouns.LBUid, AppSettings.CurrentLearningBookUid);
         using var scope = fx.Server.Services.CreateScope();
         Assert.True(scope.ServiceProvider.GetRequiredService<RemoteDbContext>().LearningBooks.Single(b => b.LBUid == renamed.LBUid).IsArchived);
+
+        // Delete one (after the confirmation): the popup opened again reads the books anew, without it.
+        fx.Tap(page, "toolbar \"📚\"", "toolbar");
+        page = fx.Page("PopupPage", p => p.Contains("My Learning Books"));
+        page = Add("Farm lines", 2);
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, "menu [Open", "menu")} 4");
+        fx.Page("PopupPage", p => p.Contains("確認刪除"));
+        fx.Host.Run("answer 刪除");
+        page = fx.Page("PopupPage", p => p.Contains("list (1 items)"));
+        fx.Tap(page, "button \"❌\"");
+        fx.Tap(fx.Page("LearningItemPage"), "toolbar \"📚\"", "toolbar");
+        page = fx.Page("PopupPage", p => p.Contains("My Learning Books") && p.Contains("Nouns"));
+        Assert.DoesNotContain("Farm lines", page);
+        fx.Tap(page, "button \"❌\"");
+        fx.Page("LearningItemPage");
     }
 
     [Fact]

@@ -130,9 +130,9 @@ namespace RenraVel.Services.LocalRepositories
 		{
 			await using var db = await _factory.CreateDbContextAsync(ct);
 
-			// Archived books are left out, and the result is sorted by title.
+			// Archived and deleted books are left out, and the result is sorted by title.
 			return await db.LearningBooks
-				.Where(b => b.UserId == userId && b.LangTarget == langTarget && b.IsArchived == false)
+				.Where(b => b.UserId == userId && b.LangTarget == langTarget && b.IsArchived == false && b.IsDeleted == false)
 				.OrderBy(b => b.Title)
 				.ToListAsync(ct);
 		}
