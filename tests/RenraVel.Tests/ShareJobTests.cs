@@ -136,7 +136,9 @@ public sealed class ShareJobTests(AppFixture fx)
     [Fact]
     public async Task My_published_lessons_list_by_visibility_change_it_open_one_and_manage_its_sharing()
     {
-        var (_, friend, lessonUid, title) = await UserWithFriendAndLessonAsync(VisibilityLevel.Public);
+        var courseUid = Guid.NewGuid().ToString();
+        var (_, friend, lessonUid, title) = await UserWithFriendAndLessonAsync(VisibilityLevel.Public, courseUid);
+        var course = "Course " + courseUid[..8];
         fx.WaitFor(p => p.Contains(friend.Email), Wait, "go ///MyFriendsPage");
 
         var page = fx.WaitFor(p => p.Contains("(MyPublishedPage)") && p.Contains(title), Wait, "go MyPublishedPage");
@@ -155,5 +157,13 @@ public sealed class ShareJobTests(AppFixture fx)
         Assert.Contains(title, page);
         page = fx.WaitFor(p => p.Contains("(MyPublishedPage)") && p.Contains(title), Wait, "back");
         fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)") && p.Contains("おはよう"), Wait, $"tap {AppFixture.NumberNear(page, "開啟", "button")}");
+
+        // Deleted from its course's list (after the confirmation), it leaves my published lessons read again.
+        page = fx.WaitFor(p => p.Contains("(LessonPage) //mylibrary") && p.Contains(course), Wait, "go //mylibrary");
+        fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 1");
+        page = fx.WaitFor(p => p.Contains($"== {course} (LessonListPage)") && p.Contains(title), Wait);
+        fx.Host.Run($"menu {AppFixture.NumberNear(page, title, "menu")} 6");
+        fx.WaitFor(p => !p.Contains(title), Wait, "answer 是");
+        Assert.DoesNotContain(title, fx.WaitFor(p => p.Contains("(MyPublishedPage)") && p.Contains(course), Wait, "go MyPublishedPage"));
     }
 }

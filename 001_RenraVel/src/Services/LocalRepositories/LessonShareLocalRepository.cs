@@ -182,7 +182,8 @@ namespace RenraVel.Services.LocalRepositories
 
             var q = db.Lessons.AsNoTracking()
                 .Where(l => (l.CreatedBy == userId || l.OwnerId == ownerId)
-                         && l.LangTarget == langTarget);
+                         && l.LangTarget == langTarget
+                         && l.IsToDelete == false);
 
             if (visibility > VisibilityLevel.Private)
             {
