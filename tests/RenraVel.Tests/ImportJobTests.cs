@@ -125,6 +125,16 @@ public sealed class ImportJobTests(AppFixture fx)
         fx.Host.Run($"menu {AppFixture.NumberNear(page, "[native] to", "menu")} 2");
         fx.WaitFor(p => !p.Contains("[native] to"), Wait);
         Assert.True(await fx.ServerAsync(db => db.LessonItems.AnyAsync(i => i.LessonUid == lesson.LessonUid && i.TargetChunks == "to" && i.IsToDelete)));
+
+        // Opened again, the lesson pulls the flagged row; the word is on neither the lesson's list nor the editor's.
+        fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)"), Wait, $"item {AppFixture.NumberNear(Library(), "] list", "list")} 1");
+        await AppFixture.Until(() => fx.LocalAsync(db => db.LessonItems.AnyAsync(i => i.LessonUid == lesson.LessonUid && i.TargetChunks == "to" && i.IsToDelete)), pulled => pulled);
+        page = fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)") && p.Contains("The air is fresh"), Wait, $"item {AppFixture.NumberNear(Library(), "] list", "list")} 1");
+        page = fx.Host.Run($"tap {No(page, "button", "單字")}");
+        Assert.DoesNotContain("[native] to", page);
+        Assert.Contains("list (1 items)", page);
+        page = fx.WaitFor(p => p.Contains("[native] I walk to"), Wait, $"tap {No(page, "toolbar", "找生字/片語")}");
+        Assert.DoesNotContain("[native] to", page);
     }
 
     [Fact]

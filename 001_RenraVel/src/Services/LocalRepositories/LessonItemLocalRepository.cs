@@ -305,7 +305,7 @@ public class LessonItemLocalRepository: ILessonItemRepository
             await using var db = await _factory.CreateDbContextAsync(ct);
             return await db.LessonItems
                 .AsNoTracking()
-                .Where(i => i.LessonUid == lessonUid)
+                .Where(i => i.LessonUid == lessonUid && i.IsToDelete == false)
                 .OrderBy(i => i.ItemType)
                 .ThenBy(i => i.OrderNo)
                 .ToListAsync(ct);
