@@ -117,8 +117,8 @@ public sealed class ImportJobTests(AppFixture fx)
         Assert.Equal(2, await fx.LocalAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word && !i.IsToDelete)));
 
         // Opened again, the lesson pulls its items as the server holds them; a word deleted after that leaves the list, and its server row is flagged.
-        page = Library();
-        page = fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)"), Wait, $"item {AppFixture.NumberNear(page, "] list", "list")} 1");
+        string OpenLesson(string shown) => fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)") && p.Contains(shown), Wait, $"item {AppFixture.NumberNear(Library(), "] list", "list")} 1");
+        page = OpenLesson("");
         var stored = await fx.ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid).Select(i => i.UpdatedAt).ToListAsync());
         await AppFixture.Until(() => fx.LocalAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid).Select(i => i.UpdatedAt).ToListAsync()), l => stored.All(l.Contains));
         page = fx.WaitFor(p => p.Contains("[native] to"), Wait, $"tap {No(page, "toolbar", "找生字/片語")}");
@@ -127,9 +127,9 @@ public sealed class ImportJobTests(AppFixture fx)
         Assert.True(await fx.ServerAsync(db => db.LessonItems.AnyAsync(i => i.LessonUid == lesson.LessonUid && i.TargetChunks == "to" && i.IsToDelete)));
 
         // Opened again, the lesson pulls the flagged row; the word is on neither the lesson's list nor the editor's.
-        fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)"), Wait, $"item {AppFixture.NumberNear(Library(), "] list", "list")} 1");
+        OpenLesson("");
         await AppFixture.Until(() => fx.LocalAsync(db => db.LessonItems.AnyAsync(i => i.LessonUid == lesson.LessonUid && i.TargetChunks == "to" && i.IsToDelete)), pulled => pulled);
-        page = fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)") && p.Contains("The air is fresh"), Wait, $"item {AppFixture.NumberNear(Library(), "] list", "list")} 1");
+        page = OpenLesson("The air is fresh");
         page = fx.Host.Run($"tap {No(page, "button", "單字")}");
         Assert.DoesNotContain("[native] to", page);
         Assert.Contains("list (1 items)", page);
