@@ -70,6 +70,13 @@ public sealed class StudyJobTests(AppFixture fx)
         Assert.Equal(new[] { "Good morning, how are you?", "早安，你好嗎？", "I am fine, thank you.", "我很好，謝謝。" }.Select(t => t.Length),
             (await fx.UsageAsync(course.UserId)).Where(x => x.Feature == "Tts").Select(x => x.CharCount));
 
+        // My own chunks of the second line, saved meanwhile on my other device.
+        await fx.ServerAsync(server =>
+        {
+            server.UserNativeChunksOverrides.Add(new() { UserId = course.UserId, LessonUid = course.First, LessonItemUid = course.First[3..] + "-2", TransLang = "zh-TW", NativeChunks = "我很好，／多謝。" });
+            return server.SaveChangesAsync();
+        });
+
         // ⬆ on the first lesson stays; ⬇ opens the next, ⬆ comes back.
         page = fx.Host.Run("show");
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"⬆\"", "toolbar")}");
@@ -80,7 +87,8 @@ public sealed class StudyJobTests(AppFixture fx)
         page = fx.WaitFor(p => p.Contains("Morning talk (LessonItemPage)") && p.Contains("我很好，謝謝。"), TimeSpan.FromSeconds(20));
 
         // My own chunks and translation of the first line: saved as my overrides, on the server too.
-        page = fx.Host.Run($"toggle {AppFixture.NumberNear(page, "✎", "switch")}");
+        // ✎ shows the other device's chunks, pulled when the lesson opened again.
+        page = fx.WaitFor(p => p.Contains("我很好，／多謝。"), TimeSpan.FromSeconds(20), $"toggle {AppFixture.NumberNear(page, "✎", "switch")}");
         var entries = page.Split('\n').Where(l => l.Contains("] entry")).Select(l => l.Trim()[1..l.Trim().IndexOf(']')]).ToList();
         fx.Host.Run($"type {entries[1]} Good morning,／how are you doing?");
         page = fx.Host.Run($"type {entries[2]} 早安，最近好嗎？");

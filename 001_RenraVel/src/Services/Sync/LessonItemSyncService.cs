@@ -94,6 +94,9 @@ public sealed class LessonItemSyncService : ILessonItemSyncService
         // scopeKey = "userUid|lessonUid"
         if (!SyncScopeHelper.TrySplit2(scopeKey, out var userUid, out var lessonUid))
             return 0;
+        // The sync state repository is shared with the overrides pull, which sets its own entity,
+        // so the item pull sets its entity before reading the timestamp.
+        _syncRepo.SetEntity(EntityName);
         // With no recorded sync time, DateTime.MinValue asks the service for every change in this
         // lesson.
         var since = await _syncRepo.GetLastSyncedAtAsync(scopeKey, ct) ?? DateTime.MinValue;
