@@ -86,9 +86,10 @@ public sealed class StudyJobTests(AppFixture fx)
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "toolbar \"⬆\"", "toolbar")}");
         page = fx.WaitFor(p => p.Contains("Morning talk (LessonItemPage)") && p.Contains("我很好，謝謝。"), TimeSpan.FromSeconds(20));
 
-        // My own chunks and translation of the first line: saved as my overrides, on the server too.
         // ✎ shows the other device's chunks, pulled when the lesson opened again.
         page = fx.WaitFor(p => p.Contains("我很好，／多謝。"), TimeSpan.FromSeconds(20), $"toggle {AppFixture.NumberNear(page, "✎", "switch")}");
+
+        // My own chunks and translation of the first line: saved as my overrides, on the server too.
         var entries = page.Split('\n').Where(l => l.Contains("] entry")).Select(l => l.Trim()[1..l.Trim().IndexOf(']')]).ToList();
         fx.Host.Run($"type {entries[1]} Good morning,／how are you doing?");
         page = fx.Host.Run($"type {entries[2]} 早安，最近好嗎？");
