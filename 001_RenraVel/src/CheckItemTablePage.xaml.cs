@@ -59,15 +59,15 @@ public partial class CheckItemTablePage : ContentPage
         #endregion
 
         #region Events
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
-            // Loads on a background thread without awaiting, so the page can show before data
-            // arrives; property changes then come from that thread.
-            Task.Run(async () =>
-            {
-                await _vm.LoadAsync();
-            });
+            // Loads on the UI thread once per appearance, so the page can show before data
+            // arrives; property changes then come from the UI thread.
+            if (_hasLoaded)
+                return;
+            _hasLoaded = true;
+            await _vm.LoadAsync();
         }
         protected override void OnDisappearing()
         {
@@ -77,16 +77,16 @@ public partial class CheckItemTablePage : ContentPage
         }
 
         /// <summary>
-        /// Triggers a second load after the one started in OnAppearing, so LoadAsync may run twice
-        /// concurrently.
+        /// Loads only if OnAppearing has not already started a load, so LoadAsync does not run
+        /// twice concurrently.
         /// </summary>
         protected override async void OnNavigatedTo(NavigatedToEventArgs args)
         {
             base.OnNavigatedTo(args);
-            await Task.Run(async () =>
-            {
-                await _vm.LoadAsync();
-            });
+            if (_hasLoaded)
+                return;
+            _hasLoaded = true;
+            await _vm.LoadAsync();
         }
         private void OnToggle(object sender, EventArgs e)
         {
