@@ -19,22 +19,26 @@ namespace RenraVel.Helpers
                 WaveFormat = new WaveFormat(16000, 1) // 16kHz, mono
             };
 
+            // Both handlers keep this recording's writer and device, so a late buffer or stop from
+            // an earlier recording does not reach a newer one.
+            WaveFileWriter currentWriter = null;
+            var currentWaveIn = waveIn;
             waveIn.DataAvailable += (s, e) =>
             {
-                writer?.Write(e.Buffer, 0, e.BytesRecorded);
+                currentWriter?.Write(e.Buffer, 0, e.BytesRecorded);
             };
 
             // Disposing the writer finishes the WAV header, so the file is complete only after
             // RecordingStopped has fired.
             waveIn.RecordingStopped += (s, e) =>
             {
-                writer?.Dispose();
-                waveIn.Dispose();
+                currentWriter?.Dispose();
+                currentWaveIn.Dispose();
             };
 
             // Created before StartRecording, so the first DataAvailable buffer has a writer to go
             // to.
-            writer = new WaveFileWriter(outputFilePath, waveIn.WaveFormat);
+            writer = currentWriter = new WaveFileWriter(outputFilePath, waveIn.WaveFormat);
             waveIn.StartRecording();
         }
 
