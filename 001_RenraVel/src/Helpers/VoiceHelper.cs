@@ -14,7 +14,7 @@ public static class VoiceHelper
   {
     ["en"] =
     [
-      "en-US-AmberNeural",
+      "en-US-BrianNeural",
       "en-US-GuyNeural",
       "en-US-DavisNeural",
       "en-US-AdamMultilingualNeural",
@@ -205,7 +205,7 @@ public static class VoiceHelper
   /// <summary>
   /// Each speaker maps to an en-US voice, and its position in LanguageVoices["en"] picks the native
   /// voice. "Doctor" is AdamMultilingual, at index 3 in "en", so with native "ja" it becomes
-  /// ja-JP-NaokiNeural. Voices absent from the "en" list, such as Brian or Phoebe, give index -1,
+  /// ja-JP-NaokiNeural. Voices absent from the "en" list, such as Phoebe, give index -1,
   /// so GetNativeVoice falls back to a random native voice.
   /// </summary>
   private static readonly Dictionary<string, string> SpeakerVoiceMap = new()
@@ -386,13 +386,20 @@ public static class VoiceHelper
   }
 
   /// <summary>
-  /// Returns "" only for an empty speaker. Every lookup that fails falls back to a random voice in
-  /// the native language.
+  /// Returns "" for an empty speaker or a native language with no listed voices, leaving the pick to
+  /// the TTS service. Every other lookup that fails falls back to a random voice in the native
+  /// language.
   /// </summary>
   public static string GetNativeVoice(string speaker, string langTarget, string langNative)
   {
     if (speaker == "")
     {
+      return "";
+    }
+
+    if (!LanguageVoices.TryGetValue(langNative, out var nativeVoices))
+    {
+      //Not Found language, no voice to pick from
       return "";
     }
 
@@ -412,12 +419,6 @@ public static class VoiceHelper
     if (index < 0)
     {
       //Not Found voice in target, return preferred
-      return GetVoiceByLanguage("Azure",langNative).Value;
-    }
-
-    if (!LanguageVoices.TryGetValue(langNative, out var nativeVoices))
-    {
-      //Not Found language, return preferred
       return GetVoiceByLanguage("Azure",langNative).Value;
     }
 
