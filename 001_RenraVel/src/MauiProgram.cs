@@ -669,7 +669,9 @@ namespace RenraVel
                 // The flag is stored before the retry. If the retry also fails, the next launch
                 // deletes the file at startup.
                 AppSettings.MigratedFailed = true;
-                ForceResetLocalDbAsync(dbPath);
+                // Run off the UI thread's context: its delays would otherwise wait for the blocked
+                // UI thread.
+                Task.Run(() => ForceResetLocalDbAsync(dbPath)).GetAwaiter().GetResult();
                 // A new scope and context for the retry. An exception from this second attempt is
                 // not caught and leaves CreateMauiApp.
                 using (var scope = app.Services.CreateAsyncScope())
@@ -685,6 +687,7 @@ namespace RenraVel
 
 
                 }
+                AppSettings.MigratedFailed = false;
             }
 
             // Applied after the database work, on both the success path and the recovery path.
