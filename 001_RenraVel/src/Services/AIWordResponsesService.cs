@@ -245,7 +245,7 @@ public class AIWordResponsesService : IAIWordResponsesService
         {
             // Only words whose LexemeId has an entry in the map are output. Entries with a blank
             // id are dropped.
-            if (lemmaByLexemeId.TryGetValue(w.LexemeId, out var lemma))
+            if (!string.IsNullOrWhiteSpace(w.LexemeId) && lemmaByLexemeId.TryGetValue(w.LexemeId, out var lemma))
             {
                 // The id is built from provider, languages, POS, lemma and native meaning, with
                 // the definition always empty. As a result, the same sense gets the same WordId
