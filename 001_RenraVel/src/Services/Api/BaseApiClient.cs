@@ -63,13 +63,17 @@ namespace RenraVel.Services.Api
 		/// </summary>
 		public async Task<ServiceResult<T>> PostNoRetryAsync<T>(string uri, object? data = null, CancellationToken ct = default)
 		{
-			// Any exception, including cancellation, is turned into a "Network error" result, so
-			// nothing escapes to the refresh caller.
+			// Any exception other than cancellation is turned into a "Network error" result;
+			// cancellation and timeouts are passed on to the refresh caller.
 			try
 			{
 				var content = data is not null ? data.ToJsonContent(_options) : null;
 				using var response = await _client.PostAsync(uri, content, ct);
 				return await ReadAsync<T>(response, ct);
+			}
+			catch (OperationCanceledException)
+			{
+				throw;
 			}
 			catch (Exception ex)
 			{
@@ -146,8 +150,8 @@ namespace RenraVel.Services.Api
 				var refreshed = await RefreshTokenAsync(ct);
 				if (!refreshed) throw;
 
-				// The same request message is sent again after the refresh.
-				return await _client.SendAsync(request, option, ct);
+				// A copy of the request message is sent again after the refresh.
+				return await _client.SendAsync(CloneRequest(request), option, ct);
 			}
 		}
 
@@ -164,8 +168,11 @@ namespace RenraVel.Services.Api
 
 				if (!result.Success || result.Data == null)
 				{
-					// A rejected refresh wipes all stored tokens, so the user must sign in again.
-					await TokenStore.ClearAsync();
+					// A rejected refresh wipes all stored tokens, so the user must sign in again;
+					// server errors and network failures keep them.
+					var transient = result.Message == "Network error"
+						|| (Enum.TryParse<System.Net.HttpStatusCode>(result.Code, out var status) && (int)status >= 500);
+					if (!transient) await TokenStore.ClearAsync();
 					return false;
 				}
 
@@ -173,12 +180,29 @@ namespace RenraVel.Services.Api
 				await TokenStore.SaveAsync(result.Data, this);
 				return true;
 			}
+			catch (OperationCanceledException)
+			{
+				throw;
+			}
 			catch (Exception ex)
 			{
 				System.Console.WriteLine($"RefreshTokenAsync error: {ex.Message}");
 				await TokenStore.ClearAsync();
 				return false;
 			}
+		}
+
+		private static HttpRequestMessage CloneRequest(HttpRequestMessage request)
+		{
+			var clone = new HttpRequestMessage(request.Method, request.RequestUri)
+			{
+				Content = request.Content,
+				Version = request.Version,
+				VersionPolicy = request.VersionPolicy
+			};
+			foreach (var header in request.Headers)
+				clone.Headers.TryAddWithoutValidation(header.Key, header.Value);
+			return clone;
 		}
 
 		/// <summary>
