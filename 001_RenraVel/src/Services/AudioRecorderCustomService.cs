@@ -135,7 +135,14 @@ namespace RenraVel.Services
 
 
             // 串接片段
-            await MergeWavSegmentsAsync(_tempSegmentFiles, outputPath);
+            // A merge that writes nothing returns null, as when nothing was recorded, so the
+            // caller never gets the slot path of a file that was not written.
+            if (!await MergeWavSegmentsAsync(_tempSegmentFiles, outputPath))
+            {
+                Deletes(_tempSegmentFiles);
+                Deletes(_tempFiles);
+                return null;
+            }
 
             _lastOutputFilePath = outputPath;
 
@@ -351,7 +358,7 @@ namespace RenraVel.Services
             return null;
         }
 
-        private async Task MergeWavSegmentsAsync(List<string> segmentPaths, string outputPath)
+        private async Task<bool> MergeWavSegmentsAsync(List<string> segmentPaths, string outputPath)
         {
             if (segmentPaths == null || segmentPaths.Count == 0)
                 throw new ArgumentException("沒有可合併的片段", nameof(segmentPaths));
@@ -362,14 +369,13 @@ namespace RenraVel.Services
                 // A single segment is copied as is and then only its header sizes are corrected.
                 File.Copy(segmentPaths[0], outputPath, overwrite: true);
                 SanitizeWavHeaderInPlace(outputPath);
-                return;
+                return true;
             }
 
             // 2) 先解析第一段以取得 data offset/size（通常 44 bytes header）
             var firstHeader = ParseWavHeaderStrict(segmentPaths[0]);
-            // If the first segment cannot be parsed, no output is written and the caller still
-            // gets the path.
-            if (firstHeader == null) return; // ParseWavHeaderStrict 內已記錄錯誤
+            // If the first segment cannot be parsed, no output is written and false is returned.
+            if (firstHeader == null) return false; // ParseWavHeaderStrict 內已記錄錯誤
 
             var dir = Path.GetDirectoryName(outputPath);
             if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
@@ -428,6 +434,7 @@ namespace RenraVel.Services
 
             // data chunk size = 實際 data 區塊總長 = totalLen - DataStart
             WriteInt32LittleEndian(outStream, firstHeader.DataChunkOffset + 4, checked((int)(totalLen - firstHeader.DataStart)));
+            return true;
         }
 
         private static async Task CopyExactlyAsync(Stream input, Stream output, long bytes, byte[] buffer)
