@@ -51,6 +51,8 @@ namespace RenraVel.Services
             if (_recorder != null && _recorder.IsRecording)
             {
                 _audioSource = await _recorder.StopAsync();
+                _player?.Dispose();
+                _player = null;
             }
         }
 
@@ -91,8 +93,8 @@ namespace RenraVel.Services
             if (_recorder != null  && _recorder.IsRecording)
                 return;// 在錄音中
 
-            // An existing player is played again from where it is rather than rebuilt, so a new
-            // recording is not heard here.
+            // An existing player is played again from where it is rather than rebuilt; a new
+            // recording clears it so that the new take is heard.
             if (_player != null)
             {
                 _player.Play();     
