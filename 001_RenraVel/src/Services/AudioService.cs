@@ -89,7 +89,7 @@ namespace RenraVel.Services
 
             var audioManager = AudioManager.Current;
 
-            var stream = await FileSystem.OpenAppPackageFileAsync(fullPath);
+            var stream = File.OpenRead(fullPath);
 
             _audioPlayer = audioManager.CreatePlayer(stream);
             // Carries the loop setting over, because each play builds a fresh player that would
@@ -108,9 +108,9 @@ namespace RenraVel.Services
             // Later calls only toggle the existing player and ignore relativePath.
             if (_audioPlayer == null)
             {
-                PlayAudioAsync(relativePath);
+                await PlayAudioAsync(relativePath);
 
-                return "⏸️";
+                return _audioPlayer == null ? "▶️" : "⏸️";
             }
 
             // The returned icon shows the action the button offers next, not the current state.
@@ -138,7 +138,7 @@ namespace RenraVel.Services
 
             _audioPlayer.Stop();
 
-            PlayAudioAsync(relativePath);
+            await PlayAudioAsync(relativePath);
         }
 
         public void Rewind(int second)
