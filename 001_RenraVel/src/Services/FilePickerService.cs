@@ -17,8 +17,8 @@ public class FilePickerService : IFilePickerService
         var fileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>>
         {
             { DevicePlatform.WinUI, new[] { extension } },
-            { DevicePlatform.Android, new[] { "application/vnd.ms-excel.sheet.macroEnabled.12" } },
-            { DevicePlatform.iOS, new[] { "com.microsoft.excel.xlsm" } }
+            { DevicePlatform.Android, new[] { string.Equals(extension.TrimStart('.'), "xlsx", StringComparison.OrdinalIgnoreCase) ? "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" : "application/vnd.ms-excel.sheet.macroEnabled.12" } },
+            { DevicePlatform.iOS, new[] { string.Equals(extension.TrimStart('.'), "xlsx", StringComparison.OrdinalIgnoreCase) ? "org.openxmlformats.spreadsheetml.sheet" : "com.microsoft.excel.xlsm" } }
         });
 
         // 設定選擇器選項
