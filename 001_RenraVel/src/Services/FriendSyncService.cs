@@ -6,6 +6,7 @@ using RenraVel.Services.Remote;
 using RenraVel.Services.Sync;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Extensions.Logging;
+using System.Linq;
 
 namespace RenraVel.Services;
 
@@ -211,9 +212,9 @@ public sealed class FriendSyncService : IFriendSyncService, IEntitySyncService, 
             }
         }
 
-        // The watermark is the device clock at the end of the pass, not a server time; it is
-        // written only when the loop finishes without throwing.
-        await _syncRepo.SetLastSyncedAtAsync(userId, DateTime.UtcNow, ct);
+        // The watermark is the latest server UpdatedAt in the fetched list, not the device clock;
+        // it is written only when the loop finishes without throwing.
+        await _syncRepo.SetLastSyncedAtAsync(userId, remoteList.Max(r => r.UpdatedAt), ct);
         return remoteList.Count;
     }
 
