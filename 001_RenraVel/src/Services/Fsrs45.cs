@@ -88,7 +88,7 @@ public sealed class Fsrs45
     private static double UpdateDifficulty(double D, FsrsGrade g)
     {
         double d1 = D - W[6] * (((int)g) - 3);
-        return W[7] * W[4] + (1 - W[7]) * d1;
+        return Math.Clamp(W[7] * W[4] + (1 - W[7]) * d1, 1.0, 10.0);
     }
 
     private static double NextIntervalDays(double S, double r)
