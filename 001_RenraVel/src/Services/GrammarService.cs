@@ -81,11 +81,11 @@ namespace RenraVel.Services
             // A missing TopicKey is split as "unknown".
             var (lang, role, itemKey) = Common.Split(g.TopicKey ?? "unknown");
             // summary
-            var summary = WebUtility.HtmlEncode(g.Summary.Replace("本組重點在於", ""));
+            var summary = WebUtility.HtmlEncode((g.Summary ?? "").Replace("本組重點在於", ""));
             var pointKey = $"<a href=\"{WebUtility.HtmlEncode(lang)}.{WebUtility.HtmlEncode(role)}\">{WebUtility.HtmlEncode(role)}:{WebUtility.HtmlEncode(itemKey)}</a>";
 
             // Examples
-            var sids = g.Examples
+            var sids = (g.Examples ?? [])
                 .Select(ex => ex.SentenceItemUid)
                 .ToList();
             string langTarget = AppSettings.LangTarget;
