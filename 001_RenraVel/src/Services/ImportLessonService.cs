@@ -7,7 +7,7 @@ using RenraVel.Services.Sync;
 namespace RenraVel.Services
 {
     /// <summary>
-    /// Imports one lesson from a tab-separated text file picked by the user. The lesson is saved
+    /// Imports one lesson from a tab-separated text file or a comma-separated CSV file picked by the user. The lesson is saved
     /// before any of its lines, so it still exists with no lines if the lines fail to save.
     /// </summary>
     public class ImportLessonService
@@ -55,7 +55,9 @@ namespace RenraVel.Services
             if (lines.Count < 2)
                 return;
 
-            var headers = lines[0].Split('\t');
+            // A .csv file is split on commas unless its header line holds tabs; any other file on tabs.
+            char separator = pick.FileName.EndsWith(".csv", StringComparison.OrdinalIgnoreCase) && !lines[0].Contains('\t') ? ',' : '\t';
+            var headers = lines[0].Split(separator);
             bool hasNo = headers.Contains("NO");
             bool hasSpeaker = headers.Contains("Speaker");
             // IndexOf is -1 when the column is absent. hasNo and hasSpeaker guard every use, so -1
@@ -81,14 +83,14 @@ namespace RenraVel.Services
             // the order number, so the first data line gets order 1.
             for (int i = 1; i < lines.Count; i++)
             {
-                var row = lines[i].Split('\t');
+                var row = lines[i].Split(separator);
                 // Columns 0 and 1 are always read as target and native text, whatever the header
                 // names them. An empty line gives an item with empty text.
                 var item = new Zalrator.Domain.Entities.LessonItem
                 {
                     LessonItemUid = Guid.NewGuid().ToString(),
                     LessonUid = lessonUid,
-                    OrderNo = (hasNo && noIndex < row.Length) ? int.Parse(row[noIndex]) : i,
+                    OrderNo = (hasNo && noIndex < row.Length && int.TryParse(row[noIndex], out var orderNo)) ? orderNo : i,
                     Speaker = (hasSpeaker && speakerIndex < row.Length) ? row[speakerIndex] : "",
                     TargetChunks = row.Length > 0 ? row[0] : "",
                     Native = row.Length > 1 ? row[1] : "",
