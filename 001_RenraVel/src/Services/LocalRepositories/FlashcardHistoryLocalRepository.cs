@@ -131,6 +131,8 @@ namespace RenraVel.Services.LocalRepositories
                 foreach (var entry in db.ChangeTracker.Entries())
                 {
                 }
+
+                throw;
             }
         }
 
@@ -235,7 +237,7 @@ namespace RenraVel.Services.LocalRepositories
                     Day = g.Key,
                     Count = g.Count(),
                     AvgScore = g.Average(h => h.Score),
-                    TotalDurationSec = g.Sum(h => h.DurationMs ?? 0)
+                    TotalDurationSec = g.Sum(h => h.DurationMs ?? 0) / 1000
                 })
                 .OrderBy(d => d.Day)
                 .ToListAsync(ct);
@@ -281,7 +283,7 @@ namespace RenraVel.Services.LocalRepositories
             {
                 TotalAttempts = list.Count,
                 AvgScore = list.Average(x => x.Score),
-                TotalDurationSec = list.Sum(x => x.DurationMs ?? 0),
+                TotalDurationSec = list.Sum(x => x.DurationMs ?? 0) / 1000,
                 ActiveDays = activeDays,
                 CurrentStreakDays = CalcCurrentStreak(
                     list.Select(x => x.CreatedAt))
