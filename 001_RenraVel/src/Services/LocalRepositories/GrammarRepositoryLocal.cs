@@ -234,7 +234,7 @@ namespace RenraVel.Services.LocalRepositories
 </head>
 <body onmouseup=""onSelected()"">
 <script>
-document.getElementById(""content"").addEventListener(""mouseup"", function () {{
+document.addEventListener(""mouseup"", function () {{
     const selection = window.getSelection();
     const selectedText = selection.toString();
     if (selectedText.length > 0) {{
