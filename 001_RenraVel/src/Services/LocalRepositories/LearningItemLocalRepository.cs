@@ -62,8 +62,8 @@ namespace RenraVel.Services.LocalRepositories
                 x => x
             );
 
-            // Two input items with the same key that match no stored row both miss the map, since
-            // new rows are never added to it, so each is inserted as a separate row.
+            // New rows are added to the map, so a later input item with the same key updates the
+            // row inserted for the earlier one instead of inserting another.
             foreach (var item in list)
             {
                 var key = (item.UserId, item.TargetLang, item.LBUid, item.SourceTable, item.SourceId);
@@ -89,6 +89,7 @@ namespace RenraVel.Services.LocalRepositories
                     item.UpdatedBy = item.UserId;
 
                     await db.LearningItems.AddAsync(item, ct);
+                    map[key] = item;
                 }
             }
 
@@ -316,13 +317,15 @@ namespace RenraVel.Services.LocalRepositories
                         {
                             if (!sourceMaps.TryGetValue(lessonItem.SourceTable, out var nestedMap))
                             {
-                                // The nested lookup loads only this one id when the table was not
-                                // yet in sourceMaps, and stores that one-entry map under the table
-                                // name. A later lesson entry that points to another id in the same
-                                // table then finds the map present but without its id, so its
-                                // SourceEntity stays unset.
-                                nestedMap = await nestedLoader(db, new List<string> { lessonItem.SourceId }, ct);
+                                // The nested lookup keeps one map per table in sourceMaps and loads
+                                // any id missing from it into that map.
+                                nestedMap = new Dictionary<string, object>();
                                 sourceMaps[lessonItem.SourceTable] = nestedMap;
+                            }
+                            if (!nestedMap.ContainsKey(lessonItem.SourceId))
+                            {
+                                foreach (var kv in await nestedLoader(db, new List<string> { lessonItem.SourceId }, ct))
+                                    nestedMap[kv.Key] = kv.Value;
                             }
                             if (sourceMaps[lessonItem.SourceTable].TryGetValue(lessonItem.SourceId, out var nestedEntity))
                             {
