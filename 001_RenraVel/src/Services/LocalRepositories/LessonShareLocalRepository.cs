@@ -174,10 +174,11 @@ namespace RenraVel.Services.LocalRepositories
 
             keyword ??= "";
             keyword = keyword.Trim();
-            // Wraps LIKE wildcards in brackets so typed "%" and "_" match literally; "[" is
-            // replaced last, because replacing it first would also hit the brackets just added. An
-            // empty or null keyword leaves "%%", and the filter below is then skipped.
-            var pat = "%" + keyword.Replace("%", "[%]").Replace("_", "[_]").Replace("[", "[[]") + "%";
+            // Escapes LIKE wildcards with "\" (passed as the ESCAPE character below; SQLite LIKE
+            // has no bracket classes) so typed "%" and "_" match literally; "\" is escaped first,
+            // because escaping it last would also hit the escapes just added. An empty or null
+            // keyword leaves "%%", and the filter below is then skipped.
+            var pat = "%" + keyword.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%";
             var ownerId = UserSession.Instance.OwnerId;
 
             var q = db.Lessons.AsNoTracking()
@@ -195,9 +196,9 @@ namespace RenraVel.Services.LocalRepositories
                 // Null text columns are compared as empty strings, so LIKE sees no nulls in the
                 // OR.
                 q = q.Where(l =>
-                    EF.Functions.Like(l.LessonTitle ?? "", pat) ||
-                    EF.Functions.Like(l.Level ?? "", pat) ||
-                    EF.Functions.Like(l.Memo ?? "", pat)
+                    EF.Functions.Like(l.LessonTitle ?? "", pat, "\\") ||
+                    EF.Functions.Like(l.Level ?? "", pat, "\\") ||
+                    EF.Functions.Like(l.Memo ?? "", pat, "\\")
                 );
             }
 
