@@ -131,8 +131,8 @@ public class QuizRepositoryLocal : IQuizRepository
         // Exclude ones already answered by this user
         var answeredOriginIds = await GetUserAnsweredOriginIdsAsync(userId, ct);
         // Drops every bank question whose OriginId this user has an attempt for, in any session.
-        // Clones carry "OriginId@SessionUid", so an attempt on a clone does not match the bank
-        // OriginId here; only attempts made directly on bank rows exclude anything.
+        // Clones carry "OriginId@SessionUid"; that suffix is removed before matching, so an
+        // attempt on a clone excludes its bank question.
         bankQuestions = bankQuestions.Where(q => !answeredOriginIds.Contains(q.OriginId)).ToList();
 
         // Clone them into the session with dedup key: "OriginId@SessionUid"
@@ -174,12 +174,19 @@ public class QuizRepositoryLocal : IQuizRepository
         return session;
     }
 
-    private Task<HashSet<string>> GetUserAnsweredOriginIdsAsync(string userId, CancellationToken ct)
-        => _db.QuizAttempts
+    private async Task<HashSet<string>> GetUserAnsweredOriginIdsAsync(string userId, CancellationToken ct)
+    {
+        var rows = await _db.QuizAttempts
             .Where(a => a.Question.Session.UserId == userId)
-            .Select(a => a.Question.OriginId)
+            .Select(a => new { a.Question.OriginId, a.Question.SessionUid })
             .Distinct()
-            .ToHashSetAsync(ct);
+            .ToListAsync(ct);
+        return rows.Select(r => r.OriginId != null && r.SessionUid != null
+                                && r.OriginId.EndsWith("@" + r.SessionUid, StringComparison.Ordinal)
+                ? r.OriginId.Substring(0, r.OriginId.Length - r.SessionUid.Length - 1)
+                : r.OriginId)
+            .ToHashSet();
+    }
 
     /// <summary>
     /// Uses the same bank filter as CreateSessionFromBankAsync but does not exclude answered
