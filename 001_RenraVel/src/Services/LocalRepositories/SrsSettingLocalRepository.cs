@@ -63,9 +63,9 @@ namespace RenraVel.Services.LocalRepositories
 
         public async Task<SrsSetting> UpsertAsync(SrsSetting setting, CancellationToken ct = default)
         {
-            // This only decides between Add and Update. The row it loads stays tracked under the
-            // same key as the passed setting.
-            var (_, exist) = await GetAsync(setting.UserId, ct);
+            // This only decides between Add and Update. The row it loads is not tracked, so it
+            // does not clash with the passed setting.
+            var (_, exist) = await GetNoTrackAsync(setting.UserId, ct);
 
             if (!exist)
             {
