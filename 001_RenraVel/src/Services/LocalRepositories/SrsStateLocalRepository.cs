@@ -28,10 +28,11 @@ public class SrsStateLocalRepository : ISrsStateRepository
             .Where(x => userIds.Contains(x.UserId))
             .ToListAsync(ct);
         
-        // Keyed by UserId, SourceTable and SourceId. ToDictionary throws if the database already
-        // holds two rows with the same triple, so duplicates on disk make the whole batch fail
-        // before anything is saved.
-        var dict = existed.ToDictionary(x => new { x.UserId, x.SourceTable, x.SourceId }, x => x);
+        // Keyed by UserId, SourceTable and SourceId. Rows on disk that share a triple collapse
+        // to a single entry.
+        var dict = existed
+            .GroupBy(x => new { x.UserId, x.SourceTable, x.SourceId })
+            .ToDictionary(g => g.Key, g => g.First());
 
         foreach (var e in list)
         {
@@ -283,9 +284,11 @@ public class SrsStateLocalRepository : ISrsStateRepository
             .Where(s => s.UserId == userId && s.SourceTable == sourceTable && itemUids.Contains(s.SourceId))
             .ToListAsync(ct);
             
-        // ToDictionary throws if two rows share a SourceId, unlike GetLatestMapBySourceIdsAsync,
-        // which keeps the newest.
-        return rows.ToDictionary(r => r.SourceId, r => r, StringComparer.Ordinal);
+        // Duplicate SourceIds collapse to the row with the newest UpdatedAt, as in
+        // GetLatestMapBySourceIdsAsync.
+        return rows
+            .GroupBy(r => r.SourceId, StringComparer.Ordinal)
+            .ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.UpdatedAt).First(), StringComparer.Ordinal);
     }
 
     public async Task<Dictionary<string, SrsState>> GetMapBySourceIdsAsync(
@@ -301,7 +304,9 @@ public class SrsStateLocalRepository : ISrsStateRepository
             .Where(s => s.UserId == userId && s.SourceTable == sourceTable && ids.Contains(s.SourceId))
             .ToListAsync(ct);
             
-        return rows.ToDictionary(r => r.SourceId, r => r, StringComparer.Ordinal);
+        return rows
+            .GroupBy(r => r.SourceId, StringComparer.Ordinal)
+            .ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.UpdatedAt).First(), StringComparer.Ordinal);
     }
 
     public async Task<Dictionary<string, FsrsGrade>> GetGradesAsync(
@@ -325,13 +330,14 @@ public class SrsStateLocalRepository : ISrsStateRepository
                 && keys.Contains(x.SourceId)
                 && x.LastGrade != null
                 && x.LastGrade != FsrsGrade.None)
-            .Select(x => new { x.SourceId, x.LastGrade })
+            .Select(x => new { x.SourceId, x.LastGrade, x.UpdatedAt })
             .ToListAsync(ct);
 
         // ✅ 用 LINQ-to-Objects（記憶體）轉成 Dictionary，不會被 EF translate
         return rows
             .Where(r => r.LastGrade.HasValue)
-            .ToDictionary(r => r.SourceId, r => r.LastGrade!.Value);
+            .GroupBy(r => r.SourceId)
+            .ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.UpdatedAt).First().LastGrade!.Value);
     }
 
     public async Task<List<SrsState>> GetChangedListAsync(string userId, DateTime? since, CancellationToken ct = default)
