@@ -35,8 +35,8 @@ public class TranslationLocalRepository : ITranslationRepository
         if (existing != null)
         {
             existing.TranslationText = translation.TranslationText;
-            existing.CreatedBy = "AI";
-            existing.CreatedAt = DateTime.UtcNow;
+            existing.UpdatedBy = "AI";
+            existing.UpdatedAt = DateTime.UtcNow;
         }
         else
         {
