@@ -40,9 +40,8 @@ public class UserLessonLinkLocalRepository : IUserLessonLinkRepository
         else
         {
             exist.IsToDelete = link.IsToDelete;
-            // The row's UpdatedAt becomes the local time of the merge, not the incoming link's
-            // timestamp.
-            exist.UpdatedAt  = DateTime.UtcNow;
+            // The row's UpdatedAt becomes the incoming link's timestamp.
+            exist.UpdatedAt  = link.UpdatedAt;
         }
 
         await db.SaveChangesAsync(ct);
@@ -111,8 +110,7 @@ public class UserLessonLinkLocalRepository : IUserLessonLinkRepository
             {
                 // 기존 행을 '업데이트' (LinkUid는 로컬 PK — 생성하지 않음)
                 hit.IsToDelete = l.IsToDelete;       // 서버 tombstone 동기화
-                // Here the server timestamp is copied as is, unlike UpsertAsync, which stamps the
-                // local clock.
+                // Here the server timestamp is copied as is, as UpsertAsync does.
                 hit.UpdatedAt  = l.UpdatedAt;        // 서버 타임스탬프 우선(LWW)
                 // Rows were loaded with AsNoTracking, so Update attaches them and marks every
                 // column modified.
@@ -179,15 +177,21 @@ public class UserLessonLinkLocalRepository : IUserLessonLinkRepository
     {
         await using var db = await _factory.CreateDbContextAsync(ct);
 
-        // 복합키로 존재 여부만 확인
-        var exists = await db.UserLessonLinks.AnyAsync(
+        // 복합키로 기존 행 조회
+        var exists = await db.UserLessonLinks.FirstOrDefaultAsync(
             x => x.UserId == userId && x.LessonUid == lessonUid, ct);
 
-        // Nothing is written when the pair already exists, even if that row is soft-deleted.
-        if (!exists)
+        // Nothing is written when the pair already exists and is active; a soft-deleted row is restored.
+        if (exists is null)
         {
             var uid = Guid.NewGuid().ToString();
             db.UserLessonLinks.Add(new UserLessonLink(uid, userId, lessonUid, false));
+            await db.SaveChangesAsync(ct);
+        }
+        else if (exists.IsToDelete)
+        {
+            exists.IsToDelete = false;
+            exists.UpdatedAt  = DateTime.UtcNow;
             await db.SaveChangesAsync(ct);
         }
     }
@@ -222,6 +226,7 @@ public class UserLessonLinkLocalRepository : IUserLessonLinkRepository
             from link in scope.UserLessonLinks.AsNoTracking()
             join l in scope.Lessons.AsNoTracking() on link.LessonUid equals l.LessonUid
             where link.UserId == userId
+                && link.IsToDelete == false
                 && l.LangTarget == langTarget
                 && l.IsToDelete == false
             orderby l.UpdatedAt descending, l.LessonTitle
