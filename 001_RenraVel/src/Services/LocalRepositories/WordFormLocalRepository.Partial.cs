@@ -166,8 +166,7 @@ namespace RenraVel.Services.LocalRepositories
 
             try
             {
-                // A failed save is logged, not rethrown, so callers cannot tell a dropped batch
-                // from a saved one.
+                // A failed save is logged and then rethrown to the caller.
                 await db.SaveChangesAsync(ct);
             }
             catch (Exception ex)
@@ -181,6 +180,7 @@ namespace RenraVel.Services.LocalRepositories
                 }
 
                 Helpers.LogHelper.Error("WordFormLocalRepository.UpsertRange:" +ss +"," + ex.Message);
+                throw;
             }
         }
 
@@ -213,7 +213,9 @@ namespace RenraVel.Services.LocalRepositories
                 Note     = x.Note,
                 Source   = x.Source,
                 CreatedAt = x.CreatedAt == default ? DateTime.UtcNow : x.CreatedAt,
+                CreatedBy = x.CreatedBy,
                 UpdatedAt = DateTime.UtcNow,
+                UpdatedBy = x.UpdatedBy,
             };
         }
         public async Task<string> GetOrCreateAsync(WordForm form, CancellationToken ct)
