@@ -73,7 +73,7 @@ public class WordLocalRepository : IWordRepository
             // If several stored rows share a WordId, the one with the latest UpdatedAt wins. The
             // map ignores case, so input "Apple" and "apple" resolve to the same stored row.
             existingMap = existingList
-                .GroupBy(x => x.WordId)
+                .GroupBy(x => x.WordId, StringComparer.OrdinalIgnoreCase)
                 .Select(g =>
                 {
                     return g.OrderByDescending(x => x.UpdatedAt).First();
@@ -131,7 +131,7 @@ public class WordLocalRepository : IWordRepository
 
     /// <summary>
     /// Builds a fresh entity for insertion. CreatedAt, UpdatedAt, Confidence and ImageKeyword are
-    /// not copied, so the new row gets the Word defaults for them.
+    /// copied along with the other fields.
     /// </summary>
     private static Word CloneForInsert(Word e)
     {
@@ -154,10 +154,14 @@ public class WordLocalRepository : IWordRepository
             IPA2 = e.IPA2,
             IPA3 = e.IPA3,
             LookupJson = e.LookupJson,
+            ImageKeyword = e.ImageKeyword,
             ImagePath = e.ImagePath,
             Provider = e.Provider,
+            Confidence = e.Confidence,
             IsVerified = e.IsVerified,
+            CreatedAt = e.CreatedAt,
             CreatedBy = e.CreatedBy,
+            UpdatedAt = e.UpdatedAt,
             UpdatedBy = e.UpdatedBy,
             SyncedAt = e.SyncedAt
         };
