@@ -430,7 +430,7 @@ namespace RenraVel.Services.LocalServices
             lesson.NativeTitle = native ?? "";
 
             // 2. 再問 API 按讚狀態：
-            var status = await _remoteApi.GetLikeStatusAsync(courseUid, ct);
+            var status = await _remoteApi.GetLikeStatusAsync(lesson.LessonUid, ct);
             return new LessonWrapper(lesson, status.IsLikedByCurrentUser, status.LikeCount);
         }
 
