@@ -35,7 +35,7 @@ public sealed class PronunciationApiClient : IPronunciationApiClient
         // reference text vary per call.
         form.Add(new StringContent("pa", System.Text.Encoding.UTF8), "Model");
         form.Add(new StringContent("Azure", System.Text.Encoding.UTF8), "Provider");
-        form.Add(new StringContent(lessonUid, System.Text.Encoding.UTF8), "LessonUid ");
+        form.Add(new StringContent(lessonUid, System.Text.Encoding.UTF8), "LessonUid");
 
         form.Add(new StringContent(language), "Language");
         form.Add(new StringContent(referenceText), "ReferenceText");
