@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalrator.Contracts.Shared;
@@ -146,8 +147,9 @@ public class LearningBookSyncService : ILearningBookSyncService, IEntitySyncServ
         // Performance upsert in local db
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // Mark cursor
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+        // Mark cursor at the newest server change actually received
+        var cursor = remoteList.Max(b => (DateTime?)b.UpdatedAt) ?? since;
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, cursor, ct);
 
         return remoteList.Count;
     }
