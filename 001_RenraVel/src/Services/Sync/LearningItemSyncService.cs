@@ -174,13 +174,16 @@ namespace RenraVel.Services.Sync
                 await _transSync.SyncFromRemoteAndNotifyAsync($"{UserSession.Instance.UserId}|{lessonUid}", null, ct);
             }
 
+            // The newest change time in the pulled list sets the next lower bound, so changes
+            // recorded after the query are fetched on the next sync. It is read before the upsert,
+            // which stamps newly added items with the device clock.
+            var nextLowerBound = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? last;
+
             // The timestamp is written only after the upsert, so a failure before this point
             // retries the same window on the next sync.
             await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-            // The device clock sets the next lower bound, not a server time, so server changes
-            // stamped between the query and this moment may be missed.
-            await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+            await _syncRepo.SetLastSyncedAtAsync(scopeKey, nextLowerBound, ct);
 
             return remoteList.Count;
         }
