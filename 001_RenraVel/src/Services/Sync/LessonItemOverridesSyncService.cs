@@ -59,8 +59,8 @@ namespace RenraVel.Services.Sync
         }
 
         /// <summary>
-        /// Replays a queued "SetOverrides" action. It returns false on every path, even after the
-        /// server accepted the change and sync times were updated.
+        /// Replays a queued "SetOverrides" action. It returns true only when the server accepted
+        /// the change and sync times were updated.
         /// </summary>
         public async Task<bool> ProcessActionAsync(SyncQueue action, CancellationToken ct = default)
         {
@@ -75,7 +75,7 @@ namespace RenraVel.Services.Sync
                         // The passed time is not used; UpdateSyncedAtAsync stamps its own UtcNow.
                         await UpdateSyncedAtAsync(dto.IsOverride, dto.UserId, dto.LessonUid, dto.ItemUid, dto.Lang, DateTime.UtcNow, ct);
                     }
-                    return false;
+                    return ok;
                 }
                 return false;
             }
@@ -124,9 +124,9 @@ namespace RenraVel.Services.Sync
             }
 
             // The timestamp only advances when something was applied, so a response with only
-            // unknown kinds is fetched again next time.
+            // unknown kinds is fetched again next time. It is the newest server UpdatedAt received.
             if (applied > 0)
-                await _sync.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+                await _sync.SetLastSyncedAtAsync(scopeKey, remoteList.Max(x => x.UpdatedAt).UtcDateTime, ct);
 
             return applied;
         }
