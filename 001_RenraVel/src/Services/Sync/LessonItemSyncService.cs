@@ -107,8 +107,9 @@ public sealed class LessonItemSyncService : ILessonItemSyncService
             return 0;
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // The cursor is the device clock taken after the upsert, not a time sent by the service.
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+        // The cursor is the latest change time sent by the service, not the device clock.
+        var cursor = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, cursor, ct);
         return remoteList.Count;
     }
     public async Task<int> SyncFromRemoteAndNotifyAsync(
