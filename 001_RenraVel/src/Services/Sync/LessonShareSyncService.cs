@@ -98,6 +98,9 @@ public class LessonShareSyncService : ILessonShareSyncService
         var remoteList = await _remoteApi.GetChangedListAsync(since, ct);
         if (remoteList is null || remoteList.Count == 0)
             return 0;
+        // The cursor is the newest server UpdatedAt received, read before the upsert, which stamps
+        // newly added shares with the device clock.
+        var cursor = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
         // Lessons marked for deletion are skipped, and each lesson uid is synced once even when
         // several shares point to it.
         var lessonUids = remoteList.Where(x => !x.IsToDelete).Select(x => x.LessonUid).Distinct().ToList();
@@ -112,7 +115,7 @@ public class LessonShareSyncService : ILessonShareSyncService
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
         // With a null scopeKey every share sync uses one shared cursor.
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, cursor, ct);
         return remoteList.Count;
     }
     public async Task<int> SyncFromRemoteAndNotifyAsync(
