@@ -48,8 +48,23 @@ public class LessonSyncService : ILessonSyncService
         {
 
 
-            // Upload is the only action handled here; queued "Delete" entries reach the warning
+            // Upload and Delete are handled here; other action types reach the warning
             // below and return false.
+            if (action.ActionType == "Delete")
+            {
+                var deleted = await _remoteApi.DeleteAsync(action.EntityKey, ct);
+                if (!deleted) return false;
+
+                var localItem = await _localRepo.GetByUidAsync(action.EntityKey, ct);
+                if (localItem is not null)
+                {
+                    localItem.UpdatedAt = DateTime.UtcNow;
+                    localItem.SyncedAt = DateTime.UtcNow;
+                    await _localRepo.UpdateAsync(localItem, ct);
+                }
+                return true;
+            }
+
             if (action.ActionType == "Upload")
             {
                 var dto = action.GetPayload<LessonAddItemsDto>();
@@ -100,9 +115,10 @@ public class LessonSyncService : ILessonSyncService
 
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // The cursor is saved before translations are pulled, so a translation failure does not
-        // cause the lessons to be fetched again.
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+        // The cursor is the newest server UpdatedAt received. It is saved before translations are
+        // pulled, so a translation failure does not cause the lessons to be fetched again.
+        var cursor = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, cursor, ct);
         // Deleted lessons are skipped and each lesson uid is refreshed once.
         var lessonUids = remoteList.Where(x => !x.IsToDelete).Select(x => x.LessonUid).Distinct().ToList();
         foreach (var lessonUid in lessonUids)
