@@ -53,6 +53,8 @@ public async Task<int> SyncFromRemoteAsync(
             await _syncRepo.GetLastSyncedAtAsync(scopeKey,ct)
             ?? DateTime.MinValue;
 
+        var syncStartedAt = DateTime.UtcNow;
+
         var remoteList =
             await _remoteApi.GetChangedListAsync(last, ct);
 
@@ -67,7 +69,7 @@ public async Task<int> SyncFromRemoteAsync(
         // next time. It uses local UtcNow, not a server time.
         await _syncRepo.SetLastSyncedAtAsync(
             scopeKey,
-            DateTime.UtcNow,
+            syncStartedAt,
             ct);
 
         return remoteList.Count;
