@@ -59,10 +59,11 @@ public class TranslationSyncService :
 
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // Updated only after a non-empty upsert succeeds; an empty fetch keeps the old point.
+        // Updated only after a non-empty upsert succeeds; an empty fetch keeps the old point. The
+        // point is the newest server UpdatedAt received.
         await _syncRepo.SetLastSyncedAtAsync(
             scopeKey,
-            DateTime.UtcNow,
+            remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? lastSyncedAt,
             ct);
 
         return remoteList.Count;
