@@ -121,10 +121,16 @@ public class UploadSyncService : IUploadSyncService
         List<SavedSenseUpsertDto> items = latest
             .Select(x =>
             {
-                // A literal JSON null yields null here and is filtered out below; malformed JSON
-                // throws and ends the whole run.
-                var dto = JsonSerializer.Deserialize<SavedSenseUpsertDto>(x.SenseJson);
-                return dto;
+                // A literal JSON null or malformed JSON yields null here and is filtered out below.
+                try
+                {
+                    var dto = JsonSerializer.Deserialize<SavedSenseUpsertDto>(x.SenseJson);
+                    return dto;
+                }
+                catch (JsonException)
+                {
+                    return null;
+                }
             })
             .Where(x => x is not null)
             .Cast<SavedSenseUpsertDto>()
