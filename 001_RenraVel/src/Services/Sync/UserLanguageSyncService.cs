@@ -112,6 +112,7 @@ public class UserLanguageSyncService : IUserLanguageSyncService
     {
         // With no stored mark, MinValue asks the server for the full list.
         DateTime since = (await _syncRepo.GetLastSyncedAtAsync(scopeKey, ct)) ?? DateTime.MinValue;
+        DateTime fetchStartedAt = DateTime.UtcNow;
 
         List<UserLanguage> remoteList = await _remoteApi.GetChangedListAsync(since, ct);
 
@@ -122,9 +123,9 @@ public class UserLanguageSyncService : IUserLanguageSyncService
 
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // The mark uses the device clock after the pull, not a server time; a change stamped
-        // between the request and this moment may be skipped next time.
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+        // The mark uses the device clock taken before the request, not a server time; the server
+        // keeps each device's own UpdatedAt, so the pulled rows do not give a server clock.
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, fetchStartedAt, ct);
 
         return remoteList.Count;
     }
