@@ -117,7 +117,8 @@ public sealed class UserLessonLinkSyncService : IUserLessonLinkSyncService
         // Links are stored only after their lessons have synced, so a local link never points at a
         // lesson that was not pulled.
         await _localRepo.UpsertRangeAsync(changed, ct);
-        await _sync.SetLastSyncedAtAsync(userId, DateTime.UtcNow, ct);
+        DateTime mark = changed.Max(x => (DateTime?)x.UpdatedAt) ?? since;
+        await _sync.SetLastSyncedAtAsync(userId, mark, ct);
         return changed.Count;
     }
     public async Task<int> SyncFromRemoteAndNotifyAsync(
