@@ -49,8 +49,9 @@ namespace RenraVel.Services.Sync
             await _localRepo.UpsertRangeAsync(remoteList, ct);
 
             // The watermark moves only after a non-empty pull has been stored, so a failed upsert
-            // is retried from the old timestamp.
-            await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+            // is retried from the old timestamp. It is the newest server UpdatedAt received.
+            var watermark = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
+            await _syncRepo.SetLastSyncedAtAsync(scopeKey, watermark, ct);
             return remoteList.Count;
         }
         public async Task<int> SyncFromRemoteAndNotifyAsync(
