@@ -45,10 +45,13 @@ namespace RenraVel.Services.Sync
             if (remoteList is null || remoteList.Count == 0)
                 return 0;
 
+            // The newest server UpdatedAt received, read before the upsert, which stamps the
+            // incoming rows with the device clock.
+            var watermark = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
             await _localRepo.UpsertRangeAsync(remoteList, ct);
 
             // The watermark is written only after a non-empty pull has been stored.
-            await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+            await _syncRepo.SetLastSyncedAtAsync(scopeKey, watermark, ct);
             return remoteList.Count;
         }
 
