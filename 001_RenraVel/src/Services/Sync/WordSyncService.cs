@@ -48,8 +48,9 @@ namespace RenraVel.Services.Sync
             await _localRepo.UpsertRangeAsync(remoteList, ct);
 
             // The watermark moves only after the returned rows are upserted, and an empty result
-            // leaves it untouched.
-            await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+            // leaves it untouched. It is the newest server UpdatedAt received.
+            var watermark = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
+            await _syncRepo.SetLastSyncedAtAsync(scopeKey, watermark, ct);
             return remoteList.Count;
         }
 
