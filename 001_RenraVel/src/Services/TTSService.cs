@@ -180,6 +180,11 @@ public sealed class TTSService : IDisposable
         if (!File.Exists(fullPath))
             throw new FileNotFoundException(fullPath);
 
+        if (interrupt)
+        {
+            try { _playCts?.Cancel(); } catch (ObjectDisposedException) { /* ignore */ }
+        }
+
         // ★★★ 關鍵：整段播放期間獨占 gate ★★★
         await _playbackGate.WaitAsync(externalCt);
         try
@@ -230,6 +235,11 @@ public sealed class TTSService : IDisposable
         // Buffers under 256 bytes are ignored as too short to hold audio.
         if (bytes == null || bytes.Length < 256)
             return;
+
+        if (interrupt)
+        {
+            try { _playCts?.Cancel(); } catch (ObjectDisposedException) { /* ignore */ }
+        }
 
         await _playbackGate.WaitAsync(externalCt);
         try
