@@ -119,7 +119,7 @@ public sealed class LocalizationPrewarmService : ILocalizationPrewarmService
             foreach(var u in units)
             {
                 reqs.Add(new("GrammarUnit",u.UnitID,"UnitTitle",s.SourceLang,s.TransLang, u.UnitTitle ?? "", IsHtml: false) );
-                reqs.Add(new("GrammarUnit",u.UnitID,"Grammar",s.SourceLang,s.TransLang, u.UnitTitle ?? "", IsHtml: true));
+                reqs.Add(new("GrammarUnit",u.UnitID,"Grammar",s.SourceLang,s.TransLang, u.Grammar ?? "", IsHtml: true));
             }
         }
 
