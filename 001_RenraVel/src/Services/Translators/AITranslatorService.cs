@@ -159,7 +159,8 @@ namespace RenraVel.Services.Translators
             // Normalizing up front makes the cache keys, hashes and provider input all use the
             // same text; records compare by value, so identical requests collapse to one cache
             // entry.
-            var list = reqs
+            var originals = reqs.ToList();
+            var list = originals
                 .Select(r => r with { SourceValue = Normalize(r.SourceValue) })
                 .ToList();
 
@@ -240,7 +241,10 @@ namespace RenraVel.Services.Translators
                     cache[r] = tr;
                 }
             }
-            return cache;
+            var result = new Dictionary<TranslationRequest, string>();
+            foreach (var o in originals)
+                if (cache.TryGetValue(o with { SourceValue = Normalize(o.SourceValue) }, out var v)) result[o] = v;
+            return result;
         }
 
         /// <summary>
