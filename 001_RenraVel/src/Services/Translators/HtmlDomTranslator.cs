@@ -17,7 +17,7 @@ public sealed class HtmlDomTranslator : IHtmlDomTranslator
     // 跳過的標籤（程式碼/旁註/鍵盤/樣本）
     private static readonly HashSet<string> SkipTags = new(StringComparer.OrdinalIgnoreCase)
     {
-        "CODE", "PRE", "RT", "KBD", "SAMP", "VAR"
+        "CODE", "PRE", "RT", "KBD", "SAMP", "VAR", "SCRIPT", "STYLE"
     };
 
     // 變數/佔位符（簡化版）：{user}, {0}、$1、%s、%d
