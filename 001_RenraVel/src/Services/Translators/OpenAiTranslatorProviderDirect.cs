@@ -93,9 +93,8 @@ public sealed class OpenAiTranslatorProviderDirect : ITranslatorProvider
         }
         var body = "";
         LogHelper.Error("OpenAiTranslatorProvider.TranslateBatchAsync\n" + body);
-        // A failed HTTP status returns an empty list rather than throwing, so TranslateAsync then
-        // fails on result[0].
-        return new List<string>();
+        // A failed HTTP status throws, as the single-item call does.
+        throw new Exception(body);
     }
     private async Task<string> TranslateAsyncSingle(string text, string transLang, string sourceLang, CancellationToken ct)
     {
@@ -113,8 +112,8 @@ public sealed class OpenAiTranslatorProviderDirect : ITranslatorProvider
         if (resp.IsSuccessStatusCode)
         {
             var json = await resp.Content.ReadFromJsonAsync<JsonElement>(ct);
-            var msg = json.GetProperty("output").GetProperty("text");  // 同上：真實結構可能為 output[0].content[0].text
-            return msg.GetString() ?? "";
+            var msg = ExtractResponsesText(json);
+            return msg ?? "";
         }
 
         var body = "";
