@@ -61,6 +61,7 @@ public partial class AudioManagerViewModel : ObservableObject
         LoadPlaylistsCommand.Execute(null);
         // Requires a running Application; the timer ticks on that application's dispatcher.
         timer = global::Microsoft.Maui.Controls.Application.Current!.Dispatcher.CreateTimer();
+        timer.Tick += (s, e) => { ToStart(); };
     }
 
     [ObservableProperty]
@@ -194,7 +195,15 @@ public partial class AudioManagerViewModel : ObservableObject
         if (string.IsNullOrWhiteSpace(newName) || newName == audio.Name) return;
 
 
-        await _audioManagerService.RenameAudioFileAsync(audio.AudioFile, newName);
+        try
+        {
+            await _audioManagerService.RenameAudioFileAsync(audio.AudioFile, newName);
+        }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlertAsync("", ex.Message, "OK");
+            return;
+        }
 
         var index = AudioFiles.IndexOf(audio);
 
@@ -261,9 +270,6 @@ public partial class AudioManagerViewModel : ObservableObject
         if (AudioFiles == null || currentItem == null) return;
         PlayPauseIcon = await _audioService.PlayPauseAsync(currentItem.FilePath);
         timer.Interval = TimeSpan.FromSeconds(1);
-        // Each call adds another Tick handler to the same timer, so after three presses ToStart
-        // runs three times per second.
-        timer.Tick += (s, e) => { ToStart(); };
         // The timer keeps running while the service reports playing; ToStart stops it on the first
         // tick after playback ends.
         timer.Start();
@@ -302,9 +308,8 @@ public partial class AudioManagerViewModel : ObservableObject
         // If currentItem is not in the list, IndexOf returns -1 and the step lands on index 0.
         int nextIndex = (currentIndex + 1) % AudioFiles.Count;
 
-        // Assigns the backing field, not the CurrentItem property, so OnCurrentItemChanged does
-        // not run and the IsSelected flags stay on the previous item.
-        currentItem = AudioFiles[nextIndex];
+        // Assigns the CurrentItem property, so OnCurrentItemChanged moves the IsSelected flags.
+        CurrentItem = AudioFiles[nextIndex];
 
         // The returned task is not awaited, so PlaybackProgress and the icon are reset before the
         // next track starts loading.
