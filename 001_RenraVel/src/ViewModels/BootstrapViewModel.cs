@@ -119,13 +119,14 @@ public class BootstrapViewModel : ObservableObject
                 catch (HttpRequestException ex)// 網路問題，User無網。
                 {
                     var ss = NetworkService.IsWebOnline;
+                    LogHelper.Error($"BootstrapVM RefreshAsync: {ex.Message}");
+                    return "";
                 }
                 catch (Exception ex)
                 {
                     LogHelper.Error($"BootstrapVM RefreshAsync: {ex.Message}"
                     + $"====================================================================");
-                    // An empty route is returned on any failure other than HttpRequestException,
-                    // which falls through to guest login instead.
+                    // An empty route is returned on any failure, including HttpRequestException.
                     return "";
                 }
             }
