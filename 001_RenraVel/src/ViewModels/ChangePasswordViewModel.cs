@@ -7,7 +7,7 @@ using RenraVel.Services.Api;
 
 namespace RenraVel.ViewModels
 {
-    public class ChangePasswordViewModel
+    public class ChangePasswordViewModel : INotifyPropertyChanged
     {
         private readonly AuthApiClient _authApi;
 
