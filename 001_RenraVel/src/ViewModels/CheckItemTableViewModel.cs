@@ -17,7 +17,7 @@ namespace RenraVel.ViewModels;
 
 public partial class CheckItemTableViewModel : ObservableObject
 {
-    public readonly List<FilterChip> _originalMeanings;
+    public readonly List<FilterChip> _originalMeanings = new();
 
     #region Fields
 
