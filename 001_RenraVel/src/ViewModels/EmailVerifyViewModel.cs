@@ -175,15 +175,15 @@ public partial class EmailVerifyViewModel : ObservableObject
         try
         {
             var resp = await _authApi.RequestEmailConfirmAsync(Email!, CancellationToken.None);
-            // Success is treated as such only when the response contains a callbackUrl; otherwise
-            // the error alert is shown.
-            if (resp.Success && resp.Data.TryGetProperty("callbackUrl", out var cb))
+            // A successful response counts as success; callbackUrl is read only when present
+            // (dev mode). Otherwise the error alert is shown.
+            if (resp.Success)
             {
-                CallbackUrl = cb.GetString();
+                CallbackUrl = resp.Data.TryGetProperty("callbackUrl", out var cb) ? cb.GetString() : null;
                 Message = "驗證信已寄出，請查收。";
-                // Awaited, so IsBusy stays true until the 60-second countdown ends and the
-                // commands stay disabled for that time.
-                await StartCooldownAsync();
+                // Not awaited, so IsBusy clears right away while the countdown keeps Resend
+                // disabled for that time.
+                _ = StartCooldownAsync();
             }
             else
             {
