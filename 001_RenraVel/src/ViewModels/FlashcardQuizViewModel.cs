@@ -87,6 +87,7 @@ public partial class FlashcardQuizViewModel : ObservableObject
     private Task? _timerTask;
     private string _userId;
     private bool _isBack = false;
+    private int _showVersion;
     private int _promptMs;
     private int _answerMs;
     public FlashcardQuizViewModel(
@@ -383,10 +384,10 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
         var card = _queue[_index];
 
-        // A card without a lesson uid is left unshown. The index has already advanced, and the
-        // timer and previews keep their earlier values.
+        // A card without a lesson uid is skipped, and the next card is shown instead.
         if (string.IsNullOrEmpty(card.Entry.LessonUid))
         {
+            await NextAsync();
             return;
         }
 
@@ -759,25 +760,43 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
     private async void ShowFront(FlashcardModel card)
     {
-        _isBack = false;
-        FlipButtonText = "Flip";
-        var now = DateTime.UtcNow;
-        var srs = await _srsService.GetAsync(_userId, "LearningItem", card.EntryId);
-        var sourceId = card.Entry.Id;
-        await Set3Grades(sourceId);
-        var srsBadge = BuildSrsBadgeHtml(srs, now);
-
-        CurrentGrade = srs?.LastGrade ?? 0;
-        CardHtml = BuildCardHtml(card.FrontHtml, isFront: true, srsBadge);
-
-        var voiceId = GetTargetVoice(card.Entry.TargetVoice);
-
-        // When audio is part of the prompt, the front plays the target text aloud.
-        if ((card.Prompt.HasFlag(FlashcardElement.Audio)))
+        var version = ++_showVersion;
+        try
         {
-            await _ttsService.PlayTextAsync(card.Entry.LessonUid, AppSettings.TtsProvider, card.Entry.Target, voiceId,
-                false,
-                100);
+            _isBack = false;
+            FlipButtonText = "Flip";
+            var now = DateTime.UtcNow;
+            var srs = await _srsService.GetAsync(_userId, "LearningItem", card.EntryId);
+            if (version != _showVersion)
+            {
+                return;
+            }
+
+            var sourceId = card.Entry.Id;
+            await Set3Grades(sourceId);
+            if (version != _showVersion)
+            {
+                return;
+            }
+
+            var srsBadge = BuildSrsBadgeHtml(srs, now);
+
+            CurrentGrade = srs?.LastGrade ?? 0;
+            CardHtml = BuildCardHtml(card.FrontHtml, isFront: true, srsBadge);
+
+            var voiceId = GetTargetVoice(card.Entry.TargetVoice);
+
+            // When audio is part of the prompt, the front plays the target text aloud.
+            if ((card.Prompt.HasFlag(FlashcardElement.Audio)))
+            {
+                await _ttsService.PlayTextAsync(card.Entry.LessonUid, AppSettings.TtsProvider, card.Entry.Target, voiceId,
+                    false,
+                    100);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogHelper.Error($"FlashcardQuiz-ShowFront:{ex.Message}");
         }
     }
 
@@ -802,6 +821,7 @@ public partial class FlashcardQuizViewModel : ObservableObject
 
     private async Task ShowBack(FlashcardModel card)
     {
+        _showVersion++;
         _isBack = true;
         FlipButtonText = "Back";
         CardHtml = BuildCardHtml(card.BackHtml, isFront: false);
