@@ -269,6 +269,8 @@ namespace RenraVel.ViewModels
         {
             if (!await ValidateContent()) return;
 
+            try
+            {
             IsBusy = true;
             // The lesson type follows the dialog answer given during rule chunking; without that
             // step it stays Article.
@@ -304,6 +306,12 @@ namespace RenraVel.ViewModels
             var translations = _lessonSentences.Select(s => string.IsNullOrEmpty(s.Speaker) ? s.TargetChunks : $"{s.Speaker}: {s.TargetChunks}");
 
             SubTitle = string.Join("\n", translations);
+            }
+            catch (Exception ex)
+            {
+                await Shell.Current.DisplayAlertAsync("Alert", "無法Chunking", "OK");
+                LogHelper.Error(ex.Message ?? "");
+            }
             IsBusy = false;
         }
 
