@@ -528,18 +528,21 @@ namespace RenraVel.ViewModels
                         default);
                 }
                 // if loop==false and we ran past the end → clean stop
-                StopPlayAll();
+                if (_playAllCts?.Token == ct) StopPlayAll();
             }
             catch (OperationCanceledException) { /* user hit STOP */ }
             finally
             {
-                // Runs on every exit path, so IsPlaying, the icon and the token source are always
-                // reset, even after a cancel.
-                IsPlaying = false;
-                // The source is set to null so that StopPlayAll's Cancel is skipped once this run
-                // is over.
-                _playAllCts?.Dispose(); _playAllCts = null;
-                PlayIcon = "▶️";
+                // Runs on every exit path; IsPlaying, the icon and the token source are reset,
+                // even after a cancel, unless a newer run has already taken over.
+                if (_playAllCts?.Token == ct)
+                {
+                    IsPlaying = false;
+                    // The source is set to null so that StopPlayAll's Cancel is skipped once this run
+                    // is over.
+                    _playAllCts?.Dispose(); _playAllCts = null;
+                    PlayIcon = "▶️";
+                }
             }
         }
 
