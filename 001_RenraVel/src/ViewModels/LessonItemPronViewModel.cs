@@ -326,7 +326,8 @@ namespace RenraVel.ViewModels
                 }
                 // Reaching the end of the list goes through StopPlayAll so the index is reset, the
                 // same as a manual stop.
-                StopPlayAll();
+                if (!ct.IsCancellationRequested)
+                    StopPlayAll();
             }
             catch (OperationCanceledException)
             {
@@ -334,12 +335,15 @@ namespace RenraVel.ViewModels
             }
             finally
             {
-                IsPlaying = false;
-                IsBusy = false;
-                _playAllCts?.Dispose();
-                _playAllCts = null;
+                if (_playAllCts?.Token == ct)
+                {
+                    IsPlaying = false;
+                    IsBusy = false;
+                    _playAllCts?.Dispose();
+                    _playAllCts = null;
 
-                PlayIcon = "▶️";
+                    PlayIcon = "▶️";
+                }
             }
         }
     
@@ -386,8 +390,8 @@ namespace RenraVel.ViewModels
                         break;
                     case PronunciationType.Phoneme: // 母音
                         // Vowels are voiced through their first example word together with the
-                        // IPA, so an entry with no examples fails here.
-                        var tts = TtsHelper.SsmlLetterSound(entry.Examples[0].Text, ipa);
+                        // IPA; an entry with no examples falls back to its key.
+                        var tts = TtsHelper.SsmlLetterSound(entry.Examples.Count > 0 ? entry.Examples[0].Text : key, ipa);
                         tts = TtsHelper.WrapSpeak(AppSettings.LangTarget, ctx.TargetVoice, tts);
                         await _ttsService.PlayTextAsync(
                             ctx.LessonUid,      // ✅ LessonUid（語言會由 LessonUid 前 2 碼推導）
