@@ -207,8 +207,10 @@ public partial class LessonShareViewModel : ObservableObject
         VisibilityColor = VisibilityColorHelper.GetColor(SelectedVisibility);
 
         // *Status*に変更がある対象だけが対象
-        var toShareUserIds = FriendShares.Where(x => (_setForLessonsUnderCourseChanged || x.CurrentIsShared == true) && x.IsShared == false).Select(x => x.UserId).ToList();
-        var toUnshareUserIds = FriendShares.Where(x => (_setForLessonsUnderCourseChanged || x.CurrentIsShared == false) && x.IsShared == true).Select(x => x.UserId).ToList();
+        // A changed course option also re-sends every checked friend, so the course's lessons get
+        // the shares already held here.
+        var toShareUserIds = FriendShares.Where(x => x.CurrentIsShared == true && (_setForLessonsUnderCourseChanged || x.IsShared == false)).Select(x => x.UserId).ToList();
+        var toUnshareUserIds = FriendShares.Where(x => x.CurrentIsShared == false && x.IsShared == true).Select(x => x.UserId).ToList();
         
         var userId = UserSession.Instance.UserId;
         
