@@ -244,7 +244,7 @@ namespace RenraVel.ViewModels
 
                 var videoId = Course.VideoId;
 
-                if (Course.LessonTitle.Contains("Step-By-Step", StringComparison.OrdinalIgnoreCase))
+                if (Course.LessonTitle?.Contains("Step-By-Step", StringComparison.OrdinalIgnoreCase) == true)
                     ImageUrl = "https://media.example/images/SBS.jpg";
                 else if (!string.IsNullOrEmpty(videoId))
                     ImageUrl = "https://img.youtube.com/vi/" + videoId + "/hqdefault.jpg";
@@ -399,8 +399,9 @@ namespace RenraVel.ViewModels
 
             string? userId = UserSession.Instance.UserId;
             await _lessonService.RemoveLessonLinkAsync(userId, lesson.LessonUid, ct);
-            // The item is removed only from the visible list; _allLessons still holds it until the
-            // next load, so changing a like filter can bring it back.
+            // The item is removed from _allLessons too, so changing a like filter does not bring it
+            // back.
+            _allLessons.Remove(lesson);
             Lessons.Remove(lesson);
         }
 
@@ -425,6 +426,7 @@ namespace RenraVel.ViewModels
                 return;
 
             await _lessonService.DeleteAsync(UserSession.Instance.UserId, lesson.LessonUid);
+            _allLessons.Remove(lesson);
             Lessons.Remove(lesson);
         }
 
