@@ -71,8 +71,8 @@ public partial class LessonWrapper : ObservableObject
             lessonTitle = Lesson.Course?.LessonTitle;// 如果有 Course，直接使用 Course 的標題
 
 
-        // If the chosen title is null this throws, since Contains is called on it directly.
-        if (lessonTitle.Contains("Step-By-Step", StringComparison.OrdinalIgnoreCase))
+        // If the chosen title is null it does not match, and the other thumbnails are used.
+        if (lessonTitle?.Contains("Step-By-Step", StringComparison.OrdinalIgnoreCase) == true)
         {
             ImageUrl = "https://media.lessons.example/images/SBS.jpg";
         }
