@@ -145,7 +145,14 @@ public partial class LoginViewModel : ObservableObject
         );
         if (!ans) return;
 
-        await StartGoogleLinkFlowAsync();
+        try
+        {
+            await StartGoogleLinkFlowAsync();
+        }
+        catch (Exception ex)
+        {
+            Helpers.LogHelper.Error("TryAutoLinkAsync:" + ex.Message);
+        }
         await SecureStorage.SetAsync("plan_google_link", "0");
         SecureStorage.Remove("plan_google_link_email");
     }
@@ -280,9 +287,8 @@ public partial class LoginViewModel : ObservableObject
                             await Shell.Current.DisplayAlertAsync("網路異常", "無法連線到伺服器，請稍後再試。", "OK");
                             return false;
                         }
-                        // The status is taken from this second request, not from rr, so each round
-                        // hits the wait endpoint twice.
-                        var waitResp = await http.GetAsync($"/api/auth/external/google/login/wait?sessionId={dto.SessionId}");
+                        // The status is taken from rr, so each round hits the wait endpoint once.
+                        var waitResp = rr;
                         // NoContent is a success code, so it gets past this check and is handled
                         // below as "not finished yet".
                         if (!waitResp.IsSuccessStatusCode) continue;
