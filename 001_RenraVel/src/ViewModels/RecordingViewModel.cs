@@ -72,14 +72,18 @@ public partial class RecordingViewModel : ObservableObject
     [RelayCommand]
     void Next()
     {
-        // The bounds check uses the raw index, but GetNext may still skip ahead past it.
-        if (CurrentIndex < Items.Count - 1) { CurrentIndex++; UpdateCurrent(); }
+        // Looks ahead past empty targets and moves only when a later non-empty item exists.
+        var ahead = CurrentIndex + 1;
+        while (ahead < Items.Count && Items[ahead].Target == "") ahead++;
+        if (ahead < Items.Count) { CurrentIndex = ahead; UpdateCurrent(); }
     }
 
     [RelayCommand]
     void Previous()
     {
-        if (CurrentIndex > 0) { CurrentIndex--; UpdateCurrent(); }
+        var back = CurrentIndex - 1;
+        while (back >= 0 && Items[back].Target == "") back--;
+        if (back >= 0) { CurrentIndex = back; UpdateCurrent(); }
     }
 
     void UpdateCurrent()
