@@ -285,7 +285,7 @@ public partial class RegisterViewModel : ObservableObject
                     case GoogleAuthStatus.GoogleAlreadyLinked:
                         await Shell.Current.DisplayAlertAsync("Alert", "此 Google帳戶 已註冊，請改用「以 Google 登入」。", "OK");
                         await Shell.Current.GoToAsync("/LoginPage");
-                        return true;
+                        return false;
                     
                     case GoogleAuthStatus.EmailExistsNeedLink:
                         const string msg = "此 Email 已註冊，請先用 Email 登入；\n登入後可將帳號與 Google 綁定。";
