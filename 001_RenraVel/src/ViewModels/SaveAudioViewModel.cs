@@ -90,7 +90,7 @@ namespace RenraVel.ViewModels
             }
 
             // ⭐⭐⭐ 回傳 AudioFileItem
-            _tcs?.SetResult((audioFileItem, fileName));
+            _tcs?.TrySetResult((audioFileItem, fileName));
 
             // The result is set before navigating back, so the awaiting caller resumes with the
             // chosen item even while the page is still closing.
@@ -100,7 +100,7 @@ namespace RenraVel.ViewModels
         private async Task CancelAsync()
         {
             // 告訴 MediaViewModel: 使用者取消
-            _tcs?.SetResult(default);
+            _tcs?.TrySetResult(default);
 
             await Shell.Current.GoToAsync("..");
         }
