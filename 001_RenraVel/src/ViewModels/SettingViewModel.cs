@@ -277,7 +277,8 @@ public partial class SettingViewModel : ObservableObject
         // The text being studied is the source and the user's native language is the destination
         // of every translation below.
         var sourceLang = AppSettings.LangTarget;
-        var targetLang = SelectedNativeLanguage.Code;
+        var targetLang = SelectedNativeLanguage?.Code;
+        if (targetLang == null) return;
 
         var ct = CancellationToken.None;
 
@@ -350,6 +351,7 @@ public partial class SettingViewModel : ObservableObject
         // Null comes from clearing or reloading the list and must not erase the saved target
         // language.
         if (value == null) return;
+        if (value.Code == AppSettings.LangTarget) return;
         AppSettings.LangTarget = value.Code;
         // The current book belongs to the previous study language, so it is reset whenever a new
         // target is chosen.
@@ -362,6 +364,7 @@ public partial class SettingViewModel : ObservableObject
     partial void OnFontSizeChanged(string? value)
     {
         AppSettings.FontSize = value;
+        ApplyFontSize(value);
     }
 
     partial void OnReadingModeChanged(string? value)
