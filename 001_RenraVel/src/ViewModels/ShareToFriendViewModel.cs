@@ -50,6 +50,7 @@ public partial class ShareToFriendViewModel : ObservableObject
     private int _sharedPage = 1;
     private const int SharedPageSize = 30;
     private bool _sharedHasMore = true;
+    private int _targetsVersion;
 
     public ShareToFriendViewModel(
         ILessonShareLocalService shareService,
@@ -107,6 +108,7 @@ public partial class ShareToFriendViewModel : ObservableObject
     private async Task RefreshTargetsAsync()
     {
         SharedTargets.Clear();
+        var version = ++_targetsVersion;
 
         if (SelectedLesson == null)
             return;
@@ -114,6 +116,9 @@ public partial class ShareToFriendViewModel : ObservableObject
         var items = await _shareService.GetTargetsByLessonAsync(
             OwnerUserId,
             SelectedLesson.LessonUid);
+
+        if (version != _targetsVersion)
+            return;
 
         foreach (var item in items)
         {
@@ -145,8 +150,7 @@ public partial class ShareToFriendViewModel : ObservableObject
     partial void OnSelectedLessonChanged(LessonOption? oldValue, LessonOption? newValue)
     {
         // This is fire-and-forget, so any exception from the refresh goes unobserved. If the
-        // lesson changes again quickly, two refreshes can interleave and add to SharedTargets
-        // twice.
+        // lesson changes again quickly, only the latest refresh adds to SharedTargets.
         _ = RefreshTargetsAsync();
     }
 
