@@ -27,6 +27,7 @@ public partial class SrsCalendardViewModel : ObservableObject
     private readonly ISrsCalendarService _srsCalendarService;
     private string _currentUid;
     private bool _fromBook;
+    private int _buildVersion;
 
     public SrsCalendardViewModel(ISrsCalendarService srsCalendarService)
     {
@@ -71,6 +72,7 @@ public partial class SrsCalendardViewModel : ObservableObject
     }
     public async Task BuildCalendarAsync(string currentUid, bool fromBook)
     {
+        var version = ++_buildVersion;
         Days.Clear();
         _currentUid = currentUid;
         _fromBook = fromBook;
@@ -92,6 +94,9 @@ public partial class SrsCalendardViewModel : ObservableObject
             else
                 infos = await _srsCalendarService.GetMonthBySourceRootAsync(UserSession.Instance.UserId, currentUid, startDate, startDate.AddDays(42), CancellationToken.None);
         }
+        // A newer rebuild has started while this one was waiting, so it owns the grid.
+        if (version != _buildVersion)
+            return;
         // i walks the infos in order and advances only when a cell's date matches. The infos must
         // be sorted by date, or later days never match. Only month and day are compared, not year.
         int i = 0;
