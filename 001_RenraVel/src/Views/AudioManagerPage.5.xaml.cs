@@ -74,12 +74,19 @@ public partial class AudioManagerPage : ContentPage
 
     private static void Guard(Func<Task> action)
     {
-        // The operation runs on the thread pool and any exception it throws is discarded. Callers
-        // return before it finishes.
-        Task.Run(async () =>
+        // The operation runs on the UI thread and any exception it throws is shown to the user.
+        // Callers return before it finishes.
+        MainThread.BeginInvokeOnMainThread(async () =>
         {
             try { await action(); }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Page? page = Application.Current?.Windows.FirstOrDefault()?.Page;
+                if (page != null)
+                {
+                    await page.DisplayAlertAsync("錯誤", ex.Message, "OK");
+                }
+            }
         });
     }
 
