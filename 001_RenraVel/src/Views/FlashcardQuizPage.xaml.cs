@@ -16,12 +16,15 @@ public partial class FlashcardQuizPage : ContentPage
     }
 
     /// <summary>
-    /// A view model passed by navigation query only replaces BindingContext; _vm keeps the
-    /// constructor's instance.
+    /// A view model passed by navigation query replaces both BindingContext and _vm.
     /// </summary>
     public FlashcardQuizViewModel ViewModel
     {
-        set => BindingContext = value;
+        set
+        {
+            BindingContext = value;
+            _vm = value;
+        }
     }
 
     // 端末バックキー
@@ -34,7 +37,7 @@ public partial class FlashcardQuizPage : ContentPage
             (BindingContext as FlashcardQuizViewModel)?.StopTimer();
             await Shell.Current.GoToAsync("///LearningItemPage");
         });
-        return base.OnBackButtonPressed();
+        return true;
     }
 
     // ページ離脱
