@@ -20,13 +20,17 @@ public partial class ImportYTSubtitlePage : ContentPage
 	}
 
 
+	double panStartY;
+
 	void OnScrollBarPan(object sender, PanUpdatedEventArgs e)
 	{
+		if (e.StatusType == GestureStatus.Started)
+			panStartY = FakeScrollbar.TranslationY;
 		if (e.StatusType == GestureStatus.Running)
 		{
-			// TotalY is measured from the pan start, not the thumb's current position, so each
-			// drag maps from the top.
-			var newScrollY = e.TotalY / (MyScroll.Height - FakeScrollbar.Height) * (MyScroll.ContentSize.Height - MyScroll.Height);
+			// TotalY is measured from the pan start, so it is added to the thumb's position at
+			// that start.
+			var newScrollY = (panStartY + e.TotalY) / (MyScroll.Height - FakeScrollbar.Height) * (MyScroll.ContentSize.Height - MyScroll.Height);
 			MyScroll.ScrollToAsync(0, newScrollY, false);
 		}
 	}
