@@ -69,11 +69,11 @@ public partial class LessonItemPage : ContentPage
             catch (CreditOverdrawnException ex)
             {
                 // When the credit is overdrawn, the file entry is still recorded and success is
-                // shown before rethrowing, so the caller can report the low balance.
+                // shown before the app's error hub reports the low balance, as for other credit errors.
                 await _audioManagerService.InsertAudioFileItemAsync(audioFile);
                 await Shell.Current.DisplayAlertAsync("完成", "存檔完成", "OK");
                 //交由上一層提示用戶餘額不足
-                throw;
+                App._serviceProvider.GetService<IGlobalErrorHub>()?.Raise(ex);
             }
             catch (Exception ex)
             {
@@ -82,7 +82,7 @@ public partial class LessonItemPage : ContentPage
             }
             finally
             {
-                // Runs on every path, including the rethrow, so the page never stays busy.
+                // Runs on every path, so the page never stays busy.
                 _vm.IsBusy = false;
             }
         }
