@@ -184,6 +184,9 @@ public partial class LessonItemPage : ContentPage
         // 3) 該 Item 有哪些書
         var containingBookIds = await vm.GetBookIdsForItemAsync(item);
 
+        // The host may have been rebound to another item while loading; that binding builds its own menu.
+        if (!ReferenceEquals(cmContainer.Content?.BindingContext, item)) return;
+
         // 4) 清空 & 重建選單（直接寫在 ContextMenu）
         cmContainer.MenuItems.Clear();
 
