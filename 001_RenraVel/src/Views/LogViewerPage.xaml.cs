@@ -69,7 +69,14 @@ namespace RenraVel.Views
         private void OnClearClicked(object sender, EventArgs e)
         {
             ViewModel.Messages = "";
-            File.WriteAllText(_logPath, string.Empty);
+            try
+            {
+                File.WriteAllText(_logPath, string.Empty);
+            }
+            catch (Exception ex)
+            {
+                Shell.Current.DisplayAlertAsync("Alert", ex.Message, "OK");
+            }
         }
 
         protected override void OnAppearing()
@@ -129,7 +136,8 @@ namespace RenraVel.Views
             if (!File.Exists(path)) return;
 
             int count = 0;
-            using (var sr = new StreamReader(path))
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var sr = new StreamReader(fs))
             {
                 while (!sr.EndOfStream)
                 {
