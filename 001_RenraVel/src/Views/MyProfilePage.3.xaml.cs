@@ -123,7 +123,7 @@ public partial class MyProfilePage : ContentPage
 
         var reasonLabel = new Label();
         reasonLabel.SetBinding(Label.TextProperty, new Binding(nameof(CreditTransactionDto.Reason)));
-        // With no row or column set, the label sits at row 0, column 0, as does the total below.
+        // With no row or column set, the label sits at row 0, column 0.
         grid.Children.Add(reasonLabel);
 
         var totalLabel = new Label();
@@ -131,6 +131,7 @@ public partial class MyProfilePage : ContentPage
             path: nameof(CreditTransactionDto.TotalCost),
             stringFormat: "NT$ {0:F2}"));
         totalLabel.IsVisible = true;
+        grid.SetColumn(totalLabel, 4);
         grid.Children.Add(totalLabel);
 
         var timestampLabel = new Label { FontSize = 12 };
