@@ -34,6 +34,13 @@ public partial class ReadingPage : ContentPage
         _vm = vm;
         _lexemeGradeApi = lexemeGradeApi;
 
+        RegisterGradeMessage();
+    }
+
+    public void RegisterGradeMessage()
+    {
+        if (WeakReferenceMessenger.Default.IsRegistered<LexemeGradeChangedMessage>(this))
+            return;
         // Grade changes sent from any page, including this one, are pushed into the web view; the
         // optional-call form skips silently when the page script has not defined the hooks yet.
         WeakReferenceMessenger.Default.Register<LexemeGradeChangedMessage>(this, async void (_, msg) =>
@@ -119,6 +126,7 @@ public partial class ReadingPage : ContentPage
             var query = !string.IsNullOrWhiteSpace(baseForm) ? baseForm : text;
 
             var entry = await _vm.LookupAndShowAsync(query, showDict: _vm.CheckedDict, s: s, e: eIdx);
+            if (ct.IsCancellationRequested) return;
 
             if (_vm.CheckedDict && !isMultiLines)
             {
@@ -136,6 +144,7 @@ public partial class ReadingPage : ContentPage
             await webContext.EvaluateJavaScriptAsync($"window.__setCurrentGrade({(lg)});");
 
             var native = await _vm.TryGetNativeAsync(lessonItemUid, entry.LexemeKey, entry.Surface ?? text);
+            if (ct.IsCancellationRequested) return;
             // Serializing yields a quoted, escaped JS string literal; null becomes an empty string
             // rather than the bare token null.
             var nativeLiteral = JsonSerializer.Serialize(native ?? "");
@@ -337,6 +346,7 @@ public partial class ReadingPage : ContentPage
     {
 
         base.OnAppearing();
+        RegisterGradeMessage();
         // Before the first layout Width and Height are -1, so the layout is left for
         // OnSizeAllocated to set.
         if (Width == -1 || Height == -1)
@@ -353,7 +363,7 @@ public partial class ReadingPage : ContentPage
         {
             _speakCts?.Cancel();
         }
-        // Unregistering here means a page shown again no longer receives grade change messages.
+        // Unregistering here stops grade change messages while hidden; OnAppearing registers again.
         WeakReferenceMessenger.Default.UnregisterAll(this);
     }
 
