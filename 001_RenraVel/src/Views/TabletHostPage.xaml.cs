@@ -205,6 +205,8 @@ public partial class TabletHostPage : ContentPage, ITabletHost
 
         if (_readingContent == null)
             _readingContent = TakeContent(_readingPage);
+        // Back and OnDisappearing unregister the page's grade messages; showing it registers again.
+        _readingPage.RegisterGradeMessage();
         Pane2Host.BindingContext = _readingPage.BindingContext;
 
         SetPane2Content(_readingContent);
@@ -350,12 +352,11 @@ public partial class TabletHostPage : ContentPage, ITabletHost
             if (!isSinglePane)
             {
                 // Example: width 1200 with ratio 0.32 gives Col1 = 384. With an 8 wide splitter,
-                // Col2 = max(180, 1200 − 384 − 8) = 808. SplitterCol.Width is read here before
-                // this method sets it, so it holds the previous value.
+                // Col2 = max(180, 1200 − 384 − 8) = 808.
                 c1 = new GridLength(resetRatio ? width * 0.32 : width * _lastLandscapeRatio);
                 s = new GridLength(8);
 
-                var remain = Math.Max(MinPaneSize, width - c1.Value - SplitterCol.Width.Value);
+                var remain = Math.Max(MinPaneSize, width - c1.Value - s.Value);
                 c2 = new GridLength(remain);
             }
             else
@@ -391,10 +392,10 @@ public partial class TabletHostPage : ContentPage, ITabletHost
             if (!isSinglePane)
             {
                 // Example: height 1000 with ratio 0.42 gives Row1 = 420. Row2 = max(180, 1000 −
-                // 420 − splitter height).
+                // top bar − 420 − 8).
                 r1 = new GridLength(resetRatio ? height * 0.42 : height * _lastPortraitRatio);
                 s = new GridLength(8);
-                var remain = Math.Max(MinPaneSize, height - r1.Value - SplitterRow.Height.Value);
+                var remain = Math.Max(MinPaneSize, height - TopBarHeight() - r1.Value - s.Value);
                 r2 = new GridLength(remain);
             }
             else
@@ -415,6 +416,10 @@ public partial class TabletHostPage : ContentPage, ITabletHost
         }
         ForcePaneLayoutRefresh();
     }
+
+    // Row 0 is Auto: as tall as its tallest shown bar (a hidden bar keeps its old height).
+    private double TopBarHeight() => RootGrid.Children.OfType<View>()
+        .Where(v => Grid.GetRow(v) == 0 && v.IsVisible).Select(v => Math.Max(0, v.Height)).DefaultIfEmpty(0).Max();
 
     private void ApplyLandscapeDual()
     {
@@ -531,10 +536,10 @@ public partial class TabletHostPage : ContentPage, ITabletHost
                 // Same clamp as the vertical splitter, applied to rows. TotalY is relative to the
                 // height saved at Started.
                 double newRow1 = _dragStartRow1 + e.TotalY;
-                double maxRow1 = height - SplitterRow.Height.Value - MinPaneSize;
+                double maxRow1 = height - TopBarHeight() - SplitterRow.Height.Value - MinPaneSize;
                 newRow1 = Math.Max(MinPaneSize, Math.Min(newRow1, maxRow1));
 
-                double newRow2 = height - newRow1 - SplitterRow.Height.Value;
+                double newRow2 = height - TopBarHeight() - newRow1 - SplitterRow.Height.Value;
 
                 Row1.Height = new GridLength(newRow1);
                 Row2.Height = new GridLength(newRow2);
@@ -599,6 +604,17 @@ public partial class TabletHostPage : ContentPage, ITabletHost
         base.OnAppearing();
 
         //第三層（最後防線）：上一頁 / 系統 pop / 任何會觸發 Navigating(Pop) 的操作
+
+        // Undoes OnDisappearing: the player view is mounted, registered and reloaded again.
+        if (_ytView != null && Pane1Host.Content == null)
+        {
+            _ytView.RegisterMessenger();
+            Pane1Host.Content = _ytView;
+            _ = _ytView.UpdateVideoAsync(CurrentLesson);
+        }
+
+        if (_lessonContent != null && Pane2Host.Content == null)
+            _ = ShowRightPaneModeAsync(_rightPaneMode);
 
         Shell.Current.Navigating += OnShellNavigating;
     }
