@@ -81,6 +81,7 @@ public partial class UserNotePage : ContentPage, IQueryAttributable
         }
         // まだ未適用、または前回と違う → 適用する
         await SetHtmlToEditorAsync(delta, html);
+        if (_pendingDelta != null || _pendingHtml != null) return;
         _lastAppliedDelta = delta;  // ★ 記録
         _lastAppliedHtml = html;  // ★ 記録
         _contentApplied = true;
@@ -120,6 +121,8 @@ public partial class UserNotePage : ContentPage, IQueryAttributable
             _pendingHtml = htmlFallback;
             return;
         }
+        _pendingDelta = null;
+        _pendingHtml = null;
 
         try
         {
