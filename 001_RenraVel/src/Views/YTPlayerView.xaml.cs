@@ -40,6 +40,15 @@ public partial class YTPlayerView : ContentView
         _vm = vm;
         _lexemeGradeApi = lexemeGradeApi;
         _vm.JsRequested += OnJsRequested;
+        RegisterMessenger();
+    }
+
+    /// <summary>
+    /// Registers the message handlers; the host calls it again when it shows the view after
+    /// CleanupMessenger.
+    /// </summary>
+    public void RegisterMessenger()
+    {
         WeakReferenceMessenger.Default.Register<LexemeGradeChangedMessage>(this, async (_, msg) =>
         {
             // 更新目前查詢的詞條等級與介面
@@ -76,8 +85,8 @@ public partial class YTPlayerView : ContentView
 
 
     /// <summary>
-    /// Handlers are registered in the constructor, so the host must call this when it discards the
-    /// view to stop them from running.
+    /// Handlers are registered by RegisterMessenger (first from the constructor), so the host must
+    /// call this when it hides or discards the view to stop them from running.
     /// </summary>
     public void CleanupMessenger()
     {
@@ -249,6 +258,7 @@ public partial class YTPlayerView : ContentView
             // A new tap cancels the token source of the previous lookup.
             _lookupCts?.Cancel();
             _lookupCts = new CancellationTokenSource();
+            var lookupCt = _lookupCts.Token;
 
             var text = System.Web.HttpUtility.UrlDecode(q["text"] ?? "") ?? "";
             var st = int.TryParse(q["s"], out var s) ? s : 0;
@@ -282,6 +292,7 @@ public partial class YTPlayerView : ContentView
 
 
             var entry = await _vm.LookupAndShowAsync(q_word, _vm.CheckedDict, st, ed);
+            if (lookupCt.IsCancellationRequested) return;
 
 
 
@@ -303,6 +314,7 @@ public partial class YTPlayerView : ContentView
             await webPlayer.EvaluateJavaScriptAsync($"window.__setCurrentGrade({grade});");
 
             var nativeWord = await _vm.TryGetNativeAsync(lessonItemUid, entry.LexemeKey, entry.Surface ?? text);
+            if (lookupCt.IsCancellationRequested) return;
             var nativeJson = JsonSerializer.Serialize(nativeWord ?? "");
             await webPlayer.EvaluateJavaScriptAsync($"window.__setEntryNative({nativeJson});");
         }
@@ -379,7 +391,14 @@ public partial class YTPlayerView : ContentView
 
         // 取得「本次頁面的生命週期 token」
         if (_pageCts is null) _pageCts = new();
-        await TryFlushJsQueueAsync(_pageCts.Token);
+        try
+        {
+            await TryFlushJsQueueAsync(_pageCts.Token);
+        }
+        catch (Exception ex)
+        {
+            LogHelper.Error($"YTPlayerView OnWebNavigated:\n{ex.Message}");
+        }
     }
 
     private async Task SetSrsMap()
@@ -444,9 +463,26 @@ public partial class YTPlayerView : ContentView
                     js = _pendingJs.Dequeue();
                 }
 
-                // A script that still fails after its retries throws out of the loop; any scripts
-                // after it stay queued for the next flush.
-                await EvaluateWithRetryAsync(js!, ct);
+                // A script that still fails after its retries is put back at the head of the queue
+                // and throws out of the loop; it and any scripts after it stay queued for the next flush.
+                try
+                {
+                    await EvaluateWithRetryAsync(js!, ct);
+                }
+                catch
+                {
+                    if (!ct.IsCancellationRequested)
+                    {
+                        lock (_pendingJs)
+                        {
+                            var rest = _pendingJs.ToArray();
+                            _pendingJs.Clear();
+                            _pendingJs.Enqueue(js!);
+                            foreach (var r in rest) _pendingJs.Enqueue(r);
+                        }
+                    }
+                    throw;
+                }
             }
         }
         finally
