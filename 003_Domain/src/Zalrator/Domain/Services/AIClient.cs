@@ -96,7 +96,8 @@ namespace Zalrator.Domain.Services
             var textJson = await resp.Content.ReadAsStringAsync(ct);
             if (textJson?.TrimStart().StartsWith("<") == true)
             {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
             }
             // Parsing comes before the status check because error bodies are also JSON with an
             // "error" property.
