@@ -18,7 +18,7 @@ public static class TranslatableRegistry
         new TranslatableField("Word",        "Example",      false, true),
         new TranslatableField("WordPhrase",  "PhraseText",   false, true),
         new TranslatableField("WordSentence","Sentence",     false, true),
-        new TranslatableField("GrammarGroup","HTMLBody",     true,  true),
+        new TranslatableField("GrammarGroup","HtmlBody",     true,  true),
         new TranslatableField("QuizOption",  "ContentHtml",  true,  true),
         new TranslatableField("Role", "RoleName", false,false),
         new TranslatableField("Category", "CategoryName", false, false),
