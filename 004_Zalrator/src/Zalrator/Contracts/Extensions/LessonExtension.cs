@@ -109,6 +109,7 @@ public static class LessonExtension
     // WordForm
     public static WordFormDto ToDto(this WordForm w) => new WordFormDto()
     {
+        FormId = w.FormId,
         LangTarget = w.LangTarget,
         LexemeId = w.LexemeId,
         FormText = w.FormText,
