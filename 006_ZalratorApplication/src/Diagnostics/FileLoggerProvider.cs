@@ -118,6 +118,10 @@ public sealed class FileLogger : ILogger
             await _gate.WaitAsync();
             await File.AppendAllTextAsync(_path, line);
         }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            return;
+        }
         finally
         {
             _gate.Release();
