@@ -52,10 +52,9 @@ namespace Zalrator.Application.Extensions
                 var c = nativeLegacyOverrides.FirstOrDefault(o => o.LessonItemUid == item.LessonItemUid);
                 if (c != null)
                 {
-                    // The legacy Native text is written into NativeChunks, not Native, and runs
-                    // after the chunk override, so a legacy row wins over a chunk row for the same
-                    // item.
-                    item.NativeChunks = c.Native;
+                    // The legacy Native text is written into Native, leaving NativeChunks as set
+                    // by the chunk override.
+                    item.Native = c.Native;
                 }
             }
         }
