@@ -108,12 +108,14 @@ public sealed class KoreanWordMeCabSegmenter : IWordSegmenter
 	}
 
 	/// <summary>
-	/// Bounds are clamped but not swapped; reversed bounds make the empty-case Substring throw.
+	/// Bounds are clamped, and reversed bounds are swapped.
 	/// </summary>
 	public SegmentSelection ResolveRange(string langTarget, string text, int start, int end, SegmentOptions? options = null)
 	{
 		start = Math.Clamp(start, 0, text.Length);
 		end = Math.Clamp(end, 0, text.Length);
+		if (start > end)
+			(start, end) = (end, start);
 
 		var tokens = Tokenize(langTarget, text, options)
 			.Where(t => t.End > start && t.Start < end)
