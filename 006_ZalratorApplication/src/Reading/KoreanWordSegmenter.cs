@@ -71,9 +71,11 @@ public sealed class KoreanWordSegmenter : IWordSegmenter
     {
         // 這個函式常用於「滑鼠拉區間選取」，先給保守版本：挑所有相交 token，回傳整體 span
         start = Math.Clamp(start, 0, text.Length);
-        // With end below start, Substring gets a negative length and throws; this overload does
-        // not swap them.
+        // With end below start, this overload swaps them so Substring never gets a negative
+        // length.
         end = Math.Clamp(end, 0, text.Length);
+        if (end < start)
+            (start, end) = (end, start);
 
         var tokens = Tokenize(langTarget, text, options);
         var picked = tokens.Where(t => t.End > start && t.Start < end).ToList();
