@@ -54,6 +54,7 @@ public sealed class FlashcardHistorySyncService : IFlashcardHistorySyncService, 
     {
         // Retrieve cursor for incremental sync (MinValue when never synced)
         var since = await _syncRepo.GetLastSyncedAtAsync(scopeKey, ct) ?? DateTime.MinValue;
+        var fetchStartedAt = DateTime.UtcNow;
 
         // Request records changed since the cursor
         var remoteList = await _remoteApi.GetChangedListAsync(since, ct);
@@ -65,8 +66,8 @@ public sealed class FlashcardHistorySyncService : IFlashcardHistorySyncService, 
         // Upsert into the local database
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // Advance the cursor for the next pull
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+        // Advance the cursor for the next pull to the device clock taken before the request
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, fetchStartedAt, ct);
 
         // This is the number of records received from the server, not the number of local rows
         // that actually changed.
