@@ -97,9 +97,11 @@ namespace RenraVel.Services.Sync
 
             await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-            // The watermark is taken after the upsert and only when rows arrived. An empty pull
-            // leaves it unchanged, and a failed upsert throws before it moves.
-            await _syncRepo.SetLastSyncedAtAsync(scopeKey, DateTime.UtcNow, ct);
+            // The watermark is the newest server UpdatedAt received, written after the upsert and
+            // only when rows arrived. An empty pull leaves it unchanged, and a failed upsert throws
+            // before it moves.
+            var watermark = remoteList.Max(x => (DateTime?)x.UpdatedAt) ?? since;
+            await _syncRepo.SetLastSyncedAtAsync(scopeKey, watermark, ct);
             return remoteList.Count;
         }
 
