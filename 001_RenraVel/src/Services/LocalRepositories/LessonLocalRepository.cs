@@ -226,9 +226,11 @@ public sealed class LessonLocalRepository : ILessonRepository
         if (keyword == null)
             keyword = string.Empty;
 
-        var pattern = "%" + keyword.Replace("%", "[%]")
-            .Replace("_", "[_]")
-            .Replace("[", "[[]") + "%";
+        // "\" is the ESCAPE character of the LIKE calls below (SQLite LIKE has no bracket
+        // classes), so typed "%" and "_" match literally; "\" itself is escaped first.
+        var pattern = "%" + keyword.Replace("\\", "\\\\")
+            .Replace("%", "\\%")
+            .Replace("_", "\\_") + "%";
 
         IQueryable<Lesson> query = db.Lessons.AsNoTracking().Where(x => x.IsToDelete == false);
 
@@ -296,9 +298,9 @@ public sealed class LessonLocalRepository : ILessonRepository
         // which matches the keyword anywhere in the title, level or memo.
         if (!string.IsNullOrWhiteSpace(keyword))
             query = query.Where(x =>
-                EF.Functions.Like(x.LessonTitle, pattern) ||
-                EF.Functions.Like(x.Level ?? "", pattern) ||
-                EF.Functions.Like(x.Memo ?? "", pattern));
+                EF.Functions.Like(x.LessonTitle, pattern, "\\") ||
+                EF.Functions.Like(x.Level ?? "", pattern, "\\") ||
+                EF.Functions.Like(x.Memo ?? "", pattern, "\\"));
 
         // The child count is computed in the same query. It counts lessons whose CourseUid points
         // at this row and are not flagged for deletion.
