@@ -157,12 +157,12 @@ namespace RenraVel.ViewModels
             try
             {
                 var res = await _authApi.ForgetPasswordAsync(Email.Trim(), CancellationToken.None);
-                // This counts as a sent code only when the response is successful and carries a
-                // callbackUrl property; otherwise the server message or a fallback text is shown.
-                if (res.Success && res.Data.TryGetProperty("callbackUrl", out var urlEl))
+                // A successful response counts as a sent code; callbackUrl is read only when
+                // present. Otherwise the server message or a fallback text is shown.
+                if (res.Success)
                 {
                     Message = "已寄出驗證碼，請至信箱查看。";
-                    CallbackUrl = urlEl.ToString();
+                    CallbackUrl = res.Data.TryGetProperty("callbackUrl", out var urlEl) ? urlEl.ToString() : null;
 
                     // 60 秒防重送冷卻 (not awaited: the page stays usable to reset meanwhile)
                     _ = StartCooldownAsync(60);
