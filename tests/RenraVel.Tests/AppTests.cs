@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using RenraVel.Helpers;
 using RenraVel.Models;
 using RenraVel.Services.Api;
+using RenraVel.Services.LocalServices;
 using RenraVel.Services.Sync;
 using Zalrator.Contracts.Shared;
 using Zalrator.Data;
@@ -121,6 +122,12 @@ public sealed class AppTests(AppFixture fx)
     {
         var guest = await fx.Get<AuthApiClient>().AutoRegisterAsync("A", default);
         var key = guest.Data.UserId + "|ja";
+        // The guest's own lesson with one line, on the server and on this device.
+        string me = guest.Data.UserId, lessonUid = Guid.NewGuid().ToString(), itemUid = Guid.NewGuid().ToString();
+        Lesson Own() => new() { LessonUid = lessonUid, LessonTitle = "Offline", Level = "A1", LangTarget = "ja", OwnerId = me, CreatedBy = me,
+            Items = { new LessonItem { LessonItemUid = itemUid, LessonUid = lessonUid, TargetChunks = "駅", ItemType = LessonItemType.Word, OrderNo = 1, Level = "A1" } } };
+        await fx.ServerAsync(db => { db.Lessons.Add(Own()); return db.SaveChangesAsync(); });
+        await fx.LocalAsync(db => { db.Lessons.Add(Own()); return db.SaveChangesAsync(); });
         using var scope = fx.Services.CreateScope();
         var queue = scope.ServiceProvider.GetRequiredService<ISyncQueueRepository>();
         var sync = scope.ServiceProvider.GetRequiredService<ISyncService>();
@@ -130,17 +137,25 @@ public sealed class AppTests(AppFixture fx)
         {
             await scope.ServiceProvider.GetRequiredService<IUserLanguageRepository>()
                 .UpsertAsync(new UserLanguage { UserId = guest.Data.UserId, Language = "ja", IsTarget = true });
+            // The line's own chunks and translation saved, then the lesson deleted, as the pages call them.
+            await scope.ServiceProvider.GetRequiredService<ILessonItemLocalService>().UpdateChunksAsync(true, me, lessonUid, itemUid, "en", "駅", "station", "station");
+            await scope.ServiceProvider.GetRequiredService<ILessonLocalService>().DeleteAsync(me, lessonUid);
             await sync.SyncAllAsync();
-            Assert.Contains(await queue.PeekAllAsync(), q => q.EntityKey == key);
+            var queued = await queue.PeekAllAsync();
+            Assert.Contains(queued, q => q.EntityKey == key);
+            Assert.Contains(queued, q => q.ActionType == "SetOverrides" && q.EntityKey == itemUid);
+            Assert.Contains(queued, q => q.ActionType == "Delete" && q.EntityKey == lessonUid);
         }
         finally { await fx.StartServerAsync(); }
 
         await sync.SyncAllAsync();
 
-        Assert.DoesNotContain(await queue.PeekAllAsync(), q => q.EntityKey == key);
+        Assert.DoesNotContain(await queue.PeekAllAsync(), q => q.EntityKey == key || q.EntityKey == itemUid || q.EntityKey == lessonUid);
         using var server = fx.Server.Services.CreateScope();
         Assert.True(await server.ServiceProvider.GetRequiredService<RemoteDbContext>().UserLanguages
             .AnyAsync(x => x.UserId == guest.Data.UserId && x.Language == "ja" && x.IsTarget));
+        Assert.True(await fx.ServerAsync(db => db.Lessons.AnyAsync(x => x.LessonUid == lessonUid && x.IsToDelete)));
+        Assert.Equal("station", await fx.ServerAsync(db => db.UserNativeOverrides.Where(x => x.UserId == me && x.LessonItemUid == itemUid).Select(x => x.Native).SingleAsync()));
     }
 
     [Fact]
