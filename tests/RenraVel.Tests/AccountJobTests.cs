@@ -28,6 +28,9 @@ public sealed class AccountJobTests(AppFixture fx)
         fx.Tap(page, "button \"註冊\"");
 
         page = fx.WaitFor(p => p.Contains("(EmailVerifyPage)") && p.Contains(email), TimeSpan.FromSeconds(20));
+        // Resend first: the new code is the one that counts, and the 60 s cooldown must not hold up submitting it.
+        fx.Tap(page, "重寄驗證信");
+        page = fx.WaitFor(p => p.Contains("驗證信已寄出"), TimeSpan.FromSeconds(20));
         Type(page, "輸入 6 碼註冊驗證碼", fx.CodeFor(email));
         fx.Tap(page, "送出註冊驗證碼");
         fx.WaitFor(p => p.Contains("驗證成功"), TimeSpan.FromSeconds(20));

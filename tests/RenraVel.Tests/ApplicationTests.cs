@@ -50,6 +50,9 @@ public class SegmenterTests
 
         var zh = _router.ResolveRange("zh-CN", "我喜欢学习中文。", 2, 4);   // 欢学 -> 喜欢学习
         Assert.Equal(("喜欢学习", 1, 5), (zh.Text, zh.Start, zh.End));
+
+        var ko = _router.ResolveRange("ko", "저는 한국어를 공부해요.", 8, 3);   // right to left, from 공 back to 한 -> 한국어를
+        Assert.Equal(("한국어를", 3, 7), (ko.Text, ko.Start, ko.End));
     }
 }
 
