@@ -105,6 +105,7 @@ public sealed class ImportJobTests(AppFixture fx)
         var words = await AppFixture.Until(() => fx.ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word).Select(i => i.TargetChunks).ToListAsync()), w => w.Count == 3);
         Assert.Equal(["I", "to", "walk"], words.Order());
         Assert.Equal(3, await fx.LocalAsync(db => db.Words.CountAsync(w => w.Lemma == "i" || w.Lemma == "walk" || w.Lemma == "to")));
+        Assert.True(await fx.LocalAsync(db => db.WordForms.AnyAsync(f => f.LangTarget == "en" && f.FormTextNorm == "i")));
 
         // An AI lookup renews the first word: on the server its item then stands for the word.
         fx.Host.Run($"menu {Regex.Match(page, @"\[(\d+)\] menu \[AI Lookup \| Delete\]").Groups[1].Value} 1");
