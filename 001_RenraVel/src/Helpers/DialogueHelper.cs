@@ -30,9 +30,9 @@ public static class DialogueHelper
 
         // CRLF and lone CR are first turned into LF, so text from any platform splits into the
         // same lines.
-        var arry = contextRaw.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n');
+        var rawLines = contextRaw.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n');
 
-        foreach (var ln in arry)
+        foreach (var ln in rawLines)
         {
             var t = ln.Trim();
             if (string.IsNullOrEmpty(t))

@@ -120,8 +120,8 @@ namespace RenraVel.Services
                     // Characters between tokens, such as spaces and punctuation not returned as
                     // tokens, are copied through unchanged.
                     if (t.Start > pos) {
-                        var gab = target[pos .. t.Start];
-                        sb.Append(gab);
+                        var gap = target[pos .. t.Start];
+                        sb.Append(gap);
                     }
 
                     if (t.Kind != SegmentTokenKind.Word || string.IsNullOrWhiteSpace(t.LexemeKey))

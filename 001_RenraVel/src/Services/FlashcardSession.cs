@@ -71,9 +71,9 @@ namespace RenraVel.Services
                     if (t.Start < pos) continue;
 
                     if (t.Start > pos) {
-                        var gab = Enc(target[pos .. t.Start]);
-                        sb.Append(gab);
-                        sbMask.Append(gab);
+                        var gap = Enc(target[pos .. t.Start]);
+                        sb.Append(gap);
+                        sbMask.Append(gap);
                     }
                         
                     var safe = t.Text;

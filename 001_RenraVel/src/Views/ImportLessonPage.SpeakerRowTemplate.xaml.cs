@@ -9,7 +9,7 @@ namespace RenraVel.Views;
 
 public partial class ImportLessonPage : ContentPage, IQueryAttributable
 {
-    private sealed partial class iw
+    private sealed partial class SpeakerRowTemplate
     {
         /// <summary>
         /// Builds a fresh row per speaker; bindings resolve against that speaker's item.

@@ -282,7 +282,7 @@ public partial class ImportLessonPage : ContentPage, IQueryAttributable
         Grid.SetColumn(speakersLabel, 0);
         Context.Children.Add(speakersLabel);
 
-        var speakersView = new CollectionView { ItemTemplate = new DataTemplate(new iw().LoadDataTemplate) };
+        var speakersView = new CollectionView { ItemTemplate = new DataTemplate(new SpeakerRowTemplate().LoadDataTemplate) };
         speakersView.SetBinding(ItemsView.ItemsSourceProperty, "Speakers");
         Grid.SetRow(speakersView, 4);
         Grid.SetColumn(speakersView, 1);

@@ -44,10 +44,10 @@ public class StudyNavigator : IStudyNavigator
                 break;
 
             case StudyStepKind.GrammarQuiz:
-                var gvm = _sp.GetRequiredService<QuizViewModel>();
-                var gpage = new QuizPage(gvm);
-                await Shell.Current.Navigation.PushAsync(gpage);
-                await gvm.InitializeAsync(step.SessionUid!, "Grammar Review", ct);
+                var quizVm = _sp.GetRequiredService<QuizViewModel>();
+                var quizPage = new QuizPage(quizVm);
+                await Shell.Current.Navigation.PushAsync(quizPage);
+                await quizVm.InitializeAsync(step.SessionUid!, "Grammar Review", ct);
                 break;
 
             // Any unknown step kind is handled the same as Done.
