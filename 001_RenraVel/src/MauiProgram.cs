@@ -49,7 +49,6 @@ using System.Reflection;
 using static RenraVel.ViewModels.LessonViewModel;
 using static RenraVel.ViewModels.MyProfileViewModel;
 using static RenraVel.ViewModels.RegisterViewModel;
-using NAudioCus = NAudio;
 using Pron = Zalrator.Application.Models;
 
 namespace RenraVel
