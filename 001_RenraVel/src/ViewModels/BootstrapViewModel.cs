@@ -109,7 +109,6 @@ public class BootstrapViewModel : ObservableObject
                             return _route;
 
                         case AccountStatus.GuestRegistered:
-                            var userIdCached = AppSettings.UserId;
                             await SetOwnerId(localUserId);
                             return "/RegisterPage";
                         case AccountStatus.Anonymous:         // 沒 token → 訪客
@@ -118,7 +117,6 @@ public class BootstrapViewModel : ObservableObject
                 }
                 catch (HttpRequestException ex)// 網路問題，User無網。
                 {
-                    var ss = NetworkService.IsWebOnline;
                     LogHelper.Error($"BootstrapVM RefreshAsync: {ex.Message}");
                     return "";
                 }
@@ -131,7 +129,6 @@ public class BootstrapViewModel : ObservableObject
                 }
             }
         }
-        var campWV = Shell.Current.CurrentState.Location.OriginalString;
 
         // 先試著登入成訪客
         var guestId = AppSettings.UserId;

@@ -123,11 +123,8 @@ namespace RenraVel.Services.LocalRepositories
                 await db.FlashcardHistories.AddAsync(entity, ct);
                 await db.SaveChangesAsync();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var msg = ex.Message;
-                var inner = ex.InnerException;
-
                 foreach (var entry in db.ChangeTracker.Entries())
                 {
                 }

@@ -115,9 +115,8 @@ public class TranslationLocalRepository : ITranslationRepository
             await db.Translations.AddRangeAsync(trans);
             await db.SaveChangesAsync(ct);
         }
-        catch(Exception ex)
+        catch(Exception)
         {
-            var msg = ex.Message;
         }
     }
 
