@@ -840,7 +840,7 @@ public partial class FlashcardQuizViewModel : ObservableObject
         }
 
         var answerNorm = card.Target;
-        return LexemeHelper.MakeLexemeKey((string)AppSettings.LangTarget, answerNorm);
+        return LexemeHelper.MakeLexemeKey(AppSettings.LangTarget, answerNorm);
     }
 
     private string BuildSrsBadgeHtml(SrsState? srs, DateTime now)

@@ -319,7 +319,7 @@ public partial class RecordingViewModel : ObservableObject
             foreach (var p in phonemes)
             {
                 // 音素內容
-                string phone = (string)(p["Grapheme"]?.ToString() ?? "");
+                string phone = p["Grapheme"]?.ToString() ?? "";
 
                 // 安全讀 AccuracyScore（可能不存在 or JToken）
                 JToken acc = p["PronunciationAssessment"]?["AccuracyScore"] as JToken;

@@ -261,7 +261,7 @@ public sealed class LessonLocalRepository : ILessonRepository
 
             case LessonScope.Official:
                 // Official means public lessons that have no owner.
-                query = query.Where(x => x.OwnerId == null && (int)x.Visibility == (int)VisibilityLevel.Public);
+                query = query.Where(x => x.OwnerId == null && x.Visibility == VisibilityLevel.Public);
                 break;
 
             case LessonScope.Published:

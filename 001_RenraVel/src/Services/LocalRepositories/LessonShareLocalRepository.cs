@@ -188,7 +188,7 @@ namespace RenraVel.Services.LocalRepositories
 
             if (visibility > VisibilityLevel.Private)
             {
-                q = q.Where(l => (int)l.Visibility == (int)visibility);
+                q = q.Where(l => l.Visibility == visibility);
             }
 
             if (!string.IsNullOrWhiteSpace(keyword))
