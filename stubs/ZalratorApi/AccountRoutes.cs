@@ -1,4 +1,4 @@
-// Part of the server stand-in: the account routes (reference api.md group A). Codes that the real
+// Part of the server stand-in: the account routes. Codes that the real
 // server would mail are written to this server's log instead.
 using System.Security.Claims;
 using System.Security.Cryptography;

@@ -1,5 +1,5 @@
 // Part of the server stand-in: the admin's member search, member detail, roles and point
-// adjustment (reference api.md, admin members). Only the Admin role may call them; the account
+// adjustment. Only the Admin role may call them; the account
 // whose e-mail is AdminEmail in the settings gets that role when it signs in.
 using System.Security.Claims;
 using Microsoft.AspNetCore.Identity;

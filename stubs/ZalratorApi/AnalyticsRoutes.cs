@@ -1,4 +1,4 @@
-// Part of the server stand-in: the app's analytics events (reference api.md O2), kept in
+// Part of the server stand-in: the app's analytics events, kept in
 // RemoteDbContext's analytics_event table.
 using Zalrator.Contracts.Shared;
 using Zalrator.Data;

@@ -1,5 +1,5 @@
 // Part of the server stand-in: an audio file on the web, for the audio library's "fetch by URL"
-// (AudioManagerService.DownloadAudioFileHTTPAsync, reference api.md "Arbitrary audio URL"). The app
+// (AudioManagerService.DownloadAudioFileHTTPAsync). The app
 // fetches the URL with a plain HttpClient, so the route is open. GET /audio/{words}.mp3 speaks the
 // file's name (its words joined by '-' or '_') with espeak-ng into a real MP3 (WAV without lame).
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Part of the server stand-in: the cloud work behind the server (reference api.md E5-E7, N1-N3, O1),
+// Part of the server stand-in: the cloud work behind the server,
 // as plain stand-ins computed from the request. Translation gives the source text marked with the
 // target language ("[ja] Good morning."), detection goes by Unicode script, lookup answers from the
 // stored words, and the AI routes answer the JSON schema the app sends (SchemaAnswers). Each AI and

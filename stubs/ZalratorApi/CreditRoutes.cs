@@ -1,4 +1,4 @@
-// Part of the server stand-in: the credit balance (reference api.md J1). Billing answers unpaid,
+// Part of the server stand-in: the credit balance. Billing answers unpaid,
 // so a balance is whatever the user_credit table holds (0 for a new account).
 using System.Security.Claims;
 using Microsoft.EntityFrameworkCore;

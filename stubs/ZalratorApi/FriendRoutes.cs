@@ -1,4 +1,4 @@
-// Part of the server stand-in: friends (reference api.md F1–F9; the F10 pull is in ChangesRoutes).
+// Part of the server stand-in: friends (their pull is in ChangesRoutes).
 // A link is one row per pair; each action moves its status as the app's direct path does
 // (FriendSyncService): accept → Accepted, reject → Rejected, cancel and remove → Cancelled,
 // block → Blocked, unblock → None. The other party sees it on its next pull.

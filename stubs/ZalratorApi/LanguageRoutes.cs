@@ -1,5 +1,5 @@
-// Part of the server stand-in: the language lists and the user's language settings (reference
-// api.md group B). The lists come from the language table, filled from languages.json when empty.
+// Part of the server stand-in: the language lists and the user's language settings.
+// The lists come from the language table, filled from languages.json when empty.
 using System.Security.Claims;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;

@@ -1,6 +1,6 @@
 // Part of the server stand-in: learning books and their items, the review uploads (flashcard
-// history and SRS states) and the lexeme-grade map of lesson items (reference api.md groups H and
-// I, D3). Rows are the user's own: the user comes from the token, not from the body.
+// history and SRS states) and the lexeme-grade map of lesson items.
+// Rows are the user's own: the user comes from the token, not from the body.
 using System.Security.Claims;
 using Microsoft.EntityFrameworkCore;
 using Zalrator.Contracts.Extensions;

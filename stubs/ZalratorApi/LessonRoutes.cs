@@ -1,5 +1,5 @@
-// Part of the server stand-in: lessons, likes, the user's library links and notes (reference api.md
-// C1–C8, D8). What the app uploads is stored in RemoteDbContext with the server's clock as UpdatedAt,
+// Part of the server stand-in: lessons, likes, the user's library links and notes.
+// What the app uploads is stored in RemoteDbContext with the server's clock as UpdatedAt,
 // so that the `…/changes` pulls (ChangesRoutes) hand it to the user's other installs.
 using System.Security.Claims;
 using Microsoft.EntityFrameworkCore;

@@ -1,5 +1,5 @@
-// Part of the server stand-in: a member's profile, plan and credit ledger (reference api.md,
-// "admin members"), read by My profile for the signed-in user and by the admin pages for anyone.
+// Part of the server stand-in: a member's profile, plan and credit ledger,
+// read by My profile for the signed-in user and by the admin pages for anyone.
 // Billing answers unpaid: a plan exists only where the database holds a subscription.
 using System.Security.Claims;
 using Microsoft.AspNetCore.Identity;

@@ -1,5 +1,5 @@
 // Part of the server stand-in: a learner's own target chunks, translation and translated chunks of a
-// lesson line (reference api.md D5, D6). An override is kept per user in the user_*_override tables
+// lesson line. An override is kept per user in the user_*_override tables
 // and handed to the user's other installs by the changes pull; the lesson's owner (or an editor)
 // edits the line itself: its chunks and its translations.
 using System.Security.Claims;

@@ -1,4 +1,4 @@
-// Part of the server stand-in: pronunciation assessment (reference api.md L4), standing in for Azure
+// Part of the server stand-in: pronunciation assessment, standing in for Azure
 // Speech's. Its plain scoring comes from the recording and the reference text: the 16-bit PCM WAV is
 // cut into 20 ms frames, a frame with sound is one whose mean level is above a floor, and the
 // reference words share the recording in proportion to their letters; a word's accuracy is the

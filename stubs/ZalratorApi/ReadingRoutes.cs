@@ -1,5 +1,5 @@
-// Part of the server stand-in: the reading and video panes' word grades and saved word senses
-// (reference api.md I5, I6, E8). Rows are the user's own: the user comes from the token.
+// Part of the server stand-in: the reading and video panes' word grades and saved word senses.
+// Rows are the user's own: the user comes from the token.
 using System.Security.Claims;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;

@@ -1,4 +1,4 @@
-// Part of the server stand-in: sharing a lesson with a friend (reference api.md G1–G2; the G3 pull
+// Part of the server stand-in: sharing a lesson with a friend (its pull
 // is in ChangesRoutes). One row per lesson and target (the unique index); unsharing marks it
 // deleted, so that both parties' next pull hands the change on. The lesson pulls give a target
 // the lessons shared with them.

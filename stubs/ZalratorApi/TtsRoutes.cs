@@ -1,4 +1,4 @@
-// Part of the server stand-in: text-to-speech (reference api.md L1-L3). Debian's espeak-ng speaks in
+// Part of the server stand-in: text-to-speech. Debian's espeak-ng speaks in
 // place of Google's and Azure's voices (a voice "ja-JP-NanamiNeural" or a language "ja" picks
 // espeak-ng's voice for that language) and lame encodes the MP3; without lame the audio stays WAV.
 // The files are kept in the folder Tts:Folder and served back under /tts/files/. Each call is

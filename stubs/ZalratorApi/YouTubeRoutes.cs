@@ -1,4 +1,4 @@
-// Part of the server stand-in: the YouTube subtitle import (reference api.md M1). The real server
+// Part of the server stand-in: the YouTube subtitle import. The real server
 // fetches a video's subtitles from YouTube; the stand-in can't reach YouTube and reads them from
 // "{YouTube:Folder}/{videoId}.vtt" (a WebVTT file) instead. The reply is bare JSON: the cues' text
 // as the article, the title from the header line ("WEBVTT - Title", else the video id) and the
