@@ -54,15 +54,10 @@ public class UserNoteLocalService : IUserNoteLocalService
         CancellationToken ct = default)
     {
 
-        // 規則：若來源 HTML 內含 <table ...> → 視為「已清洗」，不再走帳號名單
-        // 條件寬鬆放：大小寫不分、屬性存在與否都行
-        bool isSanitized =
-              htmlRaw?.Contains("<table", StringComparison.OrdinalIgnoreCase) == true;
-
         // TINY 弄來的 HTML 再依「系統名單」清一次（決定性）
-        // 原 HTML 是編輯器已清洗過時，就不要再依「系統名單」清一次，否則insert <table><thead><tr>這些會被清洗掉，整張表格會消失
-        // 只有未清洗過的 HTML，本地查詢時才需要照現在這樣過系統名單
-        string htmlSanitized = isSanitized ?htmlRaw: NoteContentHelper.SanitizeHtml(htmlRaw);
+        // Every note goes through it, tables included: the sanitizer's defaults keep
+        // <table><thead><tr> and their cells, and drop scripts and event attributes.
+        string htmlSanitized = NoteContentHelper.SanitizeHtml(htmlRaw);
         string textIndex = NoteContentHelper.ExtractPlainText(htmlSanitized);
 
         var mine = await _repo.GetMineAsync(sourceTable, sourceUid, userId, ct);
