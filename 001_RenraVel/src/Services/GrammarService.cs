@@ -171,10 +171,10 @@ namespace RenraVel.Services
 
             var list = string.Join("", g.Tests.Select((q, idx) =>
             {
-                // StemHtml and option Html are inserted as raw markup. Only the plain-text
-                // fallbacks are encoded.
+                // StemHtml and option Html keep their markup through the note sanitizer, which
+                // drops scripts and event attributes. The plain-text fallbacks are encoded.
                 var stem = !string.IsNullOrWhiteSpace(q.StemHtml)
-                    ? q.StemHtml
+                    ? NoteContentHelper.SanitizeHtml(q.StemHtml)
                     : WebUtility.HtmlEncode(q.Stem);
 
                 var dsid = string.IsNullOrWhiteSpace(q.SentenceItemUid) ? "" : $" data-sid=\"{WebUtility.HtmlEncode(q.SentenceItemUid)}\"";
@@ -184,7 +184,7 @@ namespace RenraVel.Services
                     // Labels run A, B, C by position. For example, the third option gets "C".
                     var label = ((char)('A' + j)).ToString();
                     var opHtml = !string.IsNullOrWhiteSpace(op.Html)
-                        ? op.Html
+                        ? NoteContentHelper.SanitizeHtml(op.Html)
                         : WebUtility.HtmlEncode(op.Text ?? "");
                     var media = BuildOptionMedia(op);
 

@@ -53,7 +53,7 @@ namespace RenraVel.Services
                     // Stem
                     var stemHtml = string.IsNullOrWhiteSpace(t.StemHtml)
                         ? WebUtility.HtmlEncode(t.Stem ?? "")
-                        : t.StemHtml;
+                        : NoteContentHelper.SanitizeHtml(t.StemHtml);
 
 
                     var grammarId = g.TopicKey;
