@@ -218,6 +218,20 @@ public sealed class LearningJob2Tests(AppFixture fx)
     }
 
     [Fact]
+    public async Task A_word_that_two_items_share_is_never_also_offered_as_a_wrong_choice()
+    {
+        var user = await _books.LearnerAsync();
+        var (lbUid, _, _) = await _books.BookWithItemsAsync(user.Id, "Thanks",
+            ("ありがとう", "thanks", LessonItemType.Word), ("ありがとう", "many thanks", LessonItemType.Word), ("お茶", "tea", LessonItemType.Word));
+        var items = await fx.Get<RenraVel.Services.ILearningItemLocalService>().GetListByUserBookAsync(lbUid, "en", CancellationToken.None);
+        var quiz = fx.Get<RenraVel.Services.IQuizService>();
+        var session = await quiz.CreateSessionFromVocabAsync(user.Id, items, "en", "LearningBook", [lbUid]);
+        var questions = await quiz.GetSessionQuestionsAsync(session.SessionUid);
+        Assert.NotEmpty(questions);
+        Assert.All(questions, q => Assert.Equal(4, q.Options.Select(o => HtmlHelper.ToPlain(o.ContentHtml)).Distinct().Count()));
+    }
+
+    [Fact]
     public async Task The_srs_calendar_of_a_book_shows_the_day_a_graded_card_is_due_and_pages_by_month_and_year()
     {
         // One card graded Good in a review run (three items give no vocabulary quiz).

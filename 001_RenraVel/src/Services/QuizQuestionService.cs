@@ -384,7 +384,7 @@ namespace RenraVel.Services
                 if (me is null) continue;
 
                 // distractors: khác đáp án đúng
-                var distractorsNative = allPairs.Where(p => p.Li != li).Select(p => p.Native).Distinct().ToList();
+                var distractorsNative = allPairs.Where(p => p.Native != me.Native).Select(p => p.Native).Distinct().ToList();
                 OptionShuffleUtil.ShuffleInPlace(distractorsNative);
                 var opts = new List<(string Text, bool IsCorrect)> { (me.Native, true) };
                 opts.AddRange(distractorsNative.Take(3).Select(x => (x, false)));
@@ -433,7 +433,7 @@ namespace RenraVel.Services
 
                 // Hướng 2: Native -> Target 
                 var opts2 = new List<(string Text, bool IsCorrect)> { (me.Target, true) };
-                var distractorsTarget = allPairs.Where(p => p.Li != li).Select(p => p.Target).Distinct().ToList();
+                var distractorsTarget = allPairs.Where(p => p.Target != me.Target).Select(p => p.Target).Distinct().ToList();
                 OptionShuffleUtil.ShuffleInPlace(distractorsTarget);
                 opts2.AddRange(distractorsTarget.Take(3).Select(x => (x, false)));
                 // The reverse question is added only when three distinct other targets exist, so a
