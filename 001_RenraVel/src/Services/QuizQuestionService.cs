@@ -169,9 +169,8 @@ namespace RenraVel.Services
 
             foreach (var item in items)
             {
-                // This is a hard cast, unlike the pool above, so an item whose source is not a
-                // LessonItem throws here.
-                var li = (LessonItem)item.SourceEntity;
+                // As in the pool above, an item whose source is not a LessonItem is passed over.
+                if (item.SourceEntity is not LessonItem li) continue;
                 var s = Normalize(HtmlHelper.ToPlain((item.SourceEntity as LessonItem)?.Native ?? ""));
                 // Distractors are drawn from the meanings of the other items in the same batch, so
                 // at least four distinct meanings (ignoring case) are needed before any question
@@ -267,7 +266,7 @@ namespace RenraVel.Services
                 .Where(s => !string.IsNullOrWhiteSpace(s))
                 .Select(Normalize)
                 .Distinct(StringComparer.OrdinalIgnoreCase)
-                .Where(s => string.IsNullOrWhiteSpace(excludeNative) || !s.Equals(excludeNative, StringComparison.OrdinalIgnoreCase))
+                .Where(s => string.IsNullOrWhiteSpace(excludeNative) || !s.Equals(Normalize(excludeNative), StringComparison.OrdinalIgnoreCase))
                 .ToList();
 
             // The result is synchronous but wrapped in a Task, and it returns fewer than needed
@@ -303,11 +302,9 @@ namespace RenraVel.Services
             {
                 // Items that already have a quiz are skipped.
                 if (item.HasQuiz) continue;
-                var li = (LessonItem)item.SourceEntity;
+                if (item.SourceEntity is not LessonItem li) continue;
 
-                // The exclusion compares against the raw Native, while the pool holds normalized
-                // plain text, so a correct answer containing HTML or extra spaces may also show up
-                // as a distractor.
+                // The exclusion normalizes the raw Native the same way as the pool entries.
                 var distractors = await GetDistractorNativesAsync(items, li.Native, needed: 3, ct);
                 if (distractors.Count < 3) continue;
 
