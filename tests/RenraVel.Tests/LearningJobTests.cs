@@ -188,4 +188,28 @@ public sealed class LearningJobTests(AppFixture fx)
         fx.Page("LearningItemPage");
         Assert.Equal(20, (await settings.GetAsync(user.Id)).Item1.MaxNewCardsPerRound);
     }
+
+    [Fact]
+    public async Task Review_history_stamped_behind_this_devices_clock_still_arrives_on_the_next_pull()
+    {
+        var user = await fx.SignInAsync();
+        async Task<FlashcardHistory> OnServerAsync(DateTime at)
+        {
+            using var scope = fx.Server.Services.CreateScope();
+            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
+            var row = new FlashcardHistory { HistoryUid = Guid.NewGuid().ToString(), UserId = user.Id, SourceTable = "learning_item", SourceRootId = "b", SourceId = "i", SessionType = "Review", Grade = FsrsGrade.Good, CreatedAt = at, UpdatedAt = at };
+            db.FlashcardHistories.Add(row);
+            await db.SaveChangesAsync();
+            return row;
+        }
+        using var app = fx.Services.CreateScope();
+        var sync = app.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.IFlashcardHistorySyncService>();
+        await OnServerAsync(DateTime.UtcNow.AddMinutes(-10));
+        await sync.SyncFromRemoteAsync(user.Id);
+
+        // Another device, its clock five minutes behind this one, uploads after that pull.
+        var late = await OnServerAsync(DateTime.UtcNow.AddMinutes(-5));
+        await sync.SyncFromRemoteAsync(user.Id);
+        Assert.True(await fx.LocalAsync(db => db.FlashcardHistories.AnyAsync(x => x.HistoryUid == late.HistoryUid)));
+    }
 }

@@ -54,7 +54,6 @@ public sealed class FlashcardHistorySyncService : IFlashcardHistorySyncService, 
     {
         // Retrieve cursor for incremental sync (MinValue when never synced)
         var since = await _syncRepo.GetLastSyncedAtAsync(scopeKey, ct) ?? DateTime.MinValue;
-        var fetchStartedAt = DateTime.UtcNow;
 
         // Request records changed since the cursor
         var remoteList = await _remoteApi.GetChangedListAsync(since, ct);
@@ -63,11 +62,14 @@ public sealed class FlashcardHistorySyncService : IFlashcardHistorySyncService, 
         if (remoteList == null || remoteList.Count == 0)
             return 0;
 
+        // The cursor for the next pull is the newest UpdatedAt received, read before the upsert
+        var cursor = remoteList.Max(x => x.UpdatedAt);
+
         // Upsert into the local database
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // Advance the cursor for the next pull to the device clock taken before the request
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, fetchStartedAt, ct);
+        // Advance the cursor for the next pull
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, cursor, ct);
 
         // This is the number of records received from the server, not the number of local rows
         // that actually changed.

@@ -53,8 +53,6 @@ public async Task<int> SyncFromRemoteAsync(
             await _syncRepo.GetLastSyncedAtAsync(scopeKey,ct)
             ?? DateTime.MinValue;
 
-        var syncStartedAt = DateTime.UtcNow;
-
         var remoteList =
             await _remoteApi.GetChangedListAsync(last, ct);
 
@@ -63,13 +61,16 @@ public async Task<int> SyncFromRemoteAsync(
         if (remoteList == null || remoteList.Count == 0)
             return 0;
 
+        // The newest UpdatedAt received, read before the upsert, not this device's clock.
+        var newest = remoteList.Max(x => x.UpdatedAt);
+
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
         // The timestamp is set only after the upsert succeeds, so a failed upsert gets refetched
-        // next time. It uses local UtcNow, not a server time.
+        // next time.
         await _syncRepo.SetLastSyncedAtAsync(
             scopeKey,
-            syncStartedAt,
+            newest,
             ct);
 
         return remoteList.Count;

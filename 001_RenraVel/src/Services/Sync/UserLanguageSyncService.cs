@@ -112,7 +112,6 @@ public class UserLanguageSyncService : IUserLanguageSyncService
     {
         // With no stored mark, MinValue asks the server for the full list.
         DateTime since = (await _syncRepo.GetLastSyncedAtAsync(scopeKey, ct)) ?? DateTime.MinValue;
-        DateTime fetchStartedAt = DateTime.UtcNow;
 
         List<UserLanguage> remoteList = await _remoteApi.GetChangedListAsync(since, ct);
 
@@ -121,11 +120,13 @@ public class UserLanguageSyncService : IUserLanguageSyncService
         if (remoteList is null || remoteList.Count == 0)
             return 0;
 
+        // The mark is the newest UpdatedAt received, read before the upsert, not this device's
+        // clock: the server keeps each device's own UpdatedAt.
+        DateTime mark = remoteList.Max(x => x.UpdatedAt);
+
         await _localRepo.UpsertRangeAsync(remoteList, ct);
 
-        // The mark uses the device clock taken before the request, not a server time; the server
-        // keeps each device's own UpdatedAt, so the pulled rows do not give a server clock.
-        await _syncRepo.SetLastSyncedAtAsync(scopeKey, fetchStartedAt, ct);
+        await _syncRepo.SetLastSyncedAtAsync(scopeKey, mark, ct);
 
         return remoteList.Count;
     }
