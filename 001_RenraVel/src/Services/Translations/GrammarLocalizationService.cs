@@ -181,13 +181,13 @@ namespace RenraVel.Services.Translations
 
             //// 4) 組合回傳，順序沿用 unitIds
             var idx = reqs.ToDictionary(r => r.SourceUid);
-            // Unit order follows the service list. Each unit has one request keyed on its title,
-            // and both output fields are read through that same request.
+            // Unit order follows the service list. Each unit has one request, for its title; the
+            // grammar text is not sent for translation and is returned as it is.
             var result = unitIds.Select(u =>
             {
                 var r = idx[u.UnitID];
                 var titleNative = map.TryGetValue(r, out var v1) ? v1 : (u.UnitTitle ?? "");
-                var grammarNative = map.TryGetValue(r, out var v2) ? v2 : (u.Grammar ?? "");
+                var grammarNative = u.Grammar ?? "";
                 return new LocalizedGrammarUnit(
                     UnitId: u.UnitID,
                     TitleNative: titleNative,
