@@ -142,6 +142,14 @@ public sealed class LearningJob2Tests(AppFixture fx)
         using var scope = fx.Server.Services.CreateScope();
         Assert.Subset(new HashSet<int> { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
             .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).ToHashSet());
+
+        // Stopped mid-run (no audio prompt now), the cards start again from the first.
+        page = fx.Page("FlashcardPage", p => p.Contains("Card Order"));
+        fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Audio", "checkbox")}");
+        page = fx.Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"), $"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
+        page = fx.Page("FlashcardPage", p => p.Contains("Card Order"), $"tap {AppFixture.NumberNear(page, "button \"停止\"", "button")}");
+        page = fx.Page("FlashcardPage", p => p.Contains("     1\n     /\n     3") && !p.Contains("Card Order"), $"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
+        fx.Tap(page, "button \"停止\"");
     }
 
     /// <summary>

@@ -603,7 +603,8 @@ public partial class FlashcardViewModel : ObservableObject
     /// </summary>
     (int, FsrsGrade) GetGrade()
     {
-        FsrsGrade grade = FsrsGrade.Good;
+        // Ten seconds or more keeps this default, the same grade as a slow answer below.
+        FsrsGrade grade = FsrsGrade.Again;
         // The stopwatch value is in milliseconds; for example 2500 ms falls below 3000 and gives
         // Easy.
         int elapsedSeconds = (int)_sw.ElapsedMilliseconds;
@@ -760,6 +761,8 @@ public partial class FlashcardViewModel : ObservableObject
         _sw.Reset();
         Cancel(); // 會把 cts cancel + Timer 關掉 + IsSettingPanelVisible=true
         IsPaused = true;    // ✅ 用來驅動 UI Button 文案
+        // A stopped run is over: the next Start builds a new one instead of resuming.
+        _isStarted = false;
         _session.Stop();
         CardNumber = 0;
         // Passing null tells the viewer to clear the card.
