@@ -821,10 +821,9 @@ public partial class ImportLessonViewModel : ObservableObject
 
         try
         {
-            // _lessonSentences is null until Translate, Save or SetLessonUid has run, so this
-            // check throws without one of them. When it is empty, items are rebuilt from Context
-            // with no translations.
-            if (_lessonSentences.Count == 0)
+            // _lessonSentences is null until AI chunking, Save or SetLessonUid has run. When it is
+            // null or empty, items are rebuilt from Context with no translations.
+            if (_lessonSentences == null || _lessonSentences.Count == 0)
             {
                 var lines = StringExtension.SplitIntoLines(Context);
                 _lessonSentences = CreateLessonItems(_isDialog, _lessonUid, lines, null, null);
@@ -1183,9 +1182,12 @@ public partial class ImportLessonViewModel : ObservableObject
     [RelayCommand]
     private async Task AddAIWordAsync(VocabWrapper wrapper)
     {
-        // Going offline raises an exception from the command instead of showing an alert.
+        // Offline, the command shows an alert and does nothing.
         if (!NetworkService.IsWebOnline)
-            throw new Exception("離線狀態無法操作本功能!");
+        {
+            await Shell.Current.DisplayAlert("Alert", "離線狀態無法操作本功能!", "OK");
+            return;
+        }
 
         var labels = new List<string> { "WordTense", "Lemma", "Level", "PartofSpeech", "GrammarPoint", "Definition", "Example", "Translation", "IPA" };
         var model = AIModelSelectedOption;
