@@ -179,9 +179,9 @@ namespace RenraVel.ViewModels
             if (AppSettings.ByChunk)
             {
                 var chunksTarget = (Entity.TargetChunks ?? string.Empty).Split('／');
-                // Each chunk plays rpt times; with looping on, the service is also asked to repeat
-                // rpt times per call.
-                int rpt = AppSettings.RepeatFirst;
+                // Each chunk plays rpt times, at least once; with looping on, the service is also
+                // asked to repeat rpt times per call.
+                int rpt = Math.Max(AppSettings.RepeatFirst, 1);
                 var loop = AppSettings.LoopSentence;
                 do
                 {
@@ -226,12 +226,13 @@ namespace RenraVel.ViewModels
         }
 
         /// <summary>
-        /// The token source is disposed here but not replaced.
+        /// The token source is disposed here and replaced, so a later speak can cancel it again.
         /// </summary>
         public void Cancel()
         {
             _cts.Cancel();
             _cts.Dispose();
+            _cts = new CancellationTokenSource();
         }
 
         [RelayCommand]
@@ -338,9 +339,9 @@ namespace RenraVel.ViewModels
         partial void OnEffectiveNativeChanged(string oldValue, string newValue)
         {
             if (oldValue == newValue) return;
-            // A native text change counts as an edit only for Chunk items; for other types it
-            // clears the flag.
-            IsModified = Entity.ItemType == LessonItemType.Sentence;
+            // A native text change counts as an edit only for Sentence items; for other types it
+            // leaves the flag as it was.
+            IsModified |= Entity.ItemType == LessonItemType.Sentence;
         }
 
         partial void OnEffectiveNativeChunksChanged(string oldValue, string newValue)
