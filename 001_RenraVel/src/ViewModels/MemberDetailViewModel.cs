@@ -63,8 +63,8 @@ public partial class MemberDetailViewModel : ObservableObject
     const int PageSize = 10;
 
     /// <summary>
-    /// A null or empty id never triggers a load; the filter handlers below still do and pass UserId
-    /// as it is.
+    /// A null or empty id never triggers a load, nor do the filter handlers below before an id is
+    /// set.
     /// </summary>
     partial void OnUserIdChanged(string? value)
     {
@@ -75,11 +75,13 @@ public partial class MemberDetailViewModel : ObservableObject
     // Partial method: called automatically when SelectedCreditSource changes
     partial void OnSelectedCreditSourceChanged(SettingOption? value)
     {
-        _ = LoadAsync();
+        if (!string.IsNullOrEmpty(UserId))
+            _ = LoadAsync();
     }
     partial void OnSelectedGroupByChanged(SettingOption? value)
     {
-        _ = LoadAsync();
+        if (!string.IsNullOrEmpty(UserId))
+            _ = LoadAsync();
     }
 
     /// <summary>
@@ -95,7 +97,7 @@ public partial class MemberDetailViewModel : ObservableObject
     {
         _adminApi = adminApi;
         _creditApi = creditApi;
-        // Setting the defaults here fires the change handlers, which start loads before UserId is
+        // Setting the defaults here fires the change handlers, which load nothing before UserId is
         // known.
         SelectedCreditSource = EnumOptions.FindOption(CreditSourceOptions, CreditSource.None);
         SelectedGroupBy = EnumOptions.FindOption(GroupByOptions, GroupByDate.ByDay);
