@@ -193,15 +193,12 @@ public sealed class LearningJobTests(AppFixture fx)
     public async Task Review_history_stamped_behind_this_devices_clock_still_arrives_on_the_next_pull()
     {
         var user = await fx.SignInAsync();
-        async Task<FlashcardHistory> OnServerAsync(DateTime at)
+        Task<FlashcardHistory> OnServerAsync(DateTime at) => fx.ServerAsync(async db =>
         {
-            using var scope = fx.Server.Services.CreateScope();
-            var db = scope.ServiceProvider.GetRequiredService<RemoteDbContext>();
-            var row = new FlashcardHistory { HistoryUid = Guid.NewGuid().ToString(), UserId = user.Id, SourceTable = "learning_item", SourceRootId = "b", SourceId = "i", SessionType = "Review", Grade = FsrsGrade.Good, CreatedAt = at, UpdatedAt = at };
-            db.FlashcardHistories.Add(row);
+            var row = db.FlashcardHistories.Add(new FlashcardHistory { HistoryUid = Guid.NewGuid().ToString(), UserId = user.Id, SourceTable = "learning_item", SourceRootId = "b", SourceId = "i", SessionType = "Review", Grade = FsrsGrade.Good, CreatedAt = at, UpdatedAt = at }).Entity;
             await db.SaveChangesAsync();
             return row;
-        }
+        });
         using var app = fx.Services.CreateScope();
         var sync = app.ServiceProvider.GetRequiredService<RenraVel.Services.Sync.IFlashcardHistorySyncService>();
         await OnServerAsync(DateTime.UtcNow.AddMinutes(-10));

@@ -62,7 +62,7 @@ public sealed class FlashcardHistorySyncService : IFlashcardHistorySyncService, 
         if (remoteList == null || remoteList.Count == 0)
             return 0;
 
-        // The cursor for the next pull is the newest UpdatedAt received, read before the upsert
+        // The cursor for the next pull is the newest UpdatedAt received, read before the upsert.
         var cursor = remoteList.Max(x => x.UpdatedAt);
 
         // Upsert into the local database
