@@ -108,22 +108,20 @@ public sealed class LearningJob2Tests(AppFixture fx)
     public async Task Flashcards_of_a_book_advance_by_themselves_with_the_chosen_masks_order_and_audio()
     {
         // The flashcard view model lives as long as the app: here it is made before this learner signs in.
-        fx.Get<RenraVel.ViewModels.FlashcardViewModel>();
+        var vm = fx.Get<RenraVel.ViewModels.FlashcardViewModel>();
         var (userId, lbUid, _, _, page) = await TwoBooksAsync();
         Credits(userId);
         fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"Flashcard\"", "button")}");
-        page = fx.Page("FlashcardPage", p => p.Contains("/\n     2"));
-        // The ⚙️ button opens the settings panel.
-        fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"⚙️\"", "button")}");
-        page = fx.Page("FlashcardPage", p => p.Contains("Card Order") && p.Contains("picker \"\": Greetings"));
+        // The settings panel stays open while the cards load.
+        page = fx.Page("FlashcardPage", p => p.Contains("/\n     2") && p.Contains("Card Order") && p.Contains("picker \"\": Greetings"));
         // All item kinds, one second for prompt and answer, audio as the prompt, newest first.
         fx.Host.Run($"pick {AppFixture.NumberNear(page, "Seconds", "picker")} 1");
         fx.Host.Run($"pick {int.Parse(AppFixture.NumberNear(page, "Seconds", "picker")) + 1} 1");
         fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Audio", "checkbox")}");
-        // A new order reloads the cards (and closes the panel).
+        // A new order reloads the cards.
         fx.Host.Run($"pick {AppFixture.NumberNear(page, "Card Order", "picker")} Time(New to Old)");
-        page = fx.Page("FlashcardPage", p => !p.Contains("Card Order"));
-        // All item kinds (this closes the panel), then start.
+        Assert.True(Eventually(() => !vm.IsBusy));
+        // All item kinds, then start.
         page = fx.Host.Run($"tap {AppFixture.NumberNear(page, "button \"全部\"", "button")}");
         List<string> newestFirst;
         await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())

@@ -869,12 +869,13 @@ public partial class FlashcardViewModel : ObservableObject
         {
             LearningItems.Add(item);
         }
-        // Filtering resets the card position and rebuilds the session, so any run in progress
-        // starts over.
+        // Filtering resets the card position and rebuilds the session with the current settings,
+        // so any run in progress starts over; the panel, the saved settings and the analytics
+        // event are left to Start.
         CardCount = LearningItems.Count;
         CardNumber = 0;
 
-        Initialize();
+        _session = new(new FlashcardTemplate { PromptSeconds = PromptSeconds, AnswerSeconds = AnswerSeconds, PromptMask = PromptMask, AnswerMask = AnswerMask }, LearningItems, _segmenter, MaskGradeMap);
     }
     public event EventHandler? RequestShowFlashcardSettingPopup;
 
