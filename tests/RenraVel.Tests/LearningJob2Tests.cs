@@ -141,13 +141,20 @@ public sealed class LearningJob2Tests(AppFixture fx)
         Assert.Subset(new HashSet<int> { 4, 5, 6 }, scope.ServiceProvider.GetRequiredService<RemoteDbContext>().AiUsageLogs
             .Where(x => x.UserId == userId && x.Feature == "Tts").Select(x => x.CharCount).ToHashSet());
 
-        // Stopped mid-run (no audio prompt now), the cards start again from the first.
+        // Stopped mid-run (no audio prompt now, the answer shown ten seconds), the cards start again from the first.
         page = fx.Page("FlashcardPage", p => p.Contains("Card Order"));
         fx.Host.Run($"toggle {AppFixture.NumberNear(page, "Audio", "checkbox")}");
+        fx.Host.Run($"pick {int.Parse(AppFixture.NumberNear(page, "Seconds", "picker")) + 1} 10");
         page = fx.Page("FlashcardPage", p => p.Contains("     1\n     /\n     3"), $"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
         page = fx.Page("FlashcardPage", p => p.Contains("Card Order"), $"tap {AppFixture.NumberNear(page, "button \"停止\"", "button")}");
         page = fx.Page("FlashcardPage", p => p.Contains("     1\n     /\n     3") && !p.Contains("Card Order"), $"tap {AppFixture.NumberNear(page, "button \"開始\"", "button")}");
+        // Next, tapped while the answer shows, keeps how long it showed.
+        Assert.True(Eventually(() => vm.IsAnswerShown));
+        Thread.Sleep(3000);
+        page = fx.Page("FlashcardPage", p => p.Contains("     2\n     /\n     3"), $"tap {AppFixture.NumberNear(page, "button \"Next\"", "button")}");
         fx.Tap(page, "button \"停止\"");
+        await using (var db = await fx.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync())
+            Assert.InRange(db.FlashcardHistories.Where(x => x.UserId == userId).OrderByDescending(x => x.CreatedAt).First().AnswerMs ?? 0, 2500, 5000);
     }
 
     /// <summary>

@@ -447,6 +447,7 @@ public partial class FlashcardViewModel : ObservableObject
             _runId++;
             _cts?.Cancel();
             _sw.Stop();
+            _answerMs = (int)_sw.Elapsed.TotalMilliseconds;
             // 2) ✅ 記錄反應時間（只在顯示答案狀態時才記錄）
             if (Current != null && !IsSettingPanelVisible && IsAnswerShown)
             {
