@@ -172,8 +172,9 @@ public partial class FlashcardViewModel : ObservableObject
         LearningBooks.Clear();
         foreach (var bk in books)
             LearningBooks.Add(bk);
-        SelectedSource = Constants.FlashcarSourceOptions.FirstOrDefault(fs => fs.Value == (int)sourceType);
+        // The book is set first, so the load that either change starts reads the new book.
         SelectedBook = LearningBooks.FirstOrDefault(b => b.LBUid == lbUid);
+        SelectedSource = Constants.FlashcarSourceOptions.FirstOrDefault(fs => fs.Value == (int)sourceType);
     }
 
     private void InitializeElementSettings()
