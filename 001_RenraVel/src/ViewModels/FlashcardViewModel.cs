@@ -765,7 +765,7 @@ public partial class FlashcardViewModel : ObservableObject
         IsPaused = true;    // ✅ 用來驅動 UI Button 文案
         // A stopped run is over: the next Start builds a new one instead of resuming.
         _isStarted = false;
-        _session.Stop();
+        _session?.Stop();
         CardNumber = 0;
         // Passing null tells the viewer to clear the card.
         HtmlChanged?.Invoke(this, null);   // ✅ viewer Reset
