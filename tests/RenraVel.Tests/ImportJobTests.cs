@@ -92,14 +92,19 @@ public sealed class ImportJobTests(AppFixture fx)
         Assert.Equal(userId, lesson.OwnerId);
         Assert.Equal(2, await fx.ServerAsync(db => db.LessonItems.CountAsync(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Sentence)));
 
-        // Opened from the library, the lesson gets its new words and phrases by AI.
+        // Opened from the library, the lesson gets its new words and phrases by AI; it stays outside
+        // the course that this user has.
         fx.Host.Run($"item {AppFixture.NumberNear(page, "] list", "list")} 1");
         page = fx.WaitFor(p => p.Contains($"== {title} (LessonItemPage)"), Wait);
+        var courseUid = Guid.NewGuid().ToString();
+        await fx.LocalAsync(db => { db.Lessons.Add(new Lesson { LessonUid = courseUid, LangTarget = "en", LessonType = LessonType.Course, LessonTitle = "Course " + title, OwnerId = userId, CreatedBy = userId, UpdatedBy = userId }); return db.SaveChangesAsync(); });
         page = fx.WaitFor(p => p.Contains("(ImportLessonPage)") && p.Contains("AI找生字/片語"), Wait, $"tap {No(page, "toolbar", "找生字/片語")}");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "生字", "entry")} 3");
         fx.Host.Run($"type {AppFixture.NumberNear(page, "片語", "entry")} 1");
         fx.Host.Run($"tap {No(page, "button", "AI找生字/片語")}");
         page = Alert("找到 3 生字 / 1 片語");
+        Assert.Null(await fx.LocalAsync(db => db.Lessons.Where(l => l.LessonUid == lesson.LessonUid).Select(l => l.CourseUid).SingleAsync()));
+        await fx.LocalAsync(db => db.Lessons.Where(l => l.LessonUid == courseUid).ExecuteDeleteAsync());
         Assert.Contains("walk\n", page);
         Assert.Contains("I walk to\n", page);
         var words = await AppFixture.Until(() => fx.ServerAsync(db => db.LessonItems.Where(i => i.LessonUid == lesson.LessonUid && i.ItemType == LessonItemType.Word).Select(i => i.TargetChunks).ToListAsync()), w => w.Count == 3);

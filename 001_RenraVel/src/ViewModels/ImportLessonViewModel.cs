@@ -365,9 +365,10 @@ public partial class ImportLessonViewModel : ObservableObject
 
         var courseUid = EditingLesson.CourseUid;
 
+        // A lesson outside any course selects none, so the setter does not move it into one.
         if (string.IsNullOrWhiteSpace(courseUid))
         {
-            SelectedCourse = Courses.FirstOrDefault();
+            SelectedCourse = null;
             return;
         }
 
