@@ -1003,15 +1003,16 @@ public partial class ImportLessonViewModel : ObservableObject
                 var createdWord = await _aiWordResponsesService.GenerateWordInfoAsync(_lessonUid, item, _langTarget, _langNative, labels, model);
                 w = createdWord;
 
-                // A generated word with a non-empty form is skipped when the bank already holds
-                // its lemma, so the bank keeps one entry per lemma while the lesson can still list
-                // it.
+                // A generated word with a non-empty form is skipped, and its item linked to the
+                // stored word, when the bank already holds its lemma, so the bank keeps one entry
+                // per lemma while the lesson can still list it.
                 if (w.WordForm != "")
                 {
-                    var found = await _wordService.GetWordsByWordAsync(w.Lemma);
-                    if (found.Count > 0)
+                    var found = await _wordService.GetByWordAsync(w.Lemma);
+                    if (found != null)
                     {
                         // 跳過: 和字庫中單字有重複, 一個字庫裡不能有兩個，但Lesson可以有兩個
+                        item.SourceId = found.WordId;
                         continue;
                     }
                 }
