@@ -144,11 +144,13 @@ public sealed class KoreanWordMeCabSegmenter : IWordSegmenter
 		var features = node.Feature.Split(',');
 		string pos = features[0];
 
-		// Only verbs (VV) and adjectives (VA) with a non-"*" eighth feature use it as lemma;
-		// everything else keeps the surface.
-		if ((pos == "VV" || pos == "VA") && features.Length > 7 && features[7] != "*")
+		// A verb (VV) or adjective (VA), alone or first in a combined tag such as "VV+ETM", gets
+		// its dictionary form: the stem, taken from the first morpheme of the eighth (expression)
+		// feature when it is not "*" ("보/VV/*+ㄴ/ETM/*" for "본"), plus "다". Everything else
+		// keeps the surface.
+		if ((pos.StartsWith("VV") || pos.StartsWith("VA")) && features.Length > 7)
 		{
-			return features[7];
+			return (features[7] != "*" ? features[7].Split('/')[0] : node.Surface) + "다";
 		}
 
 		return node.Surface;
