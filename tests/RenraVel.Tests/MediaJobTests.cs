@@ -84,8 +84,8 @@ public sealed class MediaJobTests(AppFixture fx)
         page = fx.WaitFor(p => p.Contains("chars of html: Good morning, dear reader.📢I am fine, thank you.📢"), TimeSpan.FromSeconds(20));
         var web = WebOf(page, "chars of html");
         fx.Host.Run($"tap {web} morning");
-        page = fx.WaitFor(p => p.Contains("noun 早晨 — the early part of the day ＋"), TimeSpan.FromSeconds(20));
-        Assert.Contains("morning [zh-TW] morning", page);
+        // The translation is drawn after the entry, so both are waited for.
+        page = fx.WaitFor(p => p.Contains("noun 早晨 — the early part of the day ＋") && p.Contains("morning [zh-TW] morning"), TimeSpan.FromSeconds(20));
         fx.Host.Run($"tap {web} 3");
         fx.Host.Run($"tap {web} ＋");
         using var server = fx.Server.Services.CreateScope();
